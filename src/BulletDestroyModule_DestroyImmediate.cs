@@ -1,0 +1,4 @@
+public class BulletDestroyModule_DestroyImmediate : BulletDestroyModule
+{
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members yet.
+/// </summary>
+public class CharacterSpriteLight : MonoBehaviour
+{
+    
+}

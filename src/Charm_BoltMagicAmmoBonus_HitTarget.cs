@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Behaviour comes entirely from Charm_Basic.
+/// </summary>
+public class Charm_BoltMagicAmmoBonus_HitTarget : Charm_Basic
+{
+}

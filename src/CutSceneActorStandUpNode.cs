@@ -1,0 +1,41 @@
+using System.Collections;
+using UnityEngine;
+using XNode;
+
+[Node.CreateNodeMenu("컷씬 배우/컷씬 배우 일어섬", 1000)]
+public class CutSceneActorStandUpNode : CutSceneNode {
+    [Node.Input(ShowBackingValue.Unconnected, typeConstraint = Node.TypeConstraint.Strict)] public TopdownActorRenderingMetadata cutSceneActor;
+    
+    [Node.Input(ShowBackingValue.Unconnected, typeConstraint = Node.TypeConstraint.Strict)] public CutSceneEmpty from;
+
+    [Node.Output( connectionType = Node.ConnectionType.Override )]
+    public CutSceneEmpty to;
+    
+    #region Main
+    public override IEnumerator DoMicroEvent() {
+        var target = GetInputValue<TopdownActorRenderingMetadata>("cutSceneActor");
+        // Throws when the actor input is null, since TryGetComponent is called on it directly.
+        if(target.TryGetComponent<UnitAvatar>(out var avatar)) {
+            avatar.StopHitFeedback();
+        } else {
+            // Only an actor without a UnitAvatar costs a frame; otherwise the node finishes in the
+            // same frame.
+            yield return null;
+        }
+    }
+    #endregion;
+
+
+    #region OtherMethods
+    public override CutSceneNode MoveNext() { // UpdateNode를 대체하는 함수
+        var connectedPort = GetOutputPort("to").Connection;
+
+        // 연결된 노드가 있으면 해당 노드 호출
+        if (connectedPort != null) {
+            return connectedPort.node as CutSceneNode;
+        }
+
+        return null;
+    }
+    #endregion;
+}

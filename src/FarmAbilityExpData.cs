@@ -1,0 +1,13 @@
+using Steamworks;
+using UnityEngine;
+using static UnityEngine.GraphicsBuffer;
+
+/// <summary>
+/// Serializable, so Unity stores id and exp by field name.
+/// </summary>
+[System.Serializable]
+public struct FarmAbilityExpData
+{
+    public int id;
+    public int exp;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+
+public class HandleSaveProgress : MonoBehaviour
+{
+    private void LateUpdate()
+    {
+        if (SaveManager.IsSaving == SaveManager.ESaveState.SaveComplete)
+        {
+            SaveManager.HandleSaveComplete();
+        }
+    }
+    
+}

@@ -1,0 +1,44 @@
+using Febucci.UI;
+using FMODUnity;
+using UnityEngine;
+
+public class IdentifiableItem : MonoBehaviour
+{
+    public NewItemOwnInstance Item { get; private set; }
+    public UnitAvatar Avatar { get; private set; }
+    public GridInventory Inventory { get; private set; }
+
+    public StudioEventEmitter identiftySoundEvent;
+    public StudioEventEmitter identiftyFailSoundEvent;
+
+    public void Connect(NewItemOwnInstance item, UnitAvatar avatar, GridInventory inventory)
+    {
+        Item = item;
+        Avatar = avatar;
+        Inventory = inventory;
+    }
+
+    public void Disconnect()
+    {
+
+    }
+
+    public void Identify()
+    {
+        ItemEntity reward = RequestItem();
+        if (!reward)
+            return;
+
+        IdentifyResult result = Inventory.Identify(Item, reward);
+        if(result == IdentifyResult.Success)
+        {
+            if (identiftySoundEvent) identiftySoundEvent.Play();
+        }
+        else
+        {
+            if (identiftyFailSoundEvent) identiftyFailSoundEvent.Play();
+        }
+    }
+
+    public virtual ItemEntity RequestItem() => null;
+}

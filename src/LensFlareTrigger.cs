@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component with no fields or methods of its own.
+/// </summary>
+public class LensFlareTrigger : MonoBehaviour {
+}

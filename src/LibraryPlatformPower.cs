@@ -1,0 +1,31 @@
+using Mirror;
+using UnityEngine;
+
+public class LibraryPlatformPower : NetworkBehaviour, IPower
+{
+    public GameObject upPlatformCollider;
+    public GameObject downPlatformCollider;
+
+    [SyncVar(hook = nameof(HookActivatedValue))]
+    public bool platformUp = true;
+
+    void Start()
+    {
+        HookActivatedValue(false, true);
+    }
+
+    public void SetPowerByLever(bool value)
+    {
+        platformUp = value;
+    }
+
+    private void HookActivatedValue(bool oldValue, bool newValue) {
+        if (upPlatformCollider) {
+            upPlatformCollider.SetActive(newValue);
+        }
+
+        if (downPlatformCollider) {
+            downPlatformCollider.SetActive(!newValue);
+        }
+    }
+}

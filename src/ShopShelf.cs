@@ -1,0 +1,7 @@
+using UnityEngine;
+using Mirror;
+using UnityEngine.Rendering;
+
+public class ShopShelf : NetworkBehaviour 
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds no members to UIBase.
+/// </summary>
+public class UI_HeartBar : UIBase
+{
+}

@@ -1,0 +1,633 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Mirror;
+using FMOD.Studio;
+using Cysharp.Threading.Tasks;
+using UnityEngine.Rendering.Universal;
+using static UnityEngine.GraphicsBuffer;
+using System.Runtime.InteropServices;
+using static UnityEngine.UI.GridLayoutGroup;
+
+public partial class UnitAvatar : CombatBehaviour, IRandomID
+{
+    [SyncVar]
+    public int randomID = -1;
+
+    [Header("이름")]
+    [SyncVar]
+    public string defaultNameKey = "";
+
+    public bool stopGuardOnCancelAction = true;
+    public string unitID = "";
+    [NonSerialized]
+    public string followerDamageId = "";
+
+    public Color stencilAllyColor = new Color(0.106f, 0.961f, 0.961f, 0.6f);
+    public Color stencilEnemyColor = new Color(0.961f, 0.22f, 0.106f, 1f);
+    Color curStencilColor = Color.white;
+
+    [Header("보호막")]
+    readonly SyncList<ShieldData> curShieldDatas = new SyncList<ShieldData>();
+
+    //HP
+    public bool showHPBarWhenDamaged = true;
+
+    Timer mpPeaceRegenTimer = new Timer(0.85f);
+
+    [Header("능력치")]
+    [SyncVar]
+    public float maxHp = 100f;
+    public readonly SyncDictionary<string, int> customStats = new SyncDictionary<string, int>();
+
+    [Header("Custom Stats Amp")]
+    public readonly SyncDictionary<string, int> customStatsAmp = new SyncDictionary<string, int>();
+
+    public List<StatusInstance> orphanedStatusInstancesServerside = new List<StatusInstance>();
+
+    Color chaosDamageColor = new Color(0.502f, 0.157f, 0.788f, 1f);
+
+    [Header("Starting Item")]
+    public StartingItemData[] randomlyStartingItems = new StartingItemData[0];
+
+    [Header("타깃으로 지정될 수 있음")]
+    [SyncVar]
+    public sbyte canBeTarget = 1;
+    public EPersonality attackableTargetSelector = EPersonality.Aggressive;
+
+    [Header("맞음")]
+    public Color damageParticleColor = Color.white;
+    public Color damageParticleColor_Crit = Color.yellow;
+    Timer hitRestoreTimer = new Timer(0.75f);
+
+    public bool useCorpseColor = true;
+    Timer corpseHidingTimer = new Timer(2f, false, false);
+
+    [Header("Buff")]
+    Dictionary<string, CharacterBuff> buffs = new Dictionary<string, CharacterBuff>();
+    List<CharacterDebuff> debuffs = new List<CharacterDebuff>();
+
+    Timer tempInvulnerableTimer = new Timer(0f);
+
+    [Header("부활무적")]
+    public Timer reviveInvulnerableTimer = new Timer(1f);
+    public float invincibleTime = 0.3f;
+
+    Timer parrySuccessBonusTimer = new Timer(0.35f);
+
+    [Header("Falling")]
+    Timer restoreFallingTimer = new Timer(2f);
+
+    Timer stunTimer = new Timer(1f);
+    Timer stunCooldownTimer = new Timer(0f);
+
+    //Snare
+    bool snareFx = true;
+
+    [Header("Move Speed")]
+    [SyncVar]
+    public float moveSpeed = 4.4f;
+    [SyncVar(hook = nameof(HookMoveSpeedMulValue))]
+    public float moveSpeedMultiplier = 1f;
+    [SyncVar]
+    public float localMoveSpeedMultiplier = 1f;
+
+    public Timer moveFxTimer = new Timer(0.33f);
+
+    public Vector2 input = Vector2.zero;
+
+    [Header("Running")]
+    public float runSpeedMultiplier = 1.66f;
+    [SyncVar]
+    public sbyte CanRun = 1;
+    
+    public GameObject[] runningFxByDirection = new GameObject[0];
+    Timer runningFxTimer = new Timer(0.2f);
+
+    Vector3 attackDash = Vector3.zero;
+    Vector3 defaultAttackDash = Vector3.zero;
+    Timer attackDashTimer = new Timer(1f);
+    Vector3 attackMoveVelocity = Vector3.zero;
+
+    [Header("External Force")]
+    [Header("Dash")]
+    public NestedBoolean CanDash = NestedBoolean.True;
+    public bool IsCreateDashFxEnabled { get; set; } = true;
+
+    Timer guardStaggerTimer = new Timer(0.3f);
+
+    [Header("Guard Fx")]
+    public GameObject[] randomGuardFxPrefab = new GameObject[0];
+
+    [Header("Perfect Guard Fx")]
+    public GameObject[] randomPerfectGuardFxPrefab = new GameObject[0];
+    public LocalizedString perfectGuardText = new LocalizedString("UI_ShieldPerfectGuard");
+    public LocalizedString guardBreakText = new LocalizedString("UI_ShieldBreak");
+
+    bool isAvailableGuard = true;
+    Timer guardAvailabilityRestoreTimer = new Timer(6f);
+
+    [HideInInspector]
+    public List<UnitSubShield> subShieldList = new List<UnitSubShield>();
+
+    [Header("Steering Aim")]
+    public bool useSteeringAim = true;
+    public bool lookAtAimedDir = true;
+    public float steeringSpeed = 1f;
+
+    public Vector2 AimedPosition { get; protected set; } = Vector2.zero;
+    public Vector2 currentLookingLocalPosition_Server = Vector2.zero;
+    public Vector2 currentLookingLocalPosition_Client = Vector2.zero;
+    [SyncVar]
+    public Vector2 currentLookingLocalPosition = Vector2.zero;
+
+    [Header("Attack Waiting Material")]
+    public EMonsterAttackPhase attackPhase = EMonsterAttackPhase.None;
+
+    public readonly SyncList<UnitAvatar> followers = new SyncList<UnitAvatar>();
+    protected bool initializeTransitionOnStart = true;
+
+    bool autoDisableLeaderOnDie = true;
+
+    RaycastHit2D[] hits = new RaycastHit2D[20];
+    protected List<Bullet> createdBulletList = new List<Bullet>();
+
+    void HookCounterInvincibleValue(sbyte oldValue, sbyte newValue)
+    {
+        if (newValue > 0 || parryInvincibleApplied > 0)
+        {
+            CreateParryFx();
+        }
+        else
+        {
+            DestroyParryFx();
+        }
+    }
+
+    void HookLeaderValue(UnitAvatar oldValue, UnitAvatar newValue)
+    {
+        SetTransparencyRenderMode(newValue);
+    }
+
+    public void SetTransparencyRenderMode(UnitAvatar newValue)
+    {
+        try
+        {
+            if (newValue && newValue is PlayerAvatar playerAvatar)
+            {
+                isTransparencyRenderModeTurnedOn = true;
+                if (!playerAvatar.isOwned)
+                {
+                    transparencyRenderModeOwnerIndex = 0;
+                }
+                else
+                {
+                    transparencyRenderModeOwnerIndex = 1;
+                }
+            }
+            else
+            {
+                isTransparencyRenderModeTurnedOn = false;
+                transparencyRenderModeOwnerIndex = -1;
+            }
+
+            UpdateFollowerTransparency(transparencyRenderModeOwnerIndex);
+        }
+        catch (Exception ex)
+        {
+            Debug.LogError($"HookLeaderValue Error : {ex}");
+        }
+    }
+
+    void HookFactionValue(string oldValue, string newValue)
+    {
+        if (stencilSolidColor == null)
+        {
+            Debug.LogWarning(name + " : Stencil Solid Color is null");
+            return;
+        }
+
+        if (GameCamera.Instance && GameCamera.Instance.Observer)
+        {
+            if (GameCamera.Instance.Observer is UnitAvatar playerAvatar)
+            {
+                if (playerAvatar == this)
+                {
+                    return;
+                }
+
+                var faction = RuntimeFactionManager.Instance.FindFactionLayer(playerAvatar.faction);
+                long hostileLayers = CalculateHostileFactionLayers(newValue, EDamageFromType.None);
+                if ((hostileLayers & faction) != 0)
+                {
+                    curStencilColor = stencilEnemyColor;
+                }
+                else
+                {
+                    curStencilColor = stencilAllyColor;
+                }
+
+                stencilSolidColor.color = curStencilColor;
+            }
+        }
+    }
+
+    public Vector2 IssueGolemCharmOffset(out int idx)
+    {
+        if (golemCharmOffsets != null)
+        {
+            int threshold = 0;
+            while (threshold < 50)
+            {
+                for (int i = 0; i < golemCharmOffsets.Length; i++)
+                {
+                    if (golemCharmOffsetReservation[i] <= threshold)
+                    {
+                        golemCharmOffsetReservation[i]++;
+                        idx = i;
+                        return golemCharmOffsets[i];
+                    }
+                }
+
+                threshold++;
+            }
+
+            Debug.LogWarning($"Golem Charm Offset Reservation is full : {threshold}");
+        }
+
+        idx = -1;
+        return new Vector2(-0.75f, 1.375f);
+    }
+
+    public void ReturnGolemCharmOffset(int idx)
+    {
+        if (golemCharmOffsets == null)
+        {
+            return;
+        }
+
+
+        if (idx < 0 || idx >= golemCharmOffsetReservation.Length)
+        {
+            return;
+        }
+
+        golemCharmOffsetReservation[idx]--;
+    }
+
+    void CreateSuperArmorFx()
+    {
+        if (superArmorFxInstance)
+        {
+            return;
+        }
+
+        if (CombatManager.Instance)
+        {
+            superArmorFxInstance = Instantiate(CombatManager.Instance.superArmorFxPrefab, TopdownActor.body);
+            superArmorFxInstance.transform.localPosition = new Vector3(0, 0, 0);
+            var spriteRenderer = superArmorFxInstance.GetComponent<SpriteRenderer>(); 
+
+            if (TopdownActor.animator is Animator2D_MultipleSpriteRenderer multipleSpriteRenderer)
+            {
+                multipleSpriteRenderer.spriteRenderers.Add(spriteRenderer);
+            }
+            else
+            {
+                if (TopdownActor.bodyRenderer != null)
+                {
+                    spriteRenderer.sprite = TopdownActor.bodyRenderer.sprite;                
+                }                
+            }
+        }
+    }
+
+    void DestroySuperArmorFx()
+    {
+        if (superArmorFxInstance)
+        {
+            if (TopdownActor.animator is Animator2D_MultipleSpriteRenderer multipleSpriteRenderer)
+            {
+                multipleSpriteRenderer.spriteRenderers.Remove(superArmorFxInstance.GetComponent<SpriteRenderer>());
+            }
+
+            Destroy(superArmorFxInstance);
+            superArmorFxInstance = null;
+        }
+    }
+
+    void CreateParryFx()
+    {
+        if (parryFxInstance)
+        {
+            return;
+        }
+
+        if (CombatManager.Instance)
+        {
+            parryFxInstance = Instantiate(CombatManager.Instance.parryFxPrefab, TopdownActor.body);
+            parryFxInstance.transform.localPosition = new Vector3(0, 0, 0);
+            var spriteRenderer = parryFxInstance.GetComponent<SpriteRenderer>();
+
+            if (TopdownActor.animator is Animator2D_MultipleSpriteRenderer multipleSpriteRenderer)
+            {
+                multipleSpriteRenderer.spriteRenderers.Add(spriteRenderer);
+            }
+            else
+            {
+                if (TopdownActor.bodyRenderer != null)
+                {
+                    spriteRenderer.sprite = TopdownActor.bodyRenderer.sprite;
+                }
+            }
+        }
+    }
+
+    void DestroyParryFx()
+    {
+        if (!parryFxInstance)
+        {
+            return;
+        }
+
+        if (parryFxInstance)
+        {
+            if (TopdownActor.animator is Animator2D_MultipleSpriteRenderer multipleSpriteRenderer)
+            {
+                multipleSpriteRenderer.spriteRenderers.Remove(parryFxInstance.GetComponent<SpriteRenderer>());
+            }
+
+            Destroy(parryFxInstance);
+            parryFxInstance = null;
+        }
+    }
+
+    public virtual void UpdateFollowerTransparency(int ownerIndex)
+    {
+        int optionVal = 0;
+
+        if (ownerIndex == 0) // 다른 사람이 소유한 캐릭터
+        {
+            optionVal = OptionsBinding.Instance.Options.GetInt("PartyMemberFX", 1);
+        }
+        else if (ownerIndex == 1) // 본인 캐릭터
+        {
+            optionVal = OptionsBinding.Instance.Options.GetInt("MyFX", 0);
+        }
+
+        switch (optionVal)
+        {
+            case 1:
+                if (this.TopdownRigidbody)
+                {
+                    this.TopdownRigidbody.baseAlpha = 0.5f;
+                }
+                if (TopdownActor && TopdownActor.Shadow)
+                {
+                    TopdownActor.Shadow.SetAlpha(0.5f);
+                }
+                if (stencilSolidColor)
+                {
+                    var col = stencilAllyColor;
+                    col.a *= 0.5f;
+                    stencilSolidColor.color = col;
+                }
+                return;
+
+            case 2:
+                if (this.TopdownRigidbody)
+                {
+                    this.TopdownRigidbody.baseAlpha = 0.15f;
+                }
+                if (TopdownActor && TopdownActor.Shadow)
+                {
+                    TopdownActor.Shadow.SetAlpha(0.15f);
+                }
+                if (stencilSolidColor)
+                {
+                    var col = stencilAllyColor;
+                    col.a = 0.15f;
+                    stencilSolidColor.color = col;
+                }
+                return;
+
+            case 3:
+                if (this.TopdownRigidbody)
+                {
+                    this.TopdownRigidbody.baseAlpha = 0f;
+                }
+                if (TopdownActor && TopdownActor.Shadow)
+                {
+                    TopdownActor.Shadow.SetAlpha(0f);
+                }
+                if (stencilSolidColor)
+                {
+                    stencilSolidColor.color = Color.clear;
+                }
+                return;
+
+            default:
+                if (this.TopdownRigidbody)
+                {
+                    this.TopdownRigidbody.baseAlpha = 1f;
+                }
+                if (TopdownActor && TopdownActor.Shadow)
+                {
+                    TopdownActor.Shadow.SetAlpha(1f);
+                }
+                if (stencilSolidColor)
+                {
+                    stencilSolidColor.color = curStencilColor;
+                }
+                break;
+        }
+    }
+
+    [Command]
+    public void CmdAcquireItemFromSafe(Safe safe, sbyte x, sbyte y)
+    {
+        if (!safe)
+        {
+            return;
+        }
+
+        var failRes = Inventory.TryGetAvailableForAddNewItemFromOtherWithFeedback(safe.Inventory, x, y, out sbyte posX, out sbyte posY, out ItemAdditionCheckResult errorResult);
+        if (failRes && errorResult != ItemAdditionCheckResult.Z_ZERO_STACK)
+        {
+            bool result = Inventory.TryPutItemAdvanced(safe.Inventory.GetItem(x, y), out ItemEntity errorItem);
+            if (result)
+            {
+                safe.Inventory.TryRemoveItem(x, y);
+                RpcAcquireItemFromSafe(errorItem.id, ItemAdditionCheckResult.NoReason);
+            }
+            else
+            {
+                RpcAcquireItemFromSafe(errorItem.id, ItemAdditionCheckResult.W_ITEM_TOO_BIG);
+            }
+        }
+        else
+        {
+            RpcAcquireItemFromSafe(-1, errorResult);
+        }
+    }
+
+    [Command]
+    public void CmdAcquireAllItemFromSafe(Safe safe)
+    {
+        if (!safe)
+        {
+            return;
+        }
+
+        for (sbyte x = 0; x < safe.Inventory.ItemCountX; ++x)
+        {
+            for (sbyte y = 0; y < safe.Inventory.ItemCountY; ++y)
+            {
+                var failRes = Inventory.TryGetAvailableForAddNewItemFromOtherWithFeedback(safe.Inventory, x, y, out ItemAdditionCheckResult errorResult);
+                if (failRes && errorResult != ItemAdditionCheckResult.Z_ZERO_STACK)
+                {
+                    var item = safe.Inventory.GetItem(x, y);
+                    if (item.entity)
+                    {
+                        bool result = Inventory.TryPutItemAdvanced(item, out ItemEntity errorItem);
+                        if (!result)
+                        {
+                            Debug.Log($"recheck failed: {errorItem}");
+                            RpcAcquireItemFromSafe(errorItem.id, ItemAdditionCheckResult.W_ITEM_TOO_BIG);
+                            break; 
+                        }                        
+                    }
+                }
+                else
+                {
+                    RpcAcquireItemFromSafe(-1, errorResult);
+                    return;
+                }
+            }
+        }
+
+        ItemEntity[] array = new ItemEntity[safe.Inventory.ItemCountX * safe.Inventory.ItemCountY];
+
+        for (sbyte x = 0; x < safe.Inventory.ItemCountX; ++x)
+        {
+            for (sbyte y = 0; y < safe.Inventory.ItemCountY; ++y)
+            {
+                var item = safe.Inventory.GetItem(x, y);
+                array[x + y * safe.Inventory.ItemCountX] = item;
+
+                safe.Inventory.TryRemoveItem(x, y);
+            }
+        }
+
+        foreach (var item in array)
+        {
+            if (item.entity)
+            {
+                var result = safe.Inventory.TryPutItemAtNearestSlot(item, out _);
+                if (!result)
+                {
+                    Debug.Log($"Place failed: {item}");
+                }
+            }
+        }
+    }
+
+    [ClientRpc]
+    void RpcAcquireItemFromSafe(int errorItemEntityID, ItemAdditionCheckResult errorResult)
+    {
+        var errorItem = ItemDatabase.FindItemById(errorItemEntityID);
+        CombatManager.Instance.FloatingUI.CreateFloatingUI(errorItem, errorResult);
+    }
+
+    public ItemEntity[] GetMysticPotItems(ItemCategoryEntity category, EItemRarity targetRarity)
+    {
+        var categoryID = category.id;
+        var weaponController = GetComponent<WeaponControllerSimple>();
+        var unlockedCharms = GetComponent<PlayerSpawner>().unlockedCharms;
+
+        List<ItemEntity> itms = new List<ItemEntity>();
+        foreach (var charmSerialNumber in unlockedCharms)
+        {
+            var charm = ItemDatabase.FindItemById(charmSerialNumber);
+            if (enabled)
+            {
+                if (!charm.cannotBeReward)
+                {
+                    if (charm.rarity == targetRarity)
+                    {
+                        bool isSelectable = false;
+                        if (categoryID == "")
+                        {
+                            isSelectable = true;
+                        }
+                        else
+                        {
+                            foreach (var category2 in charm.categories)
+                            {
+                                if (category2 == categoryID)
+                                {
+                                    isSelectable = true;
+                                    break;
+                                }
+                            }
+                        }
+
+                        if (isSelectable)
+                        {
+                            if (charm.resourcePrefab)
+                            {
+                                if (charm.resourcePrefab.TryGetComponent(out Charm_Basic effect))
+                                {
+                                    if (effect.isUniqueEffect && effect.connectedUniqueItems.Count > 0)
+                                    {
+                                        bool exists = false;
+                                        foreach (var connectedItem in effect.connectedUniqueItems)
+                                        {
+                                            if (Inventory.HasItem(connectedItem, out _, out _, out _))
+                                            {
+                                                exists = true;
+                                                break;
+                                            }
+                                        }
+
+                                        if (exists)
+                                        {
+                                            continue;
+                                        }
+                                    }
+
+                                    if (!Inventory.HasItem(charm, out _, out _, out _) || !effect.isUniqueEffect)
+                                    {
+                                        if (!effect.isWeaponRelatedCharm || (weaponController && effect.relatedWeapon == weaponController.currentWeapon.weaponType))
+                                        {
+                                            if (!itms.Contains(charm))
+                                            {
+                                                itms.Add(charm);
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        return itms.ToArray();
+    }
+
+    public GameObject GetBuffStackUIParentInstance()
+    {
+        if (!buffStackUIParentInstance)
+        {
+            if (CombatManager.Instance)
+            {
+                buffStackUIParentInstance = Instantiate(CombatManager.Instance.buffStackUIPrefab);
+                buffStackUIParentInstance.transform.position = transform.position;
+            }
+        }
+        return buffStackUIParentInstance;
+    }
+}

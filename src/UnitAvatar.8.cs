@@ -1,0 +1,515 @@
+using FMODUnity;
+using Heathen.SteamworksIntegration;
+using Mirror;
+using System;
+using System.Collections.Generic;
+using UI.Binding;
+using UnityEngine;
+
+public partial class UnitAvatar : CombatBehaviour, IRandomID
+{
+    // Invoke RpcDodgeInvincibleFeedback
+
+    [ClientRpc]
+    protected void RpcDodgeInvincibleFeedback(Vector3 position, float centerYPos)
+    {
+        if (dodgeInvincibleFeedbackFxPrefab)
+        {
+            SpriteFx dodgeFx =
+                SpriteFx.Pool.Spawn(dodgeInvincibleFeedbackFxPrefab,
+                                    position);
+            dodgeFx.SetBodyYPos(centerYPos);
+        }
+
+        if (dodgeInvincibleFeedbackSoundEvent)
+        {
+            dodgeInvincibleFeedbackSoundEvent.Play();
+        }
+    }
+
+    // Invoke RpcGuardFx
+
+    [ClientRpc]
+    protected void RpcGuardFx(Vector3 pos, float angle)
+    {
+        if (randomGuardFxPrefab.Length > 0)
+        {
+            GameObject selectedPrefab = randomGuardFxPrefab.GetRandom();
+            SpriteFx guardFx = SpriteFx.Pool.Spawn(selectedPrefab, pos);
+            guardFx.SetRotation(new Vector3(0f, 0f, angle));
+            guardFx.SetBodyYPos(TopdownActor.CenterYPos);
+        }
+
+        if (guardSoundEvent)
+        {
+            guardSoundEvent.Play();
+        }
+
+        if (GameCamera.Instance && GameCamera.Instance.Observer)
+        {
+            if (GameCamera.Instance.Observer == this)
+            {
+                GameCamera.Instance.targetTracker.CreateCameraShaking(transform.position, EShakeCameraType.Continous, new Vector2(0.125f, 0f), 0.1f, 1f);
+            }
+        }
+    }
+
+    // Invoke RpcParry 
+
+    [ClientRpc]
+    protected virtual void RpcCreateParryFx(Vector3 pos, float angle)
+    {
+        if (parryFxPrefab)
+        {
+            SpriteFx parryFx = SpriteFx.Pool.Spawn(parryFxPrefab, transform.position);
+            parryFx.SetRotation(new Vector3(0f, 0f, angle));
+            parryFx.SetBodyYPos(TopdownActor.CenterYPos);
+        }
+
+        if (parryFeedbackSoundEvent)
+            parryFeedbackSoundEvent.Play();
+
+        UI_DamageParticle particle = UIManager.Pool.Spawn<UI_DamageParticle>(pos + (Vector3)UnityEngine.Random.insideUnitCircle);
+        particle.SetDamage("PARRY!", new Color(0, 1, 1, 1));
+    }
+
+    // Invoke RpcPerfectGuard
+
+    [ClientRpc]
+    protected void RpcPerfectGuardFx(Vector3 pos, float angle)
+    {
+        if (randomPerfectGuardFxPrefab.Length > 0)
+        {
+            GameObject selectedPrefab = randomPerfectGuardFxPrefab.GetRandom();
+            SpriteFx guardFx = SpriteFx.Pool.Spawn(selectedPrefab, pos);
+            guardFx.SetRotation(new Vector3(0f, 0f, angle));
+            guardFx.SetBodyYPos(TopdownActor.CenterYPos);
+        }
+
+        if (perfectGuardSoundEvent)
+        {
+            perfectGuardSoundEvent.Play();
+        }
+
+        if (GameCamera.Instance && GameCamera.Instance.Observer)
+        {
+            if (GameCamera.Instance.Observer == this)
+            {
+                GameCamera.Instance.targetTracker.CreateCameraShaking(transform.position, EShakeCameraType.Continous, new Vector2(0.125f, 0f), 0.1f, 1f);
+            }
+        }
+    }
+
+    // Invoke RpcApplyDamage
+
+    #region UnitAvatar.Feedback
+    [ClientRpc]
+    protected void RpcApplyDamage(DamageData damage)
+    {
+        if (unitOverlaySprite)
+        {
+            unitOverlaySprite.SetDamaged();
+        }
+
+        OnDamagedClientside?.Invoke(damage);
+
+        if (damage.damageType == EDamageType.Melee || damage.damageType == EDamageType.Projectile)
+        {
+            if (damage.elementalType != EDamageElementalType.None)
+            {
+                switch (damage.elementalType)
+                {
+                    case EDamageElementalType.Fire:
+                        {
+                            SpriteFx spriteFx = SpriteFx.Pool.Spawn("ElementalAttackFx-Fire", damage.position);
+                            spriteFx.SetRotation(new Vector3(0, 0, UnityEngine.Random.Range(0, 360)));
+                        }
+                        break;
+                    case EDamageElementalType.Ice:
+                        {
+                            SpriteFx spriteFx = SpriteFx.Pool.Spawn("ElementalAttackFx-Ice", damage.position);
+                            spriteFx.SetRotation(new Vector3(0, 0, UnityEngine.Random.Range(0, 360)));
+                        }
+                        break;
+                    case EDamageElementalType.Lightning:
+                        {
+                            SpriteFx spriteFx = SpriteFx.Pool.Spawn("ElementalAttackFx-Lightning", damage.position);
+                            spriteFx.SetRotation(new Vector3(0, 0, UnityEngine.Random.Range(0, 360)));
+                        }
+                        break;
+                }
+            }
+        }
+    }
+
+    [ClientRpc]
+    protected virtual void RpcShowAllDamageParticles(DamageFeedback[] damageFeedbacks)
+    {
+        foreach (DamageFeedback feedback in damageFeedbacks)
+        {
+            if (feedback == null || feedback.isPrivate == false || !feedback.self)
+            {
+                continue;
+            }
+
+            if (feedback.isPrivate)
+            {
+                bool partyMemberDamagedVisible = OptionsBinding.Instance.Options.GetBool("PartyMemberDamage", false);
+                if (partyMemberDamagedVisible == false)
+                {
+                    bool showMyDamageTrackerOnly = false;
+                    if (feedback.attacker)
+                    {
+                        if (feedback.self.isLocalPlayer)
+                        {
+                            showMyDamageTrackerOnly = true;
+                        }
+                        else if (feedback.attacker.isLocalPlayer)
+                        {
+                            showMyDamageTrackerOnly = true;
+                        }
+                        else if (feedback.self.NetworkLeader && feedback.self.NetworkLeader.isLocalPlayer)
+                        {
+                            showMyDamageTrackerOnly = true;
+                        }
+                        else if (feedback.attacker.NetworkLeader && feedback.attacker.NetworkLeader.isLocalPlayer)
+                        {
+                            showMyDamageTrackerOnly = true;
+                        }
+                    }
+                    else
+                    {
+                        if (feedback.self.isLocalPlayer)
+                        {
+                            showMyDamageTrackerOnly = true;
+                        }
+                        else if (feedback.self.NetworkLeader && feedback.self.NetworkLeader.isLocalPlayer)
+                        {
+                            showMyDamageTrackerOnly = true;
+                        }
+                    }
+
+                    if (showMyDamageTrackerOnly == false)
+                    {
+                        return;
+                    }
+                }
+            }
+
+            // Show UI
+            string damageMessage;
+
+            if (feedback.msgType == 1)
+            {
+                damageMessage = $"<sprite=\"Keyword\" name=CriticalChance>{feedback.damageValue}";
+            }
+            else if (feedback.msgType == 2)
+            {
+                damageMessage = $"<sprite=\"Keyword\" name=Execution>{feedback.damageValue}";
+            }
+            else if (feedback.msgType == 3)
+            {
+                damageMessage = "BLOCK"; // Block Normal Attack
+            }
+            else if (feedback.msgType == 4)
+            {
+                damageMessage = "EVADE";
+            }
+            else if (feedback.msgType == 5)
+            {
+                damageMessage = "GUARD";
+            }
+            else if (feedback.msgType == 6)
+            {
+                damageMessage = "GUARD BREAK";
+            }
+            else if (feedback.msgType == 7)
+            {
+                damageMessage = "ARMOR BREAK";
+            }
+            else if (feedback.msgType == 8)
+            {
+                damageMessage = "PERFECT GUARD!";
+            }
+            else
+            {
+                damageMessage = feedback.damageValue.ToString();
+            }
+
+            Color color = new Color(feedback.r / 255f, feedback.g / 255f, feedback.b / 255f, feedback.a / 255f);
+
+            UI_DamageParticle particle;
+            if (feedback.fontSize == 0)
+            {
+                particle = UIManager.Pool.Spawn<UI_DamageParticle>(feedback.position + UnityEngine.Random.insideUnitCircle);
+            }
+            else
+            {
+                color = Color.red;
+                particle = UIManager.Pool.Spawn<UI_DamageParticle_Player>(feedback.position + UnityEngine.Random.insideUnitCircle);
+            }
+            particle.SetDamage(damageMessage, color);
+        }
+    }
+
+    [ClientRpc(includeOwner = true)]
+    protected virtual void RpcShowDamageParticle(Vector2 position, string msg, Color color, int fontSize, bool isPrivate, UnitAvatar self, UnitAvatar attacker)
+    {
+        if (isPrivate)
+        {
+            if (self && attacker)
+            {
+                bool partyMemberDamagedVisible = OptionsBinding.Instance.Options.GetBool("PartyMemberDamage", false);
+                if (partyMemberDamagedVisible == false)
+                {
+                    bool showMyDamageTrackerOnly = false;
+                    if (self.isLocalPlayer)
+                    {
+                        showMyDamageTrackerOnly = true;
+                    }
+                    else if (attacker.isLocalPlayer)
+                    {
+                        showMyDamageTrackerOnly = true;
+                    }
+                    else if (self.NetworkLeader && self.NetworkLeader.isLocalPlayer)
+                    {
+                        showMyDamageTrackerOnly = true;
+                    }
+                    else if (attacker.NetworkLeader && attacker.NetworkLeader.isLocalPlayer)
+                    {
+                        showMyDamageTrackerOnly = true;
+                    }
+
+                    if (showMyDamageTrackerOnly == false)
+                    {
+                        return;
+                    }
+                }
+            }
+        }
+
+        {
+            // Show UI
+            UI_DamageParticle particle;
+            if (fontSize == 0)
+            {
+                particle = UIManager.Pool.Spawn<UI_DamageParticle>(position + UnityEngine.Random.insideUnitCircle);
+            }
+            else
+            {
+                color = Color.red;
+                particle = UIManager.Pool.Spawn<UI_DamageParticle_Player>(position + UnityEngine.Random.insideUnitCircle);
+            }
+            particle.SetDamage(msg, color);
+        }
+    }
+    #endregion
+
+
+
+    // Invoke RpcCreateSuperArmorBreakFx
+
+    [ClientRpc]
+    protected void RpcCreateSuperArmorBreakFx(Vector3 pos, float ypos)
+    {
+        SpriteFx fx = SpriteFx.Pool.Spawn("SuperArmorBreakFx", pos);
+
+        if (fx)
+        {
+            fx.SetBodyYPos(ypos);
+        }
+    }
+
+    [ClientRpc]
+    protected void RpcCreateAdditionalLifeFx()
+    {
+        SpriteFx fx = SpriteFx.Pool.Spawn("AdditionalLifeReviveFx", transform.position + Vector3.down * 0.001f);
+    }
+
+    // Invoke RpcDie
+
+    #region UnitAvatar.Die
+
+    [TargetRpc]
+    protected void TargetKillUnit(NetworkConnectionToClient conn, UnitKillData damage)
+    {
+        OnKillUnitClientside?.Invoke(damage);
+    }
+
+    [ClientRpc]
+    protected void RpcDie()
+    {
+        DieClientside();
+    }
+
+    #endregion
+
+
+
+    // Invoke RpcRevive
+
+    [Command]
+    protected void CmdRevive(float hpAmount)
+    {
+        Revive(hpAmount);
+    }
+
+    [ClientRpc]
+    protected void RpcRevive()
+    {
+        if (this.TopdownRigidbody)
+        {
+            this.TopdownRigidbody.hiddenType = TopdownRigidbody.EHiddenType.None;
+        }
+
+        if (TopdownActor && TopdownActor.bodyRenderer)
+        {
+            TopdownActor.bodyRenderer.color = Color.white;
+        }
+    }
+
+    // Invoke RpcCancelCurrentAction
+
+    [ClientRpc]
+    protected void RpcCancelCurrentAction()
+    {
+        OnRpcCancelCurrentAction();
+    }
+
+    #region Snare
+
+    [Command(requiresAuthority = true)]
+    protected void CmdSetPositionForSnare(Vector3 position)
+    {
+        this.transform.position = position;
+    }
+
+    [TargetRpc]
+    protected void TargetSetPositionForSnare(NetworkConnectionToClient conn, Vector3 position)
+    {
+        this.transform.position = position;
+    }
+
+    #endregion
+
+    [ClientRpc]
+    protected void RpcStartSnare()
+    {
+        OnSnaredClientside?.Invoke();
+    }
+
+    [Command]
+    protected void CmdStartHitFeedback(int hitLevel, float staggeringScale)
+    {
+        StartHitFeedback(hitLevel, staggeringScale, 999);
+    }
+
+    // Invoke RpcAttackDash
+
+    [ClientRpc(channel = Channels.Unreliable)]
+    private void RpcSetAttackDash(Vector3 velocity, EAttackDashCurveType curve, float time)
+    {
+        isAttackDashEnabled = true;
+        defaultAttackDash = velocity + (velocity.normalized * (GetCustomStatUnsafe("ATTACKDASH") / 100f));
+        attackDash = defaultAttackDash;
+        attackDashTimer.time = time + GetCustomStatUnsafe("ATTACKDASH") / 100f * 0.02f;
+        attackDashTimer.SetTimer(0);
+        attackDashCurveType = curve;
+    }
+
+    [ClientRpc(channel = Channels.Unreliable)]
+    protected void RpcResetAttackDash()
+    {
+        isAttackDashEnabled = false;
+        attackDash = Vector3.zero;
+    }
+
+    // Invoke CmdSetMoney
+    [Command]
+    protected void CmdSetMoney(int m)
+    {
+        currentMoney = m;
+    }
+
+    [Command(requiresAuthority = true)]
+    protected void CmdAddMoney(int m)
+    {
+        currentMoney += m;
+    }
+
+    [Command(requiresAuthority = true)]
+    protected void CmdSubMoney(int m)
+    {
+        if (m < 0)
+        {
+            Debug.LogError(string.Format("CmdSubMoney Is Negative {0}", m));
+            return;
+        }
+        currentMoney -= m;
+    }
+
+    [Command(requiresAuthority = true)]
+    protected void CmdGiveMoney(UnitAvatar avatar, int m)
+    {
+        currentMoney -= m;
+        avatar.NetworkcurrentMoney += m;
+    }
+
+    [Command]
+    protected void CmdHeal(float amount)
+    {
+        Heal(amount, false);
+    }
+
+    [Command]
+    protected void CmdSetHP(float amount)
+    {
+        LocalSetHP(amount);
+    }
+
+    [Command(requiresAuthority = true)]
+    protected void CmdSellToShopInTempStorage(UnitAvatar shop, GridInventory safe, int instanceId)
+    {
+        List<ItemMetadata> metadatas = Inventory.temporaryInventory;
+        for (int i = 0; i < metadatas.Count; i++)
+        {
+            int id = metadatas[i].instanceID;
+            if (metadatas[i].instanceID == instanceId)
+            {
+                ItemMetadata metadata = metadatas[i];
+                ItemEntity item = ItemDatabase.FindItemById(metadata.entityID);
+
+                int cost = ItemDatabase.GetItemSellPrice(item, shop.GetCustomStat(ECustomStat.Negotiation), this.GetCustomStat(ECustomStat.Negotiation));
+
+                shop.SubMoney(cost * metadata.quantity);
+                AddMoney(cost * metadata.quantity);
+                safe.AddItem(new ItemMetadata(metadata.instanceID, metadata.entityID, metadata.quantity), 0, true);
+
+                Inventory.temporaryInventory.RemoveAt(i);
+                if (DungeonManager.Instance)
+                {
+                    DungeonManager.Instance.UnboundOnServer(id);
+                }
+                break;
+            }
+        }
+    }
+
+    [Command]
+    protected void CmdSellToShop(UnitAvatar shop, GridInventory safe, sbyte x, sbyte y)
+    {
+        ServerSellToShop(shop, safe, x, y);
+    }
+
+    [Command]
+    protected void CmdBuyFromShop(UnitAvatar shop, GridInventory safe, sbyte x, sbyte y, sbyte myInventoryX, sbyte myInventoryY)
+    {
+        ServerBuyFromShop(shop, safe, x, y, myInventoryX, myInventoryY);
+    }
+
+    [Command]
+    protected void CmdStartBattle()
+    {
+        LocalStartBattle();
+    }
+}

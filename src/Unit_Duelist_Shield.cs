@@ -1,0 +1,11 @@
+using FMODUnity;
+using Mirror;
+using UnityEngine;
+
+
+/// <summary>
+/// Shield duelist; adds nothing beyond Unit_Duelist.
+/// </summary>
+public class Unit_Duelist_Shield : Unit_Duelist
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+
+public class Unit_SkeletonMage : UnitAvatar
+{
+}

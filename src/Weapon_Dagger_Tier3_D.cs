@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Inherits all behaviour from Weapon_Dagger.
+/// </summary>
+public class Weapon_Dagger_Tier3_D : Weapon_Dagger
+{
+}

@@ -1,0 +1,34 @@
+using FMODUnity;
+using Mirror;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+public class WieldingItem : NetworkBehaviour
+{
+    #region DataField
+
+    public int entityID;
+
+    public Sprite visual;
+
+    public GameObject throwSwingFx;
+
+    #endregion
+    
+    #region NetworkField
+
+
+    [SerializeField, SyncVar]
+    public ItemController Controller;
+
+    #endregion
+
+    /// <summary>
+    /// Every wielded item reports itself as a potion here, scrolls included, because no subclass
+    /// overrides this.
+    /// </summary>
+    public EItemType GetITemType()
+    {
+        return EItemType.Potion;
+    }
+}
