@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Interpolator;
 using UnityEngine;
 using Zios.Extensions;
 

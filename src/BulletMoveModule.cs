@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mirror;
-using BratavexTools;
 using Cysharp.Threading.Tasks;
 
 /// <summary>

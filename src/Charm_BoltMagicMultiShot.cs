@@ -2,19 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implemented by charms that hold a magic skill so other charms can raise its cost and react when
-/// it is created.
-/// </summary>
-public interface IMagicCharm
-{
-    public int AdditionalCost { get; set; }
-
-    public System.Action<IMagicCharm, ActiveSkill> OnCreateMagic { get; set; }
-
-    ContainedMagicHandler ContainedMagic { get; }
-}
-
-/// <summary>
 /// Charm that makes bolt magic held by other inventory charms fire three shots, each at reduced
 /// damage, in exchange for a higher cost.
 /// </summary>

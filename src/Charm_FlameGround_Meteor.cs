@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Loc;
+using static Loc;
 using UnityEngine;
 
 /// <summary>

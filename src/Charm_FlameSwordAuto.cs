@@ -1,5 +1,5 @@
 using Cysharp.Threading.Tasks;
-using Loc;
+using static Loc;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using Cysharp.Threading.Tasks;
-using Loc;
+using static Loc;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;

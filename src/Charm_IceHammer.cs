@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using FMODUnity;
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using System.Collections;
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Loc;
+using static Loc;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System;
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 

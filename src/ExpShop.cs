@@ -1,5 +1,4 @@
 using System;
-using ApplicationManagers;
 using FMODUnity;
 using Mirror;
 using UnityEngine;

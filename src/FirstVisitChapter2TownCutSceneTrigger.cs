@@ -1,4 +1,3 @@
-using Chapter2;
 using UnityEngine;
 
 [RequireComponent(typeof(CutScenePlayer))]

@@ -1,4 +1,3 @@
-using VelriVoZero.GameData.DBClass.Root;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 

@@ -1,4 +1,3 @@
-using VelriVoZero.GameData.DBClass.Root.Factions;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 

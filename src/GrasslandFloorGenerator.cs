@@ -1,6 +1,4 @@
 using System;
-using VelriVoZero.GameData.DBClass.Root;
-using VelriVoZero.GameData.DBClass.Root.Factions;
 using Mirror;
 using Newtonsoft.Json;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Xml.Linq;
 using UnityEngine;
-using VelriVoZero.GameData.DBClass.Root.Factions;
 using UnityEngine.SceneManagement;
 
 /// <summary>

@@ -4,24 +4,6 @@ using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 
-public enum EGridRoomType
-{
-    ONE,
-    TWO_H,
-    TWO_V,
-    FOUR,
-}
-
-public enum ERandomSpawnGroup
-{
-    NONE,
-    WINTER,
-    SPRING,
-    SUMMER,
-    FALL,
-    DALLMORI,
-}
-
 /// <summary>
 /// Builds, edits and loads one room preset; tilemap references exist only after CreateRoom has run.
 /// </summary>

@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using InventoryModel;
 using System;
 using UnityEngine;
 using Mirror;

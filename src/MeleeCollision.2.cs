@@ -6,14 +6,7 @@ using UnityEngine;
 /// Base for melee hit areas; subclasses fill the given buffer and return how many colliders were
 /// found.
 /// </summary>
-public abstract class MeleeCollision : ProjectileBase
+public abstract partial class MeleeCollision : ProjectileBase
 {
     public int DetectedLayerMask = int.MinValue;
-
-    protected abstract int CheckCollision(Collider2D[] hits);
-    public virtual Vector2 GetSize(float degree)
-    {
-        return Vector2.zero;
-    }
-
 }

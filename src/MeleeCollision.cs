@@ -9,7 +9,7 @@ using UnityEngine;
 /// Server-driven melee hit area: each server frame it overlaps its shape, damages each
 /// CombatBehaviour at most once per hit window, and tells clients to play swing and impact effects.
 /// </summary>
-public abstract class MeleeCollision : ProjectileBase
+public abstract partial class MeleeCollision : ProjectileBase
 {
     [Header("Main Elements")]
     public string damageId = "";

@@ -1,6 +1,5 @@
 using FMODUnity;
 using Mirror;
-using PortraitEvents;
 using System.Collections.Generic;
 using UnityEngine;
 

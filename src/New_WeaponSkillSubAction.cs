@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Mirror;
-using SharedDefines;
 using UnityEngine;
 using Random = System.Random;
 using Vector3 = UnityEngine.Vector3;

@@ -1,5 +1,3 @@
-using GameDatabase;
-using LD57;
 using System.Collections.Generic;
 using UnityEngine;
 

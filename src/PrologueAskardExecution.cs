@@ -1,4 +1,3 @@
-using LD57;
 using System.Collections.Generic;
 using UnityEngine;
 

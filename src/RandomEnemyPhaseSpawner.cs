@@ -6,34 +6,10 @@ using UnityEngine;
 using Random = UnityEngine.Random;
 
 [System.Serializable]
-public class MonsterSpawnPhases
-{
-    public bool ambush = false;
-    public List<MonsterSpawnWave> phases;
-}
-
-[System.Serializable]
 public class MonsterSpawnWave
 {
     public SpawnPhaseClearType clearType = SpawnPhaseClearType.CLEAR;
     public List<MonsterSpawnData> spawnDatas;
-}
-
-/// <summary>
-/// 몬스터 단일 웨이브 개체 낭비하지말고 index 참조하게끔 짚어줌
-/// </summary>
-[System.Serializable]
-public class MonsterSpawnData
-{
-    public int count;
-    public float proliferate = 0;
-    public float moneyDropPercent = 0;
-    public AvatarSpawnSetup spawnEntity;
-}
-
-public enum SpawnPhaseClearType
-{
-    CLEAR, FEWREMAINING
 }
 
 public class RandomEnemyPhaseSpawner : NetworkAreaProp, IRandomID

@@ -1,4 +1,3 @@
-using Globals;
 using Mirror;
 using System.Collections;
 using UnityEngine;

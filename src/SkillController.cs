@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Mirror;
 using UnityEngine;
-using UI;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Febucci.UI;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SingletonEventSolution;
 
 /// <summary>
 /// Holds no members; all behaviour comes from UIBase.

@@ -9,7 +9,6 @@ using TMPro;
 using FMODUnity;
 using UnityEngine.SceneManagement;
 using System;
-using BratavexUI;
 using Cysharp.Threading.Tasks;
 
 

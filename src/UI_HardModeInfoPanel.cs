@@ -1,6 +1,5 @@
 using System.Text;
 using TMPro;
-using UI;
 using UnityEngine;
 
 /// <summary>

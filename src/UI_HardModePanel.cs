@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using Michsky.MTP;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

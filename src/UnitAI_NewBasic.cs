@@ -5,7 +5,6 @@ using static Loc;
 using Michsky.MUIP;
 using Mirror;
 using Pathfinding;
-using Ulid;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -159,11 +159,6 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         transform.position = position;
     }
 
-    [ClientRpc]
-    void RpcStartSnare()
-    {
-    }
-
     [Server]
     public void StopSnare(bool snareFx = true)
     {
@@ -352,33 +347,11 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
             RpcSetAttackDash(velocity, curve, time);
     }
 
-    [ClientRpc]
-    void RpcSetAttackDash(Vector3 velocity, EAttackDashCurveType curve, float time)
-    {
-        attackDashVelocity = velocity;
-        attackDashCurveType = curve;
-        attackDashTimer.time = time;
-        if (attackDashTimer.time < 1f / TopdownActor.manager.TimeConfig.FramePerSecond)
-        {
-            attackDashTimer.time = 1f / TopdownActor.manager.TimeConfig.FramePerSecond;
-        }
-        attackDashTimer.SetTimer(0);
-        isAttackDashEnabled = true;
-    }
-
     public void ResetAttackDash()
     {
         if (isServer)
             RpcResetAttackDash();
     }
-
-    [ClientRpc]
-    void RpcResetAttackDash()
-    {
-        isAttackDashEnabled = false;
-        attackDashVelocity = Vector3.zero;
-    }
-
 
     public void SetAttackMove(Vector3 velocity)
     {
@@ -905,12 +878,6 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
     public void WriteSystemMessage(string message, float time, bool showTimer)
     {
         OnWriteSystemMessage?.Invoke(message, time, showTimer);
-    }
-
-    [Command]
-    public void CmdSellToShopInTempStorage(UnitAvatar shop, GridInventory safe, int instanceId)
-    {
-        ServerSellToShopInTempStorage(shop, safe, instanceId);
     }
 
     public void SellToShop(UnitAvatar shop, GridInventory safe, sbyte x, sbyte y)

@@ -7,7 +7,6 @@ using UnityEngine.VFX;
 using Pathfinding.Util;
 using ColorUtility = UnityEngine.ColorUtility;
 using Debug = UnityEngine.Debug;
-using HESmoothMovement;
 using UnityEngine.Events;
 using Application = UnityEngine.Device.Application;
 

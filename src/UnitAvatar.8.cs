@@ -3,7 +3,6 @@ using Heathen.SteamworksIntegration;
 using Mirror;
 using System;
 using System.Collections.Generic;
-using UI.Binding;
 using UnityEngine;
 
 public partial class UnitAvatar : CombatBehaviour, IRandomID
@@ -371,28 +370,6 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
     // Invoke RpcCancelCurrentAction
 
     [ClientRpc]
-    protected void RpcCancelCurrentAction()
-    {
-        OnRpcCancelCurrentAction();
-    }
-
-    #region Snare
-
-    [Command(requiresAuthority = true)]
-    protected void CmdSetPositionForSnare(Vector3 position)
-    {
-        this.transform.position = position;
-    }
-
-    [TargetRpc]
-    protected void TargetSetPositionForSnare(NetworkConnectionToClient conn, Vector3 position)
-    {
-        this.transform.position = position;
-    }
-
-    #endregion
-
-    [ClientRpc]
     protected void RpcStartSnare()
     {
         OnSnaredClientside?.Invoke();
@@ -424,51 +401,8 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         attackDash = Vector3.zero;
     }
 
-    // Invoke CmdSetMoney
-    [Command]
-    protected void CmdSetMoney(int m)
-    {
-        currentMoney = m;
-    }
-
     [Command(requiresAuthority = true)]
-    protected void CmdAddMoney(int m)
-    {
-        currentMoney += m;
-    }
-
-    [Command(requiresAuthority = true)]
-    protected void CmdSubMoney(int m)
-    {
-        if (m < 0)
-        {
-            Debug.LogError(string.Format("CmdSubMoney Is Negative {0}", m));
-            return;
-        }
-        currentMoney -= m;
-    }
-
-    [Command(requiresAuthority = true)]
-    protected void CmdGiveMoney(UnitAvatar avatar, int m)
-    {
-        currentMoney -= m;
-        avatar.NetworkcurrentMoney += m;
-    }
-
-    [Command]
-    protected void CmdHeal(float amount)
-    {
-        Heal(amount, false);
-    }
-
-    [Command]
-    protected void CmdSetHP(float amount)
-    {
-        LocalSetHP(amount);
-    }
-
-    [Command(requiresAuthority = true)]
-    protected void CmdSellToShopInTempStorage(UnitAvatar shop, GridInventory safe, int instanceId)
+    public void CmdSellToShopInTempStorage(UnitAvatar shop, GridInventory safe, int instanceId)
     {
         List<ItemMetadata> metadatas = Inventory.temporaryInventory;
         for (int i = 0; i < metadatas.Count; i++)
@@ -493,23 +427,5 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
                 break;
             }
         }
-    }
-
-    [Command]
-    protected void CmdSellToShop(UnitAvatar shop, GridInventory safe, sbyte x, sbyte y)
-    {
-        ServerSellToShop(shop, safe, x, y);
-    }
-
-    [Command]
-    protected void CmdBuyFromShop(UnitAvatar shop, GridInventory safe, sbyte x, sbyte y, sbyte myInventoryX, sbyte myInventoryY)
-    {
-        ServerBuyFromShop(shop, safe, x, y, myInventoryX, myInventoryY);
-    }
-
-    [Command]
-    protected void CmdStartBattle()
-    {
-        LocalStartBattle();
     }
 }

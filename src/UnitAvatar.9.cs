@@ -3,66 +3,11 @@ using System;
 using Mirror;
 using XNode;
 using Febucci.UI;
-using NewInventory;
 using FMODUnity;
 using Kryz.CharacterStats;
 
 public partial class UnitAvatar : CombatBehaviour, IRandomID
 {
-    [Command(requiresAuthority = false)] // 인카운터 돌입
-    private void CmdStartBattle()
-    {
-        LocalStartBattle();
-    }
-
-    [Command(requiresAuthority = false)] // 인카운터 탈출 or 싸움 종료
-    private void CmdStopBattle()
-    {
-        LocalStopBattle();
-    }
-
-    [TargetRpc]
-    private void TargetCreateEffectHUD(NetworkConnectionToClient conn, string entityID, string effectName)
-    {
-        OnEffectHUDCreated?.Invoke(entityID, effectName);
-    }
-
-    [TargetRpc]
-    private void TargetSetEffectHUDValue(NetworkConnectionToClient conn, string effectName, string value)
-    {
-        OnEffectHUDSetValue?.Invoke(effectName, value);
-    }
-
-    [TargetRpc]
-    private void TargetSetEffectHUDFillAmount(NetworkConnectionToClient conn, string effectName, float fillAmount)
-    {
-        OnEffectHUDSetFillAmount?.Invoke(effectName, fillAmount);
-    }
-
-    [TargetRpc]
-    private void TargetSetEffectHUDFlash(NetworkConnectionToClient conn, string effectName)
-    {
-        OnEffectHUDFlash?.Invoke(effectName);
-    }
-
-    [TargetRpc]
-    private void TargetDestroyEffectHUD(NetworkConnectionToClient conn, string effectName)
-    {
-        OnEffectHUDDestroyed?.Invoke(effectName);
-    }
-
-    [Command(requiresAuthority = false)]
-    private void CmdSetDungeonEnvironment(string id, int value)
-    {
-        DungeonManager.Instance.dungeonEnvironment[id] = value;
-    }
-
-    [Command(requiresAuthority = false)]
-    private void CmdReceivePotionDrinkEvent(PotionEffect potion)
-    {
-        LocalReceivePotionDrinkEvent(potion);
-    }
-
     [Command(requiresAuthority = false)]
     public void CmdAcquireItemFromSafe(Safe safe, sbyte x, sbyte y)
     {

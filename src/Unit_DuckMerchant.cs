@@ -4,7 +4,6 @@ using UnityEngine;
 using Febucci.UI;
 using FMODUnity;
 using Mirror;
-using STARTING_POINT;
 
 /// <summary>
 /// Merchant unit: picks a random weapon mid-animation, shows its sprite through a synced index, and

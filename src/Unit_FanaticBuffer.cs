@@ -1,4 +1,3 @@
-using BratavexTools;
 using Mirror;
 using System;
 using System.Collections.Generic;

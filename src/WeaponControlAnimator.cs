@@ -1,4 +1,3 @@
-using CustomAnimation;
 using UnityEngine;
 
 /// <summary>

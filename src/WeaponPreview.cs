@@ -3,12 +3,6 @@ using System.Linq;
 using UnityEngine;
 using XNode;
 
-public interface ITooltip
-{
-    string Name { get; }
-    string Context { get; }
-}
-
 /// <summary>
 /// A read-only view of a weapon for tooltips and previews. The raw damage values are halved by
 /// quality thresholds when read.
