@@ -29,6 +29,7 @@ public class ActiveSkill : NetworkBehaviour
     /// false.
     /// </summary>
     [SyncVar] public UnitAvatar Caster;
+    public UnitAvatar NetworkCaster { get => Caster; set => Caster = value; }
 
     [Header("Description")] 
     public LocalizedString effectString = new LocalizedString("Skill_Effect_????");

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using HeathenEngineering.SteamworksIntegration;
 using UnityEngine;
-using Zios.Extensions;
 
 /// <summary>
 /// Static catalogue of skill assets loaded from Resources/ActiveSkill. Initialize must be called

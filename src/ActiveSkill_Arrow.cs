@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Zios.Extensions;
 
 /// <summary>
 /// Fires fireCount volleys, one every 0.075 s, each volley being a single arrow or a fan of

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Zios.Extensions;
 
 /// <summary>
 /// After delayTime, spawns bulletCount bullets evenly around a circle of positionRadius at the cast

@@ -13,6 +13,7 @@ public class ActiveSkill_Ball : ActiveSkill
 {
     [SyncVar]
     public float currentAngle;
+    public float NetworkcurrentAngle { get => currentAngle; set => currentAngle = value; }
     public float rotateSpeed = -200f;
     private float curRotateSpeed = 0f;
     public Timer rotateTimer = new Timer(1f, false, false);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Mirror;
 using System;
-using DamageNumbersPro;
 
 /// <summary>
 /// Supplies duration and heal amount to the description; casting itself adds nothing beyond the

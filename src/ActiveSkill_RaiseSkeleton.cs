@@ -1,6 +1,5 @@
 using Mirror;
 using UnityEngine;
-using DamageNumbersPro;
 using FMODUnity;
 
 /// <summary>

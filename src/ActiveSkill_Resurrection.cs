@@ -1,4 +1,3 @@
-using Febucci.Attributes;
 using Mirror;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Febucci.Attributes;
 using UnityEngine;
 
 /// <summary>

@@ -59,6 +59,7 @@ public class BreakableProp : CombatBehaviour, IRandomID
 
     [Header("Hit & Break")]
     [SyncVar] public bool IsBroken;
+    public bool NetworkIsBroken { get => IsBroken; set => GeneratedSyncVarSetter(value, ref IsBroken, 4uL, null); }
     public GameObject breakFxPrefab;
     public StudioEventEmitter breakSoundEvent;
     public List<Unit_LibraryLivingStatue_Fragment> breakFxFragments = new List<Unit_LibraryLivingStatue_Fragment>();

@@ -92,6 +92,7 @@ public class Bullet : ProjectileBase
 
     [Header("Combat")]
     [SyncVar] public float height;
+    public float Networkheight { get => height; set => height = value; }
     public Color customColor = Color.white;
     public bool canAttackOwner;
     protected EDamageElementalType elementalType;
@@ -102,6 +103,7 @@ public class Bullet : ProjectileBase
 
     [SyncVar]
     public UnitAvatar Owner; // The dude that cast (usually) the skill, can be said as damager or killer.
+    public UnitAvatar NetworkOwner { get => Owner; set => Owner = value; }
     public bool canAttackEvenIfOwnerIsNull;
 
     [Header("CollisionType")]
@@ -205,6 +207,7 @@ public class Bullet : ProjectileBase
     [Header("Transparent")]
     [SyncVar]
     public bool canBeTransparentOnMultiplayer;
+    public bool NetworkcanBeTransparentOnMultiplayer { get => canBeTransparentOnMultiplayer; set => canBeTransparentOnMultiplayer = value; }
     public bool isTransparentRenderMode;
     public int ownerIndex = -1;
 
@@ -889,6 +892,11 @@ public class Bullet : ProjectileBase
     public void TurnOnIgnoreAttackCycle()
     {
         
+    }
+
+    public void TurnOnHoming(bool autoDetectTarget)
+    {
+        TurnOnHoming(autoDetectTarget, null);
     }
 
     /// <summary>

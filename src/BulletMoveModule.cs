@@ -33,6 +33,21 @@ public class BulletMoveModule : NetworkBehaviour
     [SyncVar(hook = nameof(OnCanMoveCountChanged))]
     public int canMoveCount = 0;
 
+    /// <summary>
+    /// Weaver-made setter of canMoveCount: stores the value and runs OnCanMoveCountChanged on a change.
+    /// </summary>
+    public int NetworkcanMoveCount
+    {
+        get { return canMoveCount; }
+        set
+        {
+            int oldValue = canMoveCount;
+            if (oldValue == value) return;
+            canMoveCount = value;
+            OnCanMoveCountChanged(oldValue, value);
+        }
+    }
+
     public Bullet Bullet { get; private set; } //속성이 투사체가 될 때까지 null입니다.
 
     public Vector3 BeginPosition { get; protected set; }    

@@ -8,6 +8,7 @@ using UnityEngine;
 public class BulletMoveModule_AskardLaser : BulletMoveModule_Laser
 {
     [SyncVar] public bool isStart;
+    public bool NetworkisStart { get => isStart; set => isStart = value; }
     /// <summary>
     /// Does no movement or hit casts; it only counts down the start delay.
     /// </summary>

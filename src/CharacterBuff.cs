@@ -60,6 +60,7 @@ public abstract class CharacterBuff : NetworkBehaviour
     public int CurrentStack { get; protected set; }
     public bool IsEndBuff { get; private set; }
     [SyncVar] public UnitAvatar Target;
+    public UnitAvatar NetworkTarget { get => Target; set => GeneratedSyncVarSetter(value, ref Target, 1uL, null); }
 
     protected virtual void Start()
     {

@@ -30,7 +30,9 @@ public class ChargingCharm : NetworkBehaviour
     /// every peer.
     /// </summary>
     [SyncVar] public bool calculatedChargeTimer;
+    public bool NetworkcalculatedChargeTimer { get => calculatedChargeTimer; set => GeneratedSyncVarSetter(value, ref calculatedChargeTimer, 1uL, null); }
     [SyncVar] public float curChargeTimerClientside;
+    public float NetworkcurChargeTimerClientside { get => curChargeTimerClientside; set => GeneratedSyncVarSetter(value, ref curChargeTimerClientside, 2uL, null); }
 
     public bool isAvailable;
 
@@ -109,6 +111,11 @@ public class ChargingCharm : NetworkBehaviour
             fxPosition = this.fxPosition.position;
         SpriteFx sfx = SpriteFx.Pool.Spawn(chargeCompleteFxPrefab, fxPosition, null);
         sfx.SetBodyYPos(0.33f);
+    }
+
+    public void ActivateChargingCharm()
+    {
+        ActivateChargingCharm(1f);
     }
 
     [Server]

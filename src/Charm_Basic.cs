@@ -27,10 +27,14 @@ public class Charm_Basic : NetworkBehaviour
     [Header("Unique Effect")]
     public bool isUniqueEffect = false;
     [SerializeField] [SyncVar] public bool IsEffectEnabled = false;
+    public bool NetworkIsEffectEnabled { get => IsEffectEnabled; set => GeneratedSyncVarSetter(value, ref IsEffectEnabled, 4uL, null); }
     [SerializeField] [SyncVar(hook = nameof(HookEffectEnabledLevel))] public int EffectEnabledLevel;
+    public int NetworkEffectEnabledLevel { get => EffectEnabledLevel; set => GeneratedSyncVarSetter(value, ref EffectEnabledLevel, 8uL, HookEffectEnabledLevel); }
     private int limitedEffectEnabledLevel = 0;
     [SerializeField] [SyncVar] public bool IsPenaltyEnabled = false;
+    public bool NetworkIsPenaltyEnabled { get => IsPenaltyEnabled; set => GeneratedSyncVarSetter(value, ref IsPenaltyEnabled, 16uL, null); }
     [SerializeField] [SyncVar] public bool IsUniqueEffectRegistered = false;
+    public bool NetworkIsUniqueEffectRegistered { get => IsUniqueEffectRegistered; set => IsUniqueEffectRegistered = value; }
     private int itemInstanceID = -1;
 
     public System.Action<Charm_Basic, int> OnEffectEnabledLevelChangedClientside = null;
@@ -49,6 +53,7 @@ public class Charm_Basic : NetworkBehaviour
     public string effectHUD_ID = "";
  
     [SyncVar] public UnitAvatar Avatar;
+    public UnitAvatar NetworkAvatar { get => Avatar; set => Avatar = value; }
 
     public bool itemUpdateDirtyBit = false;
 

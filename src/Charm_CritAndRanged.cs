@@ -13,6 +13,21 @@ public class Charm_CritAndRanged : Charm_StatusInstance
 
     [SyncVar(hook = nameof(HookApplyValue))]
     public bool applied;
+
+    /// <summary>
+    /// Weaver-made setter of applied: stores the value and runs HookApplyValue on a change.
+    /// </summary>
+    public bool Networkapplied
+    {
+        get { return applied; }
+        set
+        {
+            bool oldValue = applied;
+            if (oldValue == value) return;
+            applied = value;
+            HookApplyValue(oldValue, value);
+        }
+    }
     public int critDamageOnApplied = -25;
 
     public SpriteRenderer enableSprite;

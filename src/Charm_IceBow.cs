@@ -20,8 +20,25 @@ public class Charm_IceBow : Charm_Active
     public GameObject bulletPrefab = default;
     public GameObject bulletPrefab_Flame = default;
     [SyncVar] public bool arrowFiring = false;
+    public bool NetworkarrowFiring { get => arrowFiring; set => arrowFiring = value; }
     [SyncVar(hook = nameof(HookReadyArrowCount))] public int readyArrowCount = 0;
+
+    /// <summary>
+    /// Weaver-made setter of readyArrowCount: stores the value and runs HookReadyArrowCount on a change.
+    /// </summary>
+    public int NetworkreadyArrowCount
+    {
+        get { return readyArrowCount; }
+        set
+        {
+            int oldValue = readyArrowCount;
+            if (oldValue == value) return;
+            readyArrowCount = value;
+            HookReadyArrowCount(oldValue, value);
+        }
+    }
     [SyncVar] public short arrowAimingAngle = 0;
+    public short NetworkarrowAimingAngle { get => arrowAimingAngle; set => arrowAimingAngle = value; }
     private Timer arrowReloadTimer = new Timer(0.5f);
     private Vector3 arrowAnimingTargetPos = Vector3.zero;
 

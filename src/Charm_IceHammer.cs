@@ -29,6 +29,21 @@ public class Charm_IceHammer : Charm_StatusInstance
     [SyncVar(hook = nameof(HookAttackState))]
     public int attackState;
 
+    /// <summary>
+    /// Weaver-made setter of attackState: stores the value and runs HookAttackState on a change.
+    /// </summary>
+    public int NetworkattackState
+    {
+        get { return attackState; }
+        set
+        {
+            int oldValue = attackState;
+            if (oldValue == value) return;
+            attackState = value;
+            HookAttackState(oldValue, value);
+        }
+    }
+
     public GameObject hammerBody;
     public GameObject hammer;
     public GameObject hammer_Flame;

@@ -12,15 +12,18 @@ public class Charm_Magic : Charm_Basic, IMagicCharm
 {
     [SyncVar]
     public int maxAmmo = 1;
+    public int NetworkmaxAmmo { get => maxAmmo; set => maxAmmo = value; }
 
     [Header("마법 장착 정보")]
     public ActiveSkillEntity skill;
 
     [SyncVar]
     public int currentAmmo;
+    public int NetworkcurrentAmmo { get => currentAmmo; set => currentAmmo = value; }
 
     [SyncVar]
     public float cooldownStartTime;
+    public float NetworkcooldownStartTime { get => cooldownStartTime; set => cooldownStartTime = value; }
     /// <summary>
     /// Goes from 1 just after the cycle starts down to 0 when it ends, and is 0 when the ammo is
     /// full. For example, with a 4 second cycle and 1 second elapsed, the ratio is 0.75.
@@ -43,6 +46,7 @@ public class Charm_Magic : Charm_Basic, IMagicCharm
 
     [SyncVar]
     public float cooldownTimeInThisCycle;
+    public float NetworkcooldownTimeInThisCycle { get => cooldownTimeInThisCycle; set => cooldownTimeInThisCycle = value; }
     /// <summary>
     /// Server-side timer that actually refills the ammo; cooldownStartTime only drives the
     /// displayed ratio.
@@ -56,6 +60,7 @@ public class Charm_Magic : Charm_Basic, IMagicCharm
     [Header("마법서 보너스 스탯")]
     [SyncVar]
     public int additionalCost = 0;
+    public int NetworkadditionalCost { get => additionalCost; set => additionalCost = value; }
     public int AdditionalcooldownRecoverySpeed { get; set; } = 0;
 
     [Header("퀵슬롯 바인딩 관련")]

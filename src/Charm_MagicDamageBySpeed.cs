@@ -12,6 +12,21 @@ public class Charm_MagicDamageBySpeed : Charm_Basic
     public int addedDamage;
 
     /// <summary>
+    /// Weaver-made setter of addedDamage: stores the value and runs HookDamage on a change.
+    /// </summary>
+    public int NetworkaddedDamage
+    {
+        get { return addedDamage; }
+        set
+        {
+            int oldValue = addedDamage;
+            if (oldValue == value) return;
+            addedDamage = value;
+            HookDamage(oldValue, value);
+        }
+    }
+
+    /// <summary>
     /// Speed is checked once per timer period instead of every frame; the stat is recomputed only
     /// when the rounded percent has changed.
     /// </summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Mirror;
+using Mirror.RemoteCalls;
 using UnityEngine;
 
 /// <summary>

@@ -21,6 +21,7 @@ public class ComboEffectBase : NetworkBehaviour
 
     [SyncVar] public string categoryName = "";
     [SyncVar] public UnitAvatar avatar;
+    public UnitAvatar Networkavatar { get => avatar; set => avatar = value; }
     [SyncVar] public int comboCount;
     [SyncVar] public int lastAppliedComboEffectCount;
     [SyncVar] public bool isEnabled;

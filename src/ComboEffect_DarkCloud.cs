@@ -6,6 +6,7 @@ using UnityEngine;
 
 public class ComboEffect_DarkCloud : ComboEffectBase {
     [SyncVar] public bool isDarkCloudActive;
+    public bool NetworkisDarkCloudActive { get => isDarkCloudActive; set => isDarkCloudActive = value; }
 
     [Header("Combo")]
     public int darkCloudComboCount = 2;
@@ -40,6 +41,21 @@ public class ComboEffect_DarkCloud : ComboEffectBase {
     }
 
     [SyncVar(hook = nameof(HandleDarkCloudValueChanged))] public int darkCloud = 0;
+
+    /// <summary>
+    /// Weaver-made setter of darkCloud: stores the value and runs HandleDarkCloudValueChanged on a change.
+    /// </summary>
+    public int NetworkdarkCloud
+    {
+        get { return darkCloud; }
+        set
+        {
+            int oldValue = darkCloud;
+            if (oldValue == value) return;
+            darkCloud = value;
+            HandleDarkCloudValueChanged(oldValue, value);
+        }
+    }
     public int defaultDarkCloud = 20;
     [SyncVar] public int breadBonus = 0;
 
@@ -49,7 +65,23 @@ public class ComboEffect_DarkCloud : ComboEffectBase {
 
     [SyncVar(hook = nameof(HandleBigCloudChanged))] public bool bigCloud;
 
+    /// <summary>
+    /// Weaver-made setter of bigCloud: stores the value and runs HandleBigCloudChanged on a change.
+    /// </summary>
+    public bool NetworkbigCloud
+    {
+        get { return bigCloud; }
+        set
+        {
+            bool oldValue = bigCloud;
+            if (oldValue == value) return;
+            bigCloud = value;
+            HandleBigCloudChanged(oldValue, value);
+        }
+    }
+
     [SyncVar] public float cloudRatio = 0f;
+    public float NetworkcloudRatio { get => cloudRatio; set => cloudRatio = value; }
 
     public event System.Action<UnitAvatar> OnAttackUnit;
 

@@ -16,6 +16,7 @@ public class Desert_EndEvent : NetworkBehaviour
     /// </summary>
     [SyncVar(hook = "SyncCutScenePhase")]
     public int cutScenePhase;
+    public int NetworkcutScenePhase { get => cutScenePhase; set => GeneratedSyncVarSetter(value, ref cutScenePhase, 1uL, SyncCutScenePhase); }
 
     public Transform cameraTarget;
 

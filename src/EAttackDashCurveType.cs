@@ -7,4 +7,5 @@ public enum EAttackDashCurveType
 {
     Deceleration,
     Uniform,
+    Decelerating = Deceleration,
 }

@@ -1,6 +1,5 @@
 using Steamworks;
 using UnityEngine;
-using static UnityEngine.GraphicsBuffer;
 
 /// <summary>
 /// Serializable, so Unity stores id and exp by field name.

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Linq;
 using Mirror;
 using UnityEngine;
-using UnityEngine.U2D;
 using UnityEngine.Tilemaps;
 
 /// <summary>

@@ -15,9 +15,11 @@ public class Grasstown_FirstEvent : NetworkBehaviour
     private GameObject emptyMatObject;
     [SyncVar(hook = nameof(HookEmptyMatSpawned))]
     public bool emptyMatSpawned = false;
+    public bool NetworkemptyMatSpawned { get => emptyMatSpawned; set => GeneratedSyncVarSetter(value, ref emptyMatSpawned, 1uL, HookEmptyMatSpawned); }
     [Header("Askard")]
     [SyncVar]
     public int askardAppearType = 0;
+    public int NetworkaskardAppearType { get => askardAppearType; set => GeneratedSyncVarSetter(value, ref askardAppearType, 2uL, null); }
     private int askardFakeAnimationIndex = 0;
     public Timer askardFakeAnimationTimer = new Timer(0.1f);
     public Sprite[] askardFakeAnimationSprites = new Sprite[0];
@@ -55,8 +57,10 @@ public class Grasstown_FirstEvent : NetworkBehaviour
     [Header("EP2")]
     [SyncVar(hook = nameof(HookTrackTempTargetValue))]
     public bool trackTempTarget = false;
+    public bool NetworktrackTempTarget { get => trackTempTarget; set => GeneratedSyncVarSetter(value, ref trackTempTarget, 4uL, HookTrackTempTargetValue); }
     [SyncVar(hook = nameof(HookPlayerMoveBlockValue))]
     public bool playerMoveBlock = false;
+    public bool NetworkplayerMoveBlock { get => playerMoveBlock; set => GeneratedSyncVarSetter(value, ref playerMoveBlock, 8uL, HookPlayerMoveBlockValue); }
     public Transform ep2CameraTarget;
     private bool playerMoveBlocked;
     public int ep2EventPhase = 0;

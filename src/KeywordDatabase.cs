@@ -5,7 +5,6 @@ using System.Text;
 using System;
 using TMPro;
 using Febucci.UI;
-using Febucci.UI.Core.Parsing;
 
 /// <summary>
 /// Static lookup for keyword and damage-id assets loaded from Resources; every lookup is unusable

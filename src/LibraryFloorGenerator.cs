@@ -1,4 +1,3 @@
-using AYellowpaper.SerializedCollections;
 using Cysharp.Threading.Tasks;
 using FMODUnity;
 using Mirror;

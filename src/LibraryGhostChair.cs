@@ -22,6 +22,7 @@ public class LibraryGhostChair : NetworkBehaviour
     float startYPos;
     [SyncVar]
     public float yPos;
+    public float NetworkyPos { get => yPos; set => GeneratedSyncVarSetter(value, ref yPos, 1uL, null); }
     public MeleeCollision collisionPrefab;
     MeleeCollision curCollision;
 

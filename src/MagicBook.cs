@@ -15,6 +15,13 @@ public class MagicBook : MonoBehaviour
     /// firing.
     /// </summary>
     public int castingState = 0;
+
+    public static class EState
+    {
+        public const int Idle = 0;
+        public const int Casting = 1;
+        public const int Firing = 2;
+    }
     /// <summary>
     /// Leaving IDLE happens only when currentClass is Earth, Fire, Water or Air; any other value
     /// keeps the book in IDLE.

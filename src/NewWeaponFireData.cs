@@ -154,6 +154,24 @@ public class NewWeaponFireData : ScriptableObject
     }
 
     /// <summary>
+    /// The short form: no created-callback. isHitScan is the older callers' name for
+    /// canBeTransparentOnMultiplayer.
+    /// </summary>
+    public void CreateAttack(EDamageFromType damageFromType, float damage, string damageId, bool isHitScan, UnitAvatar owner, Vector2 motionFrom, Vector2 motionTo, float height = 0f)
+    {
+        CreateAttack(damageFromType, damage, damageId, isHitScan, owner, motionFrom, motionTo, height, null);
+    }
+
+    /// <summary>
+    /// The short form at the default scale and owner; isBossFx is the older callers' name for
+    /// canBeTransparentOnMultiplayer.
+    /// </summary>
+    public void CreateSwingFx(bool isBossFx, Transform parent, Vector3 position, Vector3 rotation)
+    {
+        CreateSwingFx(isBossFx, parent, position, rotation, 1.0f, -1, 0);
+    }
+
+    /// <summary>
     /// Client-only visual and sound; the sound plays even when no fx prefab is set.
     /// </summary>
     [Client]
@@ -202,6 +220,11 @@ public class NewWeaponFireData : ScriptableObject
     protected virtual void InstantiateProjectile(EDamageFromType damageFromType, float damage, string damageId, bool canBeTransparentOnMultiplayer, UnitAvatar owner, Vector2 motionFrom, Vector2 motionTo, float height, List<CombatBehaviour> sharedTarget, Action<CombatBehaviour, DamageInstance, ProjectileBase> onAttack, float rangeBonus, EDamageElementalType elementalType, Action<int, ProjectileBase> onCreateAttack, float swingMultiplier, float finalDamageMultiplier)
     {
         
+    }
+
+    public Vector2 GetProjectileSize()
+    {
+        return GetProjectileSize(0f);
     }
 
     /// <summary>

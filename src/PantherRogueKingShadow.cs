@@ -14,6 +14,7 @@ public class PantherRogueKingShadow : NetworkBehaviour
 {
     [SyncVar]
     public Unit_PantherRogueKing owner;
+    public Unit_PantherRogueKing Networkowner { get => owner; set => GeneratedSyncVarSetter(value, ref owner, 1uL, null); }
 
     public Vector3 startPos;
     public Vector3 targetPos;

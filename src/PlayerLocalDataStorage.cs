@@ -14,10 +14,12 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     [Header("Main Quest Progress")]
     [SyncVar(hook = nameof(HookMainQuestProgress))]
     public int mainQuestProgress;
+    public int NetworkmainQuestProgress { get => mainQuestProgress; set => GeneratedSyncVarSetter(value, ref mainQuestProgress, 1uL, HookMainQuestProgress); }
     public event Action<int> OnMainQuestProgressChangedClientside;
 
 
     [SyncVar] public bool goToEachOtherSessionOnGameOver_Local;
+    public bool NetworkgoToEachOtherSessionOnGameOver_Local { get => goToEachOtherSessionOnGameOver_Local; set => GeneratedSyncVarSetter(value, ref goToEachOtherSessionOnGameOver_Local, 2uL, null); }
 
     [Header("Doing Sole UI Thing")]
     public GameObject thingLoopFxPrefab;
@@ -25,26 +27,33 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     Timer uiThingTimer = new Timer(1);
     [SyncVar(hook = nameof(HookDoingSomeUIThingValue))]
     public bool doingSomeUIThings;
+    public bool NetworkdoingSomeUIThings { get => doingSomeUIThings; set => GeneratedSyncVarSetter(value, ref doingSomeUIThings, 4uL, HookDoingSomeUIThingValue); }
 
     [Header("Ready To Leave")]
     [SyncVar]
     public bool readyToLeave;
+    public bool NetworkreadyToLeave { get => readyToLeave; set => GeneratedSyncVarSetter(value, ref readyToLeave, 8uL, null); }
 
 
     [Header("Default")]
     [SyncVar]
     public int defaultWeapon;
+    public int NetworkdefaultWeapon { get => defaultWeapon; set => GeneratedSyncVarSetter(value, ref defaultWeapon, 16uL, null); }
     [SyncVar] public string defaultCostume = "PinkRabbit";
+    public string NetworkdefaultCostume { get => defaultCostume; set => GeneratedSyncVarSetter(value, ref defaultCostume, 32uL, null); }
 
     [SyncVar] public string defaultCostumeSkin = "";
+    public string NetworkdefaultCostumeSkin { get => defaultCostumeSkin; set => GeneratedSyncVarSetter(value, ref defaultCostumeSkin, 64uL, null); }
     [SyncVar]
     public bool completeLoadDefaultInfos;   //true 값을 가졌을때 나눔방 목록에서 플레이어가 보이도록
     public int potionStorageCount;
     public int convertSephiriteToDice;
     [SyncVar]
     public sbyte startingPotionLV1Count;
+    public sbyte NetworkstartingPotionLV1Count { get => startingPotionLV1Count; set => GeneratedSyncVarSetter(value, ref startingPotionLV1Count, 256uL, null); }
     [SyncVar]
     public short deathCount;
+    public short NetworkdeathCount { get => deathCount; set => GeneratedSyncVarSetter(value, ref deathCount, 512uL, null); }
 
     [Header("Dimension Pocket")]
     public readonly SyncList<int> dimensionPocketItem = new(); // 아공간에 넣어둔 아이템 EntityID들
@@ -58,6 +67,7 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     [Header("Fruit Skewer (태그 보너스)")]
     [SyncVar]
     public int adaptiveItemDropBonus;
+    public int NetworkadaptiveItemDropBonus { get => adaptiveItemDropBonus; set => GeneratedSyncVarSetter(value, ref adaptiveItemDropBonus, 1024uL, null); }
 
     [Header("Achievement Auto Unlocker")]
     public GameObject achievementAutoUnlockerPrefab;
@@ -66,6 +76,7 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     [Header("Sapphire")]
     [SyncVar]
     public int sapphire;
+    public int Networksapphire { get => sapphire; set => GeneratedSyncVarSetter(value, ref sapphire, 2048uL, null); }
     public int sapphireUseInRun;
 
     /// <summary>
@@ -77,8 +88,10 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     [Header("Mouse Cursor")]
     [SyncVar(hook = nameof(HandleCursorLocationChanged))]
     public int cursorLocation; // 0: 없음, 1: Panel
+    public int NetworkcursorLocation { get => cursorLocation; set => GeneratedSyncVarSetter(value, ref cursorLocation, 4096uL, HandleCursorLocationChanged); }
     [SyncVar(hook = nameof(HandleCursorPosChanged))]
     public Vector2 cursorPos;
+    public Vector2 NetworkcursorPos { get => cursorPos; set => GeneratedSyncVarSetter(value, ref cursorPos, 8192uL, HandleCursorPosChanged); }
 
     public MultiplayerMouseCursor clientCursorPrefab;
     private MultiplayerMouseCursor myCursorObject;
@@ -88,14 +101,17 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     [Header("Input")]
     [SyncVar]
     public bool isInputReceived;
+    public bool NetworkisInputReceived { get => isInputReceived; set => GeneratedSyncVarSetter(value, ref isInputReceived, 16384uL, null); }
     [SyncVar]
     public Vector2 currentInput;
+    public Vector2 NetworkcurrentInput { get => currentInput; set => GeneratedSyncVarSetter(value, ref currentInput, 32768uL, null); }
 
     Timer runningCountdownTimer = new Timer(0.3333f);
     bool isRunningCountingDown;
 
     [SyncVar]
     public bool isRunning;
+    public bool NetworkisRunning { get => isRunning; set => GeneratedSyncVarSetter(value, ref isRunning, 65536uL, null); }
     public Vector3 runningVelocity;
 
     private PlayerSpawner spawner;

@@ -50,6 +50,7 @@ public class PlayerSpawner : NetworkBehaviour
 
     [SyncVar(hook = nameof(HookSapphireInRun))]
     public int sapphireInRun;
+    public int NetworksapphireInRun { get => sapphireInRun; set => GeneratedSyncVarSetter(value, ref sapphireInRun, 4uL, HookSapphireInRun); }
 
     [SyncVar]
     public bool isHost;
@@ -183,6 +184,7 @@ public class PlayerSpawner : NetworkBehaviour
 
     [SyncVar]
     public int additionalAdaptiveItemDropBonus;
+    public int NetworkadditionalAdaptiveItemDropBonus { get => additionalAdaptiveItemDropBonus; set => GeneratedSyncVarSetter(value, ref additionalAdaptiveItemDropBonus, 32uL, null); }
 
     [field: SerializeField] public PlayerAvatar PlayerAvatar { get; private set; }
 

@@ -29,6 +29,11 @@ public abstract class ProjectileBase : NetworkBehaviour
 
 	public abstract void DestroySelf(bool forceDestroy);
 
+	public void DestroySelf()
+	{
+		DestroySelf(false);
+	}
+
 	[NonSerialized]
 	public float additionalCriticalChancePercent;
 

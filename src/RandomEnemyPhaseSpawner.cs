@@ -28,10 +28,13 @@ public class RandomEnemyPhaseSpawner : NetworkAreaProp, IRandomID
     [Header("Detect&Prevent Area")]
     [SyncVar]
     public Vector2 detectArea_lb;
+    public Vector2 NetworkdetectArea_lb { get => detectArea_lb; set => GeneratedSyncVarSetter(value, ref detectArea_lb, 1uL, null); }
     [SyncVar]
     public Vector2 detectArea_rt;
+    public Vector2 NetworkdetectArea_rt { get => detectArea_rt; set => GeneratedSyncVarSetter(value, ref detectArea_rt, 2uL, null); }
     [SyncVar]
     public bool playerPrevent;
+    public bool NetworkplayerPrevent { get => playerPrevent; set => GeneratedSyncVarSetter(value, ref playerPrevent, 4uL, null); }
     bool hasPlayerPrevented = false;
 
     [Header("Spawn Area")]
@@ -39,8 +42,10 @@ public class RandomEnemyPhaseSpawner : NetworkAreaProp, IRandomID
     public Vector2 spawnArea_rt;
 
     [SyncVar] public bool isSpawned = false;
+    public bool NetworkisSpawned { get => isSpawned; set => GeneratedSyncVarSetter(value, ref isSpawned, 8uL, null); }
     bool spawning = false;
     [SyncVar] public bool isCleared = false;
+    public bool NetworkisCleared { get => isCleared; set => GeneratedSyncVarSetter(value, ref isCleared, 16uL, null); }
     public event System.Action OnClear;
     bool isSpawnCoroutineRunning = false;
     public string minimapElementName_Cleared = "BattleArea_Cleared";

@@ -1,6 +1,5 @@
 using HeathenEngineering.SteamworksIntegration.API;
 using Mirror;
-using QuantumTek.QuantumUI;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Febucci.UI;
 using Febucci.UI.Core;
-using Febucci.UI.Effects;
 using System.Linq;
 using UnityEngine;
 

@@ -17,6 +17,7 @@ public class SpecialProjectile_BladeZone : ProjectileBase
 
 	[SyncVar]
 	public UnitAvatar owner;
+	public UnitAvatar Networkowner { get => owner; set => owner = value; }
 
 	public long targetTeam;
 
@@ -26,6 +27,7 @@ public class SpecialProjectile_BladeZone : ProjectileBase
 
 	[SyncVar]
 	public float rangeBonus;
+	public float NetworkrangeBonus { get => rangeBonus; set => GeneratedSyncVarSetter(value, ref rangeBonus, 2uL, null); }
 
 	public EDamageElementalType elementalType;
 

@@ -8,4 +8,5 @@ public class SyncAutoAim : NetworkBehaviour
     /// </summary>
     [SyncVar]
     public Vector2 sync = Vector2.zero;
+    public Vector2 Networksync { get => sync; set => GeneratedSyncVarSetter(value, ref sync, 1uL, null); }
 }

@@ -149,6 +149,7 @@ public class TopdownRigidbody : NetworkBehaviour
     }
     
     [SyncVar] public sbyte externalForceAirborneControl;
+    public sbyte NetworkexternalForceAirborneControl { get => externalForceAirborneControl; set => GeneratedSyncVarSetter(value, ref externalForceAirborneControl, 2uL, null); }
     public bool ignoreTransformAuthority = false;
     
     /// <summary>

@@ -7,8 +7,11 @@ public class TopdownRigidbodyServerPreventPosition : NetworkBehaviour
     /// These SyncVars carry a server-chosen allowed area to clients.
     /// </summary>
     [SyncVar] public bool isPreventPositionOnServerside;
+    public bool NetworkisPreventPositionOnServerside { get => isPreventPositionOnServerside; set => GeneratedSyncVarSetter(value, ref isPreventPositionOnServerside, 1uL, null); }
     [SyncVar] public Vector3 preventAreaBottomLeftOnServerside;
+    public Vector3 NetworkpreventAreaBottomLeftOnServerside { get => preventAreaBottomLeftOnServerside; set => GeneratedSyncVarSetter(value, ref preventAreaBottomLeftOnServerside, 2uL, null); }
     [SyncVar] public Vector3 preventAreaTopRightOnServerside;
+    public Vector3 NetworkpreventAreaTopRightOnServerside { get => preventAreaTopRightOnServerside; set => GeneratedSyncVarSetter(value, ref preventAreaTopRightOnServerside, 4uL, null); }
 
     public void PreventPositionServerAuthority(Vector3 bottomLeft, Vector3 topRight)
     {

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// ScrollRect whose scrolling can be turned off while drag callbacks still fire.

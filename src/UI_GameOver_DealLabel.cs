@@ -1,4 +1,3 @@
-using Michsky.MTP;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Michsky.MTP;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

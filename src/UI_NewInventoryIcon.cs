@@ -3,7 +3,6 @@
 using System;
 using HeathenEngineering.SteamworksIntegration.API;
 using Mirror;
-using Evvidex.Common;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.LowLevel;
 
 [RequireComponent(typeof(Unit_LizardDemon))]
 public class UnitAI_LizardDemon : UnitAI_BossBasic

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.LowLevel;
 
 public class UnitAI_LizardSkeleton : UnitAI_NewBasic
 {

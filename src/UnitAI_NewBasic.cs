@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using static Loc;
-using Michsky.MUIP;
 using Mirror;
 using Pathfinding;
 using UnityEngine;

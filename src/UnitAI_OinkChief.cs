@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.AI;
 
 /// <summary>
 /// Picks one attack at a time and then only moves or stops, and does nothing while the chief's

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.AI;
 
 /// <summary>
 /// Stationary caster that waits a first delay and then attacks on a repeating timer.

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.AI;
 
 /// <summary>
 /// Melee AI that switches between idle, approach and retreat with hysteresis, and adds short random

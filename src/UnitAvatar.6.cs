@@ -6,9 +6,7 @@ using Mirror;
 using FMOD.Studio;
 using Cysharp.Threading.Tasks;
 using UnityEngine.Rendering.Universal;
-using static UnityEngine.GraphicsBuffer;
 using System.Runtime.InteropServices;
-using static UnityEngine.UI.GridLayoutGroup;
 
 public partial class UnitAvatar : CombatBehaviour, IRandomID
 {

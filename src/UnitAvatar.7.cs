@@ -6,9 +6,7 @@ using Mirror;
 using Mirror.RemoteCalls;
 using FMODUnity;
 using Febucci.UI;
-using SysatiaGames;
 using Cysharp.Threading.Tasks;
-using HighlightPlus;
 using Heathen.SteamworksIntegration;
 
 public partial class UnitAvatar : CombatBehaviour, IRandomID {

@@ -4,7 +4,6 @@ using Mirror;
 using XNode;
 using Febucci.UI;
 using FMODUnity;
-using Kryz.CharacterStats;
 
 public partial class UnitAvatar : CombatBehaviour, IRandomID
 {

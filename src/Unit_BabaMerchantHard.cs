@@ -21,8 +21,10 @@ public class Unit_BabaMerchantHard : UnitAvatar
 	}
 	[SyncVar(hook = "HookStateValue")]
 	public EState state ;
+	public EState Networkstate { get => state; set => GeneratedSyncVarSetter(value, ref state, 1uL, HookStateValue); }
 	[SyncVar]
 	public bool battleMode;
+	public bool NetworkbattleMode { get => battleMode; set => GeneratedSyncVarSetter(value, ref battleMode, 2uL, null); }
 	public Transform itemFxPoint;
 
 	#region View
@@ -59,8 +61,10 @@ public class Unit_BabaMerchantHard : UnitAvatar
 	private Trigger rotateLaserTrigger = new Trigger();
 	[SyncVar(hook = "HookLaserPhase")]
 	public int laserPhase = 0; //0 : Off, 1 : LaserOn
+	public int NetworklaserPhase { get => laserPhase; set => GeneratedSyncVarSetter(value, ref laserPhase, 4uL, HookLaserPhase); }
 	[SyncVar]
 	public float laserAngle;
+	public float NetworklaserAngle { get => laserAngle; set => GeneratedSyncVarSetter(value, ref laserAngle, 8uL, null); }
 	private List<GameObject> lasers = new List<GameObject>();
 
 	public List<Attacked> attackedList = new List<Attacked>();

@@ -19,6 +19,7 @@ public class Unit_BoneDemon : UnitAvatar
 
 	[Header("Animation")]
 	[SyncVar] public EState state;
+	public EState Networkstate { get => state; set => GeneratedSyncVarSetter(value, ref state, 1uL, null); }
 
 	[Header("Bullet")]
 	public GameObject bulletPrefab;

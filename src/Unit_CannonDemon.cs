@@ -17,6 +17,7 @@ public class Unit_CannonDemon : UnitAvatar
 
 	[Header("Animation")]
 	[SyncVar] public EState state;
+	public EState Networkstate { get => state; set => GeneratedSyncVarSetter(value, ref state, 1uL, null); }
 
 	[Header("Attack")]
 	public GameObject bulletPrefab;

@@ -16,6 +16,7 @@ public class Unit_DuckMerchant : UnitAvatar
     public Sprite[] weaponSprites;
     [SyncVar(hook = nameof(HookWeaponIndex))]
     public int weaponIndex = 0;
+    public int NetworkweaponIndex { get => weaponIndex; set => GeneratedSyncVarSetter(value, ref weaponIndex, 1uL, HookWeaponIndex); }
     public GameObject[] bulletPrefab;
     public bool IsAttacking { get; private set; }
 

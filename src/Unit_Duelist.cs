@@ -2,7 +2,6 @@
 
 using Mirror;
 using UnityEngine;
-using Hellmade.Sound;
 
 #endregion
 

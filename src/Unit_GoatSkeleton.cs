@@ -1,4 +1,3 @@
-using Febucci.UI.Core.Parsing;
 using Mirror;
 using System;
 using System.Collections.Generic;

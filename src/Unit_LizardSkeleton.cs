@@ -23,6 +23,7 @@ public class Unit_LizardSkeleton : UnitAvatar
 
 	[SyncVar]
 	public Vector3 attackDir = Vector3.zero;
+	public Vector3 NetworkattackDir { get => attackDir; set => GeneratedSyncVarSetter(value, ref attackDir, 1uL, null); }
 
 	private UI_AOEWarning_MeleeAttackLine attackWarningObject;
 

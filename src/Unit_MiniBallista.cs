@@ -12,6 +12,7 @@ public class Unit_MiniBallista : UnitAvatar
 
     [SyncVar]
     public bool         isFlapping = false;
+    public bool NetworkisFlapping { get => isFlapping; set => GeneratedSyncVarSetter(value, ref isFlapping, 1uL, null); }
 
     [Header("Flapping")]
     public float        targetHeight = 5f;

@@ -39,6 +39,7 @@ public class Unit_MoleBigBomb : UnitAvatar, IHardPatternUnit
     [Header("Tackle")]
     [SyncVar]
     public bool isTackleRunning;
+    public bool NetworkisTackleRunning { get => isTackleRunning; set => GeneratedSyncVarSetter(value, ref isTackleRunning, 1uL, null); }
     public GameObject tackleFxPrefab;
     public float tackleCollisionRadius = 1f;
     public Vector2 tackleCollisionOffset = new Vector2(0f, 0.5f);
@@ -66,6 +67,7 @@ public class Unit_MoleBigBomb : UnitAvatar, IHardPatternUnit
     public Timer missilePatternDelayTimer = new Timer(1f);
     [SyncVar(hook = nameof(HookMissilePhaseValue))]
     public int missilePhase; // 0 = none, 1 = up, 2 = down , 3 = delay
+    public int NetworkmissilePhase { get => missilePhase; set => GeneratedSyncVarSetter(value, ref missilePhase, 2uL, HookMissilePhaseValue); }
     private bool isFlying = false;
     public Vector3 missileAttackPositionClientside;
     public GameObject jetpackFlameFxObject;
@@ -86,6 +88,7 @@ public class Unit_MoleBigBomb : UnitAvatar, IHardPatternUnit
     public AnimationCurve stompGravityCurve = new AnimationCurve();
     [SyncVar]
     public int stompJumpPhase; // 0 = none, 1 = up, 2 = down
+    public int NetworkstompJumpPhase { get => stompJumpPhase; set => GeneratedSyncVarSetter(value, ref stompJumpPhase, 4uL, null); }
     private Trigger stompAnimationTriggerClientide = new Trigger();
     public StudioEventEmitter stompAttackSoundEvent;
     public GameObject stompAttackFxPrefab;
@@ -104,6 +107,7 @@ public class Unit_MoleBigBomb : UnitAvatar, IHardPatternUnit
     [Header("Zoom Out")]
     [SyncVar]
     public bool zoomOut;
+    public bool NetworkzoomOut { get => zoomOut; set => GeneratedSyncVarSetter(value, ref zoomOut, 16uL, null); }
     private bool zoomOutClientside;
 
     protected override void OnDrawGizmos()

@@ -15,6 +15,7 @@ public class Unit_SkelFlower : UnitAvatar
     public Transform firePoint_lower;
     [SyncVar]
     public int firePointIndex;
+    public int NetworkfirePointIndex { get => firePointIndex; set => GeneratedSyncVarSetter(value, ref firePointIndex, 1uL, null); }
 
     [Header("SkelFlower")]
     public List<Unit_LibraryLivingStatue_Fragment> showFragments = new List<Unit_LibraryLivingStatue_Fragment>();
@@ -39,6 +40,7 @@ public class Unit_SkelFlower : UnitAvatar
     } = true;
     [SyncVar]
     public bool isHiding = true;
+    public bool NetworkisHiding { get => isHiding; set => GeneratedSyncVarSetter(value, ref isHiding, 2uL, null); }
     public bool IsHiding
     {
         get
@@ -48,6 +50,7 @@ public class Unit_SkelFlower : UnitAvatar
     }
     [SyncVar]
     public bool isReadyToAttack = false;
+    public bool NetworkisReadyToAttack { get => isReadyToAttack; set => GeneratedSyncVarSetter(value, ref isReadyToAttack, 4uL, null); }
     public bool IsReadyToAttack
     {
         get
@@ -62,6 +65,7 @@ public class Unit_SkelFlower : UnitAvatar
     }
     [SyncVar]
     public bool isFiring;
+    public bool NetworkisFiring { get => isFiring; set => GeneratedSyncVarSetter(value, ref isFiring, 8uL, null); }
 
     /// <summary>
     /// Starts hidden, so the hitbox is off and the unit is not targetable until shown.

@@ -30,6 +30,7 @@ public class Unit_Slime : UnitAvatar
     [Header("Trail Attack")]
     [SyncVar]
     public bool trailAttack = false;
+    public bool NetworktrailAttack { get => trailAttack; set => GeneratedSyncVarSetter(value, ref trailAttack, 1uL, null); }
     public Timer trailAttackTimer = new Timer(1f);
     public SimpleFlame trailPrefab;
     public float trailAttackRatio = 0.5f;

@@ -6,7 +6,6 @@ using UnityEngine.Rendering;
 using Heathen.SteamworksIntegration;
 using Mirror;
 using Pathfinding.Util;
-using UnityEngine.Assertions;
 
 public class WeaponSimple : NetworkBehaviour, ITooltip
 {
@@ -84,6 +83,21 @@ public class WeaponSimple : NetworkBehaviour, ITooltip
     public virtual void SetOwner(WeaponControllerSimple owner)
     {
         this.owner = owner;
+    }
+
+    /// <summary>
+    /// Weaver-made setter of owner: stores the value and runs the Initialize hook on a change.
+    /// </summary>
+    public WeaponControllerSimple Networkowner
+    {
+        get { return owner; }
+        set
+        {
+            WeaponControllerSimple oldValue = owner;
+            if (oldValue == value) return;
+            owner = value;
+            Initialize(oldValue, value);
+        }
     }
 
 

@@ -64,6 +64,21 @@ public class WeaponSimple_Dagger : WeaponSimple
     /// every time it flips.
     /// </summary>
     [Header("Atkspd Fury")] [SyncVar(hook = nameof(HookFuryCounting))] public bool evasionFuryCounting = false;
+
+    /// <summary>
+    /// Weaver-made setter of evasionFuryCounting: stores the value and runs HookFuryCounting on a change.
+    /// </summary>
+    public bool NetworkevasionFuryCounting
+    {
+        get { return evasionFuryCounting; }
+        set
+        {
+            bool oldValue = evasionFuryCounting;
+            if (oldValue == value) return;
+            evasionFuryCounting = value;
+            HookFuryCounting(oldValue, value);
+        }
+    }
     private Timer evasionFuryTimer = new Timer(2.8f);
     public float evasionFuryEstimatedTime;
     /// <summary>
@@ -71,12 +86,28 @@ public class WeaponSimple_Dagger : WeaponSimple
     /// fill the bar without receiving the timer every frame.
     /// </summary>
     [SyncVar] public float evasionFuryTime;
+    public float NetworkevasionFuryTime { get => evasionFuryTime; set => evasionFuryTime = value; }
 
     public int maxFury = 1;
 
     [Header("Fury Invincible")] private float defaultFuryInvincibleTime = 0.18f;
 
     [Header("Fury")] [SyncVar(hook = nameof(HookFuryValueChanged))] public int currentFury = 0;
+
+    /// <summary>
+    /// Weaver-made setter of currentFury: stores the value and runs HookFuryValueChanged on a change.
+    /// </summary>
+    public int NetworkcurrentFury
+    {
+        get { return currentFury; }
+        set
+        {
+            int oldValue = currentFury;
+            if (oldValue == value) return;
+            currentFury = value;
+            HookFuryValueChanged(oldValue, value);
+        }
+    }
 
     public Timer furyDisableTimer = new Timer(10f);
     public GameObject furyTrailFx;
@@ -107,6 +138,7 @@ public class WeaponSimple_Dagger : WeaponSimple
     public NewWeaponFireData dashAttackFireData_BladeZone;
 
     [SyncVar] public bool isDashCostPaid;
+    public bool NetworkisDashCostPaid { get => isDashCostPaid; set => isDashCostPaid = value; }
 
     /// <summary>
     /// The blade zone dash attack is used only when the enhanced dash is on and the last dash was

@@ -152,6 +152,7 @@ public class WeaponSimple_Katana : WeaponSimple
     public bool sheathStateEnabled = false;
     [SyncVar]
     public bool isBladeSheathed = false;
+    public bool NetworkisBladeSheathed { get => isBladeSheathed; set => GeneratedSyncVarSetter(value, ref isBladeSheathed, 4uL, null); }
     [SyncVar]
     public bool isSheathAnimationRunning = false;
 

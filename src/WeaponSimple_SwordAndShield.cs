@@ -36,6 +36,21 @@ public class WeaponSimple_SwordAndShield : WeaponSimple
     [SyncVar(hook = "HookCurrentWeaponSpriteForm")]
     public int currentWeaponSprite;
 
+    /// <summary>
+    /// Weaver-made setter of currentWeaponSprite: stores the value and runs HookCurrentWeaponSpriteForm on a change.
+    /// </summary>
+    public int NetworkcurrentWeaponSprite
+    {
+        get { return currentWeaponSprite; }
+        set
+        {
+            int oldValue = currentWeaponSprite;
+            if (oldValue == value) return;
+            currentWeaponSprite = value;
+            HookCurrentWeaponSpriteForm(oldValue, value);
+        }
+    }
+
     public Sprite rapierFormSprite;
 
     public Sprite swordFormSprite;
@@ -56,6 +71,21 @@ public class WeaponSimple_SwordAndShield : WeaponSimple
     [SyncVar(hook = "HookChargingState")]
     public bool isCharging;
 
+    /// <summary>
+    /// Weaver-made setter of isCharging: stores the value and runs HookChargingState on a change.
+    /// </summary>
+    public bool NetworkisCharging
+    {
+        get { return isCharging; }
+        set
+        {
+            bool oldValue = isCharging;
+            if (oldValue == value) return;
+            isCharging = value;
+            HookChargingState(oldValue, value);
+        }
+    }
+
     public GameObject chargeFxPrefab;
 
     public GameObject chargeCompleteFxPrefab;
@@ -69,6 +99,7 @@ public class WeaponSimple_SwordAndShield : WeaponSimple
 
     [SyncVar]
     public bool isGuardAnimationTurnedOn;
+    public bool NetworkisGuardAnimationTurnedOn { get => isGuardAnimationTurnedOn; set => isGuardAnimationTurnedOn = value; }
 
     private WeaponControllerSimple applied;
 

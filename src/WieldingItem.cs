@@ -20,6 +20,7 @@ public class WieldingItem : NetworkBehaviour
 
     [SerializeField, SyncVar]
     public ItemController Controller;
+    public ItemController NetworkController { get => Controller; set => GeneratedSyncVarSetter(value, ref Controller, 1uL, null); }
 
     #endregion
 

@@ -1,0 +1,12 @@
+/// <summary>
+/// Relation tiers as RuntimeFactionManager numbers them (RelationValutToTier), from the worst
+/// relation (Enemy, 0) to the best (Ally, 4). The values index its tier text, colour and icon.
+/// </summary>
+public static class EFactionRelation
+{
+    public const int Enemy = 0;
+    public const int Unfriendly = 1;
+    public const int Neutral = 2;
+    public const int Friendly = 3;
+    public const int Ally = 4;
+}

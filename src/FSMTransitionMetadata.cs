@@ -1,0 +1,30 @@
+/// <summary>
+/// One transition of a sprite animator's state machine: from the entry state ("ANY" for every
+/// state but the exit one) to the exit state ("EXIT" ends the animation and raises the animator's
+/// onExit) when the criterion returns true. With isForcedEnd the criterion is only asked once the
+/// entry state's animation has played to its end.
+/// </summary>
+public class FSMTransitionMetadata
+{
+    public const string AnyState = "ANY";
+    public const string ExitState = "EXIT";
+
+    public string entry;
+    public string exit;
+    public FSMTransitionCriteria criteria;
+    public bool isForcedEnd;
+
+    public FSMTransitionMetadata(string entry, string exit, FSMTransitionCriteria criteria, bool isForcedEnd = false)
+    {
+        this.entry = entry;
+        this.exit = exit;
+        this.criteria = criteria;
+        this.isForcedEnd = isForcedEnd;
+    }
+
+    /// <summary>True when this transition may leave the given state.</summary>
+    public bool IsFrom(string state)
+    {
+        return entry == state || (entry == AnyState && exit != state);
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the Unity engine (UnityEngine): RaycastHit2D, one result of a 2D ray or shape cast;
+// it reads as true when it hit a collider.
+namespace UnityEngine
+{
+    public struct RaycastHit2D
+    {
+        public Vector2 point { get; set; }
+        public Vector2 normal { get; set; }
+        public float distance { get; set; }
+        public Collider2D collider { get; internal set; }
+        public Transform transform => collider != null ? collider.transform : null;
+
+        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
+    }
+}
