@@ -10,7 +10,7 @@ using FMODUnity;
 /// </summary>
 public class ActiveSkill : NetworkBehaviour
 {
-    public static ActiveSkillSpawner<ActiveSkill> Pool { get; set; }
+    public static ActiveSkillSpawner<ActiveSkill> Pool { get; set; } = new ActiveSkillSpawner<ActiveSkill>();
 
     public enum EAnimationType
     {

@@ -81,7 +81,7 @@ public class Bullet : ProjectileBase
     public float Damage { get; private set; }
     public bool IsOverrideDamageType { get; private set; }
     public long AttackableFactionLayers { get; private set; }
-    public static ProjectileSpawner<Bullet> Pool { get; set; } = null;
+    public static ProjectileSpawner<Bullet> Pool { get; set; } = new ProjectileSpawner<Bullet>();
     public UnitAvatar HomingTarget { get; private set; }
     public Vector3 HomingTargetPos { get; set; }
     public List<CombatBehaviour> SharedTarget => sharedTarget;

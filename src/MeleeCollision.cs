@@ -26,7 +26,7 @@ public abstract partial class MeleeCollision : ProjectileBase
         Aimed, Fixed, Random90
     }
 
-    public static ProjectileSpawner<MeleeCollision> Pool { get; set; } = null;
+    public static ProjectileSpawner<MeleeCollision> Pool { get; set; } = new ProjectileSpawner<MeleeCollision>();
 
     /// <summary>
     /// Shared by every melee instance and subclass; overlap results past 30 colliders are dropped,

@@ -262,9 +262,14 @@ namespace HeathenEngineering.SteamworksIntegration
                 if (m.lobby == lobby) m.evtUserLeft.Invoke(new UserLobbyLeaveData { user = user });
         }
 
-        /// <summary>Makes a new lobby owned by the local user (leaving the current one first).</summary>
+        /// <summary>Makes a new lobby owned by the local user (leaving the current one first); fails when the API is not up.</summary>
         public void Create()
         {
+            if (!SteamState.Initialized)
+            {
+                evtCreateFailed.Invoke(EResult.k_EResultNoConnection);
+                return;
+            }
             if (HasLobby) Leave();
             lobby = LobbyData.CreateLocal(UserData.Me);
             evtCreated.Invoke(lobby);

@@ -14,6 +14,7 @@ namespace Mirror
     public class NetworkWriter
     {
         byte[] buffer = new byte[256];
+        int depth;
         public int Position;
 
         public void Reset() { Position = 0; }
@@ -140,7 +141,9 @@ namespace Mirror
                     WriteBool(value != null);
                     if (value == null) return;
                 }
-                foreach (FieldInfo field in SerializedFields(type)) WriteObject(field.FieldType, field.GetValue(value));
+                if (++depth > 32) throw new InvalidOperationException($"NetworkWriter: {type} nests too deep (a reference cycle?)");
+                try { foreach (FieldInfo field in SerializedFields(type)) WriteObject(field.FieldType, field.GetValue(value)); }
+                finally { depth--; }
             }
         }
 
@@ -296,7 +299,9 @@ namespace Mirror
             if (Nullable.GetUnderlyingType(type) is Type inner)
                 return ReadBool() ? ReadObject(inner) : null;
             if (!type.IsValueType && !ReadBool()) return null;
-            object value = Activator.CreateInstance(type, true);
+            object value = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             foreach (FieldInfo field in NetworkWriter.SerializedFields(type)) field.SetValue(value, ReadObject(field.FieldType));
             return value;
         }
