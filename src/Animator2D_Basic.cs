@@ -26,6 +26,9 @@ public abstract class Animator2D_Basic : MonoBehaviour
 
     public string CurrentStateName { get; private set; }
 
+    /// <summary>True once the animator has woken up and entered its first state.</summary>
+    public bool IsReady { get; private set; }
+
     /// <summary>True once the current state has played its last frame (for looping states: at least once).</summary>
     public bool IsStateEnded { get; private set; }
 
@@ -37,12 +40,15 @@ public abstract class Animator2D_Basic : MonoBehaviour
     private float frameTimer;
     private bool isExited;
 
-    protected virtual void Awake()
+    /// <summary>Enters the entry state unless an owner already set a state (e.g. on spawn), so
+    /// the first frame's events reach components that are awake.</summary>
+    protected virtual void Start()
     {
         if (CurrentStateName == null)
         {
             SetEntryState();
         }
+        IsReady = true;
     }
 
     /// <summary>Replaces the transitions of this animator.</summary>

@@ -8,13 +8,12 @@ public class Animator2D_Light : Animator2D_Basic
 {
     public Light2D light2D;
 
-    protected override void Awake()
+    private void Awake()
     {
         if (light2D == null)
         {
             light2D = GetComponent<Light2D>();
         }
-        base.Awake();
     }
 
     protected override void ApplySprite(Sprite sprite)

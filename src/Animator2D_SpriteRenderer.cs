@@ -8,13 +8,12 @@ public class Animator2D_SpriteRenderer : Animator2D_Basic
 {
     public SpriteRenderer spriteRenderer;
 
-    protected override void Awake()
+    private void Awake()
     {
         if (spriteRenderer == null)
         {
             spriteRenderer = GetComponent<SpriteRenderer>();
         }
-        base.Awake();
     }
 
     protected override void ApplySprite(Sprite sprite)

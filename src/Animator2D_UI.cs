@@ -8,13 +8,12 @@ public class Animator2D_UI : Animator2D_Basic
 {
     public Image image;
 
-    protected override void Awake()
+    private void Awake()
     {
         if (image == null)
         {
             image = GetComponent<Image>();
         }
-        base.Awake();
     }
 
     protected override void ApplySprite(Sprite sprite)

@@ -1,8 +1,8 @@
 /// <summary>
 /// One transition of a sprite animator's state machine: from the entry state ("ANY" for every
 /// state but the exit one) to the exit state ("EXIT" ends the animation and raises the animator's
-/// onExit) when the criterion returns true. With isForcedEnd the criterion is only asked once the
-/// entry state's animation has played to its end.
+/// onExit) when the criterion returns true. With leaveTrigger (isForcedEnd) the criterion is only
+/// asked once the entry state's animation has played to its end; that is the default.
 /// </summary>
 public class FSMTransitionMetadata
 {
@@ -14,12 +14,18 @@ public class FSMTransitionMetadata
     public FSMTransitionCriteria criteria;
     public bool isForcedEnd;
 
-    public FSMTransitionMetadata(string entry, string exit, FSMTransitionCriteria criteria, bool isForcedEnd = false)
+    public FSMTransitionMetadata(string entry, string exit, FSMTransitionCriteria criteria, bool leaveTrigger = true)
     {
         this.entry = entry;
         this.exit = exit;
         this.criteria = criteria;
-        this.isForcedEnd = isForcedEnd;
+        isForcedEnd = leaveTrigger;
+    }
+
+    /// <summary>The same, for callers naming the flag isForcedEnd.</summary>
+    public FSMTransitionMetadata(string entry, string exit, FSMTransitionCriteria criteria, bool? isForcedEnd)
+        : this(entry, exit, criteria, isForcedEnd ?? true)
+    {
     }
 
     /// <summary>True when this transition may leave the given state.</summary>

@@ -27,7 +27,7 @@ public abstract class FloorGenerator : NetworkBehaviour
     [Header("Threat & Event")]
     [SyncVar] public int seed = -1;
     [SyncVar]
-    public EFloorThreatType floorThreatType = EFloorThreatType.None;
+    public EFloorThreatType floorThreatType = EFloorThreatType.Unknown;
     private FloorData data;
     [SyncVar]
     public EFloorMainEventType floorMainEventType = EFloorMainEventType.Unknown;

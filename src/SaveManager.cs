@@ -42,6 +42,7 @@ public static class SaveManager
     /// <summary>Loads the profile of a slot; false when it has no readable file (nor backup).</summary>
     public static bool Load(string slotName)
     {
+        WaitForPendingSaves();
         Current = new SaveData(true, SaveData.Extension, BackupCount);
         bool loaded = Current.Load(slotName);
         if (loaded)
@@ -54,6 +55,7 @@ public static class SaveManager
 
     public static bool LoadTMP(string slotName)
     {
+        WaitForPendingSaves();
         CurrentRun = new SaveData(true, SaveData.Extension, BackupCount);
         return CurrentRun.Load(slotName + RunSuffix);
     }
@@ -61,6 +63,7 @@ public static class SaveManager
     /// <summary>Starts an empty profile in the slot and writes it.</summary>
     public static void CreateNew(string slotName)
     {
+        WaitForPendingSaves();
         Current = new SaveData(true, SaveData.Extension, BackupCount);
         Current.CreateNew(slotName);
     }
@@ -68,6 +71,7 @@ public static class SaveManager
     /// <summary>Starts an empty run for the slot and writes it.</summary>
     public static void CreateNewTMP(string slotName)
     {
+        WaitForPendingSaves();
         CurrentRun = new SaveData(true, SaveData.Extension, BackupCount);
         CurrentRun.CreateNew(slotName + RunSuffix);
     }
@@ -113,6 +117,16 @@ public static class SaveManager
         }
     }
 
+    private static void WaitForPendingSaves()
+    {
+        Task pending;
+        lock (saveLock)
+        {
+            pending = saveTask;
+        }
+        pending.Wait();
+    }
+
     /// <summary>Called on the main thread once IsSaving is SaveComplete: raises OnSaveEnd.</summary>
     public static void HandleSaveComplete()
     {
@@ -130,6 +144,8 @@ public static class SaveManager
     /// <summary>Deletes a save file of the common folder (fileName without extension), and its backups when asked.</summary>
     public static void DeleteFile(string fileName, bool includeBackups = false)
     {
+        // A write still running could bring the file back after it is deleted.
+        WaitForPendingSaves();
         try
         {
             string path = Path.Combine(SaveData.CommonPath, fileName + SaveData.Extension);

@@ -149,6 +149,27 @@ public class SpriteFx : ObjectPoolable
         }
     }
 
+    /// <summary>Facing: the sign of the x scale (1 right, -1 left).</summary>
+    public float Direction
+    {
+        get => Mathf.Sign(transform.localScale.x);
+        set
+        {
+            Vector3 scale = transform.localScale;
+            scale.x = Mathf.Sign(value) * Mathf.Abs(scale.x);
+            transform.localScale = scale;
+        }
+    }
+
+    public void SetColor(Color color)
+    {
+        Initialize();
+        if (animator2D != null)
+        {
+            animator2D.SetColor(color);
+        }
+    }
+
     public void SetBodyYPos(float y)
     {
         Initialize();

@@ -487,6 +487,394 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
         }
     }
 
+    protected Action<int, int> _Mirror_SyncVarHookDelegate_showHPBar => HookUnitHPBarEnabledCount;
+    protected Action<string, string> _Mirror_SyncVarHookDelegate_faction => HookFactionValue;
+    protected Action<float, float> _Mirror_SyncVarHookDelegate_InitializedMaxSuperArmor => HookMaxSuperArmorValue;
+    protected Action<sbyte, sbyte> _Mirror_SyncVarHookDelegate_isCounterInvincibleApplied => HookCounterInvincibleValue;
+    protected Action<sbyte, sbyte> _Mirror_SyncVarHookDelegate_parryInvincibleApplied => HookParryInvincibleValue;
+    protected Action<int, int> _Mirror_SyncVarHookDelegate_currentMoney => HandleMoneyChanged;
+    protected Action<bool, bool> _Mirror_SyncVarHookDelegate_isInStun => HookStunValue;
+    protected Action<bool, bool> _Mirror_SyncVarHookDelegate_isSnared => HookSnareValue;
+    protected Action<float, float> _Mirror_SyncVarHookDelegate_moveSpeedMultiplier => HookMoveSpeedMulValue;
+    protected Action<bool, bool> _Mirror_SyncVarHookDelegate_isGuardEnabled => HookGuardEnabledValue;
+    protected Action<UnitAvatar, UnitAvatar> _Mirror_SyncVarHookDelegate_Leader => HookLeaderValue;
+
+    protected NetworkBehaviourSyncVar ___LeaderNetId;
+    protected NetworkBehaviourSyncVar ___flameGroundNetId;
+
+    protected static void InvokeUserCode_CmdAcquireAllItemFromSafe__Safe(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdAcquireAllItemFromSafe called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdAcquireAllItemFromSafe(reader.Read<Safe>());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdAcquireItemFromSafe__Safe__SByte__SByte(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdAcquireItemFromSafe called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdAcquireItemFromSafe(reader.Read<Safe>(), reader.ReadSByte(), reader.ReadSByte());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdAddMoney__Int32(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdAddMoney called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdAddMoney(reader.ReadInt());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdBuyFromShop__UnitAvatar__GridInventory__SByte__SByte__SByte__SByte(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdBuyFromShop called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdBuyFromShop(reader.Read<UnitAvatar>(), reader.Read<GridInventory>(), reader.ReadSByte(), reader.ReadSByte(), reader.ReadSByte(), reader.ReadSByte());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdGiveMoney__UnitAvatar__Int32(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdGiveMoney called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdGiveMoney(reader.Read<UnitAvatar>(), reader.ReadInt());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdHeal__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdHeal called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdHeal(reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdReceivePotionDrinkEvent__PotionEffect(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdReceivePotionDrinkEvent called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdReceivePotionDrinkEvent(reader.Read<PotionEffect>());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdRevive__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdRevive called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdRevive(reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdSellToShopInTempStorage__UnitAvatar__GridInventory__Int32(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdSellToShopInTempStorage called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdSellToShopInTempStorage(reader.Read<UnitAvatar>(), reader.Read<GridInventory>(), reader.ReadInt());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdSellToShop__UnitAvatar__GridInventory__SByte__SByte(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdSellToShop called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdSellToShop(reader.Read<UnitAvatar>(), reader.Read<GridInventory>(), reader.ReadSByte(), reader.ReadSByte());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdSetDungeonEnvironment__String__Int32(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdSetDungeonEnvironment called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdSetDungeonEnvironment(reader.ReadString(), reader.ReadInt());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdSetHP__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdSetHP called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdSetHP(reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdSetMoney__Int32(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdSetMoney called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdSetMoney(reader.ReadInt());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdSetPositionForSnare__Vector3(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdSetPositionForSnare called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdSetPositionForSnare(reader.ReadVector3());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdStartBattle(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdStartBattle called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdStartBattle();
+        }
+    }
+
+    protected static void InvokeUserCode_CmdStartHitFeedback__Int32__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdStartHitFeedback called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdStartHitFeedback(reader.ReadInt(), reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_CmdStopBattle(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdStopBattle called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdStopBattle();
+        }
+    }
+
+    protected static void InvokeUserCode_CmdSubMoney__Int32(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdSubMoney called on client.");
+        }
+        else {
+            ((UnitAvatar)obj).CmdSubMoney(reader.ReadInt());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcAcquireItemFromSafe__Int32__ItemAdditionCheckResult(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcAcquireItemFromSafe called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcAcquireItemFromSafe(reader.ReadInt(), reader.Read<ItemAdditionCheckResult>());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcApplyDamage__DamageData(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcApplyDamage called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcApplyDamage(reader.Read<DamageData>());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcCancelCurrentAction(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcCancelCurrentAction called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcCancelCurrentAction();
+        }
+    }
+
+    protected static void InvokeUserCode_RpcCreateAdditionalLifeFx(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcCreateAdditionalLifeFx called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcCreateAdditionalLifeFx();
+        }
+    }
+
+    protected static void InvokeUserCode_RpcCreateParryFx__Vector3__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcCreateParryFx called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcCreateParryFx(reader.ReadVector3(), reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcCreateSuperArmorBreakFx__Vector3__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcCreateSuperArmorBreakFx called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcCreateSuperArmorBreakFx(reader.ReadVector3(), reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcDie(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcDie called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcDie();
+        }
+    }
+
+    protected static void InvokeUserCode_RpcDodgeInvincibleFeedback__Vector3__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcDodgeInvincibleFeedback called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcDodgeInvincibleFeedback(reader.ReadVector3(), reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcGuardFx__Vector3__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcGuardFx called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcGuardFx(reader.ReadVector3(), reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcPerfectGuardFx__Vector3__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcPerfectGuardFx called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcPerfectGuardFx(reader.ReadVector3(), reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcResetAttackDash(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcResetAttackDash called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcResetAttackDash();
+        }
+    }
+
+    protected static void InvokeUserCode_RpcRevive(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcRevive called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcRevive();
+        }
+    }
+
+    protected static void InvokeUserCode_RpcSetAttackDash__Vector3__EAttackDashCurveType__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcSetAttackDash called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcSetAttackDash(reader.ReadVector3(), reader.Read<EAttackDashCurveType>(), reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcShowAllDamageParticles__DamageFeedbackArray(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcShowAllDamageParticles called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcShowAllDamageParticles(reader.Read<DamageFeedback[]>());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcShowDamageParticle__Vector2__String__Color__Int32__Boolean__UnitAvatar__UnitAvatar(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcShowDamageParticle called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcShowDamageParticle(reader.ReadVector2(), reader.ReadString(), reader.ReadColor(), reader.ReadInt(), reader.ReadBool(), reader.Read<UnitAvatar>(), reader.Read<UnitAvatar>());
+        }
+    }
+
+    protected static void InvokeUserCode_RpcStartSnare(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("RPC RpcStartSnare called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).RpcStartSnare();
+        }
+    }
+
+    protected static void InvokeUserCode_TargetCreateEffectHUD__NetworkConnectionToClient__String__String(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("TargetRPC TargetCreateEffectHUD called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).TargetCreateEffectHUD(NetworkServer.localConnection, reader.ReadString(), reader.ReadString());
+        }
+    }
+
+    protected static void InvokeUserCode_TargetDestroyEffectHUD__NetworkConnectionToClient__String(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("TargetRPC TargetDestroyEffectHUD called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).TargetDestroyEffectHUD(NetworkServer.localConnection, reader.ReadString());
+        }
+    }
+
+    protected static void InvokeUserCode_TargetKillUnit__NetworkConnectionToClient__UnitKillData(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("TargetRPC TargetKillUnit called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).TargetKillUnit(NetworkServer.localConnection, reader.Read<UnitKillData>());
+        }
+    }
+
+    protected static void InvokeUserCode_TargetSetEffectHUDFillAmount__NetworkConnectionToClient__String__Single(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("TargetRPC TargetSetEffectHUDFillAmount called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).TargetSetEffectHUDFillAmount(NetworkServer.localConnection, reader.ReadString(), reader.ReadFloat());
+        }
+    }
+
+    protected static void InvokeUserCode_TargetSetEffectHUDFlash__NetworkConnectionToClient__String(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("TargetRPC TargetSetEffectHUDFlash called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).TargetSetEffectHUDFlash(NetworkServer.localConnection, reader.ReadString());
+        }
+    }
+
+    protected static void InvokeUserCode_TargetSetEffectHUDValue__NetworkConnectionToClient__String__String(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("TargetRPC TargetSetEffectHUDValue called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).TargetSetEffectHUDValue(NetworkServer.localConnection, reader.ReadString(), reader.ReadString());
+        }
+    }
+
+    protected static void InvokeUserCode_TargetSetPositionForSnare__NetworkConnectionToClient__Vector3(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection) {
+        if (!NetworkClient.active) {
+            Debug.LogError("TargetRPC TargetSetPositionForSnare called on server.");
+        }
+        else {
+            ((UnitAvatar)obj).TargetSetPositionForSnare(NetworkServer.localConnection, reader.ReadVector3());
+        }
+    }
+
+    static void RestoreFailedItem(ItemEntity item, ItemAdditionCheckResult result, ref (bool error, int errorItemEntityID, ItemAdditionCheckResult errorResult) state) {
+        state = (true, item.id, result);
+    }
+
     static void RecordAdditionError(ItemEntity item, ItemAdditionCheckResult result, ref ItemAdditionErrorState state) {
         state.error = true;
         state.errorItemEntityID = item.id;

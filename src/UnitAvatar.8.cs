@@ -348,7 +348,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
     // Invoke RpcRevive
 
     [Command]
-    protected void CmdRevive(float hpAmount)
+    public void CmdRevive(float hpAmount)
     {
         Revive(hpAmount);
     }

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace FMOD
 {
-    public enum RESULT { OK, ERR_INVALID_HANDLE, ERR_EVENT_NOTFOUND }
+    public enum RESULT { OK, ERR_INVALID_HANDLE }
 
     public struct VECTOR
     {
@@ -21,7 +21,7 @@ namespace FMOD
 
 namespace FMOD.Studio
 {
-    public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
+    public enum PLAYBACK_STATE { PLAYING, STOPPED }
 
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
 
@@ -68,14 +68,12 @@ namespace FMOD.Studio
             return FMOD.RESULT.OK;
         }
 
-
         public FMOD.RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
         {
             if (state == null) return FMOD.RESULT.ERR_INVALID_HANDLE;
             state.parameters[name] = value;
             return FMOD.RESULT.OK;
         }
-
 
         public FMOD.RESULT set3DAttributes(FMOD.ATTRIBUTES_3D attributes)
         {
@@ -96,7 +94,6 @@ namespace FMOD.Studio
             parameters[name] = value;
             return FMOD.RESULT.OK;
         }
-
     }
 }
 
@@ -121,7 +118,6 @@ namespace FMODUnity
             forward = new FMOD.VECTOR { z = 1f },
             up = new FMOD.VECTOR { y = 1f },
         };
-
     }
 
     public static class RuntimeManager

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// The rain over the camera; on while the floor the camera shows has rain.
+/// </summary>
+public class RainControl : MonoBehaviour
+{
+    public ParticleSystem[] rainParticles = new ParticleSystem[0];
+
+    public void SetActive(bool active)
+    {
+        gameObject.SetActive(active);
+        foreach (var particle in rainParticles)
+        {
+            if (!particle) continue;
+            if (active) particle.Play();
+            else particle.Stop();
+        }
+    }
+}
