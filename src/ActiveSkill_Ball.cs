@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Heathen.SteamworksIntegration;
 using Mirror;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Heathen.SteamworksIntegration;
 
 /// <summary>
 /// Fires fireCount bolts 0.1 s apart, each either one straight bolt or a fan when SetMultiShot was

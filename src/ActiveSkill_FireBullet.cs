@@ -1,5 +1,4 @@
 using UnityEngine;
-using Heathen.SteamworksIntegration;
 
 /// <summary>
 /// After delayTime, spawns bulletCount bullets on a ring of positionRadius around the cast start,

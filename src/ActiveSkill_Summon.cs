@@ -137,14 +137,14 @@ public class ActiveSkill_Summon : ActiveSkill
             }
             else
             {
-                spawnPos = CastStartPos + BratavexUtility.GetDiceAlignedPoint(summonCount, i);
+                spawnPos = (Vector2)CastStartPos + BratavexUtility.GetDiceAlignedPoint(summonCount, i);
 
                 //해당 위치에 캐릭터가 있을 경우 소환각도 랜덤화
                 if (Physics2D.CircleCast(spawnPos, 0.25f, Vector2.zero, Mathf.Infinity, CombatManager.BlockCharacterLayerMask))
                 {
                     // If the arranged point is occupied, a random point within 0.1 units of the
                     // caster is used instead.
-                    spawnPos = CastStartPos + UnityEngine.Random.insideUnitCircle * 0.1f;
+                    spawnPos = (Vector2)CastStartPos + UnityEngine.Random.insideUnitCircle * 0.1f;
                 }
             }
 

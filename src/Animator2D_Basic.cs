@@ -147,7 +147,7 @@ public abstract class Animator2D_Basic : MonoBehaviour
             {
                 continue;
             }
-            if (transition.isForcedEnd && !IsStateEnded)
+            if (transition.waitForEnd && !IsStateEnded)
             {
                 continue;
             }

@@ -86,6 +86,11 @@ public static class BratavexUtility
         return GetAngle(vector, Vector2.zero);
     }
 
+    public static float GetAngleFromVector(this Vector3 vector)
+    {
+        return GetAngleFromVector((Vector2)vector);
+    }
+
     /// <summary>
     /// This is the inverse of GetAngle's convention: 0 gives (0,1) and 90 gives (-1,0).
     /// </summary>

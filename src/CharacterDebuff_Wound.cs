@@ -45,7 +45,7 @@ public class CharacterDebuff_Wound : CharacterDebuff
 		// Damage per tick is base plus WOUNDDAMAGE percent, times stack count; e.g. damage 1, stat
 		// 50, three stacks gives 1.5 * 3 = 4.5 before Amplified.
 		DamageInstance damageInstance = DamageInstance.GetDamage(NetworkAttacker, damageId, NetworkTarget.transform.position, uint.MaxValue, Amplified * num * (float)CurrentStack, EDamageType.ElementalEffectDamage);
-		damageInstance.SetCustomColor(isColor: true, color);
+		damageInstance.SetCustomColor(true, color);
 		NetworkTarget.ApplyDamage(damageInstance);
 	}
 }

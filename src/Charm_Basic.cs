@@ -4,7 +4,6 @@ using Mirror;
 using UnityEngine;
 using System.Text;
 using Cysharp.Threading.Tasks;
-using Heathen.SteamworksIntegration.UI;
 
 /// <summary>
 /// 기본 참 클래스 (모든 참은 이 클래스를 상속받음)

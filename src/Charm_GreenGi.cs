@@ -35,7 +35,7 @@ public class Charm_GreenGi : Charm_StatusInstance
 			float damage = this.defaultDamage + avatar.GetCustomStat(ECustomStat.PhysicalDamage) * (this.damagePercentByLevel.SafeRandomAccess(this.LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp) / 100f);
 			result = new Loc.KeywordValue[]
 			{
-				new Loc.KeywordValue("DEF_DMG", this.defaultDamage.ToString("#.#"), null),
+				new Loc.KeywordValue("DEF_DMG", this.defaultDamage.ToString("#.#")),
 				new Loc.KeywordValue("DMG", damageText, Charm_Basic.GetPositiveColor(virtualLevelOffset)),
 				new Loc.KeywordValue("DAMAGE", damage.ToString("#"), Charm_Basic.GetPositiveColor(virtualLevelOffset))
 			};
@@ -44,7 +44,7 @@ public class Charm_GreenGi : Charm_StatusInstance
 		{
 			result = new Loc.KeywordValue[]
 			{
-				new Loc.KeywordValue("DEF_DMG", this.defaultDamage.ToString("#.#"), null),
+				new Loc.KeywordValue("DEF_DMG", this.defaultDamage.ToString("#.#")),
 				new Loc.KeywordValue("DMG", damageText, Charm_Basic.GetPositiveColor(virtualLevelOffset)),
 				new Loc.KeywordValue("DAMAGE", this.defaultDamage.ToString("#"), Charm_Basic.GetPositiveColor(virtualLevelOffset))
 			};

@@ -36,7 +36,7 @@ public class Charm_PointedBat : Charm_StatusInstance
 
     private void OnAttackTarget(UnitAvatar target, DamageInstance damage)
     {
-        if (damage.failed != AvatarStatus.None)
+        if (damage.failed != EDamageFailType.None)
             return;
 
         if (UnityEngine.Random.Range(0f, 1f) > chance / 100)

@@ -15,6 +15,7 @@ public class ChoicePhaseNode : ConversationNode
     [Node.Input(typeConstraint = TypeConstraint.Strict)]
     public ConversationEmpty from;
 
+    [Node.Output(connectionType = ConnectionType.Multiple)]
     public ConversationChoiceOutput choices;
 
     private List<ConversationChoice> openedChoices;

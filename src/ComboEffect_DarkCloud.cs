@@ -450,7 +450,7 @@ public class ComboEffect_DarkCloud : ComboEffectBase {
                     var cloudDir = (comb.transform.position - targetPos);
 
                     // Unlike the player path, this damage is not scaled by damagePercent.
-                    var damage = Networkavatar.GetCustomStat(ECustomStat.LightningDamage) * (isCritActivated ? 2 : 1);
+                    float damage = Networkavatar.GetCustomStat(ECustomStat.LightningDamage) * (isCritActivated ? 2 : 1);
                     var bonusPercent = Networkavatar.GetCustomStatUnsafe("DARKCLOUDDAMAGE");
                     damage += damage * (bonusPercent / 100f);
 

@@ -9,6 +9,7 @@ public class CutSceneChoicePhaseNode : CutSceneNode {
 
     [Node.Input(ShowBackingValue.Unconnected, typeConstraint = Node.TypeConstraint.Strict)] public CutSceneEmpty from;
 
+    [Node.Output(connectionType = Node.ConnectionType.Multiple)]
     public CutSceneChoiceOutput choices;
 
     private List<ConversationChoice> openedChoices = null;

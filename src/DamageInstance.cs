@@ -181,10 +181,10 @@ public class DamageInstance
         long targetFactionLayers,
         float damage,
         EDamageType damageType,
-        EDamageFromType fromType,
-        Vector2 direction,
-        int staggeringLevel,
-        float externalForcePower)
+        EDamageFromType fromType = EDamageFromType.None,
+        Vector2 direction = default,
+        int staggeringLevel = 0,
+        float externalForcePower = 0f)
     {
         var di = instance[currentIdx];
         di.Set(origin, id, damagePoint, targetFactionLayers, damage, damageType, fromType, direction, staggeringLevel, externalForcePower);

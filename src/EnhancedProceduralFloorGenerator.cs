@@ -1175,15 +1175,15 @@ public class EnhancedProceduralFloorGenerator : TileFloorGenerator
                             id.SetRandomID(monsterRand.Next());
 
                         RandomEnemyPhaseSpawner component = spawner.GetComponent<RandomEnemyPhaseSpawner>();
-                        component.InitializeDetectArea(transform.position + (Vector3)offset, transform.position + (Vector3)offset + (Vector3)spawnAreaSize);
+                        component.InitializeDetectArea(transform.position + (Vector3)offset, transform.position + (Vector3)offset + (Vector3)(Vector2)spawnAreaSize);
                         component.assignAggressiveGreeting = assignAggressiveGreeting;
                         if (roomInstance.Metadata.isCustomSpawnAreaEnabled)
                         {
-                            component.InitializeSpawnArea(transform.position + (Vector3)offset + roomInstance.Metadata.customSpawnArea_LB, transform.position + (Vector3)offset + roomInstance.Metadata.customSpawnArea_RT);
+                            component.InitializeSpawnArea(transform.position + (Vector3)offset + (Vector3)roomInstance.Metadata.customSpawnArea_LB, transform.position + (Vector3)offset + (Vector3)roomInstance.Metadata.customSpawnArea_RT);
                         }
                         else
                         {
-                            component.InitializeSpawnArea(transform.position + (Vector3)offset, transform.position + (Vector3)offset + (Vector3)spawnAreaSize);
+                            component.InitializeSpawnArea(transform.position + (Vector3)offset, transform.position + (Vector3)offset + (Vector3)(Vector2)spawnAreaSize);
                         }
 
                         if (roomDoors.ContainsKey(roomInstance))
@@ -2984,9 +2984,10 @@ public class EnhancedProceduralFloorGenerator : TileFloorGenerator
         // Moves outward one row or column at a time, replacing wall with plain ground. It stops at
         // the first step where none of the probed tiles still hold a wall. The ground tile keeps
         // later probes from reading the dug cell as wall again.
+        int condition;
         do
         {
-            int condition = 0;
+            condition = 0;
             for (int i = 0; i < addLoop; i++)
             {
                 Vector3Int p = offset + (Vector3Int)passageTileIdx[diggingIndex + i] + addVector * loop;

@@ -1,7 +1,7 @@
 /// <summary>
 /// One transition of a sprite animator's state machine: from the entry state ("ANY" for every
 /// state but the exit one) to the exit state ("EXIT" ends the animation and raises the animator's
-/// onExit) when the criterion returns true. With leaveTrigger (isForcedEnd) the criterion is only
+/// onExit) when the criterion returns true. With leaveTrigger the criterion is only
 /// asked once the entry state's animation has played to its end; that is the default.
 /// </summary>
 public class FSMTransitionMetadata
@@ -12,20 +12,14 @@ public class FSMTransitionMetadata
     public string entry;
     public string exit;
     public FSMTransitionCriteria criteria;
-    public bool isForcedEnd;
+    public bool waitForEnd;
 
     public FSMTransitionMetadata(string entry, string exit, FSMTransitionCriteria criteria, bool leaveTrigger = true)
     {
         this.entry = entry;
         this.exit = exit;
         this.criteria = criteria;
-        isForcedEnd = leaveTrigger;
-    }
-
-    /// <summary>The same, for callers naming the flag isForcedEnd.</summary>
-    public FSMTransitionMetadata(string entry, string exit, FSMTransitionCriteria criteria, bool? isForcedEnd)
-        : this(entry, exit, criteria, isForcedEnd ?? true)
-    {
+        waitForEnd = leaveTrigger;
     }
 
     /// <summary>True when this transition may leave the given state.</summary>

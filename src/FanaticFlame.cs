@@ -6,7 +6,9 @@ using UnityEngine;
 /// </summary>
 public class FanaticFlame : ObjectPoolable
 {
-    public static SingleObjectPoolingFactory<FanaticFlame> Pool { get; set; } = null;
+    private static SingleObjectPoolingFactory<FanaticFlame> pool;
+    public static SingleObjectPoolingFactory<FanaticFlame> Pool =>
+        pool ??= new SingleObjectPoolingFactory<FanaticFlame>(Resources.Load<FanaticFlame>("FanaticFlame"));
 
     public CharacterBuff buffPrefab;
     public Timer lifeTimer = new Timer(3f, false, false);

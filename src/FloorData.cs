@@ -34,6 +34,8 @@ public class FloorData
     public bool hasTraveler;
     /// <summary>0: no merchant, 1: merchant, 2: red merchant.</summary>
     public int generateMerchantType;
+    /// <summary>How many hidden rooms a procedural floor hides.</summary>
+    public int hiddenRoomCount;
     public int luckyType;
     public int pdType;
 

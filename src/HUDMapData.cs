@@ -10,4 +10,7 @@ public class HUDMapData
     public Vector2 bottomLeft;
     public Vector2 topRight;
     public Texture2D sprite;
+    /// <summary>Difficulty and index (in the stage's normal pool, -1 if none) of the monsters of the area.</summary>
+    public int difficulty;
+    public int monsterIdx = -1;
 }

@@ -6,7 +6,7 @@ public class Hitbox : MonoBehaviour
     public IHitboxYLayerChecker yLayer;
 
 
-    public CombatBehaviour GetCombatBehaviour(int attackingLayer)
+    public CombatBehaviour GetCombatBehaviour(int attackingLayer = -1)
     {
         if (attackingLayer == -1 || yLayer == null || yLayer.HitboxLayer == attackingLayer)
             return combatBehaviour;

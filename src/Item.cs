@@ -82,7 +82,7 @@ public class Item : NetworkBehaviour
 
         if (spawnFxPrefab)
         {
-            SpriteFx.SpriteFx fx = SpriteFx.Pool.Spawn(spawnFxPrefab, transform.position, null);
+            SpriteFx fx = SpriteFx.Pool.Spawn(spawnFxPrefab, transform.position, null);
             fx.SetBodyYPos(0.25f);
         }
 

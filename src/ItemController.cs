@@ -4,7 +4,6 @@ using UnityEngine;
 using Mirror;
 using UnityEngine.Events;
 using FMODUnity;
-using Heathen.SteamworksIntegration;
 
 public class ItemController : NetworkBehaviour, IAvatarStuckModule
 {

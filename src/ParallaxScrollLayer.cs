@@ -47,8 +47,8 @@ public class ParallaxScrollLayer : MonoBehaviour
         Vector3 cameraPos = targetCamera.transform.position;
         Vector3 pos = origin + (Vector3)offset + (cameraPos - origin) * ratio;
         Vector2 size = spriteRenderer.size;
-        if (repeatX && size.x > 0f) pos.x += Mathf.Round((cameraPos.x - pos.x) / size.x) * size.x;
-        if (repeatY && size.y > 0f) pos.y += Mathf.Round((cameraPos.y - pos.y) / size.y) * size.y;
+        if (repeatX && size.x > 0f) pos.x += Mathf.RoundToInt((cameraPos.x - pos.x) / size.x) * size.x;
+        if (repeatY && size.y > 0f) pos.y += Mathf.RoundToInt((cameraPos.y - pos.y) / size.y) * size.y;
         pos.z = transform.position.z;
         transform.position = pos;
     }

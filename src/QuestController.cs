@@ -97,7 +97,7 @@ public class QuestController : MonoBehaviour
         }
     }
 
-    public void AcceptQuest(IQuest quest, bool continued)
+    public void AcceptQuest(IQuest quest, bool continued = false)
     {
         if (currentDoingQuests.ContainsKey(quest.ID))
         {

@@ -443,7 +443,7 @@ public class SaveData : ISaveData
         else return fallback;
     }
 
-    public int GetInt(string key, int fallback)
+    public int GetInt(string key, int fallback = 0)
     {
         if (HasKey(key)) return (int)bakedData[key];
         else return fallback;
@@ -461,7 +461,7 @@ public class SaveData : ISaveData
         else return fallback;
     }
 
-    public bool GetBool(string key, bool fallback)
+    public bool GetBool(string key, bool fallback = false)
     {
         if (HasKey(key)) return (bool)bakedData[key];
         else return fallback;

@@ -185,7 +185,7 @@ public class SpecialProjectile_BladeZone : ProjectileBase
 			damageInstance.elementalType = elementalType;
 			if (elementalType == EDamageElementalType.Chaos && useChaosDamageColor)
 			{
-				damageInstance.SetCustomColor(useCustomColor: true, chaosDamageColor);
+				damageInstance.SetCustomColor(true, chaosDamageColor);
 			}
 			if (combatBehaviour.ApplyDamage(damageInstance) == EHitResult.Failed)
 			{

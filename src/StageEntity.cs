@@ -24,8 +24,8 @@ public abstract class StageEntity : ScriptableObject
     public int additionalDEF;
 
     [Header("Monster Pool")]
-    public MonsterSpawnPhases[] monsterSpawnPool = new MonsterSpawnPhases[0];
-    public MonsterSpawnPhases[] weakMonsterSpawnPool = new MonsterSpawnPhases[0];
+    public MonsterSpawnPhases[] normalMonsterSpawnPhases = new MonsterSpawnPhases[0];
+    public MonsterSpawnPhases[] weakMonsterSpawnPhases = new MonsterSpawnPhases[0];
 
     /// <summary>Creates the floors of this stage; stageOrder is its row in the chapter.</summary>
     public abstract FloorData[] GenerateStage(DungeonManager dungeon, int seed, int stageOrder, bool createMiracle, bool createAnvil, bool enhancedDisturbance);
@@ -38,7 +38,7 @@ public abstract class StageEntity : ScriptableObject
     public MonsterSpawnPhases[] GenerateMonsterSpawnData(int difficulty, string[] mainEnemyFactions = null)
     {
         difficulty = Mathf.Clamp(difficulty, 0, 20);
-        IEnumerable<MonsterSpawnPhases> pool = monsterSpawnPool.Where(p => p != null);
+        IEnumerable<MonsterSpawnPhases> pool = normalMonsterSpawnPhases.Where(p => p != null);
         if (mainEnemyFactions != null && mainEnemyFactions.Length > 0)
         {
             var byFaction = pool.Where(p => p.containedFactions.Any(mainEnemyFactions.Contains)).ToArray();
@@ -53,6 +53,6 @@ public abstract class StageEntity : ScriptableObject
 
     public MonsterSpawnPhases[] GenerateWeakMonsterSpawnData()
     {
-        return weakMonsterSpawnPool.Where(p => p != null).ToArray();
+        return weakMonsterSpawnPhases.Where(p => p != null).ToArray();
     }
 }

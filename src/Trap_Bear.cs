@@ -91,12 +91,12 @@ public class Trap_Bear : AreaProp
                 // Push direction runs from the trap centre outward; a target exactly on the centre
                 // gets a zero vector.
                 var dir = (hits[i].transform.position - transform.position).normalized;
-                EResult result = outBehaviour.ApplyDamage(
+                EApplyDamageResult result = outBehaviour.ApplyDamage(
                     DamageInstance.GetDamage(null, null, hits[i].point, 0xFFFFFFFFL, damage, EDamageType.Slice, EDamageFromType.DirectAttack, dir, staggeringLevel, externalForcePower));
 
-                // Only hits that return OK play the impact sound, with the FMOD "Material"
+                // Only hits that return Success play the impact sound, with the FMOD "Material"
                 // parameter set from the target's body material.
-                if (result == EResult.OK)
+                if (result == EApplyDamageResult.Success)
                 {
                     if (!attackSucceededSoundEvent.IsNull)
                     {

@@ -71,18 +71,27 @@ public class UIRoot : MonoBehaviour
     }
 
     /// <summary>
-    /// The first element of type T on this root that can be searched by its type
-    /// (<see cref="IUIBase.CanBeSearchedByTypeHash"/>), or null.
+    /// The element of type T on this root that can be searched by its type
+    /// (<see cref="IUIBase.CanBeSearchedByTypeHash"/>), or null. An element of exactly T comes
+    /// before one of a type derived from T.
     /// </summary>
     public T Find<T>() where T : class
     {
+        T derived = null;
+
         foreach (IUIBase element in elements)
         {
-            if (element is T found && element.CanBeSearchedByTypeHash && !(element is Object o && !o))
+            if (!(element is T found) || !element.CanBeSearchedByTypeHash || (element is Object o && !o))
+                continue;
+
+            if (element.GetType() == typeof(T))
                 return found;
+
+            if (derived == null)
+                derived = found;
         }
 
-        return null;
+        return derived;
     }
 
     /// <summary>

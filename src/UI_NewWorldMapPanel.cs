@@ -1,5 +1,4 @@
 using FMODUnity;
-using Heathen.SteamworksIntegration;
 using Mirror;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Mirror;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -56,7 +57,32 @@ public partial class UI_QuickSlotBar : MonoBehaviour, IUIPlayerSettable
         itemController = null;
         // Rebuild is called with an empty slot after unsubscribing so the bar is rebuilt for no
         // controller.
-        Rebuild(1, 0, new ItemController.QuickSlot(), new ItemController.QuickSlot());
+        Rebuild(SyncList<ItemController.QuickSlot>.Operation.OP_CLEAR, 0, new ItemController.QuickSlot(), new ItemController.QuickSlot());
+    }
+
+    /// <summary>
+    /// Callback of quickSlotTable: the elements are made again from the table, in its order; with no
+    /// controller the bar is left empty.
+    /// </summary>
+    private void Rebuild(SyncList<ItemController.QuickSlot>.Operation op, int index, ItemController.QuickSlot oldSlot, ItemController.QuickSlot newSlot)
+    {
+        foreach (var icon in icons)
+        {
+            Destroy(icon.gameObject);
+        }
+        icons.Clear();
+
+        if (itemController == null)
+        {
+            return;
+        }
+
+        foreach (var slot in itemController.quickSlotTable)
+        {
+            var icon = Instantiate(prefab, iconsZone);
+            icon.Initialize(slot);
+            icons.Add(icon);
+        }
     }
 
     private void ShowBar(ItemController.QuickSlot slot, bool manually)

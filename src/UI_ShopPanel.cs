@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using FMODUnity;
-using Heathen.Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

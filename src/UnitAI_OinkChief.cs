@@ -105,7 +105,7 @@ public class UnitAI_OinkChief : UnitAI_NewBasic
                 {
                     if(IsPathAvailable)
                     {
-                        var pathDiff = CurrentPathNode - (Vector2)transform.position;
+                        var pathDiff = (Vector2)CurrentPathNode - (Vector2)transform.position;
 
                         // Within half a unit of the current path node, this frame only advances
                         // the node and does not move.

@@ -101,7 +101,7 @@ public class UnitAI_OinkShaman : UnitAI_NewBasic
                 {
                     if (IsPathAvailable)
                     {
-                        var pathDiff = CurrentPathNode - (Vector2)transform.position;
+                        var pathDiff = (Vector2)CurrentPathNode - (Vector2)transform.position;
 
                         if (pathDiff.magnitude < 0.25f)
                         {

@@ -174,7 +174,7 @@ public class UnitAI_PantherRogue : UnitAI_NewBasic
                 {
                     if (IsPathAvailable)
                     {
-                        var pathDiff = CurrentPathNode - (Vector2)transform.position;
+                        var pathDiff = (Vector2)CurrentPathNode - (Vector2)transform.position;
 
                         if (pathDiff.magnitude < 0.5f)
                         {

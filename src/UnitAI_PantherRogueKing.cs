@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Heathen.SteamworksIntegration;
 using Mirror;
 using Pathfinding;
-using Heathen.SteamworksIntegration.API;
 using TMPro;
 using FMODUnity;
 using System;

@@ -1,8 +1,6 @@
 using UnityEngine;
-using Heathen.SteamworksIntegration;
 using Mirror;
 using Pathfinding;
-using Heathen.SteamworksIntegration.API;
 using UnityEngine.UI;
 
 public class UnitAI_RabbitFanatic : UnitAI_NewBasic

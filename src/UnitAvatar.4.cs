@@ -1,6 +1,5 @@
 using FMODUnity;
 using FMOD.Studio;
-using Heathen.SteamworksIntegration;
 
 using Mirror;
 using System;

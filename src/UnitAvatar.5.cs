@@ -4,7 +4,6 @@ using System.Linq;
 using Mirror;
 using UnityEngine;
 using UnityEngine.VFX;
-using Pathfinding.Util;
 using ColorUtility = UnityEngine.ColorUtility;
 using Debug = UnityEngine.Debug;
 using UnityEngine.Events;

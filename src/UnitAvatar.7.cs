@@ -7,7 +7,6 @@ using Mirror.RemoteCalls;
 using FMODUnity;
 using Febucci.UI;
 using Cysharp.Threading.Tasks;
-using Heathen.SteamworksIntegration;
 
 public partial class UnitAvatar : CombatBehaviour, IRandomID {
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using FMODUnity;
-using Heathen.SteamworksIntegration;
 using Mirror;
 using Pathfinding;
 using UnityEngine;

@@ -4,8 +4,6 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Mirror;
 using Pathfinding;
-using Pathfinding.RVO;
-using Pathfinding.Util;
 
 public partial class Unit_Hedgehog_Mercenary : UnitAvatar
 {

@@ -31,7 +31,7 @@ public class Unit_MageDemon : UnitAvatar
             // reference then so a pooled instance is not steered after reuse.
             if(warningInstance.IsSpawned)
             {
-                Vector3 dirToMouse = CurrentLookingPosition - transform.position;
+                Vector3 dirToMouse = (Vector3)CurrentLookingPosition - transform.position;
                 // The line is a fixed 2 units long and follows the aim. If the aim point equals
                 // the position, normalized gives zero and the line collapses to a point.
                 warningInstance.SetFromTo(transform.position, transform.position + dirToMouse.normalized * 2f);
@@ -150,7 +150,7 @@ public class Unit_MageDemon : UnitAvatar
         // 공격 경고 생성 (자기 위치로부터 조준 방향으로)
         if(CombatManager.Instance == null || CombatManager.Instance.CheckAttackWarningVisible(this))
         {
-            var dirToMouse  = CurrentLookingPosition - transform.position;
+            var dirToMouse  = (Vector3)CurrentLookingPosition - transform.position;
             warningInstance = AOEWarningFactory.CreateAoe_RangeAttackLine(transform.position, transform.position + dirToMouse.normalized * 2f, AOEWarningFactory.HostileWarningColor, attackWarningTime);
         }
     }

@@ -189,7 +189,7 @@ public class WeaponAddonDagger_PassFury : WeaponAddon
 			weaponSimple_Dagger.passFury = true;
 			// Adds rather than assigns, so other contributions to the bonus are kept; with 20 here
 			// and 20 elsewhere the total is 40.
-			weaponSimple_Dagger.passFuryDamageBonus = weaponSimple_Dagger.passFuryDamageBonus + (float)specialAttackDamage;
+			weaponSimple_Dagger.passFuryDamageBonus = weaponSimple_Dagger.passFuryDamageBonus + specialAttackDamage;
 		}
 	}
 
@@ -203,7 +203,7 @@ public class WeaponAddonDagger_PassFury : WeaponAddon
 			weaponSimple_Dagger.passFury = false;
 			// Subtracts the same amount that was added, which assumes specialAttackDamage was not
 			// changed while equipped.
-			weaponSimple_Dagger.passFuryDamageBonus = weaponSimple_Dagger.passFuryDamageBonus - (float)specialAttackDamage;
+			weaponSimple_Dagger.passFuryDamageBonus = weaponSimple_Dagger.passFuryDamageBonus - specialAttackDamage;
 		}
 	}
 }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Heathen.SteamworksIntegration;
 using Mirror;
-using Pathfinding.Util;
 
 public class WeaponSimple : NetworkBehaviour, ITooltip
 {

@@ -408,7 +408,7 @@ public class WeaponSimple_Dagger : WeaponSimple
                     Networkowner.unitAvatar.CanMove)
                 {
                     Networkowner.NetworkattackDirection =
-                        (Networkowner.aimedPositionClientside - (Vector2)Networkowner.transform.position).normalized;
+                        ((Vector2)Networkowner.aimedPositionClientside - (Vector2)Networkowner.transform.position).normalized;
 
                     if (newBasicAttack)
                     {

@@ -21,7 +21,7 @@ public class WeaponSimple_Katana_New : WeaponSimple
             {
                 if (Networkowner.unitAvatar.CanMove && Networkowner.unitAvatar.blockMoveByInput <= 0)
                 {
-                    Networkowner.NetworkattackDirection = Networkowner.aimedPositionClientside - (Vector2)Networkowner.transform.position;
+                    Networkowner.NetworkattackDirection = (Vector2)Networkowner.aimedPositionClientside - (Vector2)Networkowner.transform.position;
                     Networkowner.SetAnimationTrigger(AnimHashContainer.Instance.AttackHash);
                     Networkowner.SetAnimationBool(AnimHashContainer.Instance.GuardHash, false);
                 }
@@ -170,7 +170,7 @@ public class WeaponSimple_Katana_New : WeaponSimple
         }
         else
         {
-            Networkowner.NetworkattackDirection = Networkowner.aimedPositionClientside - (Vector2)Networkowner.transform.position;
+            Networkowner.NetworkattackDirection = (Vector2)Networkowner.aimedPositionClientside - (Vector2)Networkowner.transform.position;
         }
         Networkowner.SetAnimationBool(AnimHashContainer.Instance.GuardHash, !isOn);
         

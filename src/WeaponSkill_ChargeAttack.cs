@@ -209,7 +209,7 @@ public class WeaponSkill_ChargeAttack : WeaponSkill
 		var weaponDamage = MainWeapon.RequestDamage();
 		var critical = 0f;
 
-		var bonus = MainWeapon.Owner.UnitAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus);
+		float bonus = MainWeapon.Owner.UnitAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus);
 		// The bonus is clamped at -100 so damage cannot go below zero.
 		if (bonus < -100f)
 			bonus = -100f;

@@ -137,7 +137,7 @@ public class WeaponSkill_Jump : WeaponSkill
 		var weaponDamage = MainWeapon.RequestDamage();
 		var critical = 0f;
 
-		var bonus = MainWeapon.Owner.UnitAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus);
+		float bonus = MainWeapon.Owner.UnitAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus);
 		if (bonus < -100f)
 			bonus = -100f;
 		var damage = weaponDamage * bonus * 0.01f;

@@ -357,7 +357,7 @@ namespace HeathenEngineering.SteamworksIntegration
         public UserData Owner;
         public Texture2D previewImage;
         public bool IsInstalled;
-        public string FolderPath;
+        public DirectoryInfo FolderPath;
 
         /// <summary>Nothing can be downloaded without the client.</summary>
         public bool DownloadItem(bool highPriority) => false;

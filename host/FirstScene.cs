@@ -1,0 +1,129 @@
+// The start: what the first scene holds, built in code (there are no scene or prefab files). The scene holds the
+// FastGameStarter; its network manager prefab carries the game's managers (the "Managers" singleton), the dungeon
+// prefab and the player prefab. Every object is made of the game's own classes with blank art: the host only creates
+// and wires them, as the editor's serialized scene would.
+using System;
+using Mirror;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.UI;
+using UnityEngine.UI;
+
+static class FirstScene
+{
+    /// <summary>Scene builder (SceneManager.RegisterScene): the boot object, as the scene file would hold it.</summary>
+    public static void Build()
+    {
+        GameObject prefab = NetworkManagerPrefab();
+
+        // Inactive while its fields are set, so FastGameStarter.Awake sees them as a loaded scene's object would.
+        var starterObject = new GameObject("FastGameStarter");
+        starterObject.SetActive(false);
+        starterObject.AddComponent<FastGameStarter>().networkManagerPrefab = prefab.GetComponent<BratavexNetworkManager>();
+        starterObject.SetActive(true);
+    }
+
+    static GameObject NetworkManagerPrefab()
+    {
+        GameObject root = EngineLoop.CreatePrefab("NetworkManager", typeof(BratavexNetworkManager), typeof(BratavexNetworkAuthenticator), typeof(SingletonObject));
+        var singleton = root.GetComponent<SingletonObject>();
+        singleton.singletonGUID = "Managers";
+        singleton.dontDestroyOnLoad = true;
+
+        var manager = root.GetComponent<BratavexNetworkManager>();
+        manager.authenticator = root.GetComponent<BratavexNetworkAuthenticator>();
+        manager.dungeonPrefab = EngineLoop.CreatePrefab("DungeonManager", typeof(NetworkIdentity), typeof(DungeonManager), typeof(HardModeManager))
+            .GetComponent<DungeonManager>();
+        manager.playerPrefab = PlayerPrefab();
+
+        InputActionAsset actions = InputActions();
+        Child(root, "EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
+        var uiModule = root.GetComponentInChildren<InputSystemUIInputModule>(true);
+        InputActionMap ui = actions.FindActionMap("UI");
+        uiModule.move = InputActionReference.Create(ui.FindAction("Navigate"));
+        uiModule.submit = InputActionReference.Create(ui.FindAction("Submit"));
+        uiModule.middleClick = InputActionReference.Create(ui.FindAction("MiddleClick"));
+
+        GameObject input = Child(root, "PlayerInput", typeof(PlayerInput), typeof(PlayerInputController));
+        var playerInput = input.GetComponent<PlayerInput>();
+        playerInput.actions = actions;
+        playerInput.defaultControlScheme = PlayerInputController.KeyboardAndMouseScheme;
+        var inputController = input.GetComponent<PlayerInputController>();
+        inputController.playerInput = playerInput;
+        inputController.uiInputModule = uiModule;
+
+        Child(root, "OptionsBinding", typeof(OptionsBinding)).GetComponent<OptionsBinding>().actionAsset = actions;
+        Child(root, "GameCamera", typeof(Camera), typeof(GameCamera));
+        Child(root, "CombatManager", typeof(CombatManager));
+        Child(root, "RuntimeFactionManager", typeof(RuntimeFactionManager));
+        Child(root, "GameTimeManager", typeof(GameTimeManager));
+        Child(root, "SoundManager", typeof(SoundManager));
+        Child(root, "GameLogWriter", typeof(GameLogWriter));
+        Child(root, "HandleSaveProgress", typeof(HandleSaveProgress));
+
+        GameObject fader = Child(root, "ScreenFader", typeof(ScreenFader));
+        var screenFader = fader.GetComponent<ScreenFader>();
+        screenFader.fadeImage = Child(fader, "Fade", typeof(Image)).GetComponent<Image>();
+        screenFader.blackBackground = Child(fader, "BlackBackground", typeof(Image)).GetComponent<Image>();
+        screenFader.loadingScreenImage = Child(fader, "LoadingScreen", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+
+        // The UI: a UIManager over its roots; the panels the start path opens stand on the HUD root.
+        GameObject uiManager = Child(root, "UIManager", typeof(UIManager));
+        Root(uiManager, "World", EUIObjectPoolingParent.World);
+        GameObject hud = Root(uiManager, "HUD", EUIObjectPoolingParent.HUD);
+        Child(hud, "FakeTitleLobby", typeof(UI_FakeTitleLobby));
+        return root;
+    }
+
+    static GameObject PlayerPrefab()
+    {
+        GameObject player = EngineLoop.CreatePrefab("Player",
+            typeof(NetworkIdentity), typeof(NetworkPlayer), typeof(PlayerSpawner), typeof(PlayerAvatar), typeof(GridInventory),
+            typeof(PlayerLocalDataStorage), typeof(LevelController), typeof(SkillController), typeof(WeaponControllerSimple),
+            typeof(WeaponSkillController), typeof(QuestController), typeof(ItemController), typeof(IntegratedActionController),
+            typeof(FarmAbilityController), typeof(MiracleController), typeof(TreeShopItemStorage), typeof(PocketDimensionItemStorage),
+            typeof(TopdownRigidbody), typeof(TopdownActorRenderingMetadata));
+        player.GetComponent<NetworkPlayer>().playerSpawner = player.GetComponent<PlayerSpawner>();
+        player.GetComponent<PlayerAvatar>().Inventory = player.GetComponent<GridInventory>();
+
+        var spawner = player.GetComponent<PlayerSpawner>();
+        spawner.interactableCheckerPrefab = EngineLoop.CreatePrefab("InteractableChecker", typeof(InteractableChecker)).GetComponent<InteractableChecker>();
+        spawner.hpBarPrefab = EngineLoop.CreatePrefab("MultiplayerHPBar", typeof(RectTransform), typeof(UI_MultiplayerHPBar)).GetComponent<UI_MultiplayerHPBar>();
+        spawner.worldUserNamePrefab = EngineLoop.CreatePrefab("WorldUserName", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        spawner.cursorPrefab = EngineLoop.CreatePrefab("MultiplayerCursor", typeof(MultiplayerCursor_Transform)).GetComponent<MultiplayerCursor_Transform>();
+        return player;
+    }
+
+    /// <summary>The input actions asset: the four maps the game looks up, with the actions its UI modules read.</summary>
+    static InputActionAsset InputActions()
+    {
+        var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+        asset.name = "Controls";
+        asset.AddActionMap("Player");
+        InputActionMap ui = asset.AddActionMap("UI");
+        ui.AddAction("Navigate", "<Keyboard>/upArrow");
+        ui.AddAction("Submit", "<Keyboard>/enter");
+        ui.AddAction("MiddleClick", "<Mouse>/middleButton");
+        asset.AddActionMap("Magic_Joystick");
+        asset.AddActionMap("Magic_Keyboard");
+        return asset;
+    }
+
+    static GameObject Root(GameObject uiManager, string name, EUIObjectPoolingParent type)
+    {
+        GameObject root = Child(uiManager, name, typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(UIRoot));
+        root.GetComponent<UIRoot>().rootType = type;
+        return root;
+    }
+
+    /// <summary>A child object with these components (under a prefab it is part of the prefab: no messages yet).</summary>
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        foreach (Type type in components) go.AddComponent(type);
+        return go;
+    }
+}
