@@ -69,11 +69,14 @@ static class FirstScene
         screenFader.blackBackground = Child(fader, "BlackBackground", typeof(Image)).GetComponent<Image>();
         screenFader.loadingScreenImage = Child(fader, "LoadingScreen", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
 
-        // The UI: a UIManager over its roots; the panels the start path opens stand on the HUD root.
+        // The UI: a UIManager over its roots; the panels a new game opens (PlayerSpawner.Update on the fake title) stand
+        // on the HUD root.
         GameObject uiManager = Child(root, "UIManager", typeof(UIManager));
         Root(uiManager, "World", EUIObjectPoolingParent.World);
         GameObject hud = Root(uiManager, "HUD", EUIObjectPoolingParent.HUD);
         Child(hud, "FakeTitleLobby", typeof(UI_FakeTitleLobby));
+        Child(hud, "DataAgreementPanel", typeof(UI_DataAgreementPanel));
+        Child(hud, "LanguagePanel", typeof(UI_LanguagePanel));
         return root;
     }
 

@@ -2,6 +2,7 @@
 // (StartHost on the network manager), steps until the player's avatar stands on the first floor, and prints what the
 // game's code did: the save slot, the seed, the chapter, the floor and its rooms, the player's position and HP.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Mirror;
@@ -55,9 +56,11 @@ static class GameRun
 
         FloorData data = dungeon.generatedFloors[floor.guid];
         Console.WriteLine($"Floor: {data.name} (stage {data.stageName}, seed {data.seed}), generated after {frame} frames; size {floor.Size}, center {floor.Center}");
-        var rooms = floor.GetComponentsInChildren<TileBasedRoomInstance>();
-        Console.WriteLine($"Rooms: {rooms.Length}");
-        foreach (var room in rooms) Console.WriteLine($"  {room.name} at {room.transform.position}");
+        // The floor's rooms as it hands them to the HUD map (null for a floor without a room map).
+        var rooms = floor.CreateHUDMapUI()?.ToList();
+        Console.WriteLine($"Rooms: {(rooms == null ? "none (the floor keeps no room map)" : rooms.Count.ToString())}");
+        foreach (HUDMapData room in rooms ?? new List<HUDMapData>())
+            Console.WriteLine($"  {room.name}: {room.bottomLeft} to {room.topRight}, difficulty {room.difficulty}");
         Console.WriteLine($"Player: {avatar.name} at {avatar.transform.position}, HP {avatar.hp}/{avatar.MaxHp}");
         return Finish(0);
     }

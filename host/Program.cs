@@ -40,11 +40,9 @@ static class Program
         string home = Path.Combine(dataFolder, "home");
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
-        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(home, "Documents"));
-        Environment.SetEnvironmentVariable("USERPROFILE", home);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
 
         Application.persistentDataPath = Path.Combine(dataFolder, "persistent");
-        Application.dataPath = Path.Combine(dataFolder, "data");
         EngineLoop.FrameTime = 1f / 60f;
         Time.fixedDeltaTime = 0.02f;
     }

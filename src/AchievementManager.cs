@@ -1,4 +1,5 @@
 using HeathenEngineering.SteamworksIntegration;
+using API = HeathenEngineering.SteamworksIntegration.API;
 using UnityEngine;
 
 /// <summary>

@@ -35,7 +35,7 @@ public class ActiveSkill_HealSelf : ActiveSkill
 
         // The tiny negative Y offset places the effect just below the caster position.
         RpcHeal(base.NetworkCaster.transform.position + new Vector3(0, -0.0001f));
-        NetworkCaster.Heal(healTableByLevel.SafeRandomAccess(Level), networkShow: false);
+        NetworkCaster.Heal(healTableByLevel.SafeRandomAccess(Level));
         // Adds the cost back to the caster's reserved MP after healing.
         NetworkCaster.NetworkreservedMp += Cost;
     }

@@ -29,13 +29,13 @@ public class AskardGlitchObject_Tentacle : NetworkBehaviour
         List<FSMTransitionMetadata> transitions = new List<FSMTransitionMetadata>()
         {
             new ("IDLE", "PHASE_1_ATTACK_READY", new FSMTransitionCriteria(() => attackReadyTrigger.IsTriggered())),
-            new ("PHASE_1_ATTACK_READY", "PHASE_1_ATTACK_DOING_CYCLE", new FSMTransitionCriteria(() => true), isAutoStateChange: true),
+            new ("PHASE_1_ATTACK_READY", "PHASE_1_ATTACK_DOING_CYCLE", new FSMTransitionCriteria(() => true), leaveTrigger: true),
             new ("PHASE_1_ATTACK_DOING_CYCLE", "PHASE_1_ATTACK_DOING_CYCLE_END", new FSMTransitionCriteria(() => attackDoingCycleEndTrigger.IsTriggered())),
-            new ("PHASE_1_ATTACK_DOING_CYCLE_END", "PHASE_1_ATTACK_END", new FSMTransitionCriteria(() => true), isAutoStateChange: true),
-            new ("PHASE_1_ATTACK_END", "IDLE", new FSMTransitionCriteria(() => true), isAutoStateChange: true),
+            new ("PHASE_1_ATTACK_DOING_CYCLE_END", "PHASE_1_ATTACK_END", new FSMTransitionCriteria(() => true), leaveTrigger: true),
+            new ("PHASE_1_ATTACK_END", "IDLE", new FSMTransitionCriteria(() => true), leaveTrigger: true),
 
             new ("IDLE", "PHASE_1_RANGEATTACK", new FSMTransitionCriteria(() => rangeAttackTrigger.IsTriggered())),
-            new ("PHASE_1_RANGEATTACK", "IDLE", new FSMTransitionCriteria(() => true), isAutoStateChange: true),
+            new ("PHASE_1_RANGEATTACK", "IDLE", new FSMTransitionCriteria(() => true), leaveTrigger: true),
         };
 
         animator.SetTransition(transitions);

@@ -198,7 +198,7 @@ public class AskardTentacle : BreakableProp
                     continue;
                 var r = GetRelation(unit);
 
-                if (r == ERelationBehaviour.Hostility && !unit.IsInvulnerable)
+                if (r == ERelationBehaviour.Hostile && !unit.IsInvulnerable)
                 {
                     // The first valid hostile is taken outright; later ones replace it only if
                     // they are closer.
@@ -209,7 +209,7 @@ public class AskardTentacle : BreakableProp
                         continue;
                     }
 
-                    if (curRelation == ERelationBehaviour.Hostility)
+                    if (curRelation == ERelationBehaviour.Hostile)
                     {
                         var curTargetDistance = Vector2.Distance(curTarget.transform.position, transform.position);
                         var unitDistance = Vector2.Distance(unit.transform.position, transform.position);

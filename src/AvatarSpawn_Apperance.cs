@@ -14,6 +14,14 @@ public class AvatarSpawn_Apperance : NetworkBehaviour
     public float appearDelay = 0.1f;
     public float appearTime = 0.8f;
 
+    /// <summary>
+    /// How long a whole entrance takes, from Appear to the unit being back in action.
+    /// </summary>
+    public float GetApperanceWaitTime()
+    {
+        return appearDelay + appearTime;
+    }
+
     [Server]
     public void ApperanceInitialize(UnitAI_NewBasic ai)
     {

@@ -102,7 +102,7 @@ public static class BratavexUtility
         return vector;
     }
 
-    public static Vector3 GetVector3FromAngle(float angle)
+    public static Vector3 GetVector3FromAngle(this float angle)
     {
         Vector3 vector = Vector3.zero;
         vector.x = -Mathf.Sin(angle * Mathf.Deg2Rad);

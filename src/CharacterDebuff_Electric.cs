@@ -61,7 +61,7 @@ public class CharacterDebuff_Electric : CharacterDebuff
 		{
 			// The attacker's own observer gets transparent 1 and every other observer gets 0.
 			int transparent = ((GameCamera.Instance.Observer.netId != ownerNetId) ? 0 : 1);
-			spriteFx.SetTransparentOnMultiplayer(set: true, transparent);
+			spriteFx.SetTransparentOnMultiplayer(true, transparent);
 		}
 		if (!chimDamageEvent.IsNull)
 		{

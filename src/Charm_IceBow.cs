@@ -60,7 +60,7 @@ public class Charm_IceBow : Charm_Active
         if (avatar && !ignoreAvatarStatus)
         {
             var isFlame = avatar.GetCustomStatUnsafe("FROSTRELICFLAME") > 0;
-            var damage = defaultDamage + avatar.GetCustomStat(isFlame ? ECustomStat.FLAMEDAMAGE : ECustomStat.ICEDAMAGE) * (damagePercentByLevel.SafeRandomAccess(LevelToIdx(level)) / 100f);
+            var damage = defaultDamage + avatar.GetCustomStat(isFlame ? ECustomStat.FireDamage : ECustomStat.IceDamage) * (damagePercentByLevel.SafeRandomAccess(LevelToIdx(level)) / 100f);
             return new[]
             {
                 new Loc.KeywordValue("PERCENT", percent, GetPositiveColor(virtualLevelOffset)),
@@ -240,7 +240,7 @@ public class Charm_IceBow : Charm_Active
         var isFlame = NetworkAvatar.GetCustomStatUnsafe("FROSTRELICFLAME") > 0;
         // Base 10 plus the elemental stat scaled by the level percent. With ICEDAMAGE 40 at 60%,
         // the damage is 10 + 24 = 34, before the boosts below.
-        var damage = defaultDamage + NetworkAvatar.GetCustomStat(isFlame ? ECustomStat.FLAMEDAMAGE : ECustomStat.ICEDAMAGE) * (damagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx()) / 100f);
+        var damage = defaultDamage + NetworkAvatar.GetCustomStat(isFlame ? ECustomStat.FireDamage : ECustomStat.IceDamage) * (damagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx()) / 100f);
         //----------------------------BOOST-------------------------------
         damage += damage * NetworkAvatar.GetCustomStatUnsafe("FROSTRELICDAMAGE") / 100f;
         damage *= damageMultiplier;

@@ -83,7 +83,7 @@ public class Charm_IceHammer : Charm_StatusInstance
             // fire.
             bool isFameRelic = avatar.GetCustomStatUnsafe("FROSTRELICFLAME") > 0;
             // Example: default 10, bonus stat 20, level 30% gives 10 + 20 * 0.3 = 16.
-            float baseDamage = defaultDamage + avatar.GetCustomStat(isFameRelic ? ECustomStat.FlameBonus : ECustomStat.FrostBonus) * (this.damagePercentByLevel.SafeRandomAccess<float>(this.LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp) / 100f);
+            float baseDamage = defaultDamage + avatar.GetCustomStat(isFameRelic ? ECustomStat.FireDamage : ECustomStat.IceDamage) * (this.damagePercentByLevel.SafeRandomAccess<float>(this.LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp) / 100f);
 
             return new KeywordValue[]
             {
@@ -235,7 +235,7 @@ public class Charm_IceHammer : Charm_StatusInstance
             //------
 
             // 彈類：位置 + 傷害 + 穿透 + kbInfo
-            var damage = this.defaultDamage + NetworkAvatar.GetCustomStat(isFameRelic ? ECustomStat.FlameBonus : ECustomStat.FrostBonus) * (this.damagePercentByLevel.SafeRandomAccess<float>(this.CurrentLevelToIdx(),ArrayExtensions.ERandomAccessType.Clamp) / 100f);
+            var damage = this.defaultDamage + NetworkAvatar.GetCustomStat(isFameRelic ? ECustomStat.FireDamage : ECustomStat.IceDamage) * (this.damagePercentByLevel.SafeRandomAccess<float>(this.CurrentLevelToIdx(),ArrayExtensions.ERandomAccessType.Clamp) / 100f);
             // FROSTRELICDAMAGE is a percent bonus: 16 with a stat of 25 becomes 20.
             damage = damage + damage * (NetworkAvatar.GetCustomStatUnsafe("FROSTRELICDAMAGE"))/100f;    //狮王阿尼克遗物
             // The MP damage is added before the multipliers, so those scale it as well.
@@ -264,7 +264,7 @@ public class Charm_IceHammer : Charm_StatusInstance
                               null,
                               null,
                               0f,
-                              isFameRelic ? EDamageElementalType.Fire : EDamageElementalType.Glacial,
+                              isFameRelic ? EDamageElementalType.Fire : EDamageElementalType.Ice,
                               true);
 
             // The bullet is spawned here, but the throw sound has to be sent to clients by RPC.

@@ -48,7 +48,7 @@ public class Charm_IceSpear : Charm_Basic
         if(avatar && !ignoreAvatarStatus)
         {
             bool isFameRelic = avatar.GetCustomStatUnsafe("FROSTRELICFLAME") > 0;
-            float baseDamage = defaultDamage + avatar.GetCustomStat(isFameRelic ? ECustomStat.FlameBonus : ECustomStat.FrostBonus) * (this.damagePercentByLevel.SafeRandomAccess<float>(this.LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp) / 100f);
+            float baseDamage = defaultDamage + avatar.GetCustomStat(isFameRelic ? ECustomStat.FireDamage : ECustomStat.IceDamage) * (this.damagePercentByLevel.SafeRandomAccess<float>(this.LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp) / 100f);
 
             int fireCount = fireCountByLevel.SafeRandomAccess<int>(this.LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp);
 
@@ -181,7 +181,7 @@ public class Charm_IceSpear : Charm_Basic
             {
                 var target = SearchTarget();
 
-                var damage = this.defaultDamage + NetworkAvatar.GetCustomStat(isFameRelic ? ECustomStat.FlameBonus : ECustomStat.FrostBonus) * (this.damagePercentByLevel.SafeRandomAccess<float>(this.CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp) / 100f);
+                var damage = this.defaultDamage + NetworkAvatar.GetCustomStat(isFameRelic ? ECustomStat.FireDamage : ECustomStat.IceDamage) * (this.damagePercentByLevel.SafeRandomAccess<float>(this.CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp) / 100f);
                 damage = damage + damage * (NetworkAvatar.GetCustomStatUnsafe("FROSTRELICDAMAGE")) / 100f;    //狮王阿尼克遗物
                 damage += mpDamage_MaxMP;
 
@@ -220,7 +220,7 @@ public class Charm_IceSpear : Charm_Basic
                                   null,
                                   null,
                                   0f,
-                                  isFameRelic ? EDamageElementalType.Fire : EDamageElementalType.Glacial,
+                                  isFameRelic ? EDamageElementalType.Fire : EDamageElementalType.Ice,
                                   true);
 
                 // Spears are 0.25 s apart, with another 0.25 s between volleys.

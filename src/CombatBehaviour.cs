@@ -50,7 +50,7 @@ public abstract class CombatBehaviour : NetworkBehaviour
         transformAuthority = networkTransform.authority;
     }
 
-    public void ReqSetPosition(Vector3 position, bool teleport)
+    public void ReqSetPosition(Vector3 position, bool teleport = true)
     {
         Debug.Log($"ReqSetPosition : {position} {teleport}");
 

@@ -252,7 +252,7 @@ public class ComboEffect_DarkCloud : ComboEffectBase {
         Destroy(gameObject);
     }
 
-    public void HandleAvatarMovedFloor(FloorNode newFloor) {
+    public void HandleAvatarMovedFloor(FloorData newFloor) {
         darkCloudObject.transform.SetParent(Networkavatar.transform.parent);
     }
 

@@ -503,7 +503,7 @@ public class ComboEffect_FlameSword : ComboEffectBase, IKeywordValueConvertible
         col.ignoreDefense += avatar.GetCustomStatUnsafe("FLAMESWORDIGNOREDEFENSE");
 
         bool isFlameSwordFrost = avatar.GetCustomStatUnsafe("FLAMESWORDFROST") > 0;
-        col.elementalType = isFlameSwordFrost ? EDamageElementalType.Frost : EDamageElementalType.Fire;
+        col.elementalType = isFlameSwordFrost ? EDamageElementalType.Ice : EDamageElementalType.Fire;
 
         yield return wait005;
         outstandingPickCount++;
@@ -532,7 +532,7 @@ public class ComboEffect_FlameSword : ComboEffectBase, IKeywordValueConvertible
         bool isFlameSwordFrost = avatar.GetCustomStatUnsafe("FLAMESWORDFROST") > 0;
 
         float dmgPlus = avatar.GetCustomStatUnsafe("FLAMESWORDDAMAGE");
-        float damage = avatar.GetCustomStat(isFlameSwordFrost ? ECustomStat.FROSTDAMAGE : ECustomStat.FIREDAMAGE) * (1f + dmgPlus / 100f);
+        float damage = avatar.GetCustomStat(isFlameSwordFrost ? ECustomStat.IceDamage : ECustomStat.FireDamage) * (1f + dmgPlus / 100f);
 
         damage *= damagePercent / 100f;
 

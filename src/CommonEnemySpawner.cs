@@ -203,7 +203,7 @@ public class CommonEnemySpawner : NetworkAreaProp, IXml, IRandomID
                                                 warpPos = player.transform.position;
                                             }
 
-                                            follower.ReqSetPosition(warpPos, useValidation: true);
+                                            follower.ReqSetPosition(warpPos, true);
 
                                             follower.TopdownRigidbody.PreventPosition(1, detectArea_lb + new Vector2(1.125f, 1.125f), detectArea_rt - new Vector2(1.125f, 1.125f));
                                         }

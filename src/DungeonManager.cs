@@ -30,8 +30,8 @@ public class DungeonManager : NetworkBehaviour
         WorldMap = 2,
     }
 
-    [Header("Floors")]
     /// <summary>World distance between floor objects, so that floors never overlap.</summary>
+    [Header("Floors")]
     public float floorSpacing = 500f;
     public float generationTimeout = 30f;
 
@@ -50,9 +50,18 @@ public class DungeonManager : NetworkBehaviour
     [SyncVar] public ulong lobbyCreatedSteamId;
     [SyncVar(hook = nameof(HookDayTime))] public float dayTime = 0.5f;
 
-    public readonly SyncDictionary<string, int> dungeonEnvironment = new();
-    public readonly SyncDictionary<string, int> hardModeEnvironment = new();
-    public readonly SyncDictionary<string, int> hardModeShardLevels = new();
+    /// <summary>A synced table of named integers; a missing name reads as the fallback.</summary>
+    public class ValueTable : SyncDictionary<string, int>
+    {
+        public int GetValueOrDefault(string key, int fallback = 0)
+        {
+            return key != null && TryGetValue(key, out int value) ? value : fallback;
+        }
+    }
+
+    public readonly ValueTable dungeonEnvironment = new();
+    public readonly ValueTable hardModeEnvironment = new();
+    public readonly ValueTable hardModeShardLevels = new();
     public readonly SyncDictionary<string, string> globalItemStatTable = new();
     public readonly SyncDictionary<uint, string> eachPlayersPosition = new();
     public readonly SyncDictionary<string, FloorData> generatedFloors = new();
@@ -67,26 +76,15 @@ public class DungeonManager : NetworkBehaviour
     public bool isRunStarted => dungeonEnvironment.GetValueOrDefault("IsInDungeon", 0) != 0;
 
     private readonly Dictionary<string, StageEntity> stages = new();
-    private readonly Dictionary<string, Coroutine> travels = new();
+    private readonly Dictionary<uint, Coroutine> travels = new();
     private bool hostRequestedLeave;
     private readonly Collider2D[] chainLightningResults = new Collider2D[64];
 
-    public int NetworkraceId { get => raceId; set => raceId = value; }
-    public string NetworkhostName { get => hostName; set => hostName = value; }
-    public int NetworkvictoryType { get => victoryType; set => victoryType = value; }
-    public int NetworklobbyCreatedPhase { get => lobbyCreatedPhase; set => lobbyCreatedPhase = value; }
-    public ulong NetworklobbyCreatedSteamId { get => lobbyCreatedSteamId; set => lobbyCreatedSteamId = value; }
-    public float NetworkdayTime
-    {
-        get => dayTime;
-        set
-        {
-            if (dayTime == value) return;
-            var old = dayTime;
-            dayTime = value;
-            HookDayTime(old, value);
-        }
-    }
+    public int NetworkraceId { get => raceId; set => GeneratedSyncVarSetter(value, ref raceId, 1uL, null); }
+    public string NetworkhostName { get => hostName; set => GeneratedSyncVarSetter(value, ref hostName, 2uL, null); }
+    public int NetworkvictoryType { get => victoryType; set => GeneratedSyncVarSetter(value, ref victoryType, 4uL, null); }
+    public int NetworklobbyCreatedPhase { get => lobbyCreatedPhase; set => GeneratedSyncVarSetter(value, ref lobbyCreatedPhase, 8uL, null); }
+    public ulong NetworklobbyCreatedSteamId { get => lobbyCreatedSteamId; set => GeneratedSyncVarSetter(value, ref lobbyCreatedSteamId, 16uL, null); }
 
     private void Awake()
     {
@@ -245,8 +243,10 @@ public class DungeonManager : NetworkBehaviour
     /// <summary>Time of day on a 0 to 1 scale, shown by the camera's day cycle.</summary>
     public void SetTime(float time)
     {
-        NetworkdayTime = Mathf.Repeat(time, 1f);
-        if (isServer) HookDayTime(dayTime, dayTime);
+        // Applied even when the value is unchanged, so a camera made since then picks it up.
+        float old = dayTime;
+        dayTime = Mathf.Repeat(time, 1f);
+        HookDayTime(old, dayTime);
     }
 
     void HookDayTime(float oldValue, float newValue)
@@ -266,20 +266,23 @@ public class DungeonManager : NetworkBehaviour
     [Server]
     public void MoveFloor(PlayerAvatar player, string floorGuid, string spawnPointId, int loadingScreen = 0, bool recordHistory = true, bool allowSave = true, bool keepPrevFloor = false, bool forceMove = false)
     {
-        if (!player || !generatedFloors.ContainsKey(floorGuid))
+        if (!player || string.IsNullOrEmpty(floorGuid) || !generatedFloors.ContainsKey(floorGuid))
         {
             Debug.LogError($"MoveFloor : unknown floor {floorGuid}");
             return;
         }
         uint id = player.netId;
-        string key = id.ToString();
-        if (travels.TryGetValue(key, out var running) && running != null)
+        if (travels.TryGetValue(id, out var running))
         {
             if (!forceMove) return;
-            StopCoroutine(running);
+            if (running != null) StopCoroutine(running);
         }
         player.PrepareTravel(loadingScreen);
-        travels[key] = StartCoroutine(MoveFloorCoroutine(player, floorGuid, spawnPointId, recordHistory, allowSave, keepPrevFloor));
+        // The entry is made before the start, since a floor that is ready lets the move finish
+        // (and remove the entry) at once.
+        travels[id] = null;
+        var travel = StartCoroutine(MoveFloorCoroutine(player, floorGuid, spawnPointId, recordHistory, allowSave, keepPrevFloor));
+        if (travels.ContainsKey(id)) travels[id] = travel;
     }
 
     private IEnumerator MoveFloorCoroutine(PlayerAvatar player, string floorGuid, string spawnPointId, bool recordHistory, bool allowSave, bool keepPrevFloor)
@@ -323,13 +326,15 @@ public class DungeonManager : NetworkBehaviour
                 SaveManager.Save(false, true);
             }
         }
-        else if (!floor)
+        else
         {
-            Debug.LogError($"MoveFloor : floor {data.name} has no prefab");
+            Debug.LogError($"MoveFloor : floor {data.name} could not be made");
+            // The player stays where it was, without the loading screen.
+            if (player) player.NetworkloadingScreenType = -1;
         }
 
         if (isHost) IsHostTraveling = false;
-        travels.Remove(id.ToString());
+        travels.Remove(id);
     }
 
     /// <summary>Instantiates the floor prefab of the data at its own place in the world and spawns it.</summary>
@@ -376,11 +381,19 @@ public class DungeonManager : NetworkBehaviour
     #endregion
 
     #region Hard mode
-    /// <summary>The hard mode level of the run: the sum of the active shard levels.</summary>
+    /// <summary>
+    /// The hard mode stage of the run: for each active shard, the steps of its levels reached
+    /// (stepIncreasePerLevel[0..level-1]), summed.
+    /// </summary>
     public int CalculateCurrentHardModePoints()
     {
         int points = 0;
-        foreach (var kv in hardModeShardLevels) points += kv.Value;
+        foreach (var kv in hardModeShardLevels)
+        {
+            var shard = HardModeDatebase.Find(kv.Key);
+            if (shard == null) continue;
+            points += shard.stepIncreasePerLevel.Take(kv.Value).Sum();
+        }
         return points;
     }
 

@@ -32,7 +32,15 @@ public class FloorData
     public string disturbance = "";
     public string questBoardEventId = "";
     public bool hasTraveler;
-    /// <summary>0: no merchant, 1: merchant, 2: red merchant.</summary>
+    /// <summary>Values of generateMerchantType.</summary>
+    public static class GenerateMerchantType
+    {
+        public const int None = 0;
+        public const int Blue = 1;
+        public const int Red = 2;
+    }
+
+    /// <summary>The merchant the floor gets (GenerateMerchantType).</summary>
     public int generateMerchantType;
     /// <summary>How many hidden rooms a procedural floor hides.</summary>
     public int hiddenRoomCount;

@@ -131,7 +131,7 @@ public class GameCamera : MonoBehaviour {
 	/// previous avatar's events stop reaching the camera. With null it only unsubscribes and leaves
 	/// the tracker target as it was.
 	/// </summary>
-	public void SetObserver(PlayerAvatar observer, bool syncPosition) {
+	public void SetObserver(PlayerAvatar observer, bool syncPosition = true) {
 		if (Observer) {
 			Observer.OnEnteredFloorClientside -= UpdateFloor;
 			Observer.OnChangedLoadingScreenClientside -= ChangeLoadingScreen;

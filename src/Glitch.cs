@@ -10,7 +10,7 @@ public class Glitch : MonoBehaviour
     public float colorIntensity;
     public float colorTint = 1;
 
-    public void Play(int type)
+    public void Play(int type = 0)
     {
         if (glitchMaterial == null)
         {

@@ -124,7 +124,8 @@ public class GridInventory : NetworkBehaviour
 
     /// <summary>Set by the UI: whether items may be picked up with the cursor right now.</summary>
     public bool IsPickable { get; set; } = true;
-    public AltarOfIdentify BindedAltarOfIdentify { get; set; }
+    /// <summary>The altar whose identify mode the inventory panel is in (no altar class stands in src/).</summary>
+    public Component BindedAltarOfIdentify { get; set; }
 
     private int permissionCount = 0;
     private bool refreshPending = false;
@@ -275,6 +276,16 @@ public class GridInventory : NetworkBehaviour
             {
                 if (!inventoryMatrix.ContainsKey(new ItemPosition(x, (int)EStorageType.Eat))) count++;
             }
+        }
+        return count;
+    }
+
+    public int GetEnptyPotionStorageCount()
+    {
+        int count = 0;
+        for (int x = 0; x < numberOfPotionStorage; x++)
+        {
+            if (!inventoryMatrix.ContainsKey(new ItemPosition(x, (int)EStorageType.Eat))) count++;
         }
         return count;
     }
@@ -437,21 +448,29 @@ public class GridInventory : NetworkBehaviour
 
     private void EnchantUniquePair(NewItemOwnInstance item)
     {
-        var dungeon = DungeonManager.Instance;
-        if (dungeon)
-        {
-            int.TryParse(dungeon.GetGlobalItemStatValue(item.InstanceID, StaticStatKeys.Enchant), out int enchant);
-            dungeon.globalItemStatTable[$"{item.InstanceID}_{StaticStatKeys.Enchant}"] = (enchant + 1).ToString();
-        }
+        Enchant(item.Position);
         OnUniquePairEnchantedClientside?.Invoke(item.Position);
+    }
+
+    /// <summary>
+    /// Raises the enchant level of the item in the cell by one (kept per instance in the dungeon's item stats).
+    /// </summary>
+    [Command(requiresAuthority = false)]
+    public void Enchant(ItemPosition pos)
+    {
+        var item = FindItem(pos);
+        var dungeon = DungeonManager.Instance;
+        if (item == null || !dungeon) return;
+        int.TryParse(dungeon.GetGlobalItemStatValue(item.InstanceID, StaticStatKeys.Enchant), out int enchant);
+        dungeon.globalItemStatTable[$"{item.InstanceID}_{StaticStatKeys.Enchant}"] = (enchant + 1).ToString();
         RefreshCharmEffects();
     }
 
     private void PlaceItem(ItemMetadata metadata, ItemPosition pos)
     {
         var item = new NewItemOwnInstance(metadata, pos);
-        SpawnResource(item);
         inventoryMatrix[pos] = item;
+        SpawnResource(item);
         if (canBroadcast >= 0) OnItemAddedForClient?.Invoke(item);
         NotifyChanged(item, pos);
     }

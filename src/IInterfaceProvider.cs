@@ -206,7 +206,7 @@ public interface IRandomID
 public interface ISaveData
 {
     float GetFloat(string key, float fallback);
-    int GetInt(string key, int fallback);
+    int GetInt(string key, int fallback = 0);
     long GetLong(string key, long fallback);
     string GetString(string key, string fallback);
     bool GetBool(string key, bool fallback);

@@ -6,4 +6,5 @@ public enum IdentifyResult
     Success = 0,
     NotIdentifiable,
     ItemNotFound,
+    NotEnoughMoney,
 }

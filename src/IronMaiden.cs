@@ -55,7 +55,7 @@ public class IronMaiden : NetworkBehaviour, IRandomID
 		{
 			new FSMTransitionMetadata("IDLE", "OPEN", new FSMTransitionCriteria(() => isOpen)),
 			new FSMTransitionMetadata("OPEN", "CLOSE", new FSMTransitionCriteria(() => !isOpen)),
-			new FSMTransitionMetadata("CLOSE", "IDLE", new FSMTransitionCriteria(() => true), backwardPlayReseted: true)
+			new FSMTransitionMetadata("CLOSE", "IDLE", new FSMTransitionCriteria(() => true), leaveTrigger: true)
 		});
 	}
 
@@ -177,7 +177,7 @@ public class IronMaiden : NetworkBehaviour, IRandomID
 
 	private string GetInteractionString()
 	{
-		return Loc.Convert(interactable.interactionDescription.ToString(), "HPCOST", hpCost.ToString(), allowReplay: true);
+		return Loc.Convert(interactable.interactionDescription.ToString(), "HPCOST", hpCost.ToString(), true);
 	}
 
 	public void SetRandomID(int id)

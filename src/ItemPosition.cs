@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// A cell of a grid inventory. The coordinates are sbytes (the inventory is small); the eat storage
@@ -23,5 +24,6 @@ public struct ItemPosition : IEquatable<ItemPosition>
 
     public static bool operator ==(ItemPosition a, ItemPosition b) => a.Equals(b);
     public static bool operator !=(ItemPosition a, ItemPosition b) => !a.Equals(b);
+    public static implicit operator Vector2Int(ItemPosition p) => new Vector2Int(p.x, p.y);
     public static ItemPosition operator +(ItemPosition a, ItemPosition b) => new ItemPosition(a.x + b.x, a.y + b.y);
 }

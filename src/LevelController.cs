@@ -100,6 +100,24 @@ public partial class LevelController : NetworkBehaviour, ITooltip
         levelUpQueue.Callback -= HandleLevelUp;
     }
 
+    /// <summary>
+    /// levelUpQueue callback: an added Sephirite is a level up (its effect plays and
+    /// OnLevelUpForClient is raised); a removed one is a spent stat point.
+    /// </summary>
+    void HandleLevelUp(SyncList<Sephirite>.Operation op, int index, Sephirite oldItem, Sephirite newItem)
+    {
+        if (op == SyncList<Sephirite>.Operation.OP_ADD)
+        {
+            if (levelUpFxPrefab)
+                SpriteFx.Pool.Spawn(levelUpFxPrefab, transform.position, gameObject);
+            OnLevelUpForClient?.Invoke(currentLevel);
+        }
+        else if (op == SyncList<Sephirite>.Operation.OP_REMOVEAT)
+        {
+            OnStatIncreasedForClient?.Invoke();
+        }
+    }
+
     public void Initialize(int level, int exp)
     {
         if (isServer)

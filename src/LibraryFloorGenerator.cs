@@ -8,7 +8,6 @@ using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
-using static Equipment;
 
 public class LibraryFloorGenerator : TileFloorGenerator
 {

@@ -13,10 +13,17 @@ public class LibraryFloorRoomInstance
     public int roomLevel;
     public LibraryFloorRoomInstance parent;
     public bool isRevealedOnServer;
+    /// <summary>The monsters the room's spawner fights (null for a room without monsters).</summary>
+    public MonsterSpawnPhases SpawnPhases { get; private set; }
 
     public LibraryFloorRoomInstance(LibraryFloorMetadataBaker.RoomMetadata metadata)
     {
         Metadata = metadata;
+    }
+
+    public void SetMonsterSpawnData(MonsterSpawnPhases spawnPhases)
+    {
+        SpawnPhases = spawnPhases;
     }
 
     /// <summary>Size in tiles.</summary>

@@ -7,7 +7,7 @@ using UnityEngine;
 /// 키워드 치환 기능이 있습니다. 매개변수에 키워드(318.ATTACK_02_DAMAGE)를 지정하면 해당 텍스트의 {318.ATTACK_02_DAMAGE}를 매개변수(int value)로 치환합니다.
 /// int value는 오브젝트를 ToStirng한 값입니다.
 /// </summary>
-public class Loc
+public static class Loc
 {
     /// <summary>
     /// LocalizationManager.cs에 등록된 문자열이 있다면 해당 문자열을 불러옵니다.
@@ -48,7 +48,7 @@ public class Loc
     /// Pass josa false to postpone the particle fix until all values are filled in, since a
     /// particle depends on the final word in front of it.
     /// </summary>
-    public static string Convert(string str, string keyword, string convertValue, bool josa = true)
+    public static string Convert(this string str, string keyword, string convertValue, bool josa = true)
     {
         if (str.Contains(keyword))
         {
@@ -105,7 +105,7 @@ public class Loc
     /// Unlike the list overload, this one always applies the Korean particle fix and has no option
     /// to skip it.
     /// </summary>
-    public static string Convert(string str, params KeywordValue[] keywordValues)
+    public static string Convert(this string str, params KeywordValue[] keywordValues)
     {
         // Convert에 사용되는 value가 제대로 설정되어있으면 변환 수행
         if (keywordValues != null)

@@ -16,6 +16,11 @@ public class LocalizedString
         this.key = key;
     }
 
+    public static implicit operator LocalizedString(string key)
+    {
+        return new LocalizedString(key);
+    }
+
     /// <summary>
     /// Each call looks up the key in the current language, so the text follows language changes.
     /// </summary>

@@ -77,7 +77,7 @@ public abstract partial class MeleeCollision : ProjectileBase
     protected int currentHitCount = 1;
 
     [Header("Custom Elements")]
-    public EShapeOfAttack fireShape = EShapeOfAttack.Area;
+    public EShapeOfAttack fireShape = EShapeOfAttack.Directional;
 
     public EventReference attackSucceededSoundEvent;
     public StudioEventEmitter swingSoundEvent;

@@ -14,7 +14,7 @@ public class Trigger
         value = val;
     }
 
-    public void SetValue(bool value)
+    public void SetValue(bool value = true)
     {
         this.value = value;
     }

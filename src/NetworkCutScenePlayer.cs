@@ -303,7 +303,7 @@ public class NetworkCutScenePlayer : NetworkBehaviour, IXml
 			// the start, probably to keep players from stacking on one spot.
 			if (val.magnitude > 1.2f)
 			{
-				GameCamera.Instance.Observer.ReqSetPosition(firstPosition + Random.insideUnitSphere.normalized * 0.75f, request: true);
+				GameCamera.Instance.Observer.ReqSetPosition(firstPosition + Random.insideUnitSphere.normalized * 0.75f, true);
 			}
 		}
 	}

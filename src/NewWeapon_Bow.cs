@@ -26,9 +26,9 @@ public class NewWeapon_Bow : NewWeapon
         List<FSMTransitionMetadata> list = base.GetTransitions(animator);
         list.Add(new FSMTransitionMetadata("IDLE", "CHARGING", new FSMTransitionCriteria(() => IsAttackingTriggerActivated)));
         list.Add(new FSMTransitionMetadata("CHARGING", "FIRE", new FSMTransitionCriteria(fireAnimationTrigger.IsTriggered)));
-        list.Add(new FSMTransitionMetadata("FIRE", "IDLE", new FSMTransitionCriteria(() => true), instant: true));
+        list.Add(new FSMTransitionMetadata("FIRE", "IDLE", new FSMTransitionCriteria(() => true), leaveTrigger: true));
         list.Add(new FSMTransitionMetadata("CHARGING", "CANCELCHARGING", new FSMTransitionCriteria(() => !IsAttackingTriggerActivated)));
-        list.Add(new FSMTransitionMetadata("CANCELCHARGING", "IDLE", new FSMTransitionCriteria(() => true), instant: true));
+        list.Add(new FSMTransitionMetadata("CANCELCHARGING", "IDLE", new FSMTransitionCriteria(() => true), leaveTrigger: true));
         return list;
     }
 

@@ -61,6 +61,10 @@ public class PlayerAvatar : UnitAvatar
     public event Action<string> OnEnteredFloorClientside;
     public event Action<string> OnEnteredFloorServerside;
     public event Action OnTravelPreparedClientside;
+    /// <summary>
+    /// True on the server from a world map move until the player arrives on the new floor.
+    /// </summary>
+    public bool MovingFloorViaWorldmap { get; private set; }
 
     [Header("Death")]
     /// <summary>
@@ -436,6 +440,7 @@ public class PlayerAvatar : UnitAvatar
 
         NetworkcurrentFloorGuid = floorGuid;
         NetworkloadingScreenType = -1;
+        MovingFloorViaWorldmap = false;
         OnEnteredFloorServerside?.Invoke(floorGuid);
     }
 
@@ -508,6 +513,7 @@ public class PlayerAvatar : UnitAvatar
         {
             if (conn.identity && conn.identity.TryGetComponent<PlayerAvatar>(out var avatar))
             {
+                avatar.MovingFloorViaWorldmap = true;
                 DungeonManager.Instance.MoveFloor(avatar, floorGuid, spawnPointId, 0, recordHistory, true, false, false);
             }
         }

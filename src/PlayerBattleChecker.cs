@@ -63,7 +63,7 @@ public class PlayerBattleChecker : NetworkBehaviour
 
                     // Only units whose canBeTarget is not explicitly false count as threats.
                     if (otherCombatBehaviour is UnitAvatar otherAvatar && !otherAvatar.IsDead && !otherAvatar.canBeTarget.IsFalse() &&
-                        GetRelation(otherAvatar) == ERelationBehaviour.Foe)
+                        GetRelation(otherAvatar) == ERelationBehaviour.Hostile)
                     {
                         checkCount++;
                     }

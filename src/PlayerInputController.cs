@@ -325,16 +325,16 @@ public class PlayerInputController : MonoBehaviour
 
                         unitAvatar.ApplyDamage(
                             DamageInstance.GetDamage(
-                                dataBlockContainer: default,
-                                target: null,
-                                whereReqested: unitAvatar.transform.position,
-                                originFactionLayer: 4294967295L,
-                                damageValue: 10_000_000,
-                                damageType: EDamageType.Fall,
-                                damageFrom: EDamageFromType.None,
-                                appliedForce: default,
-                                maxHitCount: 5,
-                                criticalChanceApply: 1f)
+                                default,
+                                null,
+                                unitAvatar.transform.position,
+                                4294967295L,
+                                10_000_000,
+                                EDamageType.Fall,
+                                EDamageFromType.None,
+                                default,
+                                5,
+                                1f)
                             );
                     }
                 }
@@ -357,7 +357,7 @@ public class PlayerInputController : MonoBehaviour
                         != FactionRelationBehaviour.EInteractionBehaviour.Hostile)
                             continue;
 
-                        unitAvatar.StartStun(stunDuration: 1);
+                        unitAvatar.StartStun(1);
                     }
                 }
             }
@@ -2237,7 +2237,7 @@ public class PlayerInputController : MonoBehaviour
 
         foreach (var unit in CombatManager.Instance.AllCreatures)
         {
-            if (!unit || unit == avatar || unit.canBeTarget == false || unit.IsDead)
+            if (!unit || unit == avatar || unit.canBeTarget.IsFalse() || unit.IsDead)
                 continue;
 
             // Hostility is a bitmask test between the player's hostile layers and the unit's
@@ -2279,7 +2279,7 @@ public class PlayerInputController : MonoBehaviour
 
         foreach (var unit in CombatManager.Instance.AllCreatures)
         {
-            if (unit == avatar || !unit || unit.canBeTarget == false || unit.IsDead)
+            if (unit == avatar || !unit || unit.canBeTarget.IsFalse() || unit.IsDead)
                 continue;
 
             if ((avatar.GetHostileFactionLayers(EDamageFromType.None) & RuntimeFactionManager.Instance.FindFactionLayer(unit.faction)) == 0L)

@@ -733,7 +733,7 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     /// A forced stop zeroes the velocity; otherwise it is halved so the player slows down instead
     /// of stopping dead.
     /// </summary>
-    public void StopRun(bool forced)
+    public void StopRun(bool forced = false)
     {
         NetworkisRunning = false;
 

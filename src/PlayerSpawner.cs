@@ -545,7 +545,7 @@ public class PlayerSpawner : NetworkBehaviour
             int num = SaveManager.CurrentRun.GetInt("CrimeCount", 0);
             for (int i = 0; i < num; i++)
             {
-                PlayerAvatar.ApplyBuff<CharacterBuff>(DungeonManager.Instance.crimeDebuff, 1f, ownerOverride: null, playerDriven: true);
+                PlayerAvatar.ApplyBuff<CharacterBuff>(DungeonManager.Instance.crimeDebuff, 1f, null, true);
             }
         }
     }
@@ -617,7 +617,7 @@ public class PlayerSpawner : NetworkBehaviour
         foreach (var itemEntity in Resources.LoadAll<ItemEntity>("Item"))
         {
             //아이템 활성 타입이 '일반'이 아니면 건너뜀
-            if (itemEntity.activeType != EItemActiveType.Normal) continue;
+            if (itemEntity.activeType != EItemActiveType.Default) continue;
                 
             if (itemEntity.type == EItemType.Charm)
             {
@@ -1311,7 +1311,7 @@ public class PlayerSpawner : NetworkBehaviour
             
             for (int i = 0; i < num; i++)
             {
-                PlayerAvatar.ApplyBuff<CharacterBuff>(DungeonManager.Instance.crimeDebuff, 1f, ownerOverride: null, playerDriven: true);
+                PlayerAvatar.ApplyBuff<CharacterBuff>(DungeonManager.Instance.crimeDebuff, 1f, null, true);
             }
         }
         #endregion

@@ -6,6 +6,7 @@ using UnityEngine;
 public class RainControl : MonoBehaviour
 {
     public ParticleSystem[] rainParticles = new ParticleSystem[0];
+    public FMODUnity.StudioEventEmitter rainAmbience;
 
     public void SetActive(bool active)
     {
@@ -16,5 +17,14 @@ public class RainControl : MonoBehaviour
             if (active) particle.Play();
             else particle.Stop();
         }
+        SetRainAmbient(active);
+    }
+
+    /// <summary>The sound of the rain, which a scene may silence while the rain keeps falling.</summary>
+    public void SetRainAmbient(bool on)
+    {
+        if (!rainAmbience) return;
+        if (on) rainAmbience.Play();
+        else rainAmbience.Stop();
     }
 }

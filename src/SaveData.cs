@@ -437,7 +437,7 @@ public class SaveData : ISaveData
 
     public bool HasKey(string key) => bakedData.ContainsKey(key);
 
-    public string GetString(string key, string fallback)
+    public string GetString(string key, string fallback = "")
     {
         if (HasKey(key)) return (string)bakedData[key];
         else return fallback;
@@ -455,7 +455,7 @@ public class SaveData : ISaveData
         else return fallback;
     }
 
-    public float GetFloat(string key, float fallback)
+    public float GetFloat(string key, float fallback = 0f)
     {
         if (HasKey(key)) return (float)bakedData[key];
         else return fallback;

@@ -117,7 +117,7 @@ public class Sephirite : NetworkBehaviour
         var playerAvatar = actor.GetComponent<PlayerAvatar>();
         if (playerAvatar)
         {
-            int freeRerollable = playerAvatar.GetCustomStatUnsafe(ECustomStat.FREEITEMREROLL.ToString());
+            int freeRerollable = playerAvatar.GetCustomStatUnsafe("FREEITEMREROLL");
             if (freeRerolledCounter < freeRerollable)
             {
                 freeRerolledCounter++;
@@ -188,7 +188,7 @@ public class Sephirite : NetworkBehaviour
 
         if (playerData)
         {
-            itemCount += playerData.GetCustomStatUnsafe(ECustomStat.EXTRAITEMCHOICES.ToString());
+            itemCount += playerData.GetCustomStatUnsafe("EXTRAITEMCHOICES");
         }
 
         WeaponControllerSimple weaponController = playerData ? playerData.GetComponent<WeaponControllerSimple>() : null;

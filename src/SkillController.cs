@@ -143,7 +143,7 @@ public class SkillController : NetworkBehaviour, IAvatarStuckModule
     }
 
     //해당 마법을 Cast
-    public void CastStart(Charm_Magic charm, Vector2 attackPoint, UnitAvatar autoAimedTarget)
+    public void CastStart(Charm_Magic charm, Vector2 attackPoint, UnitAvatar autoAimedTarget = null)
     {
         if (charm == null) return;
 

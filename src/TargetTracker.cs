@@ -486,7 +486,7 @@ public class TargetTracker : MonoBehaviour
     /// Shakes shorter than 0.08 s reuse the single veryShortShake and return null. Longer shakes
     /// take the first idle pooled shake, and also return null when every pooled shake is busy.
     /// </summary>
-    public ShakeCamera CreateCameraShaking(Vector3 position, EShakeCameraType type, Vector2 velocity, float time, float sensitivity = 1f)
+    public ShakeCamera CreateCameraShaking(Vector3 position, EShakeCameraType type, Vector2 velocity, float time = 0.2f, float sensitivity = 1f)
     {
         // 너무 약한 충격
         if (time < 0.08f)

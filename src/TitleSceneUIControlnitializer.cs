@@ -35,7 +35,7 @@ public class CloudAndLocalSaveCompare
     /// </summary>
     public void SelectCloud()
     {
-        if (selected != ECloudAndLocalSaveCompare.Unselected)
+        if (selected != ECloudAndLocalSaveCompare.None)
             return;
         File.WriteAllText(Path.Combine(SaveData.CommonPath, file + ext), cloudSaveData, Encoding.UTF8);
         selected = ECloudAndLocalSaveCompare.Cloud;
@@ -47,7 +47,7 @@ public class CloudAndLocalSaveCompare
     /// </summary>
     public void SelectLocal()
     {
-        if (selected != ECloudAndLocalSaveCompare.Unselected)
+        if (selected != ECloudAndLocalSaveCompare.None)
             return;
         string data = File.ReadAllText(Path.Combine(SaveData.CommonPath, FileName), Encoding.UTF8);
         if (RemoteStorage.Client.FileWrite(FileName, data, Encoding.UTF8))

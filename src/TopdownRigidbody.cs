@@ -485,7 +485,7 @@ public class TopdownRigidbody : NetworkBehaviour
         GravityVelocity = v;
         gravityScale = scale;
     }
-    public void SetGravityVelocityAndScale(float v, float scale)
+    public void SetGravityVelocityAndScale(float v, float scale = 0f)
     {
         if (authority)
         {

@@ -135,11 +135,11 @@ public class UIBase : MonoBehaviour, IUIBase
     /// 이 UI를 다른 UI를 결합시킬 수 있게 합니다.
     /// </summary>
     /// <param name="attachTarget">결합시킬 대상 UI 입니다.</param>
-    /// <param name="lastArray">이 UI를 Close 시킬 때, 대상 UI를 여는 대상 UI의 타입 배열을 마지막으로 정할것인지를 결정합니다.</param>
-    public void ControlCombine(UIBase attachTarget, bool lastArray)
+    /// <param name="combine">이 UI를 Close 시킬 때, 대상 UI를 여는 대상 UI의 타입 배열을 마지막으로 정할것인지를 결정합니다.</param>
+    public void ControlCombine(UIBase attachTarget, bool combine = false)
     {
         CombineTarget = attachTarget;
-        CombineAtLastArray = lastArray;
+        CombineAtLastArray = combine;
     }
 
     /// <summary>

@@ -1534,7 +1534,7 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 								if ((bool)potionEntity && potionEntity.type == EItemType.Potion && playerAvatar.Inventory.HasItem(potionEntity, out var xIdx, out var yIdx, out var _))
 								{
 									playerAvatar.Inventory.DecreaseItemQuantity(xIdx, yIdx, 1);
-									playerAvatar.ReceivePotionDrinkEvent();
+									playerAvatar.ReceivePotionDrinkEvent(potionEntity.resourcePrefab.GetComponent<PotionEffect>());
 									SetInventoryMode(EInventoryMode.None);
 									EnchantPotionEntityID = -1;
 								}
@@ -1678,7 +1678,7 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 				{
 					if (!(cachedStoneTabletFrames[x][y] == null) && playerAvatar.Inventory.PosToIdx(x, y) < playerAvatar.Inventory.CurrentInventoryStorage && charm.criteria.IsActivePosition(null, playerAvatar.Inventory, new ItemPosition(x, y)))
 					{
-						cachedStoneTabletFrames[x][y].SetActivePlaced(item.Icon, on: true);
+						cachedStoneTabletFrames[x][y].SetActivePlaced(item.Icon, true);
 					}
 				}
 			}
@@ -1725,7 +1725,7 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 			UIManager.Instance.GetElement<UI_CharmTooltip>().AttachToUITarget(TooltipsParent);
 			if (!setEffectPanel.gameObject.activeSelf)
 			{
-				UIManager.Instance.GetElement<UI_CharmTooltip>().ActivateCategorySet(value: false);
+				UIManager.Instance.GetElement<UI_CharmTooltip>().ActivateCategorySet(false);
 			}
 			if (UIManager.Instance.GetElement<UI_ShopPanel>().IsOpened)
 			{
@@ -1751,7 +1751,7 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 					Vector2Int position = charmConnectionData.position;
 					if (position.x >= 0 && position.x < cachedStoneTabletFrames.Length && position.y >= 0 && position.y < cachedStoneTabletFrames[0].Length && !(cachedStoneTabletFrames[position.x][position.y] == null))
 					{
-						cachedStoneTabletFrames[position.x][position.y].SetActivePlaced(charmConnectionData.sprite, on: true);
+						cachedStoneTabletFrames[position.x][position.y].SetActivePlaced(charmConnectionData.sprite, true);
 					}
 				}
 			}
@@ -1772,7 +1772,7 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 				{
 					if (playerAvatar.Inventory.PosToIdx(x, y) < playerAvatar.Inventory.CurrentInventoryStorage && icon.Item.Charm.criteria.IsActivePosition(icon.Item, playerAvatar.Inventory, new ItemPosition(x, y)))
 					{
-						cachedStoneTabletFrames[x][y].SetActivePlaced(entity.Icon, on: true);
+						cachedStoneTabletFrames[x][y].SetActivePlaced(entity.Icon, true);
 					}
 				}
 			}
@@ -1831,7 +1831,7 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 					StoneTablet.AdditionCriteriaData additionCriteriaData = new StoneTablet.AdditionCriteriaData(item);
 					if (additionCriteriaData.effectType == StoneTablet.CriteriaType.Placed)
 					{
-						cachedStoneTabletFrames[additionCriteriaData.position.x][additionCriteriaData.position.y].SetActivePlaced(entity.Icon, on: true);
+						cachedStoneTabletFrames[additionCriteriaData.position.x][additionCriteriaData.position.y].SetActivePlaced(entity.Icon, true);
 					}
 				}
 				bool isApplied = true;
@@ -1853,11 +1853,11 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 					{
 						if (amount > 0)
 						{
-							cachedStoneTabletFrames[position.x][position.y].LVUpSetActive(on: true);
+							cachedStoneTabletFrames[position.x][position.y].LVUpSetActive(true);
 						}
 						else if (amount < 0)
 						{
-							cachedStoneTabletFrames[position.x][position.y].LVDownSetActive(on: true);
+							cachedStoneTabletFrames[position.x][position.y].LVDownSetActive(true);
 						}
 					}
 				}

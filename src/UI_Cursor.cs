@@ -49,19 +49,19 @@ public class UI_Cursor : MonoBehaviour
                 entry: AnimationNames.ACTION.ToString(),
                 exit: AnimationNames.IDLE.ToString(),
                 criteria: new FSMTransitionCriteria(() => true),
-                isForcedEnd: true
+                leaveTrigger: true
             ),
             new FSMTransitionMetadata(
                 entry: AnimationNames.ACTION.ToString(),
                 exit: AnimationNames.ACTION.ToString(),
                 criteria: new FSMTransitionCriteria(() => actionTrigger.IsTriggered()),
-                isForcedEnd: false
+                leaveTrigger: false
             ),
             new FSMTransitionMetadata(
                 entry: AnimationNames.IDLE.ToString(),
                 exit: AnimationNames.ACTION.ToString(),
                 criteria: new FSMTransitionCriteria(() => actionTrigger.IsTriggered()),
-                isForcedEnd: false
+                leaveTrigger: false
             )
         };
 
@@ -122,6 +122,16 @@ public class UI_Cursor : MonoBehaviour
     public void HideCursor()
     {
         group.alpha = 0f;
+    }
+
+    /// <summary>
+    /// UICursor is the normal pointer (0), InGameCursor the battle one (1).
+    /// </summary>
+    public enum ECursorType { UICursor = 0, InGameCursor = 1 }
+
+    public void SetCursorType(ECursorType type)
+    {
+        SetCursorType((int)type);
     }
 
     public void SetCursorType(int type)

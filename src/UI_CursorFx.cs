@@ -16,7 +16,7 @@ public class UI_CursorFx : MonoBehaviour
                 entry: AnimationNames.IDLE.ToString(),
                 exit: AnimationNames.EXIT.ToString(),
                 criteria: new FSMTransitionCriteria(() => true),
-                isForcedEnd: true
+                leaveTrigger: true
             ),
         };
 

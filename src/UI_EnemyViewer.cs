@@ -169,7 +169,7 @@ public class UI_EnemyViewer : UIBase, IUIPlayerSettable
             return;
         }
 
-        if (obj.monsterType == EMonsterType.Evil)
+        if (obj.monsterType == EMonsterType.Normal)
         {
             var newIcon = Instantiate(enemyCursorPrefab, contentParent);
             eachEnemyIcons[obj] = newIcon;

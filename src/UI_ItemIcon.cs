@@ -205,7 +205,7 @@ public class UI_ItemIcon : UIBase, ISelectHandler, IDeselectHandler, IUITooltipO
   /// Replaces the previous click handler rather than adding to it, so a reused icon fires only the
   /// latest one.
   /// </summary>
-  public void SetItem(ItemMetadata item, System.Action<PointerEventData.InputButton, UI_ItemIcon> onClick)
+  public void SetItem(ItemMetadata item, System.Action<PointerEventData.InputButton, UI_ItemIcon> onClick = null)
   {
     // Cleared first so sub icons left from an earlier charm vanish when the new item has fewer.
     ClearSubIcons();

@@ -50,7 +50,7 @@ public class UI_MessageBox_InputYesNo : UI_MessageBox
     }
 
     public void Open(string message, Action<string> yes, Action<string> no,
-        string defaultInput, string placeHolderText, bool allowEmpty, int limitLength = 0)
+        string defaultInput, string placeHolderText = "", bool allowEmpty = false, int limitLength = 0)
     {
         Open();
 

@@ -71,7 +71,7 @@ public class UI_MessageBox_MultiImageYes : UI_MessageBox
         YesAction = null;
     }
 
-    public void Open(string title, RectTransform[] imagePrefabs, RectTransform[] textPrefabs, Action yes)
+    public void Open(string title, RectTransform[] imagePrefabs, RectTransform[] textPrefabs, Action yes = null)
     {
         Open();
 

@@ -526,7 +526,7 @@ public class UI_NewInventoryIcon : MonoBehaviour,
             if (useRarityBG)
             {
                 // In rarity mode, potions and untyped items have no background.
-                if (entity.type == EItemType.Potion || entity.type == EItemType.None)
+                if (entity.type == EItemType.Potion || entity.type == EItemType.Misc)
                 {
                     bgImage.enabled = false;
                     bgImage.sprite = null;

@@ -162,6 +162,31 @@ public partial class UI_PassivePanel : UIBase, IUIPlayerSettable
 		icons.Clear();
 	}
 
+	/// <summary>
+	/// passiveStats callback: a cleared table zeroes every icon; any other change redraws that
+	/// passive's icon and the points left.
+	/// </summary>
+	private void HandleCallback(SyncIDictionary<ulong, int>.Operation op, ulong id, int point)
+	{
+		if (op == SyncIDictionary<ulong, int>.Operation.OP_CLEAR)
+		{
+			ClearAllPoints();
+			return;
+		}
+
+		if (icons.TryGetValue(id, out UI_PassiveElement icon) && icon)
+		{
+			icon.UpdatePointUI(op == SyncIDictionary<ulong, int>.Operation.OP_REMOVE ? 0 : point);
+		}
+
+		int activePoint = 0;
+		foreach (var statEntry in playerAvatar.passiveStats)
+		{
+			activePoint += statEntry.Value;
+		}
+		pointText.text = (playerAvatar.maxPassivePoint - activePoint).ToString();
+	}
+
 	void ClearAllPoints()
 	{
 		foreach (KeyValuePair<ulong, UI_PassiveElement> element in icons)

@@ -31,6 +31,31 @@ public partial class UI_PlayerFollowersHUD : UIBase, IUIPlayerSettable
 		Clear();
 	}
 
+	/// <summary>
+	/// followers callback: an added follower gets an icon, a removed or replaced one loses it, and a
+	/// cleared list clears every icon.
+	/// </summary>
+	private void OnFollowerUpdated(SyncList<UnitAvatar>.Operation op, int index, UnitAvatar oldItem, UnitAvatar newItem)
+	{
+		switch (op)
+		{
+			case SyncList<UnitAvatar>.Operation.OP_ADD:
+			case SyncList<UnitAvatar>.Operation.OP_INSERT:
+				AddFollowerIcon(newItem);
+				break;
+			case SyncList<UnitAvatar>.Operation.OP_REMOVEAT:
+				RemoveFollowerIcon(oldItem);
+				break;
+			case SyncList<UnitAvatar>.Operation.OP_SET:
+				RemoveFollowerIcon(oldItem);
+				AddFollowerIcon(newItem);
+				break;
+			case SyncList<UnitAvatar>.Operation.OP_CLEAR:
+				Clear();
+				break;
+		}
+	}
+
 	private void AddFollowerIcon(UnitAvatar follower)
 	{
 		// A repeated add replaces the old icon, so each follower has at most one.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using static UI_SkillBase;
 
 /// <summary>
 /// Forwards the connected unit to the mana bar, or null to detach it.

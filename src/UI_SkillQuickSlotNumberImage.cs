@@ -41,7 +41,7 @@ public class UI_SkillQuickSlotNumberImage : MonoBehaviour
         rectTransform.anchoredPosition = new Vector2(-5f, 5f);
     }
 
-    public void Ping(Charm_Magic m, IActiveCasting a, int weaponButton)
+    public void Ping(Charm_Magic m, IActiveCasting a = null, int weaponButton = -1)
     {
         // Pops only when the magic, active or weapon button actually changes, so repeated pings
         // with the same assignment do not restart the effect.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using HeathenEngineering.SteamworksIntegration;
+using API = HeathenEngineering.SteamworksIntegration.API;
 using Steamworks;
 using TMPro;
 using UnityEngine;

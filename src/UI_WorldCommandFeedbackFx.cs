@@ -35,7 +35,7 @@ public class UI_WorldCommandFeedbackFx : UIBase
         transitions.Add(new FSMTransitionMetadata("CLICK_UP", "IDLE", new FSMTransitionCriteria(() =>
         {
             return true;
-        }),isTerminatable:true));
+        }),leaveTrigger:true));
         
         clickFeedbackFx.SetTransition(transitions);
     }

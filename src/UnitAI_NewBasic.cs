@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using static Loc;
+using KeywordValue = Loc.KeywordValue;
 using Mirror;
 using Pathfinding;
 using UnityEngine;
@@ -830,7 +830,7 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
     /// </summary>
     protected virtual void OnAIUpdate_PeacefulState()
     {
-        if (peacefulAIType == EPeacefulAITYpe.Explorer)
+        if (peacefulAIType == EPeacefulAITYpe.Wander)
         {
             if (!this.isIdleMoving)
             {
@@ -915,7 +915,7 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
     /// One-time server setup of identity, role graph and merchant stock. Stock rolls use a
     /// System.Random seeded from Avatar.RandomID, so the same ID yields the same rolls.
     /// </summary>
-    public void SetSocialID(string socialID, string nameSource, EPersonality personality, EFactionAlignment alignment, string roleName, EProceduralMerchantType merchant, int startingMoney, ItemMetadata[] startingItems)
+    public void SetSocialID(string socialID, string nameSource, EPersonality personality, EFactionAlignment alignment, string roleName, EProceduralMerchantType merchant, int startingMoney, ItemMetadata[] startingItems = null)
     {
         this.socialID = socialID;
         this.personality = personality;

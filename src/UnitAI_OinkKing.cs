@@ -83,7 +83,7 @@ public class UnitAI_OinkKing : UnitAI_BossBasic
             oinkKing.GravityBallExplosion(1, CurrentTarget);
         }
 
-        if (oinkKing.CurrentAction != Unit_OinkKing.EActionType.None)
+        if (oinkKing.CurrentAction != Unit_OinkKing.EAnimation.None)
         {
             return;
         }

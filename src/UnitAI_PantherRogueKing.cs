@@ -6,8 +6,6 @@ using Pathfinding;
 using TMPro;
 using FMODUnity;
 using System;
-using static DungeonMapManager;
-using static PartyResult;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
 using System.Linq;

@@ -218,7 +218,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 		}
 		Vector3 vector3 = Vector2.zero;
 		if (this.isAttackDashEnabled) {
-			if (this.attackDashCurveType == EAttackDashCurveType.Linear) {
+			if (this.attackDashCurveType == EAttackDashCurveType.Deceleration) {
 				this.attackDash = Vector3.Lerp(this.defaultAttackDash, Vector3.zero, attackDashTimer.Ratio);
 			}
 			if (this.attackDashTimer.Update(Time.deltaTime)) {

@@ -295,7 +295,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         SetRunningVelocity(Vector3.zero);
     }
 
-    public void StopRun(bool forced)
+    public void StopRun(bool forced = false)
     {
         if (!isServer)
             return;

@@ -288,7 +288,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
     /// 이펙트 또는 에셋 셋팅을 위하여 일시적으로 인지되지 않는 무적 상태를 구현하고자 할 때 호출합니다.
     /// </summary>
     /// <param name="time">유지 시간</param>
-    public void StartTempInvulnerable(float time)
+    public void StartTempInvulnerable(float time = 0.5f)
     {
         isTempInvulnerable = true;
         tempInvulnerableTimer.SetTimer(0f);
@@ -434,7 +434,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
             case EEmoji.Talk :
                 fx = SpriteFx.Pool.Spawn("Emoji-Talk", transform.position + offsetPos);
                 break;
-            case EEmoji.Sweat:
+            case EEmoji.ComicSweat:
             default :
                 fx = SpriteFx.Pool.Spawn("Emoji-Sweat", transform.position + offsetPos);
                 break;
@@ -446,7 +446,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         }
     }
     
-    public virtual UI_SpeechBubble CreateSpeechBubble(string context, string name, bool showName, float time, bool hasPoint = true)
+    public virtual UI_SpeechBubble CreateSpeechBubble(string context, string name = "", bool showName = false, float time = 2.5f, bool hasPoint = true)
     {
         if (currentSaying)
         {

@@ -111,9 +111,9 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
 
         OnDamagedClientside?.Invoke(damage);
 
-        if (damage.damageType == EDamageType.Melee || damage.damageType == EDamageType.Projectile)
+        if (damage.damageType == EDamageType.Slice || damage.damageType == EDamageType.Projectile)
         {
-            if (damage.elementalType != EDamageElementalType.None)
+            if (damage.elementalType != EDamageElementalType.Physical)
             {
                 switch (damage.elementalType)
                 {

@@ -154,7 +154,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
                     if (newItemOwnInstance.Entity.type == EItemType.Potion && Inventory.numberOfPotionStorage > 0)
                     {
                         ItemAdditionCheckResult potionStorageCheckResult = Inventory.CanAddPotionStorage(entity, newItemOwnInstance.Quantity);
-                        if (potionStorageCheckResult == ItemAdditionCheckResult.None || potionStorageCheckResult == ItemAdditionCheckResult.Success_Stack)
+                        if (potionStorageCheckResult == ItemAdditionCheckResult.Success || potionStorageCheckResult == ItemAdditionCheckResult.Success_Stack)
                         {
                             potionStorageCheck = true;
                         }
@@ -234,7 +234,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
 
                     ItemAdditionCheckResult defaultAdditionCheckResult = Inventory.CanAddItem(newItemOwnInstance.Entity, newItemOwnInstance.Quantity);
 
-                    if (potionStorageCheck == false && defaultAdditionCheckResult != ItemAdditionCheckResult.None && defaultAdditionCheckResult != ItemAdditionCheckResult.Success_Stack && (defaultAdditionCheckResult != ItemAdditionCheckResult.HasSameUnique || Inventory.uniquePairCount <= 0))
+                    if (potionStorageCheck == false && defaultAdditionCheckResult != ItemAdditionCheckResult.Success && defaultAdditionCheckResult != ItemAdditionCheckResult.Success_Stack && (defaultAdditionCheckResult != ItemAdditionCheckResult.HasSameUnique || Inventory.uniquePairCount <= 0))
                     {
                         //단일구 모드에서 동일 아이템 체크
                         if (Inventory.uniquePairCount <= 0 && defaultAdditionCheckResult == ItemAdditionCheckResult.HasSameUnique)

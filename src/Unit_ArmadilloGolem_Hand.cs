@@ -279,7 +279,7 @@ public class Unit_ArmadilloGolem_Hand : UnitAvatar
         if (parent)
         {
             EApplyDamageResult result = parent.ApplyDamage(damage);
-            if (result == EApplyDamageResult.Hit)
+            if (result == EApplyDamageResult.Success)
             {
                 RpcDamageRed();
             }

@@ -569,7 +569,7 @@ public class Unit_WeaponEquipped : UnitAvatar
     /// Guarded by isAttackButtonDown, so repeated calls before StopAttack neither re-press the
     /// weapon nor respawn the warning.
     /// </summary>
-    public void StartAttack(float expectedReleaseTriggerTime)
+    public void StartAttack(float expectedReleaseTriggerTime = 0f)
     {
         if (isAttackButtonDown) return;
         isAttackButtonDown = true;

@@ -23,7 +23,7 @@ public class Weapon_SwordAndShield_AttackShield : Weapon_SwordAndShield
 		if (!Owner.IsDoingSubAction)
 		{
 			// The swing guards a 190° arc and allows a perfect guard.
-			Avatar.ActivateGuard(190f, instantiateEvenPerfect: true, 0f);
+			Avatar.ActivateGuard(190f, true, 0f);
 		}
 	}
 

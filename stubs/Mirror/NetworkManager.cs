@@ -84,6 +84,17 @@ namespace Mirror
             OnClientConnect();
         }
 
+        public string networkAddress = "localhost";
+
+        /// <summary>Only host mode runs here: with no transport to reach another host the connection fails at
+        /// once, reported as Mirror reports a failed connect (OnClientDisconnect), and the manager stays offline.</summary>
+        public void StartClient()
+        {
+            if (NetworkServer.active || NetworkClient.active) { Debug.LogWarning("Server or Client already started."); return; }
+            Debug.LogWarning("Cannot connect to " + networkAddress + ": no transport in this build.");
+            OnClientDisconnect();
+        }
+
         public void StopHost()
         {
             OnStopHost();
