@@ -196,7 +196,7 @@ public abstract class CharacterDebuff : NetworkBehaviour, IKeywordValueConvertib
 
         float bonusPercent = caster ? caster.GetCustomStat(ECustomStat.DebuffDuration) : 0;
         InitializeInner(caster, target, amplified, defaultDuration, bonusPercent);
-        RefreshDurationTimer(defaultDuration, bonusPercent);
+        SetDuration(defaultDuration, bonusPercent);
 
         NetworkServer.Spawn(gameObject);
     }
@@ -214,10 +214,16 @@ public abstract class CharacterDebuff : NetworkBehaviour, IKeywordValueConvertib
     }
 
     /// <summary>
-    /// Sets the duration to the default plus the additional seconds, raised by bonusPercent (5 s
-    /// with +20 gives 6 s), and restarts the countdown. The duration never drops below 0.1 s.
+    /// A renewal of the debuff: the duration is set again to the default plus the additional
+    /// seconds, raised by bonusPercent (5 s with +20 gives 6 s), and the countdown restarts. The
+    /// duration never drops below 0.1 s.
     /// </summary>
     public virtual void RefreshDurationTimer(float defaultDuration, float bonusPercent)
+    {
+        SetDuration(defaultDuration, bonusPercent);
+    }
+
+    private void SetDuration(float defaultDuration, float bonusPercent)
     {
         float duration = defaultDuration + GetAdditionalDuration(NetworkAttacker);
         duration += duration * bonusPercent / 100f;

@@ -30,6 +30,21 @@ public partial class DiceSpawner : NetworkAreaProp
             .Callback -= Players_Callback;
     }
 
+    /// <summary>
+    /// players callback: once the local player has had their dice the spawner stops offering
+    /// itself to them, as the server would refuse a second time.
+    /// </summary>
+    private void Players_Callback(SyncList<PlayerAvatar>.Operation op, int index, PlayerAvatar oldItem, PlayerAvatar newItem)
+    {
+        bool received = false;
+        foreach (PlayerAvatar player in players)
+        {
+            if (player && player.isLocalPlayer)
+                received = true;
+        }
+        interactable.enabled = !received;
+    }
+
     private void HandleIneraction(GameObject obj)
     {
         if (obj.TryGetComponent(out PlayerAvatar player))

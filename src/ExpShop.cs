@@ -67,6 +67,26 @@ public partial class ExpShop : NetworkBehaviour, IRandomID {
 		players.Callback -= Players_Callback;
 	}
 
+	/// <summary>
+	/// players callback (every client): a purchase rings the coins, and the pool sprite drains one
+	/// step for each use bought by any player.
+	/// </summary>
+	private void Players_Callback(SyncIDictionary<PlayerAvatar, int>.Operation op, PlayerAvatar player, int remaining) {
+		if (op != SyncIDictionary<PlayerAvatar, int>.Operation.OP_ADD && op != SyncIDictionary<PlayerAvatar, int>.Operation.OP_SET) {
+			return;
+		}
+
+		CreatedFx();
+
+		int used = 0;
+		foreach (var pair in players) {
+			used += shopUseCount - pair.Value;
+		}
+		if (expPoolRenderer && expPoolSprites.Length > 0) {
+			expPoolRenderer.sprite = expPoolSprites[Mathf.Clamp(used, 0, expPoolSprites.Length - 1)];
+		}
+	}
+
 	private void HandleIneraction(GameObject obj) {
 		if (obj.TryGetComponent(out PlayerAvatar player)) {
 			UIManager.Instance.GetElement<UI_MessageBoxHolder>().OpenYesNo(

@@ -14,7 +14,8 @@ using UnityEngine;
 public class GridInventory : NetworkBehaviour
 {
     /// <summary>
-    /// While one is alive, changes do not refresh the charm effects; the last one disposed refreshes once.
+    /// While one is alive, items may be force-removed and changes do not refresh the charm effects;
+    /// the last one disposed refreshes once.
     /// </summary>
     public class Permission : IDisposable
     {
@@ -127,8 +128,10 @@ public class GridInventory : NetworkBehaviour
     /// <summary>The altar whose identify mode the inventory panel is in (no altar class stands in src/).</summary>
     public Component BindedAltarOfIdentify { get; set; }
 
+    private const int MaxRefreshPasses = 4;
     private int permissionCount = 0;
     private bool refreshPending = false;
+    private bool isRefreshing = false;
     private readonly Dictionary<int, Charm_Basic> uniqueEffects = new Dictionary<int, Charm_Basic>();
     private readonly List<StatusInstance> setEffectStatuses = new List<StatusInstance>();
     private UnitAvatar unitAvatar;
@@ -572,9 +575,10 @@ public class GridInventory : NetworkBehaviour
         return ItemDeletionResult.Success;
     }
 
-    /// <summary>Removes the whole stack in the cell.</summary>
+    /// <summary>Removes the whole stack in the cell; allowed only while a <see cref="Permission"/> is alive.</summary>
     public ItemDeletionResult ForceRemoveItem(int x, int y)
     {
+        if (permissionCount <= 0) return ItemDeletionResult.PermissionDenied;
         var item = FindItem(x, y);
         if (item == null) return ItemDeletionResult.EmptySlot;
         RemoveItem(item);
@@ -933,12 +937,34 @@ public class GridInventory : NetworkBehaviour
     /// </summary>
     private void RefreshCharmEffects()
     {
-        if (permissionCount > 0 || !NetworkServer.active)
+        if (permissionCount > 0 || isRefreshing || !NetworkServer.active)
         {
             refreshPending = true;
             return;
         }
-        refreshPending = false;
+
+        // A charm that changes the inventory while it is refreshed asks for another pass.
+        isRefreshing = true;
+        try
+        {
+            for (int pass = 0; pass < MaxRefreshPasses; pass++)
+            {
+                refreshPending = false;
+                RefreshPass();
+                if (!refreshPending) break;
+            }
+        }
+        finally
+        {
+            isRefreshing = false;
+        }
+
+        OnCharmEffectRefreshedForServer?.Invoke();
+        OnCharmEffectRefreshedForClient?.Invoke();
+    }
+
+    private void RefreshPass()
+    {
 
         var tablets = new List<StoneTablet>(stoneTablets.Values);
         foreach (var tablet in engravings) if (tablet) tablets.Add(tablet);
@@ -977,9 +1003,6 @@ public class GridInventory : NetworkBehaviour
         foreach (var charm in activeCharms) charm.OnPreSetEffectRefreshed();
         RefreshSetEffects();
         foreach (var charm in activeCharms) charm.OnCharmEffectRefreshed();
-
-        OnCharmEffectRefreshedForServer?.Invoke();
-        OnCharmEffectRefreshedForClient?.Invoke();
     }
 
     /// <summary>

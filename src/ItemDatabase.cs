@@ -30,12 +30,6 @@ public static class ItemDatabase
         }
     }
 
-    public static void Destroy()
-    {
-        itemDictionary = null;
-        categoryDictionary = null;
-    }
-
     private static void EnsureLoaded()
     {
         if (itemDictionary == null) Initialize();

@@ -26,7 +26,7 @@ public class MiracleSelector2 : NetworkBehaviour, IRandomID
     private void Awake()
     {
         interactable = GetComponent<Interactable>();
-        interactable.OnInteraction += HandleInteraction;
+        if (interactable) interactable.OnInteraction += HandleInteraction;
     }
 
     private void HandleInteraction(GameObject actor)
@@ -74,6 +74,6 @@ public class MiracleSelector2 : NetworkBehaviour, IRandomID
     {
         IsUsed = true;
         choices.Clear();
-        interactable.enabled = false;
+        if (interactable) interactable.enabled = false;
     }
 }

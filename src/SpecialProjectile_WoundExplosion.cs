@@ -217,7 +217,7 @@ public class SpecialProjectile_WoundExplosion : ProjectileBase
                             var code = hitObject.ApplyDamage(damageInstance);
                             // Only an Ok result counts as a hit, runs the callback and tells
                             // clients to play effects.
-                            if (code == CombatBehaviour.ECollisionApplyResult.Ok)
+                            if (code == EApplyDamageResult.Success)
                             {
                                 onAttack?.Invoke(hitObject, damageInstance, this);
                                 attacked = true;

@@ -72,7 +72,7 @@ public class StatusInstance
     /// Puts the value on the target once. keepHpRatio is passed to a MAX_HP change, so true keeps
     /// the hp ratio (raising hp with the maximum) and false leaves hp as it is.
     /// </summary>
-    public void ApplyStatus(bool keepHpRatio)
+    public void ApplyStatus(bool keepHpRatio = true)
     {
         if (!Target || IsApplied)
         {

@@ -2119,6 +2119,46 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 		}
 	}
 
+	/// <summary>
+	/// charms callback: a charm placed or replaced on a slot refreshes that slot like a level change,
+	/// so an open tooltip shows the new charm.
+	/// </summary>
+	private void HandleCharmChanged(SyncIDictionary<ItemPosition, Charm_Basic>.Operation op, ItemPosition position, Charm_Basic charm)
+	{
+		if ((op == SyncIDictionary<ItemPosition, Charm_Basic>.Operation.OP_ADD || op == SyncIDictionary<ItemPosition, Charm_Basic>.Operation.OP_SET) && charm)
+		{
+			HandleCharmLevelChanged(charm, charm.DisplayedLevel);
+		}
+	}
+
+	/// <summary>
+	/// temporaryInventory callback: the discarded items are drawn again as draggable icons in
+	/// draggableItemZone, each one back where it was left (tempPositions, by instance id).
+	/// </summary>
+	private void UpdaeTempInventoryUI(SyncList<ItemMetadata>.Operation op, int index, ItemMetadata oldItem, ItemMetadata newItem)
+	{
+		foreach (UI_DraggableTempItemIcon icon in discardedTempItemIcons)
+		{
+			if (icon)
+			{
+				tempPositions[icon.InstanceID] = icon.transform.localPosition;
+				Destroy(icon.gameObject);
+			}
+		}
+		discardedTempItemIcons.Clear();
+
+		foreach (ItemMetadata metadata in playerAvatar.Inventory.temporaryInventory)
+		{
+			UI_DraggableTempItemIcon icon = Instantiate(draggableItemIconPrefab, draggableItemZone);
+			icon.Initialize(playerAvatar.Inventory, metadata);
+			if (tempPositions.TryGetValue(metadata.instanceID, out Vector3 position))
+			{
+				icon.transform.localPosition = position;
+			}
+			discardedTempItemIcons.Add(icon);
+		}
+	}
+
 	private void HandleCharmEffectRefreshed()
 	{
 	}

@@ -91,6 +91,8 @@ public class UI_Map : UIBase
             contentsChild.SetParent(transform, false);
             contentsChild.anchorMin = new Vector2(0.5f, 0.5f);
             contentsChild.anchorMax = new Vector2(0.5f, 0.5f);
+            // A zero-sized content puts its corner, where the icons are anchored, on the origin.
+            contentsChild.sizeDelta = Vector2.zero;
         }
     }
 
