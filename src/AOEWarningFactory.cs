@@ -13,7 +13,7 @@ public static class AOEWarningFactory
     private const float DefaultFadeOutTime = 0.5f;
 
     /// <summary>A line warning from one point to another (projectiles, lasers).</summary>
-    public static UI_AOEWarning_RangeAttackLine CreateAoe_RangeAttackLine(Vector3 from, Vector3 to, Color color, float time)
+    public static UI_AOEWarning_RangeAttackLine CreateAoe_RangeAttackLine(Vector3 from, Vector3 to, Color color, float time = 0f)
     {
         UI_AOEWarning_RangeAttackLine warning = UIManager.Pool.Spawn<UI_AOEWarning_RangeAttackLine>(from);
         warning.SetFromTo(from, to);

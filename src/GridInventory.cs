@@ -145,9 +145,9 @@ public class GridInventory : NetworkBehaviour
         }
     }
 
-    public int Width => width;
+    public byte Width => (byte)width;
     public int CurrentInventoryStorage => inventoryStorage;
-    public int Height => GetHeight(inventoryStorage);
+    public byte Height => (byte)GetHeight(inventoryStorage);
     public int GetHeight(int storage) => (storage + width - 1) / width;
 
     public int NetworknumberOfPotionStorage

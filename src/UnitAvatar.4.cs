@@ -19,6 +19,93 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
     {
     }
 
+    /// <summary>
+    /// 피격 경직을 시작합니다. hitLevel 1은 경직, 2는 브레이크, 3은 다운, 그 위는 강한 피격(아머 브레이크, 사망, 추락)이며
+    /// 999 이상은 StopHitFeedback이 불리거나 maxTime이 지날 때까지 쓰러져 있습니다. staggeringScale(0~1)은 같은 단계 안의
+    /// 세기로 회복 시간을 늘리고, maxTime은 회복 시간의 상한입니다(999 = 사실상 무한). 회복은 Update의 hitRestoreTimer가 합니다.
+    /// </summary>
+    [Server]
+    public void StartHitFeedback(int hitLevel, float staggeringScale = 0f, float maxTime = 999f)
+    {
+        // A weaker hit never lowers a hit feedback that is still running.
+        if (hitStuck && currentHitStuckLevel > hitLevel)
+            hitLevel = currentHitStuckLevel;
+
+        float restoreTime;
+        switch (hitLevel)
+        {
+            case 1: restoreTime = Mathf.Lerp(0.2f, 0.4f, staggeringScale); break;  // 경직
+            case 2: restoreTime = Mathf.Lerp(0.4f, 0.75f, staggeringScale); break; // 브레이크
+            case 3: restoreTime = Mathf.Lerp(0.75f, 1.25f, staggeringScale); break; // 다운
+            default: restoreTime = hitLevel >= 999 ? maxTime : 1.25f; break;
+        }
+        hitRestoreTimer.time = Mathf.Min(restoreTime, maxTime);
+        hitRestoreTimer.SetTimer(0f);
+
+        // Movement is blocked once per hit feedback, so StopHitFeedback releases exactly one count.
+        if (!hitStuck)
+        {
+            NetworkhitStuck = true;
+            CanMove = false;
+        }
+        NetworkcurrentHitStuckLevel = hitLevel;
+
+        CancelCurrentAction();
+        OnStartHitFeedback(hitLevel);
+    }
+
+    [Server]
+    public void StopHitFeedback()
+    {
+        if (!hitStuck)
+            return;
+
+        NetworkhitStuck = false;
+        NetworkcurrentHitStuckLevel = 0;
+        CanMove = true;
+        OnStopHitFeedback();
+    }
+
+    /// <summary>
+    /// 모든 유닛이 공유하는 피격/사망 상태 전이입니다(IDLE, HITFEEDBACK, AIRBORNE, FALL, DEADAIRBORNE, DEADFALL).
+    /// 하위 클래스는 이 목록에 자기 상태를 덧붙이며, 앞쪽 전이가 먼저 검사되므로 사망과 피격이 다른 동작보다 우선합니다.
+    /// 피격은 CancelCurrentAction으로 IDLE에 돌아온 뒤 시작됩니다.
+    /// </summary>
+    public virtual List<FSMTransitionMetadata> SetAnimationTransition()
+    {
+        FSMTransitionCriteria grounded = () => !TopdownRigidbody || TopdownRigidbody.IsGrounded;
+
+        return new List<FSMTransitionMetadata>
+        {
+            // 사망: 피격 도중이나 대기 중에 죽으면 공중의 시체가 되고, 땅에 닿으면 쓰러진 시체가 됩니다.
+            new("HITFEEDBACK", "DEADAIRBORNE", new FSMTransitionCriteria(() => IsDead)),
+            new("IDLE", "DEADAIRBORNE", new FSMTransitionCriteria(() => IsDead)),
+            new("DEADAIRBORNE", "DEADFALL", grounded),
+            new("DEADFALL", "DEADAIRBORNE", new FSMTransitionCriteria(() => !grounded())),
+            // 부활
+            new("DEADFALL", "IDLE", new FSMTransitionCriteria(() => !IsDead)),
+
+            // 피격: 단계 2 이상은 띄워지거나 넘어집니다.
+            new("IDLE", "HITFEEDBACK", new FSMTransitionCriteria(() => hitStuck)),
+            new("HITFEEDBACK", "AIRBORNE", new FSMTransitionCriteria(() => currentHitStuckLevel > 1 && !grounded())),
+            new("HITFEEDBACK", "FALL", new FSMTransitionCriteria(() => currentHitStuckLevel > 1 && grounded())),
+            new("HITFEEDBACK", "IDLE", new FSMTransitionCriteria(() => !hitStuck), true),
+            new("AIRBORNE", "FALL", grounded),
+            new("FALL", "AIRBORNE", new FSMTransitionCriteria(() => !grounded())),
+            new("AIRBORNE", "IDLE", new FSMTransitionCriteria(() => !hitStuck)),
+            new("FALL", "IDLE", new FSMTransitionCriteria(() => !hitStuck)),
+        };
+    }
+
+    /// <summary>
+    /// 무기 애니메이션 이벤트(WeaponControllerSimple.OnCustomAnimationRequest)로 들어온 커스텀 스프라이트 애니메이션 요청입니다.
+    /// 기본 유닛에는 커스텀 애니메이션이 없어 경고만 남기며, 무기를 든 유닛이 재정의합니다.
+    /// </summary>
+    public virtual void RequestCustomSpriteAnimation(string request)
+    {
+        Debug.LogWarning("커스텀 스프라이트 애니메이션 지정되지 않음 : " + request);
+    }
+
     //Called on Server
     [Server]
     public virtual void CancelCurrentAction()
@@ -55,6 +142,40 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
     protected virtual IAimable GetAimComponent()
     {
         return null;
+    }
+
+    /// <summary>
+    /// 조준 목표를 정합니다. 스티어링 조준을 쓰는 유닛은 Update에서 steeringSpeed에 따라 천천히 돌아보고,
+    /// 쓰지 않는 유닛은 즉시 바라봅니다. 조준 컴포넌트(GetAimComponent)에도 전달됩니다.
+    /// </summary>
+    public void Aim(Vector2 position)
+    {
+        if (!useSteeringAim)
+        {
+            ForceAimToPosition(position);
+            return;
+        }
+
+        AimedPosition = position;
+        GetAimComponent()?.Aim(position);
+    }
+
+    /// <summary>
+    /// 스티어링 없이 즉시 position을 바라봅니다. 조준 각도와 서버/클라 조준 위치를 함께 맞추고, 서버에서는 바로 동기화합니다.
+    /// </summary>
+    public void ForceAimToPosition(Vector2 position)
+    {
+        AimedPosition = position;
+        Vector2 local = position - (Vector2)transform.position;
+        aimedAngle = BratavexUtility.GetAngle(position, (Vector2)transform.position);
+        currentLookingLocalPosition_Server = local;
+        currentLookingLocalPosition_Client = local;
+        if (isServer)
+        {
+            lookingPositionSyncTimer = 0f;
+            NetworkcurrentLookingLocalPosition = local;
+        }
+        GetAimComponent()?.Aim(position);
     }
 
     //Called on Server
@@ -453,6 +574,24 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
     void HandleMoneyChanged(int oldMoney, int newMoney)
     {
         OnMoneyChanged?.Invoke(newMoney);
+    }
+
+    /// <summary>
+    /// 유닛의 기본 공격 대미지(attack)입니다. 패턴마다 배율을 곱해 쓰고, 공격자 보너스(AllDamageBonus 등)는 ApplyDamage에서 더해집니다.
+    /// </summary>
+    public int RequestStandardDamage()
+    {
+        return attack;
+    }
+
+    public void AddStaggerResist(int value)
+    {
+        staggerResist += value;
+    }
+
+    public void RemoveStaggerResist(int value)
+    {
+        staggerResist -= value;
     }
 
     //Called on Server

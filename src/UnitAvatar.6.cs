@@ -231,6 +231,69 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         }
     }
 
+    /// <summary>
+    /// 주어진 진영이 이 유닛의 성향(attackableTargetSelector)으로 공격할 수 있는 진영 레이어들입니다.
+    /// 빈 진영은 모두를 공격하며(RuntimeFactionManager 참고), 함정 대미지는 함정처럼 진영을 가리지 않습니다.
+    /// </summary>
+    public long CalculateHostileFactionLayers(string faction, EDamageFromType fromType)
+    {
+        if (fromType == EDamageFromType.Trap)
+        {
+            return RuntimeFactionManager.AllDamagedLayer;
+        }
+
+        return RuntimeFactionManager.Instance.GetAttackableFactionLayer(faction, attackableTargetSelector);
+    }
+
+    /// <summary>
+    /// 이 유닛의 현재 진영 기준 적대 레이어로, 공격 판정의 targetFactionLayers에 넣습니다.
+    /// 진영 관계는 실행 중에 바뀌므로 매번 계산합니다.
+    /// </summary>
+    public long GetHostileFactionLayers(EDamageFromType fromType = EDamageFromType.None)
+    {
+        return CalculateHostileFactionLayers(faction, fromType);
+    }
+
+    /// <summary>
+    /// 진영을 바꿉니다. 전투 매니저의 진영별 목록도 옮기며, 훅이 스텐실 색을 다시 칠합니다.
+    /// 빈 진영(정신 지배 등)은 어느 목록에도 들지 않습니다.
+    /// </summary>
+    [Server]
+    public void ChangeFaction(string newFaction)
+    {
+        if (faction == newFaction)
+        {
+            return;
+        }
+
+        if (!string.IsNullOrEmpty(faction) && CombatManager.Instance)
+        {
+            CombatManager.Instance.RemoveCreatureFromFaction(this);
+        }
+
+        Networkfaction = newFaction;
+
+        if (!string.IsNullOrEmpty(faction) && CombatManager.Instance)
+        {
+            CombatManager.Instance.RegisterCreatureToFaction(this);
+        }
+    }
+
+    /// <summary>
+    /// 공격 대상을 고르는 성향을 바꿉니다. 적대 관계가 달라지므로 스텐실 색도 다시 칠합니다.
+    /// </summary>
+    public void ChangeAttackableTargetSelector(EPersonality personality)
+    {
+        attackableTargetSelector = personality;
+        HookFactionValue(faction, faction);
+    }
+
+    [Server]
+    public void SetRandomID(int id)
+    {
+        NetworkrandomID = id;
+    }
+
     public Vector2 IssueGolemCharmOffset(out int idx)
     {
         if (golemCharmOffsets != null)
@@ -272,6 +335,66 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         }
 
         golemCharmOffsetReservation[idx]--;
+    }
+
+    /// <summary>
+    /// 슈퍼 아머를 amount만큼 켭니다. 남아 있는 동안 경직을 받지 않고 HP 대미지가 줄며(ApplyDamage), 다 깎이면 꺼집니다.
+    /// 0 이하의 양은 아무것도 켜지 않습니다. 이펙트는 InitializedMaxSuperArmor 훅이 만들고 지웁니다.
+    /// </summary>
+    [Server]
+    public void TurnOnSuperArmor(float amount)
+    {
+        if (amount <= 0f)
+        {
+            return;
+        }
+
+        NetworkremainingSuperArmor = amount;
+        NetworkInitializedMaxSuperArmor = amount;
+    }
+
+    [Server]
+    public void TurnOffSuperArmor()
+    {
+        NetworkremainingSuperArmor = 0f;
+        NetworkInitializedMaxSuperArmor = 0f;
+    }
+
+    /// <summary>
+    /// 화염 지대 능력을 가진 출처(부적 등)가 하나 늘었습니다. 처음 하나일 때 UnitElemental_FlameGround를 만들어 붙이고,
+    /// 출처가 여럿이면 DestroyFlameGround가 같은 수만큼 불릴 때까지 유지합니다.
+    /// </summary>
+    [Server]
+    public void CreateFlameGround()
+    {
+        flameGroundReferenceCount++;
+        if (NetworkflameGround || !CombatManager.Instance || !CombatManager.Instance.elementalPrefabFlameGround)
+        {
+            return;
+        }
+
+        var instance = Instantiate(CombatManager.Instance.elementalPrefabFlameGround, transform.position, Quaternion.identity);
+        var elemental = instance.GetComponent<UnitElemental_FlameGround>();
+        elemental.Networkowner = this;
+        NetworkServer.Spawn(instance);
+        NetworkflameGround = elemental;
+    }
+
+    [Server]
+    public void DestroyFlameGround()
+    {
+        flameGroundReferenceCount--;
+        if (flameGroundReferenceCount > 0)
+        {
+            return;
+        }
+
+        flameGroundReferenceCount = 0;
+        if (NetworkflameGround)
+        {
+            NetworkServer.Destroy(NetworkflameGround.gameObject);
+            NetworkflameGround = null;
+        }
     }
 
     void CreateSuperArmorFx()
