@@ -260,7 +260,7 @@ public class DemonLaserCrystal : NetworkBehaviour
 
             GameObject laser = Bullet.Pool.Spawn(laserPrefab,
                 from, true, EDamageFromType.DirectAttack, null, this.owner.RequestStandardDamage(), 0, 0f, owner, this.owner.GetHostileFactionLayers(EDamageFromType.DirectAttack), 3f, from, to,
-                null, null, 0f, EDamageElementalType.Normal, true);
+                null, null, 0f, EDamageElementalType.Normal, true).gameObject;
             BulletMoveModule_Laser laserScript = laser.GetComponent<BulletMoveModule_Laser>();
             laserScript.maxLaserDistance = distance;
         }

@@ -190,12 +190,7 @@ public class UIManager : MonoBehaviour
 
         Instance = this;
         pool = new UIPool(this);
-
-        foreach (UIRoot root in GetComponentsInChildren<UIRoot>(true))
-        {
-            if (!roots.Contains(root))
-                roots.Add(root);
-        }
+        CollectRoots();
     }
 
     private void OnDestroy()
@@ -247,6 +242,22 @@ public class UIManager : MonoBehaviour
         if (elementCache.TryGetValue(typeof(T), out object cached) && cached is T c && !(cached is UnityEngine.Object o && !o))
             return c;
 
+        T found = FindElement<T>();
+        if (found == null)
+        {
+            // Roots or elements made after this manager woke up are looked for once more.
+            CollectRoots();
+            found = FindElement<T>();
+        }
+
+        if (found != null)
+            elementCache[typeof(T)] = found;
+
+        return found;
+    }
+
+    private T FindElement<T>() where T : class
+    {
         foreach (UIRoot root in roots)
         {
             if (!root)
@@ -254,13 +265,27 @@ public class UIManager : MonoBehaviour
 
             T found = root.Find<T>();
             if (found != null)
-            {
-                elementCache[typeof(T)] = found;
                 return found;
-            }
         }
 
         return null;
+    }
+
+    /// <summary>
+    /// Takes in the roots below this manager and the elements below each root.
+    /// </summary>
+    private void CollectRoots()
+    {
+        roots.RemoveAll(r => !r);
+
+        foreach (UIRoot root in GetComponentsInChildren<UIRoot>(true))
+        {
+            if (!roots.Contains(root))
+                roots.Add(root);
+        }
+
+        foreach (UIRoot root in roots)
+            root.Collect();
     }
 
     /// <summary>
@@ -268,10 +293,16 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public UIRoot GetRootFromType(EUIObjectPoolingParent type)
     {
-        foreach (UIRoot root in roots)
+        for (int pass = 0; pass < 2; pass++)
         {
-            if (root && root.rootType == type)
-                return root;
+            foreach (UIRoot root in roots)
+            {
+                if (root && root.rootType == type)
+                    return root;
+            }
+
+            if (pass == 0)
+                CollectRoots();
         }
 
         return null;

@@ -340,6 +340,83 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         DieClientside();
     }
 
+    static readonly Color CorpseColor = new Color(0.5f, 0.5f, 0.5f, 1f);
+
+    /// <summary>
+    /// 서버에서 사망 처리합니다. hitLevel은 쓰러지는 피격 연출의 세기(StartHitFeedback), diedFrom은 마지막 대미지(없으면 null)입니다.
+    /// 피격 경직은 죽어 있는 동안 풀리지 않고, 부활(Revive)할 때 풉니다. 죽인 유닛에게는 처치 이벤트가 갑니다.
+    /// </summary>
+    [Server]
+    public virtual void Die(int hitLevel, DamageInstance diedFrom)
+    {
+        if (IsDead)
+            return;
+
+        NetworkIsDead = true;
+        Networkhp = 0;
+        OnHpChangedServerside?.Invoke(hp);
+
+        StopStun();
+        InactivateGuard();
+        StartHitFeedback(hitLevel);
+
+        if (autoDisableLeaderOnDie)
+            SetLeader(null, true);
+
+        UnitAvatar killer = diedFrom != null ? diedFrom.origin as UnitAvatar : null;
+        if (killer)
+        {
+            killer.OnKillUnit?.Invoke(this, diedFrom);
+            if (killer.connectionToClient != null)
+                killer.TargetKillUnit(killer.connectionToClient, new UnitKillData { factionName = faction, fromType = diedFrom.fromType });
+        }
+
+        OnDie?.Invoke(diedFrom);
+        RpcDie();
+    }
+
+    /// <summary>
+    /// 체력, 무적, 추가 목숨과 상관없이 즉시 죽입니다.
+    /// </summary>
+    [Server]
+    public void ForceDie()
+    {
+        Die(5, null);
+    }
+
+    /// <summary>
+    /// 모든 클라이언트에서 시체로 만듭니다. 몸은 시체 레이어로 숨고 시체 색이 되며, 사망 이펙트와 소리가 납니다.
+    /// hideCorpseAfterDead면 Update가 corpseHidingTimer 뒤에 시체를 서서히 지웁니다.
+    /// </summary>
+    protected virtual void DieClientside()
+    {
+        if (TopdownRigidbody)
+            TopdownRigidbody.hiddenType = TopdownRigidbody.EHiddenType.Corpse;
+
+        if (useCorpseColor && TopdownActor && TopdownActor.bodyRenderer)
+            TopdownActor.bodyRenderer.color = CorpseColor;
+
+        if (dieFxPrefab)
+            SpriteFx.Pool.Spawn(dieFxPrefab, transform.position).SetBodyYPos(TopdownActor ? TopdownActor.CenterYPos : 0);
+
+        if (dieSoundEvent)
+            dieSoundEvent.Play();
+
+        if (HPBar)
+            HPBar.Hide(resetTimer: false);
+
+        DestroyCurrentSpeechBubble();
+
+        if (hideCorpseAfterDead)
+        {
+            corpseHiding = true;
+            corpseHidingAlpha = 1f;
+            corpseHidingTimer.SetTimer(0f);
+        }
+
+        OnDieClientside?.Invoke();
+    }
+
     #endregion
 
 
@@ -350,6 +427,27 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
     public void CmdRevive(float hpAmount)
     {
         Revive(hpAmount);
+    }
+
+    /// <summary>
+    /// 죽은 유닛을 hpAmount(1 ~ MaxHp)의 체력으로 살립니다. 피격 경직이 풀리고 잠시 부활 무적이 되며, 시체 연출은 RpcRevive가 되돌립니다.
+    /// </summary>
+    [Server]
+    public void Revive(float hpAmount)
+    {
+        if (!IsDead)
+            return;
+
+        NetworkIsDead = false;
+        Networkhp = Mathf.Min(Mathf.Max(hpAmount, 1f), MaxHp);
+        corpseHiding = false;
+
+        StopHitFeedback();
+        StartReviveInvulnerable();
+
+        OnHpChangedServerside?.Invoke(hp);
+        OnRevive?.Invoke();
+        RpcRevive();
     }
 
     [ClientRpc]

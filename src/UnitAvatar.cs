@@ -831,6 +831,13 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
         TopdownActor = GetComponent<TopdownActorRenderingMetadata>();
         stuckActors = this.GetComponents<IAvatarStuckModule>();
 
+        // Animation events of the unit's weapon ask for custom sprite animations of the body.
+        var weaponController = GetComponent<WeaponControllerSimple>();
+        if (weaponController)
+        {
+            weaponController.OnCustomAnimationRequest += RequestCustomSpriteAnimation;
+        }
+
         // This subscription is undone in OnDestroy, so the rigidbody keeps no reference to a
         // destroyed unit.
         if (TopdownRigidbody)
@@ -881,6 +888,12 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
         if (TopdownRigidbody)
         {
             TopdownRigidbody.OnBeginFallingAuthority -= OnBeginFalling;
+        }
+
+        var weaponController = GetComponent<WeaponControllerSimple>();
+        if (weaponController)
+        {
+            weaponController.OnCustomAnimationRequest -= RequestCustomSpriteAnimation;
         }
 
         if (buffStackUIParentInstance) {

@@ -207,9 +207,9 @@ public class Unit_CatThief : UnitAvatar
 			// The spawned swing projectile is kept so EndFireAnimation can remove it; hit is
 			// cleared first so each swing damages each target once through penetration.
 			fireData.CreateAttack(EDamageFromType.DirectAttack,
-			                      RequestStandardDamage(), "BasicAttack", false, this, attackPoint.position, attackPoint.position + attackDir,
-			                      onCreateProjectile: (idx, obj) => { currentSwing = obj; },
-			                      hitByPenetrate: hit);
+			                      RequestStandardDamage(), "BasicAttack", false, this, attackPoint.position, attackPoint.position + attackDir, 0f,
+			                      onCreateAttack: (idx, obj) => { currentSwing = obj; },
+			                      sharedTarget: hit);
 		}
 	}
 

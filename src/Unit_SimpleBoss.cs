@@ -27,7 +27,7 @@ public class Unit_SimpleBoss : UnitAvatar
         var beginPos = transform.position;
         var endPos = (Vector3)CurrentLookingPosition;
         Debug.Log("Firebullet");
-        Bullet.Pool.Spawn(bulletPrefab, beginPos, false, EDamageFromType.DirectAttack, "SimpleBullet", damage, aliveDepth:25, attacker: this, targetLayer: layer, size: 0.5f, beginPos: beginPos, endPos: endPos);
+        Bullet.Pool.Spawn(bulletPrefab, beginPos, false, EDamageFromType.DirectAttack, "SimpleBullet", damage, 0, 0f, this, layer, ownerOrigin: beginPos, targetPos: endPos);
     }
 
     public enum EState
@@ -64,7 +64,7 @@ public class Unit_SimpleBoss : UnitAvatar
                 var beginPos = point.position;
                 var endPos = point.position + point.up;
                 Debug.Log("Firebullet");
-                Bullet.Pool.Spawn(tetrisBulletPrefab, beginPos, false, EDamageFromType.DirectAttack, "SimpleBullet", damage, aliveDepth: 25, attacker: this, targetLayer: layer, size: 0.5f, beginPos: beginPos, endPos: endPos);
+                Bullet.Pool.Spawn(tetrisBulletPrefab, beginPos, false, EDamageFromType.DirectAttack, "SimpleBullet", damage, 0, 0f, this, layer, ownerOrigin: beginPos, targetPos: endPos);
             }
             yield return new WaitForSeconds(0.25f);
         }
@@ -95,7 +95,7 @@ public class Unit_SimpleBoss : UnitAvatar
             var beginPos = transform.position;
             var endPos = (Vector3)CurrentLookingPosition;
             Debug.Log("Firebullet");
-            Bullet.Pool.Spawn(multibulletPrefab, transform.position, false, EDamageFromType.DirectAttack, "SimpleBullet", damage, aliveDepth:25, attacker: this, targetLayer: layer, size: 0.5f, beginPos: beginPos, endPos: endPos);
+            Bullet.Pool.Spawn(multibulletPrefab, transform.position, false, EDamageFromType.DirectAttack, "SimpleBullet", damage, 0, 0f, this, layer, ownerOrigin: beginPos, targetPos: endPos);
             yield return new WaitForSeconds(fireInterval);
         }
         state = EState.Idle;

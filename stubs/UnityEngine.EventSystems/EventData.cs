@@ -39,6 +39,7 @@ namespace UnityEngine.EventSystems
 
         public InputButton button { get; set; }
         public Vector2 delta { get; set; }
+        public Vector2 position { get; set; }
         public GameObject pointerDrag { get; set; }
     }
 
