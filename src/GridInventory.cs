@@ -729,6 +729,30 @@ public class GridInventory : NetworkBehaviour
     }
 
     /// <summary>
+    /// Moves an item of the temporary inventory into the free cell (x, y), turned by rotation quarter
+    /// turns when it is a stone tablet. An occupied or invalid cell leaves the item where it was.
+    /// </summary>
+    [Command(requiresAuthority = false)]
+    public void CmdTempStorageToInventory(int instanceID, int x, int y, int rotation)
+    {
+        for (int i = 0; i < temporaryInventory.Count; i++)
+        {
+            var metadata = temporaryInventory[i];
+            if (metadata.instanceID != instanceID) continue;
+            var pos = new ItemPosition(x, y);
+            if (FindItem(pos) != null || !IsValidCell(pos, metadata.Entity)) return;
+            temporaryInventory.RemoveAt(i);
+            PlaceItem(metadata, pos);
+            if (stoneTablets.TryGetValue(pos, out var tablet) && tablet)
+            {
+                tablet.Networkrotation = rotation;
+                SendMessageTabletRotated(tablet, rotation);
+            }
+            return;
+        }
+    }
+
+    /// <summary>
     /// Keeps only the items the player brought into the run (bound to playerIdx) and removes the rest.
     /// </summary>
     public void RestockStartingItem(int playerIdx)

@@ -151,6 +151,8 @@ public class UIManager : MonoBehaviour
 
     private bool allowPausePanelOpening = true;
 
+    private int lastCollectFrame = -1;
+
     /// <summary>
     /// Every group of UIs that holds the control, oldest first. The last one has the control.
     /// </summary>
@@ -178,8 +180,6 @@ public class UIManager : MonoBehaviour
         }
     }
 
-    public bool AllowPausePanelOpening => allowPausePanelOpening;
-
     private void Awake()
     {
         if (Instance && Instance != this)
@@ -191,6 +191,9 @@ public class UIManager : MonoBehaviour
         Instance = this;
         pool = new UIPool(this);
         CollectRoots();
+
+        // Roots added later in this frame are still looked for by the first failing lookup.
+        lastCollectFrame = -1;
     }
 
     private void OnDestroy()
@@ -243,9 +246,10 @@ public class UIManager : MonoBehaviour
             return c;
 
         T found = FindElement<T>();
-        if (found == null)
+        if (found == null && lastCollectFrame != Time.frameCount)
         {
-            // Roots or elements made after this manager woke up are looked for once more.
+            // Roots or elements made after this manager woke up are looked for again, at most
+            // once a frame.
             CollectRoots();
             found = FindElement<T>();
         }
@@ -276,6 +280,7 @@ public class UIManager : MonoBehaviour
     /// </summary>
     private void CollectRoots()
     {
+        lastCollectFrame = Time.frameCount;
         roots.RemoveAll(r => !r);
 
         foreach (UIRoot root in GetComponentsInChildren<UIRoot>(true))
@@ -301,7 +306,7 @@ public class UIManager : MonoBehaviour
                     return root;
             }
 
-            if (pass == 0)
+            if (pass == 0 && lastCollectFrame != Time.frameCount)
                 CollectRoots();
         }
 

@@ -1095,7 +1095,7 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 			{
 				// Returning to the normal mode clears every highlight and raised sorting,
 				// including slots with no item.
-				itemIconMergedData.icon.DeactivateSeletedImage(immediatly: true);
+				itemIconMergedData.icon.DeactivateSeletedImage(true);
 				itemIconMergedData.itemIconCanvas.overrideSorting = false;
 			}
 		}
@@ -1689,7 +1689,7 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 	{
 		foreach (UI_InventoryIconMergedData itemIconMergedData in itemIconMergedDatas)
 		{
-			itemIconMergedData.stoneTabletFrame.SetActivePlaced(null, on: false);
+			itemIconMergedData.stoneTabletFrame.SetActivePlaced(null, false);
 		}
 	}
 
@@ -1709,10 +1709,10 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 		foreach (UI_InventoryIconMergedData itemIconMergedData in itemIconMergedDatas)
 		{
 			itemIconMergedData.inventoryLevelFrame.Close();
-			itemIconMergedData.stoneTabletFrame.LVUpSetActive(on: false);
-			itemIconMergedData.stoneTabletFrame.LVDownSetActive(on: false);
-			itemIconMergedData.stoneTabletFrame.SetActivePlaced(null, on: false);
-			itemIconMergedData.stoneTabletFrame.SetActiveCharm(on: false);
+			itemIconMergedData.stoneTabletFrame.LVUpSetActive(false);
+			itemIconMergedData.stoneTabletFrame.LVDownSetActive(false);
+			itemIconMergedData.stoneTabletFrame.SetActivePlaced(null, false);
+			itemIconMergedData.stoneTabletFrame.SetActiveCharm(false);
 		}
 		if (icon.Item == null)
 		{
@@ -1896,10 +1896,10 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 		}
 		foreach (UI_InventoryIconMergedData itemIconMergedData in itemIconMergedDatas)
 		{
-			itemIconMergedData.stoneTabletFrame.LVUpSetActive(on: false);
-			itemIconMergedData.stoneTabletFrame.LVDownSetActive(on: false);
-			itemIconMergedData.stoneTabletFrame.SetActivePlaced(null, on: false);
-			itemIconMergedData.stoneTabletFrame.SetActiveCharm(on: false);
+			itemIconMergedData.stoneTabletFrame.LVUpSetActive(false);
+			itemIconMergedData.stoneTabletFrame.LVDownSetActive(false);
+			itemIconMergedData.stoneTabletFrame.SetActivePlaced(null, false);
+			itemIconMergedData.stoneTabletFrame.SetActiveCharm(false);
 		}
 	}
 
