@@ -9,6 +9,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 
 static class FirstScene
@@ -16,6 +18,8 @@ static class FirstScene
     /// <summary>Scene builder (SceneManager.RegisterScene): the boot object, as the scene file would hold it.</summary>
     public static void Build()
     {
+        // The prefab the game loads from its Resources folder on the way (TopdownActorRenderingMetadata's shadow).
+        Resources.Register("Shadow", EngineLoop.CreatePrefab("Shadow", typeof(SpriteRenderer), typeof(Shadow)));
         GameObject prefab = NetworkManagerPrefab();
 
         // Inactive while its fields are set, so FastGameStarter.Awake sees them as a loaded scene's object would.
@@ -55,7 +59,7 @@ static class FirstScene
         inputController.uiInputModule = uiModule;
 
         Child(root, "OptionsBinding", typeof(OptionsBinding)).GetComponent<OptionsBinding>().actionAsset = actions;
-        Child(root, "GameCamera", typeof(Camera), typeof(GameCamera));
+        CameraRig(root);
         Child(root, "CombatManager", typeof(CombatManager));
         Child(root, "RuntimeFactionManager", typeof(RuntimeFactionManager));
         Child(root, "GameTimeManager", typeof(GameTimeManager));
@@ -77,7 +81,42 @@ static class FirstScene
         Child(hud, "FakeTitleLobby", typeof(UI_FakeTitleLobby));
         Child(hud, "DataAgreementPanel", typeof(UI_DataAgreementPanel));
         Child(hud, "LanguagePanel", typeof(UI_LanguagePanel));
+        Child(hud, "SystemMessage", typeof(UI_SystemMessage));
+        Child(hud, "MapPanel", typeof(UI_MapPanel));
+        Child(hud, "TargetingCursor", typeof(UI_TargetingCursor));
+        var uiCursor = Child(hud, "Cursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(UI_Cursor)).GetComponent<UI_Cursor>();
+        uiCursor.image = uiCursor.GetComponent<Image>();
+        uiCursor.animator = uiCursor.GetComponent<Animator2D_UI>();
         return root;
+    }
+
+    /// <summary>The game camera with what a floor sets on it: the day cycle with its sun and moon, the weather, the sparks.</summary>
+    static void CameraRig(GameObject root)
+    {
+        GameObject camera = Child(root, "GameCamera", typeof(Camera), typeof(TargetTracker), typeof(Volume), typeof(GameCamera));
+        camera.tag = "MainCamera";
+        var gameCamera = camera.GetComponent<GameCamera>();
+        gameCamera.targetTracker = camera.GetComponent<TargetTracker>();
+        gameCamera.volume = camera.GetComponent<Volume>();
+        gameCamera.defaultVolumeProfile = ScriptableObject.CreateInstance<VolumeProfile>();
+        gameCamera.sepiaVolumeProfile = ScriptableObject.CreateInstance<VolumeProfile>();
+
+        var sun = Child(camera, "SunAndMoon", typeof(SunAndMoon)).GetComponent<SunAndMoon>();
+        sun.moon = Child(sun.gameObject, "Moon").transform;
+        sun.flares = Child(sun.gameObject, "Flares").transform;
+        sun.offset = new AnimationCurve();
+        sun.flareAlpha = new AnimationCurve();
+        var day = Child(camera, "DayCycle", typeof(Light2D), typeof(DayCycle)).GetComponent<DayCycle>();
+        day.globalLight = day.GetComponent<Light2D>();
+        day.sunAndMoon = sun;
+        day.backgroundStar = Child(camera, "BackgroundStar", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        day.backgroundFog = Child(camera, "BackgroundFog", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        day.backgroundCamera = Child(camera, "BackgroundCamera", typeof(Camera)).GetComponent<Camera>();
+        sun.dayCycle = day;
+        gameCamera.sunAndMoon = sun;
+        gameCamera.rainControl = Child(camera, "Rain", typeof(RainControl)).GetComponent<RainControl>();
+        gameCamera.fogControl = Child(camera, "Fog", typeof(FogControl)).GetComponent<FogControl>();
+        gameCamera.fireSparkSpawner = Child(camera, "FireSparks", typeof(FireSparkSpawner)).GetComponent<FireSparkSpawner>();
     }
 
     static GameObject PlayerPrefab()
@@ -87,15 +126,26 @@ static class FirstScene
             typeof(PlayerLocalDataStorage), typeof(LevelController), typeof(SkillController), typeof(WeaponControllerSimple),
             typeof(WeaponSkillController), typeof(QuestController), typeof(ItemController), typeof(IntegratedActionController),
             typeof(FarmAbilityController), typeof(MiracleController), typeof(TreeShopItemStorage), typeof(PocketDimensionItemStorage),
-            typeof(TopdownRigidbody), typeof(TopdownActorRenderingMetadata));
+            typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(TopdownActorRenderingMetadata));
         player.GetComponent<NetworkPlayer>().playerSpawner = player.GetComponent<PlayerSpawner>();
         player.GetComponent<PlayerAvatar>().Inventory = player.GetComponent<GridInventory>();
+        var actor = player.GetComponent<TopdownActorRenderingMetadata>();
+        actor.body = Child(player, "Body", typeof(SpriteRenderer)).transform;
+        actor.bodyRenderer = actor.body.GetComponent<SpriteRenderer>();
+
+        var storage = player.GetComponent<PlayerLocalDataStorage>();
+        var mouseCursor = EngineLoop.CreatePrefab("MouseCursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(MultiplayerMouseCursor)).GetComponent<MultiplayerMouseCursor>();
+        mouseCursor.animator = mouseCursor.GetComponent<Animator2D_UI>();
+        storage.clientCursorPrefab = mouseCursor;
+        storage.thingLoopFxPrefab = EngineLoop.CreatePrefab("ThingLoopFx");
 
         var spawner = player.GetComponent<PlayerSpawner>();
         spawner.interactableCheckerPrefab = EngineLoop.CreatePrefab("InteractableChecker", typeof(InteractableChecker)).GetComponent<InteractableChecker>();
         spawner.hpBarPrefab = EngineLoop.CreatePrefab("MultiplayerHPBar", typeof(RectTransform), typeof(UI_MultiplayerHPBar)).GetComponent<UI_MultiplayerHPBar>();
         spawner.worldUserNamePrefab = EngineLoop.CreatePrefab("WorldUserName", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        spawner.cursorPrefab = EngineLoop.CreatePrefab("MultiplayerCursor", typeof(MultiplayerCursor_Transform)).GetComponent<MultiplayerCursor_Transform>();
+        var cursor = EngineLoop.CreatePrefab("MultiplayerCursor", typeof(SpriteRenderer), typeof(MultiplayerCursor_Transform)).GetComponent<MultiplayerCursor_Transform>();
+        cursor.image = cursor.GetComponent<SpriteRenderer>();
+        spawner.cursorPrefab = cursor;
         return player;
     }
 

@@ -28,7 +28,9 @@ static class GameRun
         }
         Console.WriteLine($"Save slot {slot}: {(slotExisted ? "found and loaded" : "not found, created")} ({SaveData.CommonPath})");
 
-        manager.StartHost();
+        // As for a button's handler, an exception thrown by the game's code is logged and the frames go on.
+        try { manager.StartHost(); }
+        catch (Exception e) { Debug.LogException(e); }
 
         PlayerAvatar avatar = null;
         FloorGenerator floor = null;
@@ -42,7 +44,7 @@ static class GameRun
 
         DungeonManager dungeon = DungeonManager.Instance;
         Console.WriteLine($"Seed: {SaveManager.CurrentRun.GetInt("Seed", -1)}");
-        Console.WriteLine($"Chapter (race id): {(dungeon ? dungeon.raceId : SaveManager.CurrentRun.GetInt("CurrentGame", -1))}");
+        Console.WriteLine($"Chapter (race id): {SaveManager.CurrentRun.GetInt("CurrentGame", -1)}");
         if (dungeon)
         {
             Console.WriteLine($"Dungeon: {dungeon.sortedStages.Count} stages ({string.Join(", ", dungeon.sortedStages)}), {dungeon.generatedFloors.Count} floors generated");

@@ -186,6 +186,8 @@ public class DamageInstance
         int staggeringLevel = 0,
         float externalForcePower = 0f)
     {
+        // Nothing at boot calls Initialize, so the pool is made on the first request.
+        if (instance == null) Initialize();
         var di = instance[currentIdx];
         di.Set(origin, id, damagePoint, targetFactionLayers, damage, damageType, fromType, direction, staggeringLevel, externalForcePower);
 

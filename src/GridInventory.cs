@@ -295,13 +295,14 @@ public class GridInventory : NetworkBehaviour
 
     /// <summary>
     /// Whether quantity more of the entity fit: on a stack with room, in an empty cell, or why not.
-    /// A second charm of a kind already held is refused as HasSameUnique.
+    /// A second charm of a kind already held is refused as HasSameUnique when its effect is unique.
     /// </summary>
     public ItemAdditionCheckResult CanAddItem(ItemEntity entity, int quantity)
     {
         if (!entity) return ItemAdditionCheckResult.TypeMatchFail;
         bool has = HasItem(entity, out _, out _, out sbyte held);
-        if (has && entity.type == EItemType.Charm) return ItemAdditionCheckResult.HasSameUnique;
+        if (has && entity.type == EItemType.Charm && entity.resourcePrefab
+            && entity.resourcePrefab.TryGetComponent(out Charm_Basic charm) && charm.isUniqueEffect) return ItemAdditionCheckResult.HasSameUnique;
 
         int maxStack = ItemDatabase.MaxStackCount(entity.type);
         if (has && maxStack > 1 && held + quantity <= maxStack) return ItemAdditionCheckResult.Success_Stack;

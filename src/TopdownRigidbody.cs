@@ -193,6 +193,7 @@ public class TopdownRigidbody : NetworkBehaviour
     private void OnEnable()
     {
         //Spatial Hashing
+        if (cachedRigidbodies == null) Initialize(); // nothing at boot calls Initialize
         cachedRigidbodies.Add(this.transform, this);
         isRigidbodyCached = true;
         Vector2Int key = TopdownSpatialHash.GetHashKey(transform.position);
