@@ -1,6 +1,6 @@
 // The start: what the first scene holds, built in code (there are no scene or prefab files). The scene holds the
 // FastGameStarter; its network manager prefab carries the game's managers (the "Managers" singleton), the dungeon
-// prefab and the player prefab. Every object is made of the game's own classes with blank art: the host only creates
+// prefab, the player prefab and the first floor's prefab. Every object is made of the game's own classes with blank art: the host only creates
 // and wires them, as the editor's serialized scene would.
 using System;
 using Mirror;
@@ -41,6 +41,10 @@ static class FirstScene
         manager.dungeonPrefab = EngineLoop.CreatePrefab("DungeonManager", typeof(NetworkIdentity), typeof(DungeonManager), typeof(HardModeManager))
             .GetComponent<DungeonManager>();
         manager.playerPrefab = PlayerPrefab();
+        manager.spawnPrefabs.Add(FirstFloorPrefab());
+
+        // Localization first: the managers and panels after it read text from their Start on.
+        Child(root, "Localization", typeof(InitializeLocalization));
 
         InputActionAsset actions = InputActions();
         Child(root, "EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
@@ -119,6 +123,20 @@ static class FirstScene
         gameCamera.fireSparkSpawner = Child(camera, "FireSparks", typeof(FireSparkSpawner)).GetComponent<FireSparkSpawner>();
     }
 
+    /// <summary>
+    /// The floor a chapter starts on by default (RaceEntity.startingFloorName "TheRabbittown"), among the network
+    /// manager's spawn prefabs: a designed floor whose one prop is its starting point (DungeonCustomSpawnPoint's default
+    /// id "STARTINGPOINT", RaceEntity.startingSpawnPoint's default).
+    /// </summary>
+    static GameObject FirstFloorPrefab()
+    {
+        GameObject floor = EngineLoop.CreatePrefab("TheRabbittown", typeof(NetworkIdentity), typeof(FullyDesignedFloorGenerator));
+        GameObject start = Child(floor, "StartingPoint", typeof(DungeonCustomSpawnPoint));
+        start.transform.localPosition = new Vector3(3f, 2f, 0f);
+        floor.GetComponent<FullyDesignedFloorGenerator>().props.Add(start);
+        return floor;
+    }
+
     static GameObject PlayerPrefab()
     {
         GameObject player = EngineLoop.CreatePrefab("Player",
@@ -132,6 +150,8 @@ static class FirstScene
         var actor = player.GetComponent<TopdownActorRenderingMetadata>();
         actor.body = Child(player, "Body", typeof(SpriteRenderer)).transform;
         actor.bodyRenderer = actor.body.GetComponent<SpriteRenderer>();
+
+        player.GetComponent<ItemController>().itemRenderer = Child(player, "WieldedItem", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
 
         var storage = player.GetComponent<PlayerLocalDataStorage>();
         var mouseCursor = EngineLoop.CreatePrefab("MouseCursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(MultiplayerMouseCursor)).GetComponent<MultiplayerMouseCursor>();

@@ -20,15 +20,9 @@ static class Program
         SetUpEngine(dataFolder);
         Console.WriteLine($"Data folder: {dataFolder}");
 
-#if GAME_START_PATH
         SceneManager.RegisterScene(FirstSceneName, FirstScene.Build);
         SceneManager.LoadScene(FirstSceneName);
         return GameRun.Play();
-#else
-        Console.WriteLine("The game's start path is not in the build yet: some of its files are still named in not-building.txt "
-            + "(the host's build warning names them).");
-        return 1;
-#endif
     }
 
     /// <summary>

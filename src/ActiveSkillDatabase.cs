@@ -103,16 +103,19 @@ public static class ActiveSkillDatabase
 
     public static string FindCastingCircleByClass(EMagicClass clss)
     {
+        if (activeSkillDictionary == null) Initialize();
         return castingCircleByClass[clss];
     }
     
     public static string FindCastGroundFxByClass(EMagicClass clss)
     {
+        if (activeSkillDictionary == null) Initialize();
         return castGroundFxByClass[clss];
     }
 
     public static LocalizedString GetMagicTypeName(EMagicClass clss)
     {
+        if (magicTypeNames == null) Initialize();
         return magicTypeNames[clss];
     }
 
@@ -121,6 +124,7 @@ public static class ActiveSkillDatabase
     /// </summary>
     public static ActiveSkillEntity FindSkillById(int id)
     {
+        if (activeSkillDictionary == null) Initialize();
         if(activeSkillDictionary.ContainsKey(id))
             return activeSkillDictionary[id];
 
@@ -132,6 +136,7 @@ public static class ActiveSkillDatabase
     /// </summary>
     public static ActiveSkillEntity GetRandomSkill()
     {
+        if (activeSkillDictionary == null) Initialize();
         return FindSkillById(activeSkillIDList.GetRandom());
     }
 
@@ -141,6 +146,7 @@ public static class ActiveSkillDatabase
     /// </summary>
     public static IEnumerable<ActiveSkillEntity> GetAll(EItemRarity rarity)
     {
+        if (activeSkillDictionary == null) Initialize();
         return activeSkillDictionaryByRarity[rarity];
     }
     
@@ -149,6 +155,7 @@ public static class ActiveSkillDatabase
     /// </summary>
     public static List<ActiveSkillEntity> GetAll()
     {
+        if (activeSkillDictionary == null) Initialize();
         return new List<ActiveSkillEntity>(activeSkillDictionary.Values);
     }
 }

@@ -274,9 +274,8 @@ public class BratavexNetworkManager : NetworkManager {
             if(SwitchManager.GetDestinySwitch("MoleScenario",default)) {
                 raceId = 100;
             }
-
             // 프롤로그
-            if (!SwitchManager.GetDestinySwitch("PrologueClear",default))
+            else if (!SwitchManager.GetDestinySwitch("PrologueClear",default))
             {
                 raceId = 0;
             }

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Flies in a straight line at a constant speed along the motion direction, once the bullet is
-/// allowed to move (CanMove); until then it holds its place.
+/// Flies in a straight line at a constant speed along the motion direction from the moment its
+/// motion is set; it holds its place while CanMove is taken away.
 /// </summary>
 public class BulletMoveModule_UniformVector2 : BulletMoveModule
 {
@@ -30,6 +30,7 @@ public class BulletMoveModule_UniformVector2 : BulletMoveModule
     public override void SetMotionData(Vector3 begin, Vector3 end)
     {
         base.SetMotionData(begin, end);
+        CanMove = true;
 
         if (lookAtDirection)
         {

@@ -71,10 +71,15 @@ public static class CostumeDatabase
         costumeRelatedTable = null;
     }
 
-    public static bool IsUnlocked(string id) => unlockedCostumeDictionary.ContainsKey(id);
+    public static bool IsUnlocked(string id)
+    {
+        if (costumeDictionary == null) Initialize();
+        return unlockedCostumeDictionary.ContainsKey(id);
+    }
 
     public static void UnlockCostume(string id)
     {
+        if (costumeDictionary == null) Initialize();
         if (!costumeDictionary.ContainsKey(id))
         {
             return;
@@ -85,6 +90,7 @@ public static class CostumeDatabase
 
     public static void LockCostume(string id)
     {
+        if (costumeDictionary == null) Initialize();
         if (unlockedCostumeDictionary.ContainsKey(id))
         {
             unlockedCostumeDictionary.Remove(id);
@@ -93,6 +99,7 @@ public static class CostumeDatabase
     
     public static CostumeEntity FindCostumeByID(string id)
     {
+        if (costumeDictionary == null) Initialize();
         if (costumeDictionary.TryGetValue(id, out var result))
         {
             return result;
@@ -103,21 +110,25 @@ public static class CostumeDatabase
     
     public static IEnumerable<CostumeEntity> GetAll()
     {
+        if (costumeDictionary == null) Initialize();
         return costumeDictionary.Values.OrderBy(x => x.costumeType).ThenBy(x => x.order).ToDictionary(x => x.name, x => x).Values;
     }
 
     public static IEnumerable<CostumeEntity> GetLocked()
     {
+        if (costumeDictionary == null) Initialize();
         return costumeDictionary.Values.Where(x => x.costumeType == ECostumeUnlockType.Locked);
     }
 
     public static List<CostumeUnlockEntity> GetAllUnlockEntities()
     {
+        if (costumeDictionary == null) Initialize();
         return costumeUnlockEntities;
     }
 
     public static CostumeSkinEntity GetCostumeSkinByID(string id)
     {
+        if (costumeDictionary == null) Initialize();
         if (costumeSkinDictionary.TryGetValue(id, out var result))
         {
             return result;
@@ -128,6 +139,7 @@ public static class CostumeDatabase
 
     public static List<CostumeSkinEntity> GetAllRelatedSkins(string costumeId)
     {
+        if (costumeDictionary == null) Initialize();
         if (costumeRelatedTable.TryGetValue(costumeId, out var result))
         {
             return result;
@@ -138,6 +150,7 @@ public static class CostumeDatabase
     
     public static CostumeSkinEntity FindDefaultCostumeSkin(string costumeID)
     {
+        if (costumeDictionary == null) Initialize();
         if (costumeRelatedTable.TryGetValue(costumeID, out var result))
         {
             return result.First(x => x.unlockType == CostumeSkinEntity.ECostumeUnlockType.Default);

@@ -23,11 +23,13 @@ public static class FactionDatabase
 
     public static IEnumerable<Faction> GetAll()
     {
+        if (factions == null) Initialize();
         return factions.Values;
     }
 
     public static Faction FindFactionByName(string name)
     {
+        if (factions == null) Initialize();
         if (factions.ContainsKey(name))
         {
             return factions[name];

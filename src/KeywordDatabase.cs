@@ -65,6 +65,7 @@ public static class KeywordDatabase
             return str;
         }
 
+        if (keywordDictionary == null) Initialize();
         //아직 초기화되지 않았다면 원본 문자열 반환
         if (keywordDictionary == null)
         {
@@ -151,6 +152,7 @@ public static class KeywordDatabase
     /// </summary>
     public static KeywordEntity[] GetConnecteDetailEntity(string keyword)
     {
+        if (keywordDictionary == null) Initialize();
         List<KeywordEntity> entities = new List<KeywordEntity>();
 
         if (keywordDictionary.ContainsKey(keyword))
@@ -169,6 +171,7 @@ public static class KeywordDatabase
 
     public static KeywordEntity GetEntity(string keyword)
     {
+        if (keywordDictionary == null) Initialize();
         if (keywordDictionary == null)
         {
             return null;
@@ -186,6 +189,7 @@ public static class KeywordDatabase
 
     public static DamageIdEntity GetDamageIdEntity(string id)
     {
+        if (keywordDictionary == null) Initialize();
         // Throws if called before Initialize, since this dictionary is not null-checked.
         if (damageIdDictionary.TryGetValue(id, out var entity))
         {

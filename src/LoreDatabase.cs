@@ -71,6 +71,7 @@ public static class LoreDatabase
     
     public static LoreEntity FindLoreByKey(string key)
     {
+        if (loreDictionary == null) Initialize();
         // All lookups throw if called before Initialize or after Destroy, because the maps are
         // null then; a null key also throws here.
         if (loreDictionary.TryGetValue(key, out var lore))
@@ -111,11 +112,13 @@ public static class LoreDatabase
 
     public static IEnumerable<LoreEntity> GetAll()
     {
+        if (loreDictionary == null) Initialize();
         return loreDictionary.Values.OrderBy(x => x.order);
     }
 
     public static IEnumerable<LoreEntity> GetLoreByCategory(string category)
     {
+        if (loreDictionary == null) Initialize();
         // Returns null rather than an empty sequence for an unknown category.
         if (loreByCategory.TryGetValue(category, out var list))
         {
@@ -126,6 +129,7 @@ public static class LoreDatabase
     
     public static LoreCategoryEntity GetLoreCategory(string key)
     {
+        if (loreDictionary == null) Initialize();
         if (loreCategoryDictionary.TryGetValue(key, out var category))
         {
             return category;
@@ -135,11 +139,13 @@ public static class LoreDatabase
 
     public static LoreCategoryEntity[] GetAllLoreCategories()
     {
+        if (loreDictionary == null) Initialize();
         return loreCategoryDictionary.Values.ToArray();
     }
 
     public static LoreCategoryEntity[] GetAlwaysShowLoreCategories()
     {
+        if (loreDictionary == null) Initialize();
         return loreCategoryDictionary.Values.Where(x => x.showAlways).ToArray();
     }
 }

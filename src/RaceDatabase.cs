@@ -25,11 +25,16 @@ public static class RaceDatabase
     
 
     // 캐싱된 인종을 반환
-    public static IEnumerable<RaceEntity> GetAll() => raceDictionary.Values;
+    public static IEnumerable<RaceEntity> GetAll()
+    {
+        if (raceDictionary == null) Initialize();
+        return raceDictionary.Values;
+    }
 
     // ID값으로 캐싱된 인종 반환
     public static RaceEntity FindById(int id)
     {
+        if (raceDictionary == null) Initialize();
         if (raceDictionary.TryGetValue(id, out RaceEntity raceEntity))
         {
             return raceEntity;

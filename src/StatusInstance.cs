@@ -4,14 +4,16 @@ using UnityEngine;
 /// <summary>
 /// One stat change, written "ID/value" (for example "MAX_MP/3" or "ATTACK_SPEED/10"), that can be
 /// bound to a unit, applied and removed again. MAX_HP, MAX_MP and ATTACK change the unit's base
-/// values; every other id is a custom stat named by the id without underscores, so ATTACK_SPEED
-/// adds to the ATTACKSPEED stat that ECustomStat.AttackSpeed reads.
+/// values and DEFENSE the damage reduction stat; every other id is a custom stat named by the id
+/// without underscores, so ATTACK_SPEED adds to the ATTACKSPEED stat that ECustomStat.AttackSpeed
+/// reads.
 /// </summary>
 public class StatusInstance
 {
     public const string MaxHpID = "MAX_HP";
     public const string MaxMpID = "MAX_MP";
     public const string AttackID = "ATTACK";
+    public const string DefenseID = "DEFENSE";
 
     public string ID { get; }
     public int Value { get; private set; }
@@ -112,6 +114,10 @@ public class StatusInstance
                 break;
             case AttackID:
                 Target.Networkattack = Target.attack + amount;
+                break;
+            case DefenseID:
+                // DEFENSE is the damage reduction stat, as the stage and hard mode defence are.
+                Target.AddCustomStat(ECustomStat.DamageReduction, amount);
                 break;
             default:
                 Target.AddCustomStat(CustomStatID, amount);

@@ -5,9 +5,9 @@ using UnityEngine;
 
 /// <summary>
 /// Base of the boss brains. A boss spawner hands it the arena (ActivateDramaticDie); from then on
-/// the boss cannot simply die. Each time its hp runs out it loses one of its Life lives
-/// (OnLifeDecreased) and stays alive under life invincibility; when the last life is gone it
-/// enters the deadly state and plays its dramatic death. The spawner's begin callback runs when
+/// the boss cannot simply die. Each time its hp runs out it loses one of its Life spare lives
+/// (OnLifeDecreased) and stays alive under life invincibility; when none is left it enters the
+/// deadly state and plays its dramatic death. The spawner's begin callback runs when
 /// the dramatic death starts and its end callback once (DramaticDieCompleted); DieTruly lets the
 /// body die for real.
 /// </summary>
@@ -23,9 +23,10 @@ public class UnitAI_BossBasic : UnitAI_NewBasic
     }
 
     /// <summary>
-    /// How many times the boss's hp must run out before it dies.
+    /// How many spare lives the boss has: its hp runs out Life times (OnLifeDecreased) before the
+    /// next time starts its dramatic death.
     /// </summary>
-    public virtual int Life => 1;
+    public virtual int Life => 0;
     public int CurrentLife { get; private set; }
     public bool IsLifeDecreased { get; private set; }
 
@@ -91,7 +92,7 @@ public class UnitAI_BossBasic : UnitAI_NewBasic
             Avatar.StartLifeInvincible();
         }
 
-        if (CurrentLife > 1)
+        if (CurrentLife > 0)
         {
             CurrentLife--;
             IsLifeDecreased = true;

@@ -85,6 +85,7 @@ public static class WeaponDatabase
 
     public static string GetWeaponTypeName(EWeaponType type)
     {
+        if (weaponDictionary == null) Initialize();
         if (weaponNameByType.ContainsKey(type))
             return weaponNameByType[type].ToString();
         return "";
@@ -92,6 +93,7 @@ public static class WeaponDatabase
 
     public static List<EnhancementMetadata> GetWeaponEnhancements(int id)
     {
+        if (weaponDictionary == null) Initialize();
         if (weaponEnhancementDictionary.ContainsKey(id))
         {
             // Returns the stored list itself, so callers that modify it change the catalogue.
@@ -103,6 +105,7 @@ public static class WeaponDatabase
     
     public static WeaponEntity FindWeaponById(int id)
     {
+        if (weaponDictionary == null) Initialize();
         if (weaponDictionary.ContainsKey(id))
             return weaponDictionary[id];
         return null;
@@ -110,6 +113,7 @@ public static class WeaponDatabase
 
     public static List<WeaponEntity> GetAll()
     {
+        if (weaponDictionary == null) Initialize();
         // Copy, so callers may change the returned list freely.
         return new List<WeaponEntity>(weaponDictionary.Values);
     }
@@ -119,6 +123,7 @@ public static class WeaponDatabase
     /// </summary>
     public static List<WeaponEntity> GetBaseWeapons()
     {
+        if (weaponDictionary == null) Initialize();
         var enhancedIds = new HashSet<int>();
         foreach (var w in weaponDictionary.Values)
         {

@@ -63,6 +63,7 @@ public static class WeaponSkillDatabase
     /// </summary>
     public static WeaponSkillEntity FindSkillById(int id)
     {
+        if (weaponSkillDictionary == null) Initialize();
         if (weaponSkillDictionary.ContainsKey(id))
         {
             return weaponSkillDictionary[id];
@@ -77,6 +78,7 @@ public static class WeaponSkillDatabase
     /// </summary>
     public static IEnumerable<WeaponSkillEntity> GetAll(EItemRarity rarity)
     {
+        if (weaponSkillDictionary == null) Initialize();
         return weaponSkillDictionaryByRarity[rarity];
     }
 
@@ -85,6 +87,7 @@ public static class WeaponSkillDatabase
     /// </summary>
     public static List<WeaponSkillEntity> GetAll()
     {
+        if (weaponSkillDictionary == null) Initialize();
         return weaponSkillDictionary.Values.ToList<WeaponSkillEntity>();
     }
 }

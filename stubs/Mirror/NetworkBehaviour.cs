@@ -50,7 +50,8 @@ namespace Mirror
         public bool isClient { get { return netIdentity != null && netIdentity.isClient; } }
         public bool isLocalPlayer { get { return netIdentity != null && netIdentity.isLocalPlayer; } }
         public bool isOwned { get { return netIdentity != null && netIdentity.isOwned; } }
-        public bool authority { get { return isOwned; } }
+        /// <summary>The peer that simulates the object: its owning client, or the server for an object no client owns.</summary>
+        public bool authority { get { return connectionToClient != null ? isOwned : isServer; } }
         public uint netId { get { return netIdentity != null ? netIdentity.netId : 0u; } }
         public NetworkConnectionToClient connectionToClient { get { return netIdentity != null ? netIdentity.connectionToClient : null; } }
         public NetworkConnection connectionToServer { get { return netIdentity != null ? netIdentity.connectionToServer : null; } }

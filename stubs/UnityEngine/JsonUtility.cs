@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
-        sealed class UnityFieldsResolver : DefaultContractResolver
+        internal sealed class UnityFieldsResolver : DefaultContractResolver
         {
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {

@@ -1,7 +1,11 @@
-// Stand-in for the Unity engine (UnityEngine): Resources — returns what the host or a test registered under a path.
+// Stand-in for the Unity engine (UnityEngine): Resources — returns what the host or a test registered under a path, else
+// the asset stored as JSON at <path>.json in the Resources folder (UNITY_RESOURCES_PATH, else Resources beside the program).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
@@ -10,6 +14,8 @@ namespace UnityEngine
         static readonly Dictionary<string, List<Object>> s_ByPath = new Dictionary<string, List<Object>>();
 
         static string Norm(string path) { return (path ?? "").Replace('\\', '/').Trim('/'); }
+
+        static string Folder { get { return Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH") ?? Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
         /// <summary>
         /// Registers an asset under a Resources path (without extension), as the project's Resources folder would hold it.
@@ -29,17 +35,77 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path, Type systemTypeInstance)
         {
-            return s_ByPath.TryGetValue(Norm(path), out var list) ? list.FirstOrDefault(o => o && systemTypeInstance.IsInstanceOfType(o)) : null;
+            string key = Norm(path);
+            foreach (Object o in s_ByPath.TryGetValue(key, out var list) ? list : new List<Object>())
+            {
+                if (o && systemTypeInstance.IsInstanceOfType(o)) return o;
+                // A component type loads the component on the prefab.
+                if (o is GameObject go && typeof(Component).IsAssignableFrom(systemTypeInstance) && go.GetComponent(systemTypeInstance)) return go.GetComponent(systemTypeInstance);
+            }
+            return FromFile(key, systemTypeInstance);
         }
 
-        // Everything registered at the folder `path` or below it.
+        // Everything registered at the folder `path` or below it, and the JSON assets there.
         public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
         public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             string key = Norm(path);
+            string folder = Path.Combine(Folder, key);
+            if (Directory.Exists(folder))
+                foreach (string file in Directory.EnumerateFiles(folder, "*.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+                {
+                    string fileKey = Norm(Path.ChangeExtension(Path.GetRelativePath(Folder, file), null));
+                    if (!s_ByPath.ContainsKey(fileKey)) FromFile(fileKey, systemTypeInstance);
+                }
             return s_ByPath.Where(p => key.Length == 0 || p.Key == key || p.Key.StartsWith(key + "/"))
                 .SelectMany(p => p.Value).Where(o => o && systemTypeInstance.IsInstanceOfType(o)).ToArray();
+        }
+
+        /// <summary>
+        /// The ScriptableObject stored at Folder/key.json: of the requested type, or of the class its "$type" names. Its fields
+        /// (public and [SerializeField]) are filled from the JSON; a UnityEngine.Object field holds the Resources path of
+        /// another asset. Cached under its path (registered) once read.
+        /// </summary>
+        static Object FromFile(string key, Type type)
+        {
+            string file = Path.Combine(Folder, key + ".json");
+            if (!File.Exists(file)) return null;
+            JObject json = JObject.Parse(File.ReadAllText(file));
+            string typeName = (string)json["$type"];
+            json.Remove("$type");
+            Type assetType = typeName == null ? type
+                : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
+            if (assetType == null || assetType.IsAbstract || !typeof(ScriptableObject).IsAssignableFrom(assetType) || !type.IsAssignableFrom(assetType))
+                return null;
+
+            var asset = (ScriptableObject)Activator.CreateInstance(assetType, true);
+            asset.name = Path.GetFileName(key);
+            Register(key, asset);
+            using (JsonReader reader = json.CreateReader()) JsonSerializer.Create(s_Settings).Populate(reader, asset);
+            asset.AwakeAndEnable();
+            return asset;
+        }
+
+        static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings
+        {
+            ContractResolver = new JsonUtility.UnityFieldsResolver(),
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+            Converters = { new AssetPathConverter() },
+        };
+
+        /// <summary>Reads a UnityEngine.Object written as its Resources path.</summary>
+        sealed class AssetPathConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType) { return typeof(Object).IsAssignableFrom(objectType); }
+            public override bool CanWrite { get { return false; } }
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                object path = reader.Value;
+                reader.Skip();
+                return path is string p ? Load(p, objectType) : null;
+            }
         }
     }
 
