@@ -108,8 +108,6 @@ static class FirstScene
         var sun = Child(camera, "SunAndMoon", typeof(SunAndMoon)).GetComponent<SunAndMoon>();
         sun.moon = Child(sun.gameObject, "Moon").transform;
         sun.flares = Child(sun.gameObject, "Flares").transform;
-        sun.offset = new AnimationCurve();
-        sun.flareAlpha = new AnimationCurve();
         var day = Child(camera, "DayCycle", typeof(Light2D), typeof(DayCycle)).GetComponent<DayCycle>();
         day.globalLight = day.GetComponent<Light2D>();
         day.sunAndMoon = sun;
@@ -134,6 +132,8 @@ static class FirstScene
         GameObject start = Child(floor, "StartingPoint", typeof(DungeonCustomSpawnPoint));
         start.transform.localPosition = new Vector3(3f, 2f, 0f);
         floor.GetComponent<FullyDesignedFloorGenerator>().props.Add(start);
+        // The prologue's lobby stage (src/Resources/Stage/PrologueLobby.json) names it as its first floor by this path.
+        Resources.Register("TheRabbittown", floor);
         return floor;
     }
 

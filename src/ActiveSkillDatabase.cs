@@ -3,8 +3,8 @@ using HeathenEngineering.SteamworksIntegration;
 using UnityEngine;
 
 /// <summary>
-/// Static catalogue of skill assets loaded from Resources/ActiveSkill. Initialize must be called
-/// before any lookup, or the lookups will throw.
+/// Static catalogue of skill assets loaded from Resources/ActiveSkill. The first lookup runs
+/// Initialize.
 /// </summary>
 public static class ActiveSkillDatabase
 {

@@ -19,7 +19,6 @@ public abstract class Animator2D_Basic : MonoBehaviour
     [Range(0f, 1f)]
     public float entryStateDefaultFrameOffset = 0f;
     public EAnimator2DFrameMoveType frameMoveType = EAnimator2DFrameMoveType.SCALED;
-    public float speed = 1f;
 
     /// <summary>Raised when a transition leads to "EXIT".</summary>
     public event Action onExit;
@@ -96,7 +95,7 @@ public abstract class Animator2D_Basic : MonoBehaviour
         }
 
         float deltaTime = frameMoveType == EAnimator2DFrameMoveType.UNSCALED ? Time.unscaledDeltaTime : Time.deltaTime;
-        StepFrames(deltaTime * speed);
+        StepFrames(deltaTime);
         CheckTransitions();
     }
 

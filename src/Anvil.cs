@@ -13,8 +13,6 @@ public class Anvil : MonoBehaviour
     /// <summary>The enhancements offered, shown by UI_WeaponEnhancementPanel.</summary>
     public List<EnhancementMetadata> localWeaponList = new List<EnhancementMetadata>();
 
-    public bool IsUsed { get; private set; }
-
     /// <summary>
     /// Rolls the offered enhancements again: as many as the base count plus the player's
     /// EXTRAWEAPONCHOICES, drawn without repeats from the current weapon's enabled enhancements,
@@ -46,7 +44,6 @@ public class Anvil : MonoBehaviour
     /// </summary>
     public void EnhanceClient()
     {
-        IsUsed = true;
         localWeaponList.Clear();
         var interactable = GetComponent<Interactable>();
         if (interactable) interactable.enabled = false;

@@ -13,7 +13,7 @@ public class CharacterDash : NetworkBehaviour
     [Header("Dash")]
     public float dashSpeed = 12f;
     public float dashTime = 0.2f;
-    public Timer dashTimer = new Timer(0.2f);
+    private readonly Timer dashTimer = new Timer(0.2f);
 
     [Header("Charges")]
     public int defaultDashCount = 1;

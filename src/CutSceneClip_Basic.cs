@@ -11,7 +11,6 @@ public class CutSceneClip_Basic : MonoBehaviour, ICutSceneWithActors
     public CutScenePosition[] positions = new CutScenePosition[0];
     public CutSceneLight[] lights = new CutSceneLight[0];
 
-    // a graph that will be played at this cutscene
     public CutSceneGraph graph;
 
     private CutSceneNode currentNode;

@@ -29,10 +29,6 @@ public class DamageFeedback
     public UnitAvatar self;
     public UnitAvatar attacker;
 
-    public DamageFeedback()
-    {
-    }
-
     public DamageFeedback(Vector2 position, EMsgType msgType, int damageValue, Color color, int fontSize, bool isPrivate, UnitAvatar self, UnitAvatar attacker)
     {
         this.position = position;

@@ -193,7 +193,6 @@ public class DungeonManager : NetworkBehaviour
         }
 
         if (race.startsWithFixedTime) SetTime(race.fixedTime);
-        Debug.Log($"Dungeon loaded : race {raceId}, {stageList.Count} stages, {generatedFloors.Count} floors");
     }
 
     /// <summary>Writes the floors, the environment and the global item stats into the run save.</summary>

@@ -5,8 +5,4 @@
 public static class EFactionRelation
 {
     public const int Enemy = 0;
-    public const int Unfriendly = 1;
-    public const int Neutral = 2;
-    public const int Friendly = 3;
-    public const int Ally = 4;
 }

@@ -16,8 +16,6 @@ public class Environment_Demonbook : MonoBehaviour
     private float tickTimer;
     private readonly HashSet<CombatBehaviour> hitThisTick = new HashSet<CombatBehaviour>();
 
-    public bool IsActive => owner;
-
     private void Awake()
     {
         if (!zone)

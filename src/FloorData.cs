@@ -35,12 +35,11 @@ public class FloorData
     /// <summary>Values of generateMerchantType.</summary>
     public static class GenerateMerchantType
     {
-        public const int None = 0;
         public const int Blue = 1;
         public const int Red = 2;
     }
 
-    /// <summary>The merchant the floor gets (GenerateMerchantType).</summary>
+    /// <summary>The merchant the floor gets (GenerateMerchantType; 0 for none).</summary>
     public int generateMerchantType;
     /// <summary>How many hidden rooms a procedural floor hides.</summary>
     public int hiddenRoomCount;

@@ -145,6 +145,13 @@ public class GridInventory : NetworkBehaviour
         }
     }
 
+    /// <summary>Charms for a weapon type follow the wielded weapon: a weapon change refreshes the charms.</summary>
+    private void Awake()
+    {
+        var weapons = GetComponent<WeaponControllerSimple>();
+        if (weapons) weapons.OnWeaponEquippeedServerside += weapon => RefreshCharmEffects();
+    }
+
     public byte Width => (byte)width;
     public int CurrentInventoryStorage => inventoryStorage;
     public byte Height => (byte)GetHeight(inventoryStorage);

@@ -3,9 +3,8 @@ using Mirror;
 using UnityEngine;
 
 /// <summary>
-/// A healing orb (server side): it is drawn to the nearest living player within magnetRange and
-/// heals healPercent of that player's MaxHp on contact. All orbs the server made are cleared
-/// together when the network objects of a floor are cleaned up.
+/// A healing orb. All orbs the server made are cleared together when the network objects of a
+/// floor are cleaned up.
 /// </summary>
 public class HPOrb : NetworkBehaviour
 {
@@ -26,10 +25,6 @@ public class HPOrb : NetworkBehaviour
         managedInstances.Clear();
     }
 
-    public float healPercent = 10f;
-    public float magnetRange = 3f;
-    public float moveSpeed = 6f;
-
     public override void OnStartServer()
     {
         base.OnStartServer();
@@ -39,42 +34,5 @@ public class HPOrb : NetworkBehaviour
     private void OnDestroy()
     {
         managedInstances.Remove(gameObject);
-    }
-
-    private void Update()
-    {
-        if (!isServer)
-        {
-            return;
-        }
-
-        PlayerAvatar nearest = null;
-        float nearestDistance = magnetRange;
-        foreach (var conn in NetworkServer.connections.Values)
-        {
-            if (conn.identity && conn.identity.TryGetComponent<PlayerAvatar>(out var player) && !player.IsDead)
-            {
-                float distance = Vector2.Distance(player.transform.position, transform.position);
-                if (distance <= nearestDistance)
-                {
-                    nearest = player;
-                    nearestDistance = distance;
-                }
-            }
-        }
-
-        if (!nearest)
-        {
-            return;
-        }
-
-        if (nearestDistance < 0.5f)
-        {
-            nearest.Heal(nearest.MaxHp * healPercent / 100f);
-            NetworkServer.Destroy(gameObject);
-            return;
-        }
-
-        transform.position = Vector3.MoveTowards(transform.position, nearest.transform.position, moveSpeed * Time.deltaTime);
     }
 }

@@ -7,8 +7,8 @@ using TMPro;
 using Febucci.UI;
 
 /// <summary>
-/// Static lookup for keyword and damage-id assets loaded from Resources; every lookup is unusable
-/// until Initialize runs and again after Destroy.
+/// Static lookup for keyword and damage-id assets loaded from Resources; the first lookup, and the
+/// first after Destroy, runs Initialize.
 /// </summary>
 public static class KeywordDatabase
 {
@@ -148,7 +148,7 @@ public static class KeywordDatabase
 
     /// <summary>
     /// Returns the entity first, followed by its connected detail entities; an unknown keyword
-    /// gives an empty array. This throws if called before Initialize.
+    /// gives an empty array.
     /// </summary>
     public static KeywordEntity[] GetConnecteDetailEntity(string keyword)
     {
@@ -190,7 +190,6 @@ public static class KeywordDatabase
     public static DamageIdEntity GetDamageIdEntity(string id)
     {
         if (keywordDictionary == null) Initialize();
-        // Throws if called before Initialize, since this dictionary is not null-checked.
         if (damageIdDictionary.TryGetValue(id, out var entity))
         {
             return entity;

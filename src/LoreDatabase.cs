@@ -72,8 +72,7 @@ public static class LoreDatabase
     public static LoreEntity FindLoreByKey(string key)
     {
         if (loreDictionary == null) Initialize();
-        // All lookups throw if called before Initialize or after Destroy, because the maps are
-        // null then; a null key also throws here.
+        // A null key throws here.
         if (loreDictionary.TryGetValue(key, out var lore))
         {
             return lore;

@@ -5,10 +5,7 @@
 public enum MainQuestProgress
 {
     NONE = 0,
-    PROLOGUE_CLEAR = 1,
     CH1_CLEAR_QUEST = 2,
-    CH1_COMPLETE = 3,
     CH2_CLEAR_QUEST = 4,
-    CH3_BEGIN = 5,
     CH3_CLEAR_QUEST = 11
 }

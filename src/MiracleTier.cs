@@ -5,6 +5,4 @@ public enum MiracleTier
 {
     None = 0,
     Common,
-    Rare,
-    Legend,
 }

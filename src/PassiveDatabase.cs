@@ -8,7 +8,7 @@ public static class PassiveDatabase
 {
     private static List<PassiveEntity> passives = null;
 
-    public static void Initialize()
+    private static void Initialize()
     {
         passives = new List<PassiveEntity>(Resources.LoadAll<PassiveEntity>("Passive"));
         passives.Sort((a, b) => a.id.CompareTo(b.id));

@@ -238,6 +238,17 @@ public class PlayerAvatar : UnitAvatar
         }
     }
 
+    public override void OnStartAuthority()
+    {
+        base.OnStartAuthority();
+
+        // The dice cap lives in the owner's save ("MaxRerollDice").
+        if (SaveManager.Current != null)
+        {
+            AddMaxDice(0);
+        }
+    }
+
     public override void OnStopServer()
     {
         base.OnStopServer();

@@ -34,7 +34,8 @@ public static class QuestDatabase
         {
             return false;
         }
-        return SwitchManager.GetDestinySwitch(node.clearDestinySwitch, false);
+        // The clear flag is the node's destiny switch, read from the given profile.
+        return save.GetBool("DestinySwitch_" + node.clearDestinySwitch, false);
     }
 
     /// <summary>The steps not cleared yet whose required steps are all cleared.</summary>

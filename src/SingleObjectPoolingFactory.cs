@@ -9,13 +9,11 @@ using UnityEngine;
 public class SingleObjectPoolingFactory<T> where T : ObjectPoolable
 {
     private readonly T prefab;
-    private readonly Transform parent;
     private readonly Stack<T> pool = new Stack<T>();
 
-    public SingleObjectPoolingFactory(T prefab, Transform parent = null)
+    public SingleObjectPoolingFactory(T prefab)
     {
         this.prefab = prefab;
-        this.parent = parent;
     }
 
     public T Spawn(Vector3 position)
@@ -30,16 +28,11 @@ public class SingleObjectPoolingFactory<T> where T : ObjectPoolable
         {
             if (prefab != null)
             {
-                instance = Object.Instantiate(prefab, position, prefab.transform.rotation, parent);
+                instance = Object.Instantiate(prefab, position, prefab.transform.rotation);
             }
             else
             {
-                GameObject go = new GameObject(typeof(T).Name);
-                if (parent != null)
-                {
-                    go.transform.SetParent(parent, false);
-                }
-                instance = go.AddComponent<T>();
+                instance = new GameObject(typeof(T).Name).AddComponent<T>();
             }
         }
 
@@ -49,11 +42,6 @@ public class SingleObjectPoolingFactory<T> where T : ObjectPoolable
         return instance;
     }
 
-    public void Despawn(T instance)
-    {
-        instance.Despawn();
-    }
-
     private void Return(ObjectPoolable instance)
     {
         if (instance == null)
@@ -61,14 +49,7 @@ public class SingleObjectPoolingFactory<T> where T : ObjectPoolable
             return;
         }
         instance.gameObject.SetActive(false);
-        if (parent != null)
-        {
-            instance.transform.SetParent(parent, false);
-        }
-        else
-        {
-            instance.transform.SetParent(null);
-        }
+        instance.transform.SetParent(null);
         pool.Push((T)instance);
     }
 }

@@ -45,7 +45,7 @@ public class SoundManager : MonoBehaviour
         Play(ambience, ref ambienceInstance, ref ambiencePath);
     }
 
-    public void StopAmbience()
+    private void StopAmbience()
     {
         Stop(ref ambienceInstance, ref ambiencePath);
     }

@@ -63,9 +63,6 @@ public class SpriteFx : ObjectPoolable
     /// <summary>Gives the transitions instead of the default IDLE-to-EXIT, e.g. for looping circles.</summary>
     public SpriteFxAnimation overrideAnimationTransition;
 
-    /// <summary>False keeps the effect after its animation exits, until a caller despawns it.</summary>
-    public bool despawnOnExit = true;
-
     [Header("Multiplayer")]
     [Range(0f, 1f)]
     public float transparentAlphaOnMultiplayer = 0.3f;
@@ -143,10 +140,7 @@ public class SpriteFx : ObjectPoolable
 
     private void OnAnimationExit()
     {
-        if (despawnOnExit)
-        {
-            Despawn();
-        }
+        Despawn();
     }
 
     /// <summary>Facing: the sign of the x scale (1 right, -1 left).</summary>

@@ -9,7 +9,7 @@ public static class SwitchDatabase
 {
     private static Dictionary<string, LocalizationKeyValuePairEntity.Pair> destinyPairs;
 
-    public static void Initialize()
+    private static void Initialize()
     {
         destinyPairs = new Dictionary<string, LocalizationKeyValuePairEntity.Pair>();
         foreach (var table in Resources.LoadAll<LocalizationKeyValuePairEntity>("Switch"))

@@ -143,8 +143,8 @@ public abstract class TileFloorGenerator : FloorGenerator
     public void DestroyProp(GameObject prop)
     {
         if (!prop) return;
-        allBattleZones.RemoveAll(z => !z || z.gameObject == prop);
-        allEnemySpawners.RemoveAll(s => !s || s.gameObject == prop);
+        allBattleZones.RemoveAll(z => !z || z.transform.IsChildOf(prop.transform));
+        allEnemySpawners.RemoveAll(s => !s || s.transform.IsChildOf(prop.transform));
         if (prop.TryGetComponent(out AreaSpawnPointProp spawnPoint)) spawnPoints.Remove(spawnPoint);
 
         if (prop.GetComponent<NetworkIdentity>() && NetworkServer.active)

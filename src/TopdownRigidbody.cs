@@ -193,7 +193,7 @@ public class TopdownRigidbody : NetworkBehaviour
     private void OnEnable()
     {
         //Spatial Hashing
-        if (cachedRigidbodies == null) Initialize(); // nothing at boot calls Initialize
+        if (cachedRigidbodies == null) Initialize();
         cachedRigidbodies.Add(this.transform, this);
         isRigidbodyCached = true;
         Vector2Int key = TopdownSpatialHash.GetHashKey(transform.position);
@@ -1210,8 +1210,7 @@ public class TopdownRigidbody : NetworkBehaviour
     //Static Methods
     public static void Initialize()
     {
-        // Initialize must run before any body is enabled, because OnEnable adds to
-        // cachedRigidbodies without a null check.
+        // Runs before the first body is enabled: OnEnable calls it while the caches are not made.
         cachedRigidbodies = new ();
         rigidbodies = new TopdownRigidbody[4];
         rigidbodiesOnlyPushEachOther = new TopdownRigidbody[1];

@@ -101,7 +101,6 @@ public class UIManager : MonoBehaviour
             }
             else
             {
-                // Without a prefab, a new object holding only the component is made.
                 GameObject go = new GameObject(typeof(T).Name, typeof(RectTransform));
                 go.SetActive(false);
                 instance = go.AddComponent<T>();

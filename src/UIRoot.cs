@@ -53,21 +53,13 @@ public class UIRoot : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Adds an element made at run time (e.g. a pooled one) to this root.
-    /// </summary>
-    public void Register(IUIBase element)
+    private void Register(IUIBase element)
     {
         if (element == null || elements.Contains(element))
             return;
 
         elements.Add(element);
         element.SetRoot(this);
-    }
-
-    public void Unregister(IUIBase element)
-    {
-        elements.Remove(element);
     }
 
     /// <summary>

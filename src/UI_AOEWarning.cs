@@ -37,11 +37,6 @@ public abstract class UI_AOEWarning : UI_ObjectPoolable
     /// </summary>
     public virtual bool DespawnByAnimator => false;
 
-    /// <summary>
-    /// Elapsed part of the warning time, 0 to 1.
-    /// </summary>
-    public float Progress => timer.Ratio;
-
     public override EUIObjectPoolingParent GetParent()
     {
         return EUIObjectPoolingParent.World;

@@ -106,7 +106,6 @@ public class UI_BaseTooltip : UIBase
 
     protected virtual void LateUpdate()
     {
-        // The opener stopped showing, or is gone.
         if (Target == null || !Target.Showing || (Target is Behaviour b && (!b || !b.isActiveAndEnabled)))
         {
             Close();

@@ -18,15 +18,9 @@ public class UI_CharmTierDisplay : MonoBehaviour
 
     private readonly List<Image> pips = new List<Image>();
 
-    public int MaxLevel { get; private set; }
-    public int Level { get; private set; }
-    public int ShownLevel { get; private set; }
-
     public void SetTier(int maxLevel, int level, int virtualLevelOffset, int shownLevel)
     {
-        MaxLevel = maxLevel;
-        Level = level;
-        ShownLevel = Mathf.Clamp(shownLevel, 0, Mathf.Max(0, maxLevel));
+        int shown = Mathf.Clamp(shownLevel, 0, Mathf.Max(0, maxLevel));
 
         // A paged level beyond the charm's own marks the difference, so only the real level fills.
         int filled = Mathf.Clamp(level - Mathf.Max(0, virtualLevelOffset), 0, Mathf.Max(0, maxLevel));
@@ -46,7 +40,7 @@ public class UI_CharmTierDisplay : MonoBehaviour
                 continue;
 
             int tier = i + 1;
-            pips[i].color = tier == ShownLevel ? shownColor : tier <= filled ? filledColor : emptyColor;
+            pips[i].color = tier == shown ? shownColor : tier <= filled ? filledColor : emptyColor;
         }
     }
 }

@@ -21,7 +21,6 @@ public class UI_EffectHUD_Basic : MonoBehaviour
     /// </summary>
     public bool firstSibling;
 
-    public Image iconImage;
     public Image fillImage;
     public TextMeshProUGUI valueText;
 

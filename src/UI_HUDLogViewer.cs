@@ -55,7 +55,6 @@ public class UI_HUDLogViewer : UIBase
 
         lines.Add(new LogLine { text = text, remainingTime = lineShowTime });
 
-        // The oldest lines go once there are more than maxLogCount.
         while (lines.Count > maxLogCount)
         {
             if (lines[0].text)

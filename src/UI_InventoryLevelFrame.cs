@@ -16,8 +16,6 @@ public class UI_InventoryLevelFrame : MonoBehaviour
     public GameObject frameObject;
     public TextMeshProUGUI levelText;
 
-    public int Level { get; private set; }
-
     public void Close()
     {
         if (frameObject)
@@ -26,20 +24,18 @@ public class UI_InventoryLevelFrame : MonoBehaviour
 
     public void ResetFrame()
     {
-        Level = 0;
-
         if (levelText)
             levelText.text = "";
     }
 
     public void UpdateFrame()
     {
-        Level = icon && icon.Inventory ? icon.Inventory.levelMatrix.GetValueOrDefault(new ItemPosition(icon.X, icon.Y)) : 0;
+        int level = icon && icon.Inventory ? icon.Inventory.levelMatrix.GetValueOrDefault(new ItemPosition(icon.X, icon.Y)) : 0;
 
         if (levelText)
-            levelText.text = Level == 0 ? "" : Level.ToString("+0;-0");
+            levelText.text = level == 0 ? "" : level.ToString("+0;-0");
 
         if (frameObject)
-            frameObject.SetActive(Level != 0);
+            frameObject.SetActive(level != 0);
     }
 }

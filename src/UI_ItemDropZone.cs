@@ -2,12 +2,13 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 /// <summary>
-/// Area around the inventory where items are thrown away: an item dropped on it (or thrown with
-/// the controller) leaves the inventory and lies on the ground at its owner's feet. Items that
-/// cannot be thrown stay, with a message. The zone narrows while another panel stands beside the
-/// inventory.
+/// Area beside the inventory where items are thrown away: an item dropped on it (or thrown with
+/// the controller) leaves the grid for the inventory's temporary storage and lies there as a
+/// discarded item (<see cref="UI_DraggableTempItemIcon"/>) until it is put back in a cell or the
+/// inventory closes, which throws it on the ground. Items that cannot be thrown stay, with a
+/// message. The zone narrows while another panel stands beside the inventory.
 /// </summary>
-public class UI_ItemDropZone : UIBase
+public class UI_ItemDropZone : UIBase, IDropHandler
 {
     public LocalizedString cannotThrowItemString = new LocalizedString("SystemMessage_CannotThrowItem");
 
@@ -28,19 +29,30 @@ public class UI_ItemDropZone : UIBase
     }
 
     /// <summary>
-    /// An inventory icon dragged onto the zone throws its whole stack.
+    /// An inventory icon dragged onto the zone throws its whole stack where it was let go.
     /// </summary>
-    public void HandleDrop(UI_NewInventoryIcon icon, PointerEventData eventData)
+    public void OnDrop(PointerEventData eventData)
     {
-        if (!icon || icon.Item == null)
-            return;
-
-        DropItem(icon.transform.position, icon.Inventory, icon.Item, icon.X, icon.Y, (sbyte)icon.Item.Quantity);
+        UI_NewInventoryIcon icon = UIManager.Instance.GetElement<UI_NewItemPicker>().CurrentPickedUp;
+        if (icon && icon.Item != null)
+            DropItem(eventData.position, icon.Inventory, icon.Item, icon.X, icon.Y, (sbyte)icon.Item.Quantity);
     }
 
     /// <summary>
-    /// Throws quantity of the item in cell (x, y) of the inventory. position is where it left the
-    /// UI. The inventories change on the server, so this acts where the inventory is served.
+    /// Something other than an inventory icon was let go over the cell of icon: a discarded item
+    /// held with the mouse goes into that cell.
+    /// </summary>
+    public void HandleDrop(UI_NewInventoryIcon icon, PointerEventData eventData)
+    {
+        UI_DraggableTempItemIcon draggable = UIManager.Instance.GetElement<UI_NewItemPicker>().CurrentDraggable;
+        if (icon && draggable && draggable.Inventory == icon.Inventory)
+            draggable.Inventory.CmdTempStorageToInventory(draggable.InstanceID, icon.X, icon.Y, draggable.Rotation);
+    }
+
+    /// <summary>
+    /// Throws quantity of the item in cell (x, y) of the inventory into its temporary storage; its
+    /// discarded icon lies at position (where it left the UI). The inventories change on the
+    /// server, so this acts where the inventory is served.
     /// </summary>
     public void DropItem(Vector3 position, GridInventory inventory, NewItemOwnInstance item, sbyte x, sbyte y, sbyte quantity = 1)
     {
@@ -54,15 +66,15 @@ public class UI_ItemDropZone : UIBase
             return;
         }
 
+        ItemMetadata thrown = new ItemMetadata(item.InstanceID, item.EntityID, quantity);
         if (inventory.DecreaseItemQuantity(x, y, quantity) != ItemDeletionResult.Success)
             return;
 
-        GameObject prefab = Resources.Load<GameObject>("LootableItem");
-        if (!prefab)
-            return;
+        // The inventory panel draws the discarded icon where it finds the item's position.
+        UI_CharacterStatusPanel panel = UIManager.Instance.GetElement<UI_CharacterStatusPanel>();
+        if (panel && panel.draggableItemZone)
+            panel.tempPositions[item.InstanceID] = panel.draggableItemZone.InverseTransformPoint(position);
 
-        GameObject go = Instantiate(prefab, inventory.transform.position, Quaternion.identity);
-        go.GetComponent<Item>().Initialize(item.InstanceID, item.EntityID, quantity);
-        Mirror.NetworkServer.Spawn(go);
+        inventory.temporaryInventory.Add(thrown);
     }
 }

@@ -26,8 +26,6 @@ public class UI_JournalContent_Item : MonoBehaviour
 
     private readonly List<GameObject> entries = new List<GameObject>();
 
-    public EItemCategory CurrentCategory { get; private set; }
-
     private void OnDisable()
     {
         Clear();
@@ -60,7 +58,6 @@ public class UI_JournalContent_Item : MonoBehaviour
     public void RefreshItems(EItemCategory category)
     {
         Clear();
-        CurrentCategory = category;
 
         foreach (KeyValuePair<EItemCategory, UI_JournalPanel_SearchOptionButton> pair in categoryButtons)
             pair.Value.SetSelected(pair.Key == category);
@@ -92,7 +89,6 @@ public class UI_JournalContent_Item : MonoBehaviour
             }
         }
 
-        // With no entries the panel's default selection is left unchanged.
         if (entries.Count > 0 && parentPanel)
             parentPanel.defaultSelectable = entries[0];
     }

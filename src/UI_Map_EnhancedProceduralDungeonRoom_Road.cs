@@ -6,11 +6,8 @@ using UnityEngine;
 /// </summary>
 public class UI_Map_EnhancedProceduralDungeonRoom_Road : UI_Map.RoomIcon
 {
-    public TileBasedRoomInstance Road { get; private set; }
-
     public void Connect(TileBasedRoomInstance road)
     {
-        Road = road;
         revealKeys.Clear();
         revealKeys.Add(road.bottomLeft + Vector2.one);
     }

@@ -6,11 +6,8 @@ using UnityEngine;
 /// </summary>
 public class UI_Map_EnhancedProceduralDungeonRoom_Room : UI_Map.RoomIcon
 {
-    public TileBasedRoomInstance Room { get; private set; }
-
     public void Connect(TileBasedRoomInstance room)
     {
-        Room = room;
         revealKeys.Clear();
         // The floors mark a revealed room under its bottom left corner plus (1, 1).
         revealKeys.Add(room.bottomLeft + Vector2.one);

@@ -29,7 +29,9 @@ public class UI_NewItemPicker_Controller : UI_NewItemPicker
     /// </summary>
     public void OpenSephiriteReward(PlayerAvatar player, Sephirite sephirite, LevelController levelController)
     {
-        PickSephiriteReward(null);
+        if (CurrentSephiriteReward)
+            PickSephiriteReward(null);
+
         UIManager.Instance.GetElement<UI_SephiriteRewardPanel>().Open(player, sephirite, levelController);
     }
 }

@@ -88,7 +88,8 @@ public class UI_SephiriteRewardPanel : UIBase
     }
 
     /// <summary>
-    /// A reward dragged with the mouse onto a free cell of the player's inventory is taken there.
+    /// A reward dragged with the mouse onto a free cell of the player's inventory is taken there
+    /// (the potion row, y 100 and up, takes only potions).
     /// </summary>
     private void HandleDrop(UI_NewInventoryIcon icon, PointerEventData eventData)
     {
@@ -99,7 +100,7 @@ public class UI_SephiriteRewardPanel : UIBase
 
         if (player.Inventory.FindItem(icon.X, icon.Y) != null)
             PrintInventorySlotAlreadyFullMsg();
-        else
+        else if (icon.Y < 100 || ItemDatabase.FindItemById(held.reward.entityID).type == EItemType.Potion)
             AcquireSephiriteRewardByUIElement(held, new ItemPosition(icon.X, icon.Y), false);
 
         picker.PickSephiriteReward(null);

@@ -9,8 +9,6 @@ public class UI_Tab : MonoBehaviour
     public UI_TabButton[] tabButtons = new UI_TabButton[0];
     public GameObject[] tabContents = new GameObject[0];
 
-    public int CurrentIndex { get; private set; }
-
     /// <summary>
     /// Selects the tab at idx (clamped to the tabs there are); selectable is what the controller
     /// should select for it.
@@ -18,12 +16,12 @@ public class UI_Tab : MonoBehaviour
     public void SelectTab(int idx, out GameObject selectable)
     {
         int count = Mathf.Max(tabButtons.Length, tabContents.Length);
-        CurrentIndex = count > 0 ? Mathf.Clamp(idx, 0, count - 1) : 0;
+        int current = count > 0 ? Mathf.Clamp(idx, 0, count - 1) : 0;
 
         for (int i = 0; i < tabContents.Length; i++)
         {
             if (tabContents[i])
-                tabContents[i].SetActive(i == CurrentIndex);
+                tabContents[i].SetActive(i == current);
         }
 
         selectable = null;
@@ -32,9 +30,9 @@ public class UI_Tab : MonoBehaviour
             if (!tabButtons[i])
                 continue;
 
-            tabButtons[i].SetActivated(i == CurrentIndex);
+            tabButtons[i].SetActivated(i == current);
 
-            if (i == CurrentIndex)
+            if (i == current)
                 selectable = tabButtons[i].Selectable;
         }
     }

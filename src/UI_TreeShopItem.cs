@@ -38,8 +38,6 @@ public class UI_TreeShopItem : MonoBehaviour, ISelectHandler, IPointerEnterHandl
         }
     }
 
-    public EVisibleState VisibleState { get; private set; } = EVisibleState.SHOW_UNLOCKED;
-
     public event Action<UI_TreeShopItem> OnSelected;
 
     /// <summary>
@@ -64,7 +62,6 @@ public class UI_TreeShopItem : MonoBehaviour, ISelectHandler, IPointerEnterHandl
 
     public void SetVisible(EVisibleState state)
     {
-        VisibleState = state;
         gameObject.SetActive(state != EVisibleState.NONE);
         if (lockedObject)
             lockedObject.SetActive(state == EVisibleState.SHOW_LOCKED);

@@ -63,8 +63,6 @@ public class Unit_ArmadilloGolem : UnitAvatar, IHardPatternUnit
     public GameObject slotOutFxPrefab;
     public GameObject slotHitFxPrefab;
 
-    private readonly List<Coroutine> missileCoroutines = new List<Coroutine>();
-
     public override List<FSMTransitionMetadata> SetAnimationTransition()
     {
         List<FSMTransitionMetadata> list = base.SetAnimationTransition();
@@ -279,7 +277,7 @@ public class Unit_ArmadilloGolem : UnitAvatar, IHardPatternUnit
     [Server]
     public void LaunchMissile(Vector3 position, float fireTime, float warningDelay, float warningTime)
     {
-        missileCoroutines.Add(StartCoroutine(MissileCoroutine(position, fireTime, warningDelay, warningTime)));
+        StartCoroutine(MissileCoroutine(position, fireTime, warningDelay, warningTime));
     }
 
     private IEnumerator MissileCoroutine(Vector3 position, float fireTime, float warningDelay, float warningTime)
@@ -307,7 +305,6 @@ public class Unit_ArmadilloGolem : UnitAvatar, IHardPatternUnit
     public void AllDestoryToten()
     {
         StopAllCoroutines();
-        missileCoroutines.Clear();
         if (leftHand) leftHand.Cancel();
         if (rightHand) rightHand.Cancel();
         handState = Unit_ArmadilloGolem_HandState.Idle;

@@ -16,7 +16,6 @@ public class Unit_CrystalDemon : UnitAvatar
     public float throwPower = 6f;
 
     private readonly List<DemonLaserCrystal> crystals = new List<DemonLaserCrystal>();
-    public int CrystalCount => crystals.Count;
 
     /// <summary>
     /// Throws one crystal toward the target (server). Does nothing while maxCrystalCount are out.

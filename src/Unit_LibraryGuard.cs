@@ -229,11 +229,10 @@ public class Unit_LibraryGuard : UnitAvatar
             var guns = round % 2 == 0 ? left : right;
             foreach (var gun in guns)
             {
-                if (!gun) continue;
-                gun.Up();
-                gun.fireTrigger.SetValue(true);
-                Vector3 from = (Vector2)gun.transform.position + gun.attackStartPos;
-                FireBullet(gun.zigzagBulletPrefab, from, from + (Vector3)gun.attackDirection * 20f);
+                if (gun && !IsDead)
+                {
+                    gun.Fire(this, GetHostileFactionLayers(EDamageFromType.DirectAttack), RequestStandardDamage(), 1, null);
+                }
             }
             yield return new WaitForSeconds(zigzagInterval);
         }

@@ -293,13 +293,18 @@ public class Unit_MoleChieftain : UnitAvatar
 
     #region Dramatic death
     /// <summary>
-    /// Drops whatever it was doing; it can no longer be hurt or targeted.
+    /// Drops whatever it was doing; a jump cut short gives back what it took.
     /// </summary>
     [Server]
     public void ReadyDramaticDie()
     {
         StopAllCoroutines();
         IsAttackingServerside = true;
+        if (isInAir)
+        {
+            StopInvulnerable();
+            NetworkcanBeTarget++;
+        }
         isInAir = false;
         CanMove = false;
         Stop();

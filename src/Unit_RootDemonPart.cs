@@ -40,7 +40,9 @@ public class Unit_RootDemonPart : UnitAvatar
     public override List<FSMTransitionMetadata> SetAnimationTransition()
     {
         List<FSMTransitionMetadata> list = base.SetAnimationTransition();
-        list.Add(new FSMTransitionMetadata("ANY", "DESTROYED", new FSMTransitionCriteria(() => isDestroyed)));
+        list.Add(new FSMTransitionMetadata("ANY", "DIE", new FSMTransitionCriteria(() => trueDiePhase > 0)));
+        list.Add(new FSMTransitionMetadata("ANY", "DESTROYED", new FSMTransitionCriteria(() => isDestroyed && trueDiePhase == 0)));
+        list.Add(new FSMTransitionMetadata("HIDDEN", "CLOSE", new FSMTransitionCriteria(() => isAppeared)));
         list.Add(new FSMTransitionMetadata("CLOSE", "OPEN", new FSMTransitionCriteria(() => isEyeOpened)));
         list.Add(new FSMTransitionMetadata("OPEN", "CLOSE", new FSMTransitionCriteria(() => !isEyeOpened)));
         return list;

@@ -111,9 +111,6 @@ public class WeaponControllerSimple : NetworkBehaviour, IAimable, IAvatarStuckMo
     //----------
     private readonly List<CombatBehaviour> sharedTargetList = new List<CombatBehaviour>();
 
-    private enum ESwingKind { None, Basic, Dash, Special }
-    private ESwingKind currentSwingKind = ESwingKind.None;
-
     private int mpConsumedOnNextAttack;
     private int mpConsumedInCurrentAttack;
 
@@ -561,9 +558,8 @@ public class WeaponControllerSimple : NetworkBehaviour, IAimable, IAvatarStuckMo
         allowedInputBufferName = bufferName ?? "";
     }
 
-    private void BeginSwing(ESwingKind kind, int idx)
+    private void BeginSwing(int idx)
     {
-        currentSwingKind = kind;
         currentWeaponSwing = idx;
         allowedInputBufferName = "";
         sharedTargetList.Clear();
@@ -576,21 +572,21 @@ public class WeaponControllerSimple : NetworkBehaviour, IAimable, IAvatarStuckMo
 
     public void BeginAttackAnimation(int fireId)
     {
-        BeginSwing(ESwingKind.Basic, fireId);
+        BeginSwing(fireId);
         if (currentWeapon) currentWeapon.StartBasicAttackAnimation(fireId);
         OnBeginAttackAnimation?.Invoke(fireId);
     }
 
     public void BeginDashAttackAnimation(int fireId)
     {
-        BeginSwing(ESwingKind.Dash, fireId);
+        BeginSwing(fireId);
         if (currentWeapon) currentWeapon.StartDashAttackAnimation(fireId);
         OnBeginDashAttackAnimation?.Invoke();
     }
 
     public void BeginSpecialAttackAnimation(int fireId)
     {
-        BeginSwing(ESwingKind.Special, fireId);
+        BeginSwing(fireId);
         if (currentWeapon) currentWeapon.StartSpecialAttackAnimation(fireId);
         OnBeginSpecialAttackAnimation?.Invoke(fireId);
     }
@@ -601,13 +597,13 @@ public class WeaponControllerSimple : NetworkBehaviour, IAimable, IAvatarStuckMo
     /// </summary>
     public void BeginAttackAnimationFullyManual(int fireId)
     {
-        BeginSwing(ESwingKind.Basic, fireId);
+        BeginSwing(fireId);
         OnBeginAttackAnimation?.Invoke(fireId);
     }
 
     public void BeginSpecialAttackAnimationFullyManual(int fireId)
     {
-        BeginSwing(ESwingKind.Special, fireId);
+        BeginSwing(fireId);
         OnBeginSpecialAttackAnimation?.Invoke(fireId);
     }
 
@@ -616,7 +612,6 @@ public class WeaponControllerSimple : NetworkBehaviour, IAimable, IAvatarStuckMo
         if (currentWeaponSwing == -1) return;
 
         currentWeaponSwing = -1;
-        currentSwingKind = ESwingKind.None;
         mpConsumedInCurrentAttack = 0;
         OnEndAttackAnimation?.Invoke();
     }
@@ -630,7 +625,6 @@ public class WeaponControllerSimple : NetworkBehaviour, IAimable, IAvatarStuckMo
         if (currentWeaponSwing == -1) return;
 
         currentWeaponSwing = -1;
-        currentSwingKind = ESwingKind.None;
         allowedInputBufferName = "";
         mpConsumedInCurrentAttack = 0;
 

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Static catalogue of weapon assets. Initialize must run before any lookup, and after Destroy
-/// every lookup throws until Initialize runs again.
+/// Static catalogue of weapon assets. The first lookup, and the first after Destroy, runs
+/// Initialize.
 /// </summary>
 public static class WeaponDatabase
 {

@@ -48,8 +48,6 @@ public class WeaponSimple_GreatSword : WeaponSimple
     public bool outsideBonus;
     public int outsideBonusPercent = 30;
 
-    [SyncVar] public float sweepChargeRatio;
-
     private bool isSweepCharging;
     private float longChargeRatio;
     private int defaultFinalComboIdx;
@@ -84,8 +82,7 @@ public class WeaponSimple_GreatSword : WeaponSimple
                     longChargeRatio = Mathf.Clamp01(longChargeRatio + Time.deltaTime / (sweepTimer.time * rate));
                 }
 
-                sweepChargeRatio = longCharge ? (sweepTimer.Ratio + longChargeRatio) * 0.5f : sweepTimer.Ratio;
-                owner.NetworkchargingRatioForUI = sweepChargeRatio;
+                owner.NetworkchargingRatioForUI = longCharge ? (sweepTimer.Ratio + longChargeRatio) * 0.5f : sweepTimer.Ratio;
 
                 // Without long charge the sweep fires as soon as the hold time is reached; with it,
                 // on release or at the full long charge.
@@ -113,7 +110,6 @@ public class WeaponSimple_GreatSword : WeaponSimple
         isSweepCharging = false;
         sweepTimer.Ratio = 0f;
         longChargeRatio = 0f;
-        sweepChargeRatio = 0f;
         if (owner)
         {
             owner.SetAnimationBool(AnimHashContainer.Instance.IsChargingHash, false);
@@ -129,6 +125,7 @@ public class WeaponSimple_GreatSword : WeaponSimple
         bool canBuffer = owner.currentWeaponSwing == -1 || owner.allowedInputBufferName.Equals("ATTACK", StringComparison.OrdinalIgnoreCase);
         if (!canBuffer) return;
 
+        owner.NetworkattackDirection = owner.aimedPositionClientside - owner.transform.position;
         if (dashAttack > 0 && isDashAttackAvailable >= 1)
         {
             owner.SetAnimationTrigger(AnimHashContainer.Instance.DashAttackHash);
@@ -201,6 +198,5 @@ public class WeaponSimple_GreatSword : WeaponSimple
     {
         base.EndAttackAnimation();
         longChargeRatio = 0f;
-        sweepChargeRatio = 0f;
     }
 }

@@ -3,8 +3,8 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Static lookup of weapon skill assets; Initialize must run before any lookup, and after Destroy
-/// every lookup throws until Initialize runs again.
+/// Static lookup of weapon skill assets; the first lookup, and the first after Destroy, runs
+/// Initialize.
 /// </summary>
 public static class WeaponSkillDatabase
 {

@@ -15,7 +15,7 @@ namespace FMOD
 
     public struct ATTRIBUTES_3D
     {
-        public VECTOR position, velocity, forward, up;
+        public VECTOR position, forward, up;
     }
 }
 
@@ -23,7 +23,7 @@ namespace FMOD.Studio
 {
     public enum PLAYBACK_STATE { PLAYING, STOPPED }
 
-    public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
+    public enum STOP_MODE { ALLOWFADEOUT }
 
     /// <summary>Handle to one event instance; copies share the same state.</summary>
     public struct EventInstance

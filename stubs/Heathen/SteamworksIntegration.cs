@@ -14,14 +14,13 @@ using UnityEngine.Events;
 
 namespace HeathenEngineering.SteamworksIntegration
 {
-    public enum OverlayDialog { Friends, Community, Players, Settings, OfficialGameGroup, Stats, Achievements }
+    public enum OverlayDialog { Friends }
 
     public struct AppData : IEquatable<AppData>
     {
         public AppId_t appId;
 
         public static implicit operator AppData(uint id) => new AppData { appId = new AppId_t(id) };
-        public static implicit operator AppData(AppId_t id) => new AppData { appId = id };
 
         public bool Equals(AppData other) => appId.m_AppId == other.appId.m_AppId;
         public override bool Equals(object obj) => obj is AppData other && Equals(other);

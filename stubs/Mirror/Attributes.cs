@@ -13,7 +13,6 @@ namespace Mirror
     [AttributeUsage(AttributeTargets.Method)]
     public class CommandAttribute : Attribute
     {
-        public int channel = Channels.Reliable;
         public bool requiresAuthority = true;
     }
 
@@ -50,13 +49,5 @@ namespace Mirror
 
     public enum TransportError : byte
     {
-        DnsResolve,
-        Refused,
-        Timeout,
-        Congestion,
-        InvalidReceive,
-        InvalidSend,
-        ConnectionClosed,
-        Unexpected
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Mirror (networking library): NetworkBehaviour — host-mode state (isServer/isClient/isOwned...),
 // the start/stop virtuals, and the members the woven code calls: SyncVar setters/deserializers with hooks,
-// InitSyncObject, and Send*Internal, which run the registered [Command]/[ClientRpc]/[TargetRpc] invoker with the
+// InitSyncObject, and Send*Internal, which run the registered [Command]/[ClientRpc] invoker with the
 // arguments read back from the writer.
 using System;
 using System.Collections.Generic;
@@ -54,7 +54,6 @@ namespace Mirror
         public bool authority { get { return connectionToClient != null ? isOwned : isServer; } }
         public uint netId { get { return netIdentity != null ? netIdentity.netId : 0u; } }
         public NetworkConnectionToClient connectionToClient { get { return netIdentity != null ? netIdentity.connectionToClient : null; } }
-        public NetworkConnection connectionToServer { get { return netIdentity != null ? netIdentity.connectionToServer : null; } }
 
         public virtual void OnStartServer() { }
         public virtual void OnStopServer() { }
@@ -67,10 +66,6 @@ namespace Mirror
 
         /// <summary>True on classes whose weaver-made members are written out in src/.</summary>
         public virtual bool Weaved() { return false; }
-
-        public virtual void OnSerialize(NetworkWriter writer, bool initialState) { SerializeSyncVars(writer, initialState); }
-
-        public virtual void OnDeserialize(NetworkReader reader, bool initialState) { DeserializeSyncVars(reader, initialState); }
 
         public virtual void SerializeSyncVars(NetworkWriter writer, bool forceAll) { }
         public virtual void DeserializeSyncVars(NetworkReader reader, bool initialState) { }
@@ -164,18 +159,6 @@ namespace Mirror
             if (!isServer) { Debug.LogWarning($"ClientRpc {functionFullName} called on un-spawned object: {name}"); return; }
             if (!includeOwner && isOwned) return;
             if (!NetworkClient.active || !NetworkServer.localConnection.isReady) return;
-            var reader = new NetworkReader(writer.ToArray());
-            RemoteProcedureCalls.Invoke(functionFullName, RemoteCallType.ClientRpc, reader, this, null);
-        }
-
-        /// <summary>[TargetRpc]: runs when the target is the host's own connection (the only client here).</summary>
-        protected void SendTargetRPCInternal(NetworkConnection conn, string functionFullName, int functionHashCode, NetworkWriter writer, int channelId)
-        {
-            if (!NetworkServer.active) { Debug.LogError($"TargetRPC {functionFullName} called on {name} when server not active"); return; }
-            if (!isServer) { Debug.LogWarning($"TargetRpc {functionFullName} called on {name} but that object has not been spawned."); return; }
-            if (conn == null) conn = connectionToClient;
-            if (conn == null) { Debug.LogError($"TargetRPC {functionFullName} can't be sent because it was given a null connection."); return; }
-            if (conn != NetworkServer.localConnection || !NetworkClient.active) return;
             var reader = new NetworkReader(writer.ToArray());
             RemoteProcedureCalls.Invoke(functionFullName, RemoteCallType.ClientRpc, reader, this, null);
         }

@@ -10,14 +10,11 @@ namespace Mirror
     {
         public readonly int connectionId;
         public bool isAuthenticated;
-        public object authenticationData;
         public bool isReady;
         public NetworkIdentity identity { get; internal set; }
         public readonly HashSet<NetworkIdentity> owned = new HashSet<NetworkIdentity>();
 
         protected NetworkConnection(int connectionId) { this.connectionId = connectionId; }
-
-        public abstract string address { get; }
 
         public abstract void Send<T>(T message, int channelId = Channels.Reliable) where T : struct, NetworkMessage;
 
@@ -29,8 +26,6 @@ namespace Mirror
     public class NetworkConnectionToClient : NetworkConnection
     {
         public NetworkConnectionToClient(int networkConnectionId) : base(networkConnectionId) { }
-
-        public override string address { get { return "localhost"; } }
 
         /// <summary>Round trip time in seconds; the local client answers at once.</summary>
         public double rtt { get { return 0; } }
@@ -61,8 +56,6 @@ namespace Mirror
 
     public class LocalConnectionToServer : NetworkConnectionToServer
     {
-        public override string address { get { return "localhost"; } }
-
         /// <summary>Client to server: the server's handler for T gets a copy, from the host's connection.</summary>
         public override void Send<T>(T message, int channelId = Channels.Reliable)
         {

@@ -41,7 +41,6 @@ namespace Mirror
         public bool isClient { get { return NetworkClient.active && netId != 0; } }
         public bool isLocalPlayer { get { return NetworkClient.localPlayer == this; } }
         public bool isOwned { get { return netId != 0 && connectionToClient != null && connectionToClient == NetworkServer.localConnection; } }
-        public NetworkConnection connectionToServer { get { return isOwned ? NetworkClient.connection : null; } }
 
         public NetworkBehaviour[] NetworkBehaviours
         {
@@ -82,13 +81,6 @@ namespace Mirror
             if (localPlayerStarted) { localPlayerStarted = false; Each(c => c.OnStopLocalPlayer(), "OnStopLocalPlayer"); }
             if (authorityStarted) { authorityStarted = false; Each(c => c.OnStopAuthority(), "OnStopAuthority"); }
             if (clientStarted) { clientStarted = false; Each(c => c.OnStopClient(), "OnStopClient"); }
-        }
-
-        internal void ResetState()
-        {
-            netId = 0;
-            connectionToClient = null;
-            serverStarted = clientStarted = authorityStarted = localPlayerStarted = false;
         }
 
         /// <summary>Destroying a spawned object with Object.Destroy unspawns it, as NetworkServer.Destroy would.</summary>

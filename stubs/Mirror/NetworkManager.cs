@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Mirror
 {
-    public enum NetworkManagerMode { Offline, ServerOnly, ClientOnly, Host }
+    public enum NetworkManagerMode { Offline, ServerOnly, Host }
 
     public class NetworkManager : MonoBehaviour
     {

@@ -112,14 +112,6 @@ namespace Mirror
             DestroyObject(identity, true);
         }
 
-        public static void UnSpawn(GameObject obj)
-        {
-            NetworkIdentity identity = obj ? obj.GetComponent<NetworkIdentity>() : null;
-            if (identity == null || identity.netId == 0) return;
-            Unregister(identity);
-            identity.ResetState();
-        }
-
         internal static void DestroyObject(NetworkIdentity identity, bool destroyGameObject)
         {
             if (identity.destroyCalled) return;

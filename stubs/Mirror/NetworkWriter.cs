@@ -26,8 +26,6 @@ namespace Mirror
             return data;
         }
 
-        public ArraySegment<byte> ToArraySegment() { return new ArraySegment<byte>(buffer, 0, Position); }
-
         void Ensure(int count)
         {
             if (Position + count <= buffer.Length) return;
@@ -63,9 +61,6 @@ namespace Mirror
         }
 
         public void WriteVector2(Vector2 value) { WriteFloat(value.x); WriteFloat(value.y); }
-        public void WriteVector3(Vector3 value) { WriteFloat(value.x); WriteFloat(value.y); WriteFloat(value.z); }
-        public void WriteColor(Color value) { WriteFloat(value.r); WriteFloat(value.g); WriteFloat(value.b); WriteFloat(value.a); }
-        public void WriteQuaternion(Quaternion value) { WriteFloat(value.x); WriteFloat(value.y); WriteFloat(value.z); WriteFloat(value.w); }
 
         public void WriteNetworkIdentity(NetworkIdentity value)
         {
@@ -183,12 +178,9 @@ namespace Mirror
         ArraySegment<byte> buffer;
         public int Position;
 
-        public NetworkReader(ArraySegment<byte> segment) { buffer = segment; }
         public NetworkReader(byte[] bytes) { buffer = new ArraySegment<byte>(bytes); }
 
         public int Remaining { get { return buffer.Count - Position; } }
-
-        public void SetBuffer(ArraySegment<byte> segment) { buffer = segment; Position = 0; }
 
         ArraySegment<byte> Take(int count)
         {
@@ -221,7 +213,6 @@ namespace Mirror
         public Vector2 ReadVector2() { return new Vector2(ReadFloat(), ReadFloat()); }
         public Vector3 ReadVector3() { return new Vector3(ReadFloat(), ReadFloat(), ReadFloat()); }
         public Color ReadColor() { return new Color(ReadFloat(), ReadFloat(), ReadFloat(), ReadFloat()); }
-        public Quaternion ReadQuaternion() { return new Quaternion(ReadFloat(), ReadFloat(), ReadFloat(), ReadFloat()); }
 
         public NetworkIdentity ReadNetworkIdentity()
         {
@@ -239,8 +230,6 @@ namespace Mirror
             NetworkBehaviour[] behaviours = identity.NetworkBehaviours;
             return index < behaviours.Length ? behaviours[index] : null;
         }
-
-        public T ReadNetworkBehaviour<T>() where T : NetworkBehaviour { return ReadNetworkBehaviour() as T; }
 
         public GameObject ReadGameObject()
         {

@@ -21,7 +21,6 @@ namespace Mirror
 
         public SyncList() : this(EqualityComparer<T>.Default) { }
         public SyncList(IEqualityComparer<T> comparer) { this.comparer = comparer ?? EqualityComparer<T>.Default; objects = new List<T>(); }
-        public SyncList(IList<T> objects) { comparer = EqualityComparer<T>.Default; this.objects = new List<T>(objects); }
 
         public int Count { get { return objects.Count; } }
         public bool IsReadOnly { get { return false; } }
@@ -33,8 +32,6 @@ namespace Mirror
             objects.Add(item);
             Changed(Operation.OP_ADD, objects.Count - 1, default, item);
         }
-
-        public void AddRange(IEnumerable<T> range) { foreach (T item in range) Add(item); }
 
         public void Clear()
         {
@@ -52,8 +49,6 @@ namespace Mirror
             return -1;
         }
 
-        public int FindIndex(Predicate<T> match) { return objects.FindIndex(match); }
-        public T Find(Predicate<T> match) { return objects.Find(match); }
         public List<T> FindAll(Predicate<T> match) { return objects.FindAll(match); }
 
         public void Insert(int index, T item)
@@ -61,8 +56,6 @@ namespace Mirror
             objects.Insert(index, item);
             Changed(Operation.OP_INSERT, index, default, item);
         }
-
-        public void InsertRange(int index, IEnumerable<T> range) { foreach (T item in range) Insert(index++, item); }
 
         public bool Remove(T item)
         {
@@ -77,13 +70,6 @@ namespace Mirror
             T oldItem = objects[index];
             objects.RemoveAt(index);
             Changed(Operation.OP_REMOVEAT, index, oldItem, default);
-        }
-
-        public int RemoveAll(Predicate<T> match)
-        {
-            var toRemove = objects.FindAll(match);
-            foreach (T item in toRemove) Remove(item);
-            return toRemove.Count;
         }
 
         public T this[int i]
@@ -181,8 +167,6 @@ namespace Mirror
     public class SyncDictionary<TKey, TValue> : SyncIDictionary<TKey, TValue>
     {
         public SyncDictionary() : base(new Dictionary<TKey, TValue>()) { }
-        public SyncDictionary(IEqualityComparer<TKey> eq) : base(new Dictionary<TKey, TValue>(eq)) { }
-        public SyncDictionary(IDictionary<TKey, TValue> d) : base(new Dictionary<TKey, TValue>(d)) { }
 
         public new Dictionary<TKey, TValue>.ValueCollection Values { get { return ((Dictionary<TKey, TValue>)objects).Values; } }
         public new Dictionary<TKey, TValue>.KeyCollection Keys { get { return ((Dictionary<TKey, TValue>)objects).Keys; } }
@@ -268,7 +252,5 @@ namespace Mirror
     {
         public SyncHashSet() : this(EqualityComparer<T>.Default) { }
         public SyncHashSet(IEqualityComparer<T> comparer) : base(new HashSet<T>(comparer ?? EqualityComparer<T>.Default)) { }
-
-        public new HashSet<T>.Enumerator GetEnumerator() { return ((HashSet<T>)objects).GetEnumerator(); }
     }
 }

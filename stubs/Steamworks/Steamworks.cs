@@ -10,7 +10,6 @@ namespace Steamworks
 {
     public enum EResult
     {
-        k_EResultOK = 1,
         k_EResultNoConnection = 3,
     }
 
@@ -19,7 +18,6 @@ namespace Steamworks
         k_ELobbyTypePrivate = 0,
         k_ELobbyTypeFriendsOnly = 1,
         k_ELobbyTypePublic = 2,
-        k_ELobbyTypeInvisible = 3,
     }
 
     public enum ELobbyDistanceFilter
@@ -33,15 +31,11 @@ namespace Steamworks
     public enum EActivateGameOverlayToWebPageMode
     {
         k_EActivateGameOverlayToWebPageMode_Default = 0,
-        k_EActivateGameOverlayToWebPageMode_Modal = 1,
     }
 
     public enum ERemoteStoragePublishedFileVisibility
     {
-        k_ERemoteStoragePublishedFileVisibilityPublic = 0,
-        k_ERemoteStoragePublishedFileVisibilityFriendsOnly = 1,
         k_ERemoteStoragePublishedFileVisibilityPrivate = 2,
-        k_ERemoteStoragePublishedFileVisibilityUnlisted = 3,
     }
 
     public struct CSteamID : IEquatable<CSteamID>
@@ -90,13 +84,10 @@ namespace Steamworks
 
     public struct UGCUpdateHandle_t
     {
-        public ulong m_UGCUpdateHandle;
     }
 
     public struct CreateItemResult_t
     {
-        public EResult m_eResult;
-        public PublishedFileId_t m_nPublishedFileId;
         public bool m_bUserNeedsToAcceptWorkshopLegalAgreement;
     }
 

@@ -12,7 +12,7 @@ namespace Cysharp.Threading.Tasks
 {
     public enum PlayerLoopTiming
     {
-        Initialization, EarlyUpdate, FixedUpdate, PreUpdate, Update, PreLateUpdate, PostLateUpdate, TimeUpdate,
+        Update,
     }
 
     [AsyncMethodBuilder(typeof(CompilerServices.AsyncUniTaskMethodBuilder))]

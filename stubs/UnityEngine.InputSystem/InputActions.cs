@@ -11,7 +11,6 @@ namespace UnityEngine.InputSystem
     public enum InputActionPhase
     {
         Disabled,
-        Waiting,
         Started,
         Performed,
         Canceled
@@ -60,7 +59,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionMap actionMap { get; internal set; }
-        public bool enabled { get { return m_Enabled; } }
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;

@@ -167,8 +167,7 @@ namespace UnityEngine.InputSystem
         public enum HumanReadableStringOptions
         {
             None = 0,
-            OmitDevice = 2,
-            UseShortNames = 4
+            OmitDevice = 2
         }
 
         /// <summary>"&lt;Mouse&gt;/leftButton" reads "Left Button [Mouse]", or "Left Button" with OmitDevice.</summary>
@@ -266,18 +265,6 @@ namespace UnityEngine.InputSystem.Controls
     public class Vector2Control : InputControl<Vector2>
     {
         private Vector2 m_Value;
-
-        /// <summary>Sets the value (for the host or a test: there is no device).</summary>
-        public void SetValue(Vector2 value)
-        {
-            if (value == m_Value)
-            {
-                return;
-            }
-
-            m_Value = value;
-            InputSystem.OnControlChanged(this);
-        }
 
         public override Vector2 ReadValue()
         {

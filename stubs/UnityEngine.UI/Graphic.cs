@@ -10,18 +10,11 @@ namespace UnityEngine.UI
 
         [SerializeField] protected Material m_Material;
         [SerializeField] private Color m_Color = Color.white;
-        [SerializeField] private bool m_RaycastTarget = true;
 
         public virtual Color color
         {
             get { return m_Color; }
             set { m_Color = value; }
-        }
-
-        public virtual bool raycastTarget
-        {
-            get { return m_RaycastTarget; }
-            set { m_RaycastTarget = value; }
         }
 
         /// <summary>The Graphic's RectTransform; a UI element always has one (added if the object had a plain Transform).</summary>
@@ -41,10 +34,6 @@ namespace UnityEngine.UI
             set { m_Material = value; }
         }
 
-        // Drawing is not done: marking the graphic for a redraw has nothing to update.
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetMaterialDirty() { }
         public virtual void SetNativeSize() { }
     }
 

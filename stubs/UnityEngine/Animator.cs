@@ -31,13 +31,8 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) { m_Params[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { m_Params[id] = value; }
-        public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
         public bool GetBool(int id) { return Get<bool>(id); }
-        public void SetFloat(string name, float value) { m_Params[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { m_Params[id] = value; }
-        public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-        public float GetFloat(int id) { return Get<float>(id); }
-        public void SetInteger(string name, int value) { m_Params[StringToHash(name)] = value; }
         public void SetInteger(int id, int value) { m_Params[id] = value; }
         /// <summary>A trigger stays set until ResetTrigger (no state machine consumes it here).</summary>
         public void SetTrigger(string name) { m_Params[StringToHash(name)] = true; }
@@ -45,11 +40,7 @@ namespace UnityEngine
         public void ResetTrigger(string name) { m_Params[StringToHash(name)] = false; }
         public void ResetTrigger(int id) { m_Params[id] = false; }
 
-        public void Play(string stateName) { Play(StringToHash(stateName), -1, 0f); }
-        public void Play(string stateName, int layer) { Play(StringToHash(stateName), layer, 0f); }
         public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }
-        public void Play(int stateNameHash) { Play(stateNameHash, -1, 0f); }
-        public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, 0f); }
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
             m_StateHash = stateNameHash;

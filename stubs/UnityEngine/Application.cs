@@ -5,9 +5,8 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Confined }
 
     public static class Application
     {
@@ -17,13 +16,8 @@ namespace UnityEngine
 
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
-        public static RuntimePlatform platform
-        {
-            get { return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; }
-        }
         public static string version { get; set; } = "1.0.0";
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         /// <summary>Where save files go; the host may set it. Default: a folder under the temp dir (or UNITY_PERSISTENT_DATA_PATH).</summary>
         public static string persistentDataPath
@@ -84,7 +78,6 @@ namespace UnityEngine
         {
             Screen.width = width; Screen.height = height; fullScreenMode = fullscreenMode;
         }
-        public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed); }
     }
 
     public static class Cursor
@@ -104,10 +97,5 @@ namespace UnityEngine.Device
     /// <summary>The device view of UnityEngine.Application (the same values here).</summary>
     public static class Application
     {
-        public static bool isPlaying { get { return UnityEngine.Application.isPlaying; } }
-        public static bool isEditor { get { return UnityEngine.Application.isEditor; } }
-        public static RuntimePlatform platform { get { return UnityEngine.Application.platform; } }
-        public static string version { get { return UnityEngine.Application.version; } }
-        public static string persistentDataPath { get { return UnityEngine.Application.persistentDataPath; } }
     }
 }

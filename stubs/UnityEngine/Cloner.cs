@@ -99,6 +99,15 @@ namespace UnityEngine
             return f.IsPublic || f.IsDefined(typeof(SerializeField), false) || f.IsDefined(typeof(SerializeReference), false);
         }
 
+        /// <summary>Unity never leaves a serialized AnimationCurve or Gradient field null: a new component or asset gets empty ones.</summary>
+        internal static void NewCurves(object o)
+        {
+            for (Type t = o.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(Flags))
+                    if ((f.FieldType == typeof(AnimationCurve) || f.FieldType == typeof(Gradient)) && Serialized(f) && f.GetValue(o) == null)
+                        f.SetValue(o, Activator.CreateInstance(f.FieldType));
+        }
+
         static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
             for (Type t = src.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)

@@ -53,20 +53,6 @@ namespace UnityEngine
         public override void Reset() { m_WaitUntil = -1f; }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return !m_Predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return m_Predicate(); } }
-    }
-
     internal static class Coroutines
     {
         internal static readonly List<Coroutine> All = new List<Coroutine>();
@@ -167,10 +153,6 @@ namespace UnityEngine
         internal static void Cancel(MonoBehaviour mb, string method)
         {
             s_All.RemoveAll(e => e.Owner == (object)mb && (method == null || e.Method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-        {
-            return s_All.Exists(e => e.Owner == (object)mb && (method == null || e.Method == method));
         }
         internal static void Run()
         {

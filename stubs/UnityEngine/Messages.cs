@@ -30,8 +30,6 @@ namespace UnityEngine
             return m;
         }
 
-        internal static bool Has(Object target, string name) { return Find(target.GetType(), name, 0) != null; }
-
         // Calls a parameterless message; logs an exception thrown by it, as Unity does. A returned IEnumerator starts as a coroutine.
         internal static bool Call(Object target, string name)
         {
@@ -60,7 +58,5 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
             return true;
         }
-
-        internal static void Clear() { s_Cache.Clear(); }
     }
 }

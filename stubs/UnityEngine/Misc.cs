@@ -19,7 +19,6 @@ namespace UnityEngine
     public static class GUI
     {
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
-        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend) { }
     }
 
     public static class GUIUtility
@@ -31,7 +30,6 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public bool overrideSorting { get; set; }
-        public int sortingOrder { get; set; }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -51,9 +49,7 @@ namespace UnityEngine
         readonly byte[] m_Bytes;
         public TextAsset() : this("") { }
         public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
-        public TextAsset(byte[] bytes) { m_Bytes = bytes ?? new byte[0]; }
         public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
-        public byte[] bytes { get { return m_Bytes; } }
         public override string ToString() { return text; }
     }
 }

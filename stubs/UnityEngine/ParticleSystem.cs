@@ -38,7 +38,6 @@ namespace UnityEngine
         {
             readonly ParticleSystem m_P;
             internal EmissionModule(ParticleSystem p) { m_P = p; }
-            public bool enabled { get { return m_P.m_EmissionEnabled; } set { m_P.m_EmissionEnabled = value; } }
             public MinMaxCurve rateOverTime { get { return m_P.m_Rate; } set { m_P.m_Rate = value.constant; } }
             public float rateOverDistanceMultiplier { get { return m_P.m_RateOverDistanceMultiplier; } set { m_P.m_RateOverDistanceMultiplier = value; } }
             public Burst GetBurst(int index) { return m_P.m_Bursts[index]; }
@@ -64,7 +63,6 @@ namespace UnityEngine
         float EmissionEnd { get { return Math.Min(m_StopTime, m_Loop ? float.PositiveInfinity : m_PlayTime + m_Duration); } }
 
         public bool isPlaying { get { return !float.IsNaN(m_PlayTime) && Time.time < EmissionEnd; } }
-        public bool isStopped { get { return !isPlaying && particleCount == 0; } }
 
         public int particleCount
         {
@@ -95,12 +93,6 @@ namespace UnityEngine
         {
             if (isPlaying) m_StopTime = Time.time;
             if (withChildren) foreach (var c in Children()) c.Stop(false);
-        }
-        public void Clear() { Clear(true); }
-        public void Clear(bool withChildren)
-        {
-            m_ClearTime = Time.time;
-            if (withChildren) foreach (var c in Children()) c.Clear(false);
         }
 
         IEnumerable<ParticleSystem> Children()

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum FilterMode { Point, Bilinear }
+    public enum TextureFormat { RGBA32 = 4 }
 
     public class Texture : Object
     {
@@ -22,7 +22,6 @@ namespace UnityEngine
         int m_Width, m_Height;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             format = textureFormat;
@@ -40,20 +39,12 @@ namespace UnityEngine
             if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
             m_Pixels[y * m_Width + x] = color;
         }
-        public Color GetPixel(int x, int y)
-        {
-            if (m_Width == 0 || m_Height == 0) return default;
-            x = Math.Max(0, Math.Min(m_Width - 1, x)); y = Math.Max(0, Math.Min(m_Height - 1, y));
-            return m_Pixels[y * m_Width + x];
-        }
         public void SetPixels32(Color32[] colors)
         {
             if (colors == null || colors.Length < m_Pixels.Length) throw new ArgumentException("Texture2D.SetPixels32: size of data to be filled was larger than the size of data available in the source array.");
             Array.Copy(colors, m_Pixels, m_Pixels.Length);
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         /// <summary>Reads the PNG's size from its header (pixels are not decoded: the texture is left clear at that size).</summary>
         public bool LoadImage(byte[] data)
@@ -76,15 +67,6 @@ namespace UnityEngine
         /// <summary>Pivot in pixels from the rect's lower left corner.</summary>
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Bounds bounds
-        {
-            get
-            {
-                Vector2 size = new Vector2(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit);
-                Vector2 center = new Vector2((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit);
-                return new Bounds(new Vector3(center.x, center.y, 0f), new Vector3(size.x, size.y, 0f));
-            }
-        }
 
         /// <summary>pivot is given normalized (0..1) in the rect, as Unity takes it.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
@@ -105,7 +87,6 @@ namespace UnityEngine
         }
         public static Shader Find(string name) { return new Shader { name = name }; }
         public static void SetGlobalFloat(int nameID, float value) { s_Globals[nameID] = value; }
-        public static void SetGlobalFloat(string name, float value) { SetGlobalFloat(PropertyToID(name), value); }
     }
 
     /// <summary>Shader properties by id, as Material and MaterialPropertyBlock keep them.</summary>
@@ -116,18 +97,10 @@ namespace UnityEngine
 
         public void SetFloat(int nameID, float value) { m_Values[nameID] = value; }
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
-        public float GetFloat(int nameID) { return Get<float>(nameID); }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-        public void SetInt(int nameID, int value) { m_Values[nameID] = (float)value; }
-        public void SetInt(string name, int value) { SetInt(Shader.PropertyToID(name), value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
         public void SetColor(int nameID, Color value) { m_Values[nameID] = value; }
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
-        public Color GetColor(int nameID) { return Get<Color>(nameID); }
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
         public void SetVector(int nameID, Vector4 value) { m_Values[nameID] = value; }
         public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
-        public Vector4 GetVector(string name) { return Get<Vector4>(Shader.PropertyToID(name)); }
         public void SetTexture(int nameID, Texture value) { m_Values[nameID] = value; }
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
         public Texture GetTexture(string name) { return Get<Texture>(Shader.PropertyToID(name)); }
@@ -147,27 +120,15 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
 
-        public void SetFloat(int nameID, float value) { m_Props.SetFloat(nameID, value); }
         public void SetFloat(string name, float value) { m_Props.SetFloat(name, value); }
-        public float GetFloat(int nameID) { return m_Props.GetFloat(nameID); }
-        public float GetFloat(string name) { return m_Props.GetFloat(name); }
-        public void SetInt(string name, int value) { m_Props.SetInt(name, value); }
-        public void SetInt(int nameID, int value) { m_Props.SetInt(nameID, value); }
-        public int GetInt(string name) { return m_Props.GetInt(name); }
         public void SetColor(string name, Color value) { m_Props.SetColor(name, value); }
-        public void SetColor(int nameID, Color value) { m_Props.SetColor(nameID, value); }
-        public Color GetColor(string name) { return m_Props.GetColor(name); }
         public void SetVector(string name, Vector4 value) { m_Props.SetVector(name, value); }
-        public void SetVector(int nameID, Vector4 value) { m_Props.SetVector(nameID, value); }
-        public void SetTexture(string name, Texture value) { m_Props.SetTexture(name, value); }
         public Texture GetTexture(string name) { return m_Props.GetTexture(name); }
         public void SetTextureOffset(string name, Vector2 value) { m_Props.SetVector(name + "_ST_Offset", new Vector4(value.x, value.y, 0f, 0f)); }
     }
 
     public sealed class MaterialPropertyBlock : ShaderProperties
     {
-        public void Clear() { m_Values.Clear(); }
-        public bool isEmpty { get { return m_Values.Count == 0; } }
     }
 
     public struct SortingLayer
@@ -189,7 +150,6 @@ namespace UnityEngine
         Material m_Material, m_SharedMaterial;
 
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get { return SortingLayer.IDToName(sortingLayerID); } set { sortingLayerID = SortingLayer.NameToID(value); } }
@@ -200,7 +160,6 @@ namespace UnityEngine
             set { m_Material = value; m_SharedMaterial = value; }
         }
         public Material sharedMaterial { get { return m_Material ?? m_SharedMaterial; } set { m_SharedMaterial = value; m_Material = null; } }
-        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
@@ -219,18 +178,6 @@ namespace UnityEngine
         public bool flipX { get; set; }
         public bool flipY { get; set; }
         public Vector2 size { get { return m_Size; } set { m_Size = value; } }
-        /// <summary>World bounds of the sprite (its local bounds placed by the transform's position and scale).</summary>
-        public override Bounds bounds
-        {
-            get
-            {
-                if (m_Sprite == null) return new Bounds(transform.position, Vector3.zero);
-                Bounds b = m_Sprite.bounds;
-                Vector3 s = transform.lossyScale;
-                Vector3 size = new Vector3(m_Size.x, m_Size.y, 0f);
-                return new Bounds(transform.TransformPoint(b.center), new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), 0f));
-            }
-        }
     }
 
     public class TrailRenderer : Renderer { }

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine): Resources — returns what the host or a test registered under a path, else
-// the asset stored as JSON at <path>.json in the Resources folder (UNITY_RESOURCES_PATH, else Resources beside the program).
+// Stand-in for the Unity engine (UnityEngine): Resources — returns what the host or a test registered under a path; where
+// nothing is registered, the assets stored as JSON at <path>.json in the Resources folder (UNITY_RESOURCES_PATH, else
+// Resources beside the program).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +13,7 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<string, List<Object>> s_ByPath = new Dictionary<string, List<Object>>();
+        static readonly Dictionary<string, Object> s_FromFiles = new Dictionary<string, Object>();
 
         static string Norm(string path) { return (path ?? "").Replace('\\', '/').Trim('/'); }
 
@@ -29,9 +31,8 @@ namespace UnityEngine
             list.Add(asset);
         }
 
-        internal static void Clear() { s_ByPath.Clear(); }
+        internal static void Clear() { s_ByPath.Clear(); s_FromFiles.Clear(); }
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -45,30 +46,26 @@ namespace UnityEngine
             return FromFile(key, systemTypeInstance);
         }
 
-        // Everything registered at the folder `path` or below it, and the JSON assets there.
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
         public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             string key = Norm(path);
+            Object[] assets = s_ByPath.Where(p => key.Length == 0 || p.Key == key || p.Key.StartsWith(key + "/")).SelectMany(p => p.Value).ToArray();
             string folder = Path.Combine(Folder, key);
-            if (Directory.Exists(folder))
-                foreach (string file in Directory.EnumerateFiles(folder, "*.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
-                {
-                    string fileKey = Norm(Path.ChangeExtension(Path.GetRelativePath(Folder, file), null));
-                    if (!s_ByPath.ContainsKey(fileKey)) FromFile(fileKey, systemTypeInstance);
-                }
-            return s_ByPath.Where(p => key.Length == 0 || p.Key == key || p.Key.StartsWith(key + "/"))
-                .SelectMany(p => p.Value).Where(o => o && systemTypeInstance.IsInstanceOfType(o)).ToArray();
+            if (assets.Length == 0 && Directory.Exists(folder))
+                assets = Directory.EnumerateFiles(folder, "*.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
+                    .Select(f => FromFile(Norm(Path.ChangeExtension(Path.GetRelativePath(Folder, f), null)), systemTypeInstance)).ToArray();
+            return assets.Where(o => o && systemTypeInstance.IsInstanceOfType(o)).ToArray();
         }
 
         /// <summary>
         /// The ScriptableObject stored at Folder/key.json: of the requested type, or of the class its "$type" names. Its fields
         /// (public and [SerializeField]) are filled from the JSON; a UnityEngine.Object field holds the Resources path of
-        /// another asset. Cached under its path (registered) once read.
+        /// another asset. Cached under its path once read.
         /// </summary>
         static Object FromFile(string key, Type type)
         {
+            if (s_FromFiles.TryGetValue(key, out Object cached)) return type.IsInstanceOfType(cached) ? cached : null;
             string file = Path.Combine(Folder, key + ".json");
             if (!File.Exists(file)) return null;
             JObject json = JObject.Parse(File.ReadAllText(file));
@@ -80,8 +77,9 @@ namespace UnityEngine
                 return null;
 
             var asset = (ScriptableObject)Activator.CreateInstance(assetType, true);
+            Cloner.NewCurves(asset);
             asset.name = Path.GetFileName(key);
-            Register(key, asset);
+            s_FromFiles[key] = asset;
             using (JsonReader reader = json.CreateReader()) JsonSerializer.Create(s_Settings).Populate(reader, asset);
             asset.AwakeAndEnable();
             return asset;

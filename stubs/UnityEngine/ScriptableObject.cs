@@ -9,15 +9,9 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.NewCurves(so);
             so.AwakeAndEnable();
             return so;
-        }
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-                foreach (var t in asm.GetTypes())
-                    if (t.Name == className && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            return null;
         }
         internal void AwakeAndEnable() { Messages.Call(this, "Awake"); Messages.Call(this, "OnEnable"); }
     }

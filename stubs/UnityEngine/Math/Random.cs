@@ -5,16 +5,6 @@ namespace UnityEngine
 {
     public static class Random
     {
-        // xorshift128 state, as four words; InitState seeds it, `state` saves and restores it.
-        [Serializable]
-        public struct State
-        {
-            public int s0;
-            public int s1;
-            public int s2;
-            public int s3;
-        }
-
         private static uint s0, s1, s2, s3;
 
         static Random()
@@ -30,18 +20,6 @@ namespace UnityEngine
             s1 = x = 1812433253u * x + 1u;
             s2 = x = 1812433253u * x + 1u;
             s3 = 1812433253u * x + 1u;
-        }
-
-        public static State state
-        {
-            get => new State { s0 = (int)s0, s1 = (int)s1, s2 = (int)s2, s3 = (int)s3 };
-            set
-            {
-                s0 = (uint)value.s0;
-                s1 = (uint)value.s1;
-                s2 = (uint)value.s2;
-                s3 = (uint)value.s3;
-            }
         }
 
         private static uint NextUInt()

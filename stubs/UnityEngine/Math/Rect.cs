@@ -51,7 +51,6 @@ namespace UnityEngine
         }
 
         public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
 
         // Setting a side keeps the opposite side in place.
         public float xMin
@@ -110,9 +109,6 @@ namespace UnityEngine
             }
             return r;
         }
-
-        public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-        public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
 
         public bool Equals(Rect other) =>
             m_XMin == other.m_XMin && m_YMin == other.m_YMin && m_Width == other.m_Width && m_Height == other.m_Height;

@@ -21,16 +21,6 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public int xMin => Math.Min(x, x + width);
-        public int yMin => Math.Min(y, y + height);
-        public int xMax => Math.Max(x, x + width);
-        public int yMax => Math.Max(y, y + height);
-        public Vector2Int position => new Vector2Int(x, y);
-        public Vector2Int size => new Vector2Int(width, height);
-
-        public bool Contains(Vector2Int position) =>
-            position.x >= xMin && position.y >= yMin && position.x < xMax && position.y < yMax;
-
         public bool Equals(RectInt other) => x == other.x && y == other.y && width == other.width && height == other.height;
         public override bool Equals(object other) => other is RectInt r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(x, y, width, height);

@@ -24,7 +24,6 @@ namespace UnityEngine.Networking
     public abstract class DownloadHandler : IDisposable
     {
         public byte[] data { get; internal set; }
-        public string text { get { return data == null ? null : System.Text.Encoding.UTF8.GetString(data); } }
         public bool isDone { get; internal set; }
         public virtual void Dispose() { }
     }
@@ -38,7 +37,7 @@ namespace UnityEngine.Networking
 
     public sealed class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
 
         static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = false });

@@ -8,12 +8,6 @@ namespace UnityEngine
     {
         [SerializeField] private Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
 
-        public Vector2[] points
-        {
-            get => (Vector2[])m_Points.Clone();
-            set { m_Points = value == null ? Array.Empty<Vector2>() : (Vector2[])value.Clone(); ShapeChanged(); }
-        }
-
         internal override void BuildLocalShapes(Func<Vector2, Vector2> toWorld, float scale, List<Shape2D> into)
         {
             var w = new Vector2[m_Points.Length];

@@ -99,8 +99,6 @@ namespace UnityEngine
 
         internal bool IsEmpty => vertices.Count == 0;
 
-        internal Vector2 Center => (Min + Max) * 0.5f;
-
         internal bool BoundsOverlap(Vector2 min, Vector2 max) =>
             !IsEmpty && min.x <= Max.x && max.x >= Min.x && min.y <= Max.y && max.y >= Min.y;
 

@@ -6,19 +6,16 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene : IEquatable<Scene>
     {
         readonly string m_Name;
         internal Scene(string name) { m_Name = name; }
         public string name { get { return m_Name; } }
-        public bool IsValid() { return m_Name != null; }
         public bool Equals(Scene other) { return m_Name == other.m_Name; }
         public override bool Equals(object obj) { return obj is Scene s && Equals(s); }
         public override int GetHashCode() { return m_Name?.GetHashCode() ?? 0; }
-        public static bool operator ==(Scene a, Scene b) { return a.m_Name == b.m_Name; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Name != b.m_Name; }
     }
 
     public static class SceneManager
@@ -37,12 +34,6 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>The load happens at the start of the next frame (EngineLoop.Step), as in Unity.</summary>
         public static void LoadScene(string sceneName) { s_Pending.Add((sceneName, null)); }
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            var op = new AsyncOperation { progress = 0.9f };
-            s_Pending.Add((sceneName, op));
-            return op;
-        }
 
         // Runs at the start of a frame: the loads asked for before it.
         internal static void ProcessPending()
