@@ -1,6 +1,6 @@
 // Stand-in for the Unity Input System (UnityEngine.InputSystem): devices and their controls. The keyboard and mouse
-// are there but idle: nothing is pressed and the pointer does not move unless the host or a test sets a control
-// (ButtonControl.SetPressed, Vector2Control.SetValue). A change is seen from the next frame on, as input events are
+// are there but idle: the pointer does not move, and nothing is pressed unless the host or a test presses a button
+// (ButtonControl.SetPressed). A change is seen from the next frame on, as input events are
 // processed at the start of a frame; the actions bound to the control raise their callbacks.
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Component, Behaviour — a component's link to its GameObject.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): GameObject — components, active state, tag, layer, Find.
+// Stand-in for the Unity engine (UnityEngine): GameObject — components, active state, tag, layer.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): MonoBehaviour — coroutines, Invoke, print; messages run by EngineLoop.
+// Stand-in for the Unity engine (UnityEngine): MonoBehaviour — coroutines, Invoke; messages run by EngineLoop.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static float s_Time, s_DeltaTime, s_UnscaledTime, s_UnscaledDeltaTime, s_FixedTime, s_LevelLoadTime;
+        static float s_Time, s_DeltaTime, s_UnscaledTime, s_UnscaledDeltaTime, s_FixedTime;
 
         public static float time { get { return EngineLoop.InFixed ? s_FixedTime : s_Time; } }
         public static float deltaTime { get { return EngineLoop.InFixed ? fixedDeltaTime : s_DeltaTime; } }
@@ -26,10 +26,9 @@ namespace UnityEngine
             s_Time += s_DeltaTime;
         }
         internal static void AdvanceFixed() { s_FixedTime += fixedDeltaTime; }
-        internal static void LevelLoaded() { s_LevelLoadTime = s_Time; }
         internal static void ResetClock()
         {
-            s_Time = s_DeltaTime = s_UnscaledTime = s_UnscaledDeltaTime = s_FixedTime = s_LevelLoadTime = 0f;
+            s_Time = s_DeltaTime = s_UnscaledTime = s_UnscaledDeltaTime = s_FixedTime = 0f;
             frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f;
         }
     }

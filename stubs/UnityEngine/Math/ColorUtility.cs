@@ -1,6 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): ColorUtility, hex colour formatting and parsing.
-using System.Globalization;
-
+// Stand-in for the Unity engine (UnityEngine): ColorUtility, hex colour formatting.
 namespace UnityEngine
 {
     public static class ColorUtility

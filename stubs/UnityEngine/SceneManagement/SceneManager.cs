@@ -52,7 +52,6 @@ namespace UnityEngine.SceneManagement
             var old = GetActiveScene();
             EngineLoop.DestroySceneObjects();
             s_Active = name;
-            Time.LevelLoaded();
             if (s_Builders.TryGetValue(name, out var build)) build?.Invoke();
             else Debug.LogWarning("Scene '" + name + "' has nothing registered (SceneManager.RegisterScene).");
             sceneLoaded?.Invoke(new Scene(name), LoadSceneMode.Single);
