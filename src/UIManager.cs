@@ -108,7 +108,7 @@ public class UIManager : MonoBehaviour
                 go.transform.SetParent(root ? root.transform : owner.transform, false);
             }
 
-            // Pooled elements are not searched by type, so they only learn their root.
+            // A copy made after its root collected its elements still learns its root.
             instance.SetRoot(owner.GetRootFromType(instance.GetParent()));
 
             return instance;

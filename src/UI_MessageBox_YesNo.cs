@@ -38,15 +38,18 @@ public class UI_MessageBox_YesNo : UI_MessageBox
         NoAction = no;
     }
 
+    // The box closes before it answers, so an answer may ask its next question in this box.
     private void ClickYes()
     {
-        YesAction?.Invoke();
+        Action yes = YesAction;
         Close();
+        yes?.Invoke();
     }
 
     private void ClickNo()
     {
-        NoAction?.Invoke();
+        Action no = NoAction;
         Close();
+        no?.Invoke();
     }
 }

@@ -258,7 +258,7 @@ public class Unit_LizardDemon : UnitAvatar
     #region Sunken, twister, in and out
     /// <summary>
     /// Sinks and makes the ground burst in every given box after a warning, then comes up at the
-    /// middle of the zone (centerSign 0), at the top or bottom edge (1), or next to the target.
+    /// left edge of the zone (centerSign 0), at its right edge (1), or in its middle (-1).
     /// </summary>
     public void Sunken(Vector3 bottomLeft, Vector3 topRight, int centerSign, BoxCollider2D[] boxes, UnitAvatar target)
     {
@@ -278,9 +278,9 @@ public class Unit_LizardDemon : UnitAvatar
         }
 
         Vector3 center = (bottomLeft + topRight) * 0.5f;
-        Vector3 exit = centerSign == 0 ? center
-            : centerSign == 1 ? new Vector3(center.x, Random.value < 0.5f ? bottomLeft.y : topRight.y)
-            : target ? target.transform.position : center;
+        Vector3 exit = centerSign == 0 ? new Vector3(bottomLeft.x, center.y)
+            : centerSign == 1 ? new Vector3(topRight.x, center.y)
+            : center;
         ReqSetPosition(exit, true);
         SetUnderground(false);
         yield return new WaitForSeconds(meleeRecovery);

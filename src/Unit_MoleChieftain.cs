@@ -267,7 +267,7 @@ public class Unit_MoleChieftain : UnitAvatar
             var position = new Vector3(x + UnityEngine.Random.Range(-moveVariance, moveVariance) * size.x,
                 Mathf.Clamp(y + UnityEngine.Random.Range(-moveVariance, moveVariance) * size.y, zoneBottomLeft.y, zoneTopRight.y));
             SpawnBullet(drillBulletPrefab, position, position);
-            yield return new WaitForSeconds(spawnDelay / Mathf.Max(1, drillCount));
+            yield return new WaitForSeconds(spawnDelay);
         }
     }
 

@@ -135,13 +135,8 @@ public class Unit_PantherRogueKing : UnitAvatar, IHardPatternUnit
 
     private IEnumerator FuryCoroutine(Vector2 direction)
     {
-        float elapsed = 0f;
-        while (elapsed < furyTime && !IsDead)
-        {
-            ReqSetPosition(transform.position + (Vector3)(direction * furySpeed * Time.deltaTime), false);
-            elapsed += Time.deltaTime;
-            yield return null;
-        }
+        SetAttackDash(direction * furySpeed, EAttackDashCurveType.Uniform, furyTime);
+        yield return new WaitForSeconds(furyTime);
     }
 
     /// <summary>

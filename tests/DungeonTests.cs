@@ -32,7 +32,7 @@ public class DungeonTests : System.IDisposable
         while (SaveManager.IsSaving == SaveManager.ESaveState.Saving) Thread.Sleep(10);
         EngineLoop.Reset();
         System.Environment.SetEnvironmentVariable("HOME", oldHome);
-        Directory.Delete(home, true);
+        try { Directory.Delete(home, true); } catch (IOException) { } // a background save may still be writing
     }
 
     // ---- jobs ----

@@ -29,7 +29,7 @@ public class SaveAndLocalizationTests : IDisposable
         Environment.SetEnvironmentVariable("HOME", oldHome);
         Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", oldDocuments);
         Application.streamingAssetsPath = oldStreaming;
-        Directory.Delete(home, true);
+        try { Directory.Delete(home, true); } catch (IOException) { } // a background save may still be writing
     }
 
     /// <summary>A start of the program: the first scene's FastGameStarter with its "Managers" network manager prefab.</summary>

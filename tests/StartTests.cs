@@ -26,7 +26,7 @@ public class StartTests : IDisposable
         EngineLoop.Reset();
         Environment.SetEnvironmentVariable("HOME", oldHome);
         Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", oldDocuments);
-        Directory.Delete(home, true);
+        try { Directory.Delete(home, true); } catch (IOException) { } // a background save may still be writing
     }
 
     [Fact]

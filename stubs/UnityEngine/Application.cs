@@ -94,7 +94,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Device
 {
-    /// <summary>The device view of UnityEngine.Application (the same values here).</summary>
+    /// <summary>The device view of UnityEngine.Application: src/ names it in a using alias and reads nothing through it.</summary>
     public static class Application
     {
     }
