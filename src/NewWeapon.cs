@@ -104,7 +104,6 @@ public class NewWeapon : MonoBehaviour
     public void Equip(NewWeaponController owner)
     {
         Owner = owner;
-        name = "Weapon";
         onStopTriggerAttacking = owner.OnStopTriggerAttacking;
 
         if (weaponSkillPrefab && !WeaponSkill)
