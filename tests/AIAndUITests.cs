@@ -30,7 +30,7 @@ public class AIAndUITests : System.IDisposable
     {
         EngineLoop.Reset();
         System.Environment.SetEnvironmentVariable("HOME", oldHome);
-        System.IO.Directory.Delete(home, true);
+        try { System.IO.Directory.Delete(home, true); } catch (System.IO.IOException) { } // a background save may still be writing
     }
 
     /// <summary>The managers (combat, factions, options, UI with its HUD root), "Hero" and "Beast" hostile to
