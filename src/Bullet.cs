@@ -894,15 +894,10 @@ public class Bullet : ProjectileBase
         
     }
 
-    public void TurnOnHoming(bool autoDetectTarget)
-    {
-        TurnOnHoming(autoDetectTarget, null);
-    }
-
     /// <summary>
     /// Ignored when homing is already on, so it cannot override prefab homing.
     /// </summary>
-    public void TurnOnHoming(bool autoDetectTarget, UnitAvatar firstTarget)
+    public void TurnOnHoming(bool autoDetectTarget, UnitAvatar firstTarget = null)
     {
         if (isHomingTargetEnabled)
         {

@@ -95,14 +95,6 @@ public class BulletMoveModule_Laser : BulletMoveModule
         RpcSetLaserLength();
     }
 
-    /// <summary>
-    /// A re-aim, sent the unreliable way.
-    /// </summary>
-    public void SetLaserAngle(float angle)
-    {
-        SetLaserAngle(angle, false);
-    }
-
     public void SetLaserAngle(float angle, bool reliable)
     {
         RpcSetBodyAngle(angle);

@@ -113,11 +113,6 @@ public class ChargingCharm : NetworkBehaviour
         sfx.SetBodyYPos(0.33f);
     }
 
-    public void ActivateChargingCharm()
-    {
-        ActivateChargingCharm(1f);
-    }
-
     [Server]
     public void ActivateChargingCharm(float damageMultiplier)
     {

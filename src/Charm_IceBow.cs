@@ -379,7 +379,7 @@ public class Charm_IceBow : Charm_Active
             }
         }
 
-        chargingCharm.ActivateChargingCharm();
+        chargingCharm.ActivateChargingCharm(1f);
     }
 
     private void HookReadyArrowCount(int oldCount, int newCount)

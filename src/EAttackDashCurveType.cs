@@ -7,5 +7,4 @@ public enum EAttackDashCurveType
 {
     Deceleration,
     Uniform,
-    Decelerating = Deceleration,
 }

@@ -47,7 +47,7 @@ public class NewWeaponFireData : ScriptableObject
     /// </summary>
     public float CalculateAttackDashDistance()
     {
-        if(attackDashCurveType == EAttackDashCurveType.Decelerating)
+        if(attackDashCurveType == EAttackDashCurveType.Deceleration)
         {
             float acceleration = attackDashSpeed / attackDashTime;
             return attackDashSpeed * attackDashTime - 0.5f * acceleration * attackDashTime * attackDashTime;
@@ -97,7 +97,7 @@ public class NewWeaponFireData : ScriptableObject
     /// override.
     /// </summary>
     [Server]
-    public void CreateAttack (EDamageFromType damageFromType, float damage, string damageId, bool canBeTransparentOnMultiplayer, UnitAvatar owner, Vector2 motionFrom, Vector2 motionTo, float height, Action<int, ProjectileBase> onCreateAttack, List<CombatBehaviour> sharedTarget = null, float attackDashScale = 1f, Action<CombatBehaviour, DamageInstance, ProjectileBase> onAttack = null, bool isIgnoreAttackDash = false, float rangeBonus = 0f, float swingMultiplier = 1f, int usedMP = 0)
+    public void CreateAttack (EDamageFromType damageFromType, float damage, string damageId, bool canBeTransparentOnMultiplayer, UnitAvatar owner, Vector2 motionFrom, Vector2 motionTo, float height = 0f, Action<int, ProjectileBase> onCreateAttack = null, List<CombatBehaviour> sharedTarget = null, float attackDashScale = 1f, Action<CombatBehaviour, DamageInstance, ProjectileBase> onAttack = null, bool isIgnoreAttackDash = false, float rangeBonus = 0f, float swingMultiplier = 1f, int usedMP = 0)
     {
         if (!NetworkServer.active)
         {
@@ -154,24 +154,6 @@ public class NewWeaponFireData : ScriptableObject
     }
 
     /// <summary>
-    /// The short form: no created-callback. isHitScan is the older callers' name for
-    /// canBeTransparentOnMultiplayer.
-    /// </summary>
-    public void CreateAttack(EDamageFromType damageFromType, float damage, string damageId, bool isHitScan, UnitAvatar owner, Vector2 motionFrom, Vector2 motionTo, float height = 0f)
-    {
-        CreateAttack(damageFromType, damage, damageId, isHitScan, owner, motionFrom, motionTo, height, null);
-    }
-
-    /// <summary>
-    /// The short form at the default scale and owner; isBossFx is the older callers' name for
-    /// canBeTransparentOnMultiplayer.
-    /// </summary>
-    public void CreateSwingFx(bool isBossFx, Transform parent, Vector3 position, Vector3 rotation)
-    {
-        CreateSwingFx(isBossFx, parent, position, rotation, 1.0f, -1, 0);
-    }
-
-    /// <summary>
     /// Client-only visual and sound; the sound plays even when no fx prefab is set.
     /// </summary>
     [Client]
@@ -220,11 +202,6 @@ public class NewWeaponFireData : ScriptableObject
     protected virtual void InstantiateProjectile(EDamageFromType damageFromType, float damage, string damageId, bool canBeTransparentOnMultiplayer, UnitAvatar owner, Vector2 motionFrom, Vector2 motionTo, float height, List<CombatBehaviour> sharedTarget, Action<CombatBehaviour, DamageInstance, ProjectileBase> onAttack, float rangeBonus, EDamageElementalType elementalType, Action<int, ProjectileBase> onCreateAttack, float swingMultiplier, float finalDamageMultiplier)
     {
         
-    }
-
-    public Vector2 GetProjectileSize()
-    {
-        return GetProjectileSize(0f);
     }
 
     /// <summary>

@@ -485,7 +485,7 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
         GameCamera.Instance.Observer.GetComponent<UnitAvatar>().ReqSetPosition(position);
         // The camera follows the boss, which is why the bossObject SyncVar must already be set
         // when this RPC arrives.
-        GameCamera.Instance.targetTracker.SetTempTarget(bossObject.transform, Vector3.zero, 999f);
+        GameCamera.Instance.targetTracker.SetTempTarget(bossObject.transform, Vector2.up * 1f, 999f);
 
         UIManager.Instance.GetElement<UI_BossPanel>().Open();
         ClientOpenLetterbox();

@@ -159,7 +159,7 @@ public class UI_EnemyViewer : UIBase, IUIPlayerSettable
     }
 
     /// <summary>
-    /// The player and every monsterType other than Evil get no marker. A creature added twice
+    /// The player and every monsterType other than Normal get no marker. A creature added twice
     /// overwrites its dictionary slot.
     /// </summary>
     private void HandleCreatureAdded(UnitAvatar obj)

@@ -53,7 +53,7 @@ public class UnitAI_BabaMerchantHard : UnitAI_NewBasic
 
         // While any attack state is active, the foe stays still and skips the wall check and any
         // new attack.
-        if (unitBabaMerchantHard.state != Unit_BabaMerchantHard.EBossState.Idle)
+        if (unitBabaMerchantHard.state != Unit_BabaMerchantHard.EState.Idle)
         {
             Avatar.Stop();
             return;

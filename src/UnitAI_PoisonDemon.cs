@@ -17,7 +17,7 @@ public class UnitAI_PoisonDemon : UnitAI_NewBasic
     {
         base.OnAIUpdate_FoundEnemy();
 
-        if (poisonDemon.currentState != Unit_PoisonDemon.EState.None)
+        if (poisonDemon.currentState != Unit_PoisonDemon.EState.Idle)
             return;
 
         // Bonus attack speed is a percentage: a bonus of 50 gives a ratio of 1.5, so the timer

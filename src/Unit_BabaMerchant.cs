@@ -375,7 +375,7 @@ public class Unit_BabaMerchant : UnitAvatar
                             // The laser angle is updated only on the server. Clients see the beam
                             // turn through the bullet's own sync, and through the warning lines
                             // turned above.
-                            windmillBulletLaserList[i].SetLaserAngle(windmillDirList[i]);
+                            windmillBulletLaserList[i].SetLaserAngle(windmillDirList[i], false);
                         }
                         else
                         {

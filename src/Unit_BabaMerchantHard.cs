@@ -18,13 +18,6 @@ public class Unit_BabaMerchantHard : UnitAvatar
         Stomp,
         RotateLaser
 	}
-	/// <summary>
-	/// Another name for the EState values, as the boss AI reads them.
-	/// </summary>
-	public static class EBossState
-	{
-		public const EState Idle = EState.Idle;
-	}
 	[SyncVar(hook = "HookStateValue")]
 	public EState state ;
 	public EState Networkstate { get => state; set => GeneratedSyncVarSetter(value, ref state, 1uL, HookStateValue); }

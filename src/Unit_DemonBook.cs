@@ -984,7 +984,7 @@ public class Unit_DemonBook : UnitAvatar
     [ClientRpc]
     public void RpcCreateSmashWarning(Vector3 pos, float time)
     {
-        Vector2 size = smashFireData.GetProjectileSize();
+        Vector2 size = smashFireData.GetProjectileSize(0f);
         curSamshWarning = AOEWarningFactory.CreateAoe_Rectangle(transform.position, pos, AOEWarningFactory.HostileWarningColor, size, time);
     }
 

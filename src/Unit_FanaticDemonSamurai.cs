@@ -282,11 +282,11 @@ public class Unit_FanaticDemonSamurai : UnitAvatar
 		if (base.isServer)
 		{
 			// The server spawns the damage and clients only draw the swing; a host does both.
-			comboAttackData[idx].CreateAttack(EDamageFromType.DirectAttack, RequestStandardDamage(), "BasicAttack", isHitScan: false, this, vector, vector + normalized * 4f, 0f);
+			comboAttackData[idx].CreateAttack(EDamageFromType.DirectAttack, RequestStandardDamage(), "BasicAttack", false, this, vector, vector + normalized * 4f, 0f, null);
 		}
 		if (base.isClient)
 		{
-			comboAttackData[idx].CreateSwingFx(isBossFx: false, base.transform, vector, new Vector3(0f, 0f, BratavexUtility.GetAngleFromVector(normalized)));
+			comboAttackData[idx].CreateSwingFx(false, base.transform, vector, new Vector3(0f, 0f, BratavexUtility.GetAngleFromVector(normalized)));
 		}
 	}
 

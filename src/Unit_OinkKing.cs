@@ -79,13 +79,6 @@ public class Unit_OinkKing : UnitAvatar, IHardPatternUnit
     public bool HardPatternActivated { get; set; }
     public enum EAnimation { None, CreateGravityBall, GravityBallSpread, GravityBallGun, GravityBallExplosion, RockFall, StoneRing, StoneAttack, SummonTotem, FinalCasting, BulletHell }
     public EAnimation CurrentAction { get; private set; }
-    /// <summary>
-    /// Another name for the EAnimation values, as the boss AI reads them.
-    /// </summary>
-    public static class EActionType
-    {
-        public const EAnimation None = EAnimation.None;
-    }
     public bool GravityBallGunActivated { get; private set; }
     protected override void Awake()
     {

@@ -17,8 +17,6 @@ public class Unit_PoisonDemon : UnitAvatar
     public enum EState
     {
         Idle,
-        /// <summary>Another name for Idle: no action running.</summary>
-        None = Idle,
         Moving,
         Attack
     }

@@ -94,21 +94,14 @@ namespace Steamworks
     /// <summary>Whether the Steam API came up, and under which app id.</summary>
     internal static class SteamState
     {
-        static bool read;
-        static uint appId;
-
-        /// <summary>The configured app id, 0 when none is configured.</summary>
+        /// <summary>The configured app id, 0 when none is configured (read each time, so a run can set it late).</summary>
         internal static uint AppId
         {
             get
             {
-                if (!read)
-                {
-                    read = true;
-                    string text = Environment.GetEnvironmentVariable("SteamAppId");
-                    if (string.IsNullOrWhiteSpace(text) && File.Exists("steam_appid.txt")) text = File.ReadAllText("steam_appid.txt");
-                    uint.TryParse(text?.Trim(), out appId);
-                }
+                string text = Environment.GetEnvironmentVariable("SteamAppId");
+                if (string.IsNullOrWhiteSpace(text) && File.Exists("steam_appid.txt")) text = File.ReadAllText("steam_appid.txt");
+                uint.TryParse(text?.Trim(), out uint appId);
                 return appId;
             }
         }
