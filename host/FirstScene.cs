@@ -152,6 +152,7 @@ static class FirstScene
         actor.bodyRenderer = actor.body.GetComponent<SpriteRenderer>();
 
         player.GetComponent<ItemController>().itemRenderer = Child(player, "WieldedItem", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        player.GetComponent<ItemController>().animator = actor.body.gameObject.AddComponent<Animator>();
 
         var storage = player.GetComponent<PlayerLocalDataStorage>();
         var mouseCursor = EngineLoop.CreatePrefab("MouseCursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(MultiplayerMouseCursor)).GetComponent<MultiplayerMouseCursor>();

@@ -274,6 +274,7 @@ public class BratavexNetworkManager : NetworkManager {
             if(SwitchManager.GetDestinySwitch("MoleScenario",default)) {
                 raceId = 100;
             }
+
             // 프롤로그
             else if (!SwitchManager.GetDestinySwitch("PrologueClear",default))
             {

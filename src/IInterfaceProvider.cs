@@ -136,6 +136,10 @@ public interface IKeywordValueConvertible
     List<(string, string)> ConvertValue();
 }
 
+/// <summary>
+/// Implemented by charms that hold a magic skill so other charms can raise its cost and react when
+/// it is created.
+/// </summary>
 public interface IMagicCharm
 {
     /// <summary>

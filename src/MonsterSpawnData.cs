@@ -1,6 +1,9 @@
 using System;
 
 // Token: 0x02000191 RID: 401
+/// <summary>
+/// 몬스터 단일 웨이브 개체 낭비하지말고 index 참조하게끔 짚어줌
+/// </summary>
 [Serializable]
 public class MonsterSpawnData
 {

@@ -107,6 +107,8 @@ public class NetworkCutScenePlayer : NetworkBehaviour, IXml
 	[SyncVar(hook = "HookIsPlayingValue")]
 	public bool isPlaying;
 
+	public bool NetworkisPlaying { get => isPlaying; set => GeneratedSyncVarSetter(value, ref isPlaying, 2uL, HookIsPlayingValue); }
+
 	[SyncVar]
 	[Header("Letterbox & Play state")]
 	public string playSwitchName = "ScenarioCutScenePlayed_";
@@ -211,7 +213,7 @@ public class NetworkCutScenePlayer : NetworkBehaviour, IXml
 		yield return null;
 		if (base.isServer)
 		{
-			isPlaying = false;
+			NetworkisPlaying = false;
 			CurrentPlayingServerside = null;
 		}
 		if (destroyAfterCutScene)
@@ -287,7 +289,7 @@ public class NetworkCutScenePlayer : NetworkBehaviour, IXml
 				SwitchManager.SetSwitch(playSwitchName, value: true);
 			}
 			CurrentPlayingServerside = this;
-			isPlaying = true;
+			NetworkisPlaying = true;
 			StartCoroutine(StartCutSceneCoroutineServer(graphName));
 			RpcPlayCutScene(firstPosition);
 		}

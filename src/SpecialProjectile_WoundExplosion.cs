@@ -215,7 +215,7 @@ public class SpecialProjectile_WoundExplosion : ProjectileBase
                             damageInstance.ignoreDebuff = true;
 
                             var code = hitObject.ApplyDamage(damageInstance);
-                            // Only an Ok result counts as a hit, runs the callback and tells
+                            // Only a Success result counts as a hit, runs the callback and tells
                             // clients to play effects.
                             if (code == EApplyDamageResult.Success)
                             {

@@ -15,6 +15,8 @@ public class SwitchRelatedProp : NetworkBehaviour
     [SyncVar(hook = nameof(HookValue))]
     public bool currentValue;
 
+    public bool NetworkcurrentValue { get => currentValue; set => GeneratedSyncVarSetter(value, ref currentValue, 1uL, HookValue); }
+
     // 主目标物体（列表中的所有物体也会一并控制）
     public GameObject targetObject;
     public List<GameObject> targetObjects = new List<GameObject>();
@@ -37,9 +39,9 @@ public class SwitchRelatedProp : NetworkBehaviour
         base.OnStartServer();
         // 初始化状态
         if (isDestinySwitch)
-            currentValue = SwitchManager.GetDestinySwitch(relatedSwitch);
+            NetworkcurrentValue = SwitchManager.GetDestinySwitch(relatedSwitch);
         else
-            currentValue = SwitchManager.GetSwitch(relatedSwitch);
+            NetworkcurrentValue = SwitchManager.GetSwitch(relatedSwitch);
     }
 
     /// <summary>
@@ -65,9 +67,9 @@ public class SwitchRelatedProp : NetworkBehaviour
         if (switchCheckDelayTimer.Update(Time.deltaTime))
         {
             if (isDestinySwitch)
-                currentValue = SwitchManager.GetDestinySwitch(relatedSwitch);
+                NetworkcurrentValue = SwitchManager.GetDestinySwitch(relatedSwitch);
             else
-                currentValue = SwitchManager.GetSwitch(relatedSwitch);
+                NetworkcurrentValue = SwitchManager.GetSwitch(relatedSwitch);
         }
     }
 

@@ -14,6 +14,8 @@ public class SwitchRelatedProp_Host : NetworkBehaviour
     [SyncVar(hook = nameof(OnSwitchValueChanged))]
     public bool currentValue;
 
+    public bool NetworkcurrentValue { get => currentValue; set => GeneratedSyncVarSetter(value, ref currentValue, 1uL, OnSwitchValueChanged); }
+
     public GameObject targetObject;
     public List<GameObject> targetObjects = new List<GameObject>();
     public GameObject oppositeObject;
@@ -75,7 +77,7 @@ public class SwitchRelatedProp_Host : NetworkBehaviour
 
         // Setting the SyncVar on the server runs the hook there as well, so the host's own objects
         // update through OnSwitchValueChanged.
-        currentValue = switchValue;
+        NetworkcurrentValue = switchValue;
     }
 
     /// <summary>
@@ -98,7 +100,7 @@ public class SwitchRelatedProp_Host : NetworkBehaviour
             // 如果值改变则更新，仅在服务器端上更新该变量，通过mirror同步
             if (currentValue != switchValue)
             {
-                currentValue = switchValue;
+                NetworkcurrentValue = switchValue;
             }
         }
     }

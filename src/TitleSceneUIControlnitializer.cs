@@ -10,7 +10,7 @@ using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 
 /// <summary>
-/// One cloud/local pair whose SaveDate values differ. selected starts as Unselected, and only the
+/// One cloud/local pair whose SaveDate values differ. selected starts as None, and only the
 /// first SelectCloud or SelectLocal call does anything.
 /// </summary>
 public class CloudAndLocalSaveCompare

@@ -824,7 +824,7 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
     }
 
     /// <summary>
-    /// Idle behaviour by type. Explorer alternates a 0.5–1.2 s random walk with a 1.5–3 s pause.
+    /// Idle behaviour by type. Wander alternates a 0.5–1.2 s random walk with a 1.5–3 s pause.
     /// StayPosition returns to firstStayPosition. LookAround flips facing every 2.2–6 s. Any other
     /// type stands still.
     /// </summary>

@@ -274,7 +274,7 @@ public class Unit_ArmadilloGolem_Hand : UnitAvatar
 
     public override EApplyDamageResult ApplyDamage(DamageInstance damage)
     {
-        // With a parent, hits on the hand are passed to the boss body, and only a confirmed Hit
+        // With a parent, hits on the hand are passed to the boss body, and only a Success result
         // flashes the hand red. Without a parent, the hand takes damage itself.
         if (parent)
         {

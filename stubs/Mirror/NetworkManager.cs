@@ -91,6 +91,8 @@ namespace Mirror
         public void StartClient()
         {
             if (NetworkServer.active || NetworkClient.active) { Debug.LogWarning("Server or Client already started."); return; }
+            if (authenticator != null) authenticator.OnStartClient();
+            OnStartClient();
             Debug.LogWarning("Cannot connect to " + networkAddress + ": no transport in this build.");
             OnClientDisconnect();
         }
