@@ -61,6 +61,12 @@ public class WeaponSimple_Crossbow : WeaponSimple
 	[SyncVar(hook = "HookReloading")]
 	public bool isReloading;
 
+	// Weaver-made setters of the hooked SyncVars above: on the host a change runs the hook, which keeps the reload bar current.
+	public int NetworkcurrentMagazineCapacity { get => currentMagazineCapacity; set => GeneratedSyncVarSetter(value, ref currentMagazineCapacity, 256uL, HookMagazineCapacity); }
+	public int NetworkremainingMagazineCount { get => remainingMagazineCount; set => GeneratedSyncVarSetter(value, ref remainingMagazineCount, 512uL, HookMagazineCount); }
+	public int NetworkammoInCurrentMagazine { get => ammoInCurrentMagazine; set => GeneratedSyncVarSetter(value, ref ammoInCurrentMagazine, 1024uL, HookAmmoInCurrentMagazine); }
+	public bool NetworkisReloading { get => isReloading; set => GeneratedSyncVarSetter(value, ref isReloading, 2048uL, HookReloading); }
+
 	public FMODUnity.EventReference reloadSound;
 
 	public FMODUnity.EventReference reloadCompleteSound;
@@ -292,15 +298,15 @@ public class WeaponSimple_Crossbow : WeaponSimple
 			int num = defaultMagazineCount + customStatUnsafe;
 			if (remainingMagazineCount > num)
 			{
-				remainingMagazineCount = num;
+				NetworkremainingMagazineCount = num;
 			}
 			int num2 = defaultMagazineCapacity + owner.unitAvatar.GetCustomStatUnsafe("CROSSBOWAMMO");
 			if (num2 != currentMagazineCapacity)
 			{
-				currentMagazineCapacity = num2;
+				NetworkcurrentMagazineCapacity = num2;
 				if (ammoInCurrentMagazine > currentMagazineCapacity)
 				{
-					ammoInCurrentMagazine = currentMagazineCapacity;
+					NetworkammoInCurrentMagazine = currentMagazineCapacity;
 				}
 			}
 			// num3 is the speed of the fire-interval timer. It is 0 while the owner cannot move or
@@ -389,9 +395,9 @@ public class WeaponSimple_Crossbow : WeaponSimple
 					// Completing a reload refills both the current magazine and every spare
 					// magazine.
 					reloadTimer = 0f;
-					ammoInCurrentMagazine = currentMagazineCapacity;
-					remainingMagazineCount = defaultMagazineCount + customStatUnsafe;
-					isReloading = false;
+					NetworkammoInCurrentMagazine = currentMagazineCapacity;
+					NetworkremainingMagazineCount = defaultMagazineCount + customStatUnsafe;
+					NetworkisReloading = false;
 					isFastReloading = false;
 					RpcReloadComplete();
 				}
@@ -450,7 +456,7 @@ public class WeaponSimple_Crossbow : WeaponSimple
 						// those shots cost no ammo.
 						if (flag)
 						{
-							ammoInCurrentMagazine = ammoInCurrentMagazine - 1;
+							NetworkammoInCurrentMagazine = ammoInCurrentMagazine - 1;
 						}
 						// Any basic shot clears the special attack's continue bonus stacks.
 						// Resetting autoReloatTimer keeps auto reload from starting in the middle
@@ -466,8 +472,8 @@ public class WeaponSimple_Crossbow : WeaponSimple
 						// never drops below 1 here.
 						if (remainingMagazineCount > 1)
 						{
-							remainingMagazineCount = remainingMagazineCount - 1;
-							ammoInCurrentMagazine = currentMagazineCapacity;
+							NetworkremainingMagazineCount = remainingMagazineCount - 1;
+							NetworkammoInCurrentMagazine = currentMagazineCapacity;
 						}
 						else
 						{
@@ -538,21 +544,21 @@ public class WeaponSimple_Crossbow : WeaponSimple
 			int customStatUnsafe = owner.unitAvatar.GetCustomStatUnsafe("CROSSBOWADDITIONALMAGAZINE");
 			if (remainingMagazineCount < defaultMagazineCount + customStatUnsafe)
 			{
-				remainingMagazineCount = remainingMagazineCount + 1;
-				ammoInCurrentMagazine = amount;
+				NetworkremainingMagazineCount = remainingMagazineCount + 1;
+				NetworkammoInCurrentMagazine = amount;
 			}
 		}
 		else
 		{
 			// This path does not clamp to capacity, so ammo can exceed currentMagazineCapacity
 			// until the next capacity change.
-			ammoInCurrentMagazine = ammoInCurrentMagazine + amount;
+			NetworkammoInCurrentMagazine = ammoInCurrentMagazine + amount;
 		}
 		// Receiving ammo cancels a running reload without resetting reloadTimer, so the next
 		// reload continues from the partial progress.
 		if (isReloading)
 		{
-			isReloading = false;
+			NetworkisReloading = false;
 		}
 	}
 
@@ -665,9 +671,9 @@ public class WeaponSimple_Crossbow : WeaponSimple
 		base.OnInitialized(controller);
 		// Starts fully loaded with default capacity and count. Stat bonuses are applied later by
 		// the server Update.
-		currentMagazineCapacity = defaultMagazineCapacity;
-		ammoInCurrentMagazine = currentMagazineCapacity;
-		remainingMagazineCount = defaultMagazineCount;
+		NetworkcurrentMagazineCapacity = defaultMagazineCapacity;
+		NetworkammoInCurrentMagazine = currentMagazineCapacity;
+		NetworkremainingMagazineCount = defaultMagazineCount;
 		iceBuffCoolDownTimer.Ratio = 1f;
 	}
 
@@ -806,7 +812,7 @@ public class WeaponSimple_Crossbow : WeaponSimple
 		// Sends false, because isReloading was just checked. The RPC is sent before the flag is
 		// set.
 		RpcReload(isReloading);
-		isReloading = true;
+		NetworkisReloading = true;
 	}
 
 	[TargetRpc]
