@@ -30,6 +30,7 @@ public class AIAndUITests : System.IDisposable
     {
         EngineLoop.Reset();
         System.Environment.SetEnvironmentVariable("HOME", oldHome);
+        Application.streamingAssetsPath = null;
         try { System.IO.Directory.Delete(home, true); } catch (System.IO.IOException) { } // a background save may still be writing
     }
 

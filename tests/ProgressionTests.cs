@@ -40,6 +40,7 @@ public class ProgressionTests : System.IDisposable
         FarmAbilityDatabase.Initialize();
         MiracleDatabase.Initialize();
         System.Environment.SetEnvironmentVariable("HOME", oldHome);
+        Application.streamingAssetsPath = null;
         try { Directory.Delete(home, true); } catch (IOException) { } // a background save may still be writing
     }
 
