@@ -166,6 +166,7 @@ static class FirstScene
         spawner.worldUserNamePrefab = EngineLoop.CreatePrefab("WorldUserName", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         var cursor = EngineLoop.CreatePrefab("MultiplayerCursor", typeof(SpriteRenderer), typeof(MultiplayerCursor_Transform)).GetComponent<MultiplayerCursor_Transform>();
         cursor.image = cursor.GetComponent<SpriteRenderer>();
+        cursor.playerCursorByIdx = BlankSprites(4);
         spawner.cursorPrefab = cursor;
         return player;
     }
@@ -183,6 +184,14 @@ static class FirstScene
         asset.AddActionMap("Magic_Joystick");
         asset.AddActionMap("Magic_Keyboard");
         return asset;
+    }
+
+    /// <summary>Blank sprites, one a player (a lobby holds up to four), for the art arrays picked by player index.</summary>
+    static Sprite[] BlankSprites(int count)
+    {
+        var sprites = new Sprite[count];
+        for (int i = 0; i < count; i++) sprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        return sprites;
     }
 
     static GameObject Root(GameObject uiManager, string name, EUIObjectPoolingParent type)

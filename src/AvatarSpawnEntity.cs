@@ -31,7 +31,7 @@ public class AvatarSpawnEntity : ScriptableObject
         var unit = Instantiate(spawnTargets[index], position, Quaternion.identity, parent);
         if (faction)
         {
-            unit.faction = faction.name;
+            unit.Networkfaction = faction.name;
         }
         if (doAppear && apperance && unit.TopdownActor && unit.TopdownActor.bodyWrapper)
         {

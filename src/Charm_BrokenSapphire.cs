@@ -18,6 +18,7 @@ public class Charm_BrokenSapphire : Charm_StatusInstance
     /// </summary>
     [SyncVar(hook =nameof(OnEnabledEvasionBarrierChanged))]
     private bool enabledEvasionBarrier = false;
+    public bool NetworkenabledEvasionBarrier { get => enabledEvasionBarrier; set => GeneratedSyncVarSetter(value, ref enabledEvasionBarrier, 128uL, OnEnabledEvasionBarrierChanged); }
 
     public GameObject evasionBarrierFxPrefab;
     private SpriteFx evasionBarrierFx;
@@ -58,7 +59,7 @@ public class Charm_BrokenSapphire : Charm_StatusInstance
         // removed exactly once.
         if(enabledEvasionBarrier)
         {
-            enabledEvasionBarrier = false;
+            NetworkenabledEvasionBarrier = false;
             NetworkAvatar.AddCustomStatUnsafe("ABSOLUTEEVASION", -100);
             NetworkAvatar.OnEvade -= OnEvade;
         }
@@ -89,7 +90,7 @@ public class Charm_BrokenSapphire : Charm_StatusInstance
 
             if(currentTime <= 0)
             {
-                enabledEvasionBarrier = true;
+                NetworkenabledEvasionBarrier = true;
                 NetworkAvatar.AddCustomStatUnsafe("ABSOLUTEEVASION", 100);
                 NetworkAvatar.OnEvade += OnEvade;
             }
@@ -137,7 +138,7 @@ public class Charm_BrokenSapphire : Charm_StatusInstance
             return;
         }
         
-        enabledEvasionBarrier = false;
+        NetworkenabledEvasionBarrier = false;
         NetworkAvatar.AddCustomStatUnsafe("ABSOLUTEEVASION", -100);
         NetworkAvatar.OnEvade -= OnEvade;
         // Restarts the full wait for the current level, e.g. 16 seconds at the first level.

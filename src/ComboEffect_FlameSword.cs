@@ -31,6 +31,7 @@ public class ComboEffect_FlameSword : ComboEffectBase, IKeywordValueConvertible
     public bool isFlameSwordEnabled;
     [SyncVar(hook = "OnCurrentSwordChanged")]
     public int currentSword;
+    public int NetworkcurrentSword { get => currentSword; set => GeneratedSyncVarSetter(value, ref currentSword, 128uL, OnCurrentSwordChanged); }
     public int maxSword;
     bool isSwordInitialized;
 
@@ -118,7 +119,7 @@ public class ComboEffect_FlameSword : ComboEffectBase, IKeywordValueConvertible
                 }
             }
 
-            isFrostSword = avatar.GetCustomStatUnsafe("FLAMESWORDFROST") > 0;
+            NetworkisFrostSword = avatar.GetCustomStatUnsafe("FLAMESWORDFROST") > 0;
         }
 
         if (isClient)
@@ -245,12 +246,12 @@ public class ComboEffect_FlameSword : ComboEffectBase, IKeywordValueConvertible
         {
             if (!isSwordInitialized)
             {
-                currentSword = maxSword + avatar.GetCustomStatUnsafe("FLAMESWORDMAX");
+                NetworkcurrentSword = maxSword + avatar.GetCustomStatUnsafe("FLAMESWORDMAX");
             }
         }
         else
         {
-            currentSword = 0;
+            NetworkcurrentSword = 0;
         }
 
         return result;
@@ -349,13 +350,13 @@ public class ComboEffect_FlameSword : ComboEffectBase, IKeywordValueConvertible
     private void AddSwordServer(int amount)
     {
         int finalMaxSword = maxSword + avatar.GetCustomStatUnsafe("FLAMESWORDMAX");
-        currentSword = Mathf.Min(currentSword + amount, finalMaxSword);
+        NetworkcurrentSword = Mathf.Min(currentSword + amount, finalMaxSword);
     }
 
     public void RefillSword()
     {
         int finalMaxSword = maxSword + avatar.GetCustomStatUnsafe("FLAMESWORDMAX");
-        currentSword = finalMaxSword;
+        NetworkcurrentSword = finalMaxSword;
     }
 
     [Client]
@@ -474,7 +475,7 @@ public class ComboEffect_FlameSword : ComboEffectBase, IKeywordValueConvertible
             if (currentSword <= 0)
                 return;
 
-            currentSword = currentSword - 1;
+            NetworkcurrentSword = currentSword - 1;
             StartCoroutine(CreateFlameSword(motionTo));
         }
     }
@@ -620,6 +621,7 @@ public class ComboEffect_FlameSword : ComboEffectBase, IKeywordValueConvertible
 
     [SyncVar(hook = "OnFrostSwordStateChanged")]
     public bool isFrostSword;
+    public bool NetworkisFrostSword { get => isFrostSword; set => GeneratedSyncVarSetter(value, ref isFrostSword, 256uL, OnFrostSwordStateChanged); }
 
     private void OnCurrentSwordChanged(int oldValue, int newValue)
     {

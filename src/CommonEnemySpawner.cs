@@ -373,7 +373,7 @@ public class CommonEnemySpawner : NetworkAreaProp, IXml, IRandomID
         OnClear?.Invoke();
 
         playerPrevent = false;
-        isMapElementUsed = true;
+        NetworkisMapElementUsed = true;
 
         // 문 다시 열기
         foreach (var point in powerPoints)
@@ -497,7 +497,7 @@ public class CommonEnemySpawner : NetworkAreaProp, IXml, IRandomID
                     if (DungeonManager.Instance.hardModeEnvironment.TryGetValue("AGILECLAWS", out int atkSpeed))
                     {
                         entityAvatar.AddCustomStat(ECustomStat.AttackSpeed, atkSpeed);
-                        entityAvatar.moveSpeedMultiplier = entityAvatar.moveSpeedMultiplier + atkSpeed * 0.01f;
+                        entityAvatar.NetworkmoveSpeedMultiplier = entityAvatar.moveSpeedMultiplier + atkSpeed * 0.01f;
                     }
                 }
 

@@ -559,7 +559,7 @@ public class EnemySpawner : NetworkAreaProp, IXml, IRandomID
         OnClear?.Invoke();
 
         playerPrevent = false;
-        isMapElementUsed = true;
+        NetworkisMapElementUsed = true;
 
         // 전투 종료시 잠금 해제
         foreach (var item in this.powerPoints)
@@ -726,7 +726,7 @@ public class EnemySpawner : NetworkAreaProp, IXml, IRandomID
                         if (DungeonManager.Instance.hardModeEnvironment.TryGetValue("AGILECLAWS", out v))
                         {
                             unitAvatar.AddCustomStat(ECustomStat.AttackSpeed, v);
-                            unitAvatar.moveSpeedMultiplier = unitAvatar.moveSpeedMultiplier + v * 0.01f;
+                            unitAvatar.NetworkmoveSpeedMultiplier = unitAvatar.moveSpeedMultiplier + v * 0.01f;
                         }
                     }
 

@@ -15,6 +15,7 @@ public class Item : NetworkBehaviour
 
     [SyncVar(hook = nameof(HandleEntityChanged))]
     public int itemEntityID;
+    public int NetworkitemEntityID { get => itemEntityID; set => GeneratedSyncVarSetter(value, ref itemEntityID, 1uL, HandleEntityChanged); }
     [SyncVar]
     public int itemInstanceID = -1;
     [SyncVar]
@@ -129,7 +130,7 @@ public class Item : NetworkBehaviour
     public void Initialize(int instanceID, int entityID, sbyte quantity)
     {
         itemInstanceID = instanceID;
-        itemEntityID = entityID;
+        NetworkitemEntityID = entityID;
         itemQuantity = quantity;
 
         hasInstance = true;

@@ -153,7 +153,7 @@ public class ItemController : NetworkBehaviour, IAvatarStuckModule
                         // Subtracted here, and added back exactly once, either when the drink
                         // finishes or in CancelAction while in state 1. Any new exit from state 1
                         // must also restore it.
-                        Avatar.moveSpeedMultiplier -= potionDrinkingSlow;
+                        Avatar.NetworkmoveSpeedMultiplier -= potionDrinkingSlow;
 
                         potionDrinkState = 1;
 
@@ -183,7 +183,7 @@ public class ItemController : NetworkBehaviour, IAvatarStuckModule
 
                     // The slowdown is lifted only after DrinkPotionAnimation, so the speed stays
                     // reduced until the item is consumed.
-                    Avatar.moveSpeedMultiplier += potionDrinkingSlow;
+                    Avatar.NetworkmoveSpeedMultiplier += potionDrinkingSlow;
                 }
                 break;
             case 2:
@@ -221,7 +221,7 @@ public class ItemController : NetworkBehaviour, IAvatarStuckModule
         RpcDrinkPotionAnimation(false);
         if(potionDrinkState == 1)
         {
-            Avatar.moveSpeedMultiplier += potionDrinkingSlow;
+            Avatar.NetworkmoveSpeedMultiplier += potionDrinkingSlow;
             WieldingPotion potion = currentWieldingItem as WieldingPotion;
             if (potion)
                 potion.StopDrink();

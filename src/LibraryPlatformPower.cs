@@ -8,6 +8,7 @@ public class LibraryPlatformPower : NetworkBehaviour, IPower
 
     [SyncVar(hook = nameof(HookActivatedValue))]
     public bool platformUp = true;
+    public bool NetworkplatformUp { get => platformUp; set => GeneratedSyncVarSetter(value, ref platformUp, 1uL, HookActivatedValue); }
 
     void Start()
     {
@@ -16,7 +17,7 @@ public class LibraryPlatformPower : NetworkBehaviour, IPower
 
     public void SetPowerByLever(bool value)
     {
-        platformUp = value;
+        NetworkplatformUp = value;
     }
 
     private void HookActivatedValue(bool oldValue, bool newValue) {

@@ -32,6 +32,7 @@ public class MolePrisonerAsProp : NetworkBehaviour, IRandomID
 	[Header("Cursed")]
 	[SyncVar(hook = nameof(HandleCursedChanged))]
 	public bool isCursed = true;
+	public bool NetworkisCursed { get => isCursed; set => GeneratedSyncVarSetter(value, ref isCursed, 1uL, HandleCursedChanged); }
 	public LocalizedString[]	removeCurseSayings		= new LocalizedString[0];
 	public GameObject decurseFxPrefab;
 	private bool isEXPAlreadyDropped = false;
@@ -176,7 +177,7 @@ public class MolePrisonerAsProp : NetworkBehaviour, IRandomID
 	[Command(requiresAuthority = false)]
 	private void CmdRemoveCurse()
 	{
-		isCursed = false;
+		NetworkisCursed = false;
 		DropEXP(2);
 	}
 	

@@ -148,7 +148,7 @@ public class NewWeapon_Axe : NewWeapon
             // multiplier must stay balanced with those changes.
             base.Owner.UnitAvatar.forceMoveByInput.SetValue(value: false);
             base.Owner.UnitAvatar.blockMoveByInput++;
-            base.Owner.UnitAvatar.moveSpeedMultiplier += whirlwindMoveSpeed;
+            base.Owner.UnitAvatar.NetworkmoveSpeedMultiplier += whirlwindMoveSpeed;
         }
     }
 
@@ -184,7 +184,7 @@ public class NewWeapon_Axe : NewWeapon
             base.Owner.UnitAvatar.ForceAimToPosition(base.transform.position + Vector3.right * base.Owner.UnitAvatar.TopdownRigidbody.Direction);
             base.Owner.UnitAvatar.forceMoveByInput.SetValue(value: true);
             base.Owner.UnitAvatar.blockMoveByInput--;
-            base.Owner.UnitAvatar.moveSpeedMultiplier -= whirlwindMoveSpeed;
+            base.Owner.UnitAvatar.NetworkmoveSpeedMultiplier -= whirlwindMoveSpeed;
             Owner.UnitAvatar.steeringSpeed = 0.001f;
         }
     }

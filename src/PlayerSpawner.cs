@@ -39,6 +39,7 @@ public class PlayerSpawner : NetworkBehaviour
     [Header("Multiplayer Icon")]
     [SyncVar(hook = nameof(HookPlayerIdxChanged))]
     public int currentPlayerIdx = -1;
+    public int NetworkcurrentPlayerIdx { get => currentPlayerIdx; set => GeneratedSyncVarSetter(value, ref currentPlayerIdx, 1uL, HookPlayerIdxChanged); }
     
     public TextMeshProUGUI worldUserNamePrefab;
     public bool gotoMySessionOnGameOver;
@@ -610,7 +611,7 @@ public class PlayerSpawner : NetworkBehaviour
         base.OnStartServer();
 
         //서버 플레이어가 시작되면... 멀티플레이어 인덱스 부여
-        currentPlayerIdx = BratavexNetworkManager.serverPlayerIndex++;
+        NetworkcurrentPlayerIdx = BratavexNetworkManager.serverPlayerIndex++;
         currentPlayerIdxForSave = currentPlayerIdx;
 
         //서버사이드 데이터 담을 때 리소스에서 데이터들 싹다 가져옴
@@ -1261,10 +1262,10 @@ public class PlayerSpawner : NetworkBehaviour
         
         //사파이어 관련 : 갱신
         var sapphireInRunString = currentSaveVersion == 0? $"SapphireInRun" : $"Player{currentPlayerIdxForSave}SapphireInRun";
-        sapphireInRun = SaveManager.CurrentRun.GetInt(sapphireInRunString, 0);
+        NetworksapphireInRun = SaveManager.CurrentRun.GetInt(sapphireInRunString, 0);
         if (sapphireInRun < 0)
         {
-            sapphireInRun = 0;
+            NetworksapphireInRun = 0;
         }
 
         if (currentSaveVersion > 0)
@@ -2180,7 +2181,7 @@ public class PlayerSpawner : NetworkBehaviour
     [Command]
     public void CmdSetSapphireInRun(int amount)
     {
-        sapphireInRun = amount;
+        NetworksapphireInRun = amount;
     }
     
     private void HookSapphireInRun(int oldValue, int newValue)

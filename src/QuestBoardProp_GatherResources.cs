@@ -25,6 +25,7 @@ public class QuestBoardProp_GatherResources : NetworkBehaviour, IFloorProp
 
     [SyncVar(hook = nameof(OnIsGatheredChanged))]
     public bool isGathered;
+    public bool NetworkisGathered { get => isGathered; set => GeneratedSyncVarSetter(value, ref isGathered, 2uL, OnIsGatheredChanged); }
 
     [UnityEngine.SerializeField]
     private SpriteState[] spriteStates = new SpriteState[0];
@@ -106,7 +107,7 @@ public class QuestBoardProp_GatherResources : NetworkBehaviour, IFloorProp
         if (this.floorGenerator)
         {
             this.floorGenerator.AddQuestObjectiveProgress_GatherQuestProp();
-            this.isGathered = true;
+            this.NetworkisGathered = true;
         }
     }
 }

@@ -11,6 +11,7 @@ public class QuestRelatedObject : NetworkBehaviour
     public Timer checkDelayTimer = new Timer(0.2f);
     [SyncVar(hook=nameof(HookValue))]
     public bool currentValue;
+    public bool NetworkcurrentValue { get => currentValue; set => GeneratedSyncVarSetter(value, ref currentValue, 1uL, HookValue); }
 
     public override void OnStartServer()
     {
@@ -27,16 +28,16 @@ public class QuestRelatedObject : NetworkBehaviour
 
             if(SaveManager.Current.GetBool($"DestinyQuest_{target.id}_Cleared"))
             {
-                currentValue = false;
+                NetworkcurrentValue = false;
             }
             else
             {
-                currentValue = true;
+                NetworkcurrentValue = true;
             }
         }
         else
         {
-            currentValue = false;
+            NetworkcurrentValue = false;
         }
     }
     public override void OnStartClient()
@@ -68,16 +69,16 @@ public class QuestRelatedObject : NetworkBehaviour
 
                 if(SaveManager.Current.GetBool($"DestinyQuest_{target.id}_Cleared"))
                 {
-                    currentValue = false;
+                    NetworkcurrentValue = false;
                 }
                 else
                 {
-                    currentValue = true;
+                    NetworkcurrentValue = true;
                 }
             }
             else
             {
-                currentValue = false;
+                NetworkcurrentValue = false;
             }
         }
     }

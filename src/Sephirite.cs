@@ -18,6 +18,7 @@ public class Sephirite : NetworkBehaviour
 
     [SyncVar(hook = nameof(HookRotation))]
     public int rotation;
+    public int Networkrotation { get => rotation; set => GeneratedSyncVarSetter(value, ref rotation, 1uL, HookRotation); }
 
     [SyncVar]
     public bool isGenerated = false;
@@ -48,6 +49,7 @@ public class Sephirite : NetworkBehaviour
     /// </summary>
     [SyncVar(hook = nameof(HookFreeRerollCount))]
     public int freeRerolledCounter = 0;
+    public int NetworkfreeRerolledCounter { get => freeRerolledCounter; set => GeneratedSyncVarSetter(value, ref freeRerolledCounter, 8uL, HookFreeRerollCount); }
 
     public event Action<int> OnFreeRerollCountChanged;
 
@@ -120,7 +122,7 @@ public class Sephirite : NetworkBehaviour
             int freeRerollable = playerAvatar.GetCustomStatUnsafe("FREEITEMREROLL");
             if (freeRerolledCounter < freeRerollable)
             {
-                freeRerolledCounter++;
+                NetworkfreeRerolledCounter = freeRerolledCounter + 1;
                 isRerollable = true;
             }
             else
@@ -504,7 +506,7 @@ public class Sephirite : NetworkBehaviour
     {
         if (isServer)
         {
-            this.rotation = rotation;
+            this.Networkrotation = rotation;
         }
         else
         {
@@ -515,7 +517,7 @@ public class Sephirite : NetworkBehaviour
     [Command(requiresAuthority = false)]
     private void CmdRotate(int rotation)
     {
-        this.rotation = rotation;
+        this.Networkrotation = rotation;
     }
 
     /// <summary>

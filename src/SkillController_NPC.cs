@@ -27,6 +27,7 @@ public class SkillController_NPC : SkillController, ICastAnimation
     /// </summary>
     [SyncVar(hook = nameof(HookCastingSkillIDChanged))]
     public int prepareCastingSkillID = -1;
+    public int NetworkprepareCastingSkillID { get => prepareCastingSkillID; set => GeneratedSyncVarSetter(value, ref prepareCastingSkillID, 16uL, HookCastingSkillIDChanged); }
     [Header("Attack Warning Wait")]
     public float aoeWarningTimeOffset = 0.5f;
     private TopdownActorRenderingMetadata topdownActor;
@@ -80,7 +81,7 @@ public class SkillController_NPC : SkillController, ICastAnimation
         this.isChannelingAniRunning = false;
         this.isUsingAniRunning = false;
         // Resetting to -1 makes the hook despawn any warning on clients.
-        this.prepareCastingSkillID = -1;
+        this.NetworkprepareCastingSkillID = -1;
         this.prepareCastingPrefab = null;
     }
     #region 애니메이션
@@ -139,7 +140,7 @@ public class SkillController_NPC : SkillController, ICastAnimation
             // Without a CombatManager the warning is always shown; otherwise it asks whether this
             // unit's warning should be visible.
             if (!CombatManager.Instance || CombatManager.Instance.CheckAttackWarningVisible(UnitAvatar))
-                prepareCastingSkillID = magic.ContainedMagic.id;
+                NetworkprepareCastingSkillID = magic.ContainedMagic.id;
         }
     }
 
@@ -249,7 +250,7 @@ public class SkillController_NPC : SkillController, ICastAnimation
             MagicEvent_IsUsingMagic = null;
             MagicEvent_StopFire = null;
             MagicEvent_EndCast = null;
-            prepareCastingSkillID = -1;
+            NetworkprepareCastingSkillID = -1;
         }
     }
     #endregion

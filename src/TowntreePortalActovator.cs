@@ -9,6 +9,7 @@ public class TowntreePortalActovator : NetworkBehaviour
 {
     [SyncVar(hook = nameof(HookValue))]
     public bool value;
+    public bool Networkvalue { get => value; set => GeneratedSyncVarSetter(value, ref this.value, 1uL, HookValue); }
 
     public GameObject portalObject;
 
@@ -68,7 +69,7 @@ public class TowntreePortalActovator : NetworkBehaviour
         }
             
 
-        value = switchValue && chapterConditionMatch;
+        Networkvalue = switchValue && chapterConditionMatch;
 
         // This is set directly because the hook does not run for the initial server value.
         portalObject.SetActive(value);
@@ -113,7 +114,7 @@ public class TowntreePortalActovator : NetworkBehaviour
 
             // The server keeps polling, so both the switch and the chapter changes reach clients
             // through the SyncVar.
-            value = switchValue && chapterConditionMatch;
+            Networkvalue = switchValue && chapterConditionMatch;
         }
     }
 }

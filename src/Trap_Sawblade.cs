@@ -33,6 +33,7 @@ public class Trap_Sawblade : NetworkBehaviour, IXml, ITrap
     /// </summary>
     [SyncVar(hook = nameof(HookValue))]
     public bool isAvailable;
+    public bool NetworkisAvailable { get => isAvailable; set => GeneratedSyncVarSetter(value, ref isAvailable, 1uL, HookValue); }
 
     [Header("Attack")]
     public Vector2 offset = new Vector2(0.0f, 0.0f);
@@ -61,7 +62,7 @@ public class Trap_Sawblade : NetworkBehaviour, IXml, ITrap
 
     public void SetAvailable(bool active)
     {
-        isAvailable = active;
+        NetworkisAvailable = active;
     }
 
     // Hook

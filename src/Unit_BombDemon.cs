@@ -95,7 +95,7 @@ public class Unit_BombDemon : UnitAvatar
         canBeTarget = (sbyte) (canBeTarget - 1);
         // Multiplies the current multiplier, so a wandering unit keeps its wander boost scaled
         // down.
-        moveSpeedMultiplier = moveSpeedMultiplier * explodeMoveSpeedMultiplier;
+        NetworkmoveSpeedMultiplier = moveSpeedMultiplier * explodeMoveSpeedMultiplier;
         StartInvulnerable();
         RpcCreateExplosionWarning();
     }
@@ -167,12 +167,12 @@ public class Unit_BombDemon : UnitAvatar
             lookAtAimedDir = false;
             // Replaces the multiplier outright, so a reduction applied by StartExplode is lost if
             // this is called while exploding.
-            moveSpeedMultiplier = wanderMoveSpeedMultiplier;
+            NetworkmoveSpeedMultiplier = wanderMoveSpeedMultiplier;
         }
         else
         {
             lookAtAimedDir = true;
-            moveSpeedMultiplier = 1f;
+            NetworkmoveSpeedMultiplier = 1f;
         }
     }
 }

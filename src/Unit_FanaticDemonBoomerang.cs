@@ -102,7 +102,7 @@ public class Unit_FanaticDemonBoomerang : UnitAvatar
 			{
 				// Gives back the speed taken in Landing, so a cancel mid-landing does not leave
 				// the boss permanently slowed.
-				moveSpeedMultiplier = moveSpeedMultiplier + landingMoveSpeedMultipler;
+				NetworkmoveSpeedMultiplier = moveSpeedMultiplier + landingMoveSpeedMultipler;
 			}
 			isLanding = false;
 		}
@@ -153,7 +153,7 @@ public class Unit_FanaticDemonBoomerang : UnitAvatar
 			isLanding = true;
 			// Landing slows movement by 0.5; EndJumpAnimation or CancelCurrentAction must add it
 			// back exactly once, or the multiplier drifts each jump.
-			moveSpeedMultiplier = moveSpeedMultiplier - landingMoveSpeedMultipler;
+			NetworkmoveSpeedMultiplier = moveSpeedMultiplier - landingMoveSpeedMultipler;
 			RpcLanding();
 		}
 	}
@@ -183,7 +183,7 @@ public class Unit_FanaticDemonBoomerang : UnitAvatar
 		{
 			if (isLanding)
 			{
-				moveSpeedMultiplier = moveSpeedMultiplier + landingMoveSpeedMultipler;
+				NetworkmoveSpeedMultiplier = moveSpeedMultiplier + landingMoveSpeedMultipler;
 			}
 			IsJumping = false;
 		}

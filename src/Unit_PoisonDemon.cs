@@ -27,6 +27,7 @@ public class Unit_PoisonDemon : UnitAvatar
     /// </summary>
     [SyncVar(hook = nameof(OnStateChanged))]
     public EState currentState;
+    public EState NetworkcurrentState { get => currentState; set => GeneratedSyncVarSetter(value, ref currentState, 8796093022208uL, OnStateChanged); }
     
     public Trigger attackAnimationTrigger = new Trigger();
 
@@ -77,7 +78,7 @@ public class Unit_PoisonDemon : UnitAvatar
                 // The state returns to Idle once the one-second wait elapses after the fire event.
                 if (attackWaitingTimer.Update(Time.deltaTime))
                 {
-                    currentState = EState.Idle;
+                    NetworkcurrentState = EState.Idle;
                     fireBulletPhase = 0;
                 }
             }
@@ -90,7 +91,7 @@ public class Unit_PoisonDemon : UnitAvatar
 
         // Resetting state and flags lets the next Attack call pass its Idle check and summon
         // again.
-        currentState = EState.Idle;
+        NetworkcurrentState = EState.Idle;
         fireBulletPhase = 0;
         summoned = false;
         attackWaitingTimer.SetTimer(0f);
@@ -187,7 +188,7 @@ public class Unit_PoisonDemon : UnitAvatar
         if (currentState != EState.Idle)
             return;
         
-        currentState = EState.Attack;
+        NetworkcurrentState = EState.Attack;
         fireBulletPhase = 0;
         attackWaitingTimer.SetTimer(0f);
         summoned = false;

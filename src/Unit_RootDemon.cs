@@ -431,7 +431,7 @@ public class Unit_RootDemon : UnitAvatar, IHardPatternUnit
             {
                 avatar.AddCustomStat(ECustomStat.AttackSpeed, agile);
                 // AGILECLAWS is a percentage; 20 adds 0.2 to the move speed multiplier.
-                avatar.moveSpeedMultiplier = avatar.moveSpeedMultiplier + (agile * 0.01f);
+                avatar.NetworkmoveSpeedMultiplier = avatar.moveSpeedMultiplier + (agile * 0.01f);
             }
 
 

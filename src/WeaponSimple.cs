@@ -80,7 +80,7 @@ public class WeaponSimple : NetworkBehaviour, ITooltip
 
     public virtual void SetOwner(WeaponControllerSimple owner)
     {
-        this.owner = owner;
+        Networkowner = owner;
     }
 
     /// <summary>

@@ -184,6 +184,7 @@ public class WeaponSimple_Katana : WeaponSimple
     public int dashStackCount = 6;
     [SyncVar(hook = nameof(OnDashStackCounterChanged))]
     public int dashStackCounter = 0;
+    public int NetworkdashStackCounter { get => dashStackCounter; set => GeneratedSyncVarSetter(value, ref dashStackCounter, 16uL, OnDashStackCounterChanged); }
     public int dashStackFixedAttackSpeed = 300;
 
     public List<NewWeaponFireData> basicAttack_Overheat_FireDatas = new List<NewWeaponFireData>();
@@ -197,6 +198,7 @@ public class WeaponSimple_Katana : WeaponSimple
     public int electricChargeStackCountMax = 10;
     [SyncVar(hook = nameof(OnElectricChargeStackCountChanged))]
     public int electricChargeStackCount = 0;
+    public int NetworkelectricChargeStackCount { get => electricChargeStackCount; set => GeneratedSyncVarSetter(value, ref electricChargeStackCount, 32uL, OnElectricChargeStackCountChanged); }
 
     public int electricChargeIssenCost = 2;
     public NewWeaponFireData electricChargeIssenFireData;
@@ -1066,7 +1068,7 @@ public class WeaponSimple_Katana : WeaponSimple
                     Networkowner.unitAvatar.AddCustomStatUnsafe("FIXEDATTACKSPEED", -dashStackFixedAttackSpeed);
                 }
 
-                dashStackCounter = 0;
+                NetworkdashStackCounter = 0;
 
                 if (isMagicDamageEnhancementActive)
                 {
@@ -1114,8 +1116,8 @@ public class WeaponSimple_Katana : WeaponSimple
             Networkowner.unitAvatar.DestroyEffectHUD("KatanaElectricCharge");
         }
 
-        dashStackCounter = 0;
-        electricChargeStackCount = 0;
+        NetworkdashStackCounter = 0;
+        NetworkelectricChargeStackCount = 0;
     }
 
     public override void OnStopClient()
@@ -1158,18 +1160,18 @@ public class WeaponSimple_Katana : WeaponSimple
                 if (dashStackCounter == 0)
                     wasZero = true;
 
-                dashStackCounter += 1;
+                NetworkdashStackCounter += 1;
 
                 // A dash made while sheathed grants two stacks. The total is capped at
                 // dashStackCount.
                 if (isBladeSheathed)
                 {
-                    dashStackCounter += 1;
+                    NetworkdashStackCounter += 1;
                 }
 
                 if (dashStackCounter >= dashStackCount)
                 {
-                    dashStackCounter = dashStackCount;
+                    NetworkdashStackCounter = dashStackCount;
                 }
 
                 // The HUD entry is created when the first stack appears; later gains only update
@@ -1195,7 +1197,7 @@ public class WeaponSimple_Katana : WeaponSimple
 
         if (dashStackCounter > 0)
         {
-            dashStackCounter -= 1;
+            NetworkdashStackCounter -= 1;
 
             if (dashStackCounter == 0)
             {
@@ -1544,11 +1546,11 @@ public class WeaponSimple_Katana : WeaponSimple
             if (damage.elementalType == EDamageElementalType.Lightning)
             {
                 var beforeValue = electricChargeStackCount;
-                electricChargeStackCount += 1;
+                NetworkelectricChargeStackCount += 1;
 
                 if (electricChargeStackCount >= electricChargeStackCountMax)
                 {
-                    electricChargeStackCount = electricChargeStackCountMax;
+                    NetworkelectricChargeStackCount = electricChargeStackCountMax;
                 }
 
                 // When the count goes up from 0 the HUD entry is only created, with no value set.
@@ -1575,7 +1577,7 @@ public class WeaponSimple_Katana : WeaponSimple
         // HUD entry when the count reaches zero.
         if (electricChargeStackCount >= electricChargeIssenCost)
         {
-            electricChargeStackCount -= electricChargeIssenCost;
+            NetworkelectricChargeStackCount -= electricChargeIssenCost;
 
             if (electricChargeStackCount == 0)
             {

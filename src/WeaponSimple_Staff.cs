@@ -62,7 +62,7 @@ public class WeaponSimple_Staff : WeaponSimple
             isFiring = false;
             // The 0.4 slowdown is undone only if firing was on, so each subtraction in
             // AttackButtonDown is matched by exactly one addition here or in AttackButtonUp.
-            Networkowner.unitAvatar.moveSpeedMultiplier += 0.4f;
+            Networkowner.unitAvatar.NetworkmoveSpeedMultiplier += 0.4f;
         }
     }
 
@@ -70,7 +70,7 @@ public class WeaponSimple_Staff : WeaponSimple
     {
         base.AttackButtonDown(dashAttack);
         isFiring = true;
-        Networkowner.unitAvatar.moveSpeedMultiplier -= 0.4f;
+        Networkowner.unitAvatar.NetworkmoveSpeedMultiplier -= 0.4f;
     }
 
     public override void AttackButtonUp()
@@ -79,7 +79,7 @@ public class WeaponSimple_Staff : WeaponSimple
         if (isFiring)
         {
             isFiring = false;
-            Networkowner.unitAvatar.moveSpeedMultiplier += 0.4f;
+            Networkowner.unitAvatar.NetworkmoveSpeedMultiplier += 0.4f;
         }
     }
 
