@@ -20,6 +20,8 @@ static class FirstScene
     {
         // The prefab the game loads from its Resources folder on the way (TopdownActorRenderingMetadata's shadow).
         Resources.Register("Shadow", EngineLoop.CreatePrefab("Shadow", typeof(SpriteRenderer), typeof(Shadow)));
+        // The blood a hit that deals damage sprays (ParticleFx.Pool.Spawn("Blood")).
+        Resources.Register("ParticleFx/Blood", EngineLoop.CreatePrefab("Blood", typeof(ParticleFx)));
         GameObject prefab = NetworkManagerPrefab();
 
         // Inactive while its fields are set, so FastGameStarter.Awake sees them as a loaded scene's object would.
@@ -64,7 +66,9 @@ static class FirstScene
 
         Child(root, "OptionsBinding", typeof(OptionsBinding)).GetComponent<OptionsBinding>().actionAsset = actions;
         CameraRig(root);
-        Child(root, "CombatManager", typeof(CombatManager));
+        // The net a snared unit wears (UnitAvatar.HookSnareValue).
+        Child(root, "CombatManager", typeof(CombatManager)).GetComponent<CombatManager>().snarePrefab =
+            EngineLoop.CreatePrefab("Snare", typeof(SpriteRenderer));
         Child(root, "RuntimeFactionManager", typeof(RuntimeFactionManager));
         Child(root, "GameTimeManager", typeof(GameTimeManager));
         Child(root, "SoundManager", typeof(SoundManager));
@@ -80,18 +84,52 @@ static class FirstScene
         // The UI: a UIManager over its roots; the panels a new game opens (PlayerSpawner.Update on the fake title) stand
         // on the HUD root.
         GameObject uiManager = Child(root, "UIManager", typeof(UIManager));
+        // The pooled pieces a hit shows: the floating damage numbers (a serialized private list, set as the scene's data would).
+        var pooling = (System.Collections.Generic.List<UI_ObjectPoolable>)typeof(UIManager)
+            .GetField("poolingPrefabs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(uiManager.GetComponent<UIManager>());
+        pooling.Add(EngineLoop.CreatePrefab("DamageParticle", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(UI_DamageParticle)).GetComponent<UI_DamageParticle>());
+        pooling.Add(EngineLoop.CreatePrefab("DamageParticle_Player", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(UI_DamageParticle_Player)).GetComponent<UI_DamageParticle>());
         Root(uiManager, "World", EUIObjectPoolingParent.World);
+        Root(uiManager, "GroundWorld", EUIObjectPoolingParent.GroundWorld);
         GameObject hud = Root(uiManager, "HUD", EUIObjectPoolingParent.HUD);
+        Root(uiManager, "DynamicHUD", EUIObjectPoolingParent.DynamicHUD);
         Child(hud, "FakeTitleLobby", typeof(UI_FakeTitleLobby));
         Child(hud, "DataAgreementPanel", typeof(UI_DataAgreementPanel));
         Child(hud, "LanguagePanel", typeof(UI_LanguagePanel));
         Child(hud, "SystemMessage", typeof(UI_SystemMessage));
         Child(hud, "MapPanel", typeof(UI_MapPanel));
         Child(hud, "TargetingCursor", typeof(UI_TargetingCursor));
+        QuickSlotBar(hud);
         var uiCursor = Child(hud, "Cursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(UI_Cursor)).GetComponent<UI_Cursor>();
         uiCursor.image = uiCursor.GetComponent<Image>();
         uiCursor.animator = uiCursor.GetComponent<Animator2D_UI>();
         return root;
+    }
+
+    /// <summary>The HUD's quick slot bar: a slot a quick slot, a slot a weapon button, and the cast mode's selection mark.</summary>
+    static void QuickSlotBar(GameObject hud)
+    {
+        GameObject barObject = Child(hud, "SkillQuickSlotBar", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_SkillQuickSlotBar));
+        var bar = barObject.GetComponent<UI_SkillQuickSlotBar>();
+        bar.allSkillSlotCanvasGroup = Child(barObject, "AllSkillSlots", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+        bar.selectedSlotImage = Child(barObject, "SelectedSlot", typeof(RectTransform), typeof(Image)).GetComponent<RectTransform>();
+        bar.selectedSlotImage.gameObject.SetActive(false);
+        bar.pool = new UI_SkillQuickSlotElement[IntegratedActionController.QUICK_SLOT_COUNT];
+        for (int i = 0; i < bar.pool.Length; i++) bar.pool[i] = QuickSlot(barObject, "Slot" + i, i);
+        bar.poolWeapon = new UI_SkillQuickSlotElement[IntegratedActionController.QUICK_SLOT_WEAPON_COUNT];
+        for (int i = 0; i < bar.poolWeapon.Length; i++) bar.poolWeapon[i] = QuickSlot(barObject, "WeaponSlot" + i, i);
+    }
+
+    static UI_SkillQuickSlotElement QuickSlot(GameObject bar, string name, int buttonIndex)
+    {
+        GameObject slotObject = Child(bar, name, typeof(RectTransform), typeof(UI_SkillQuickSlotElement));
+        var slot = slotObject.GetComponent<UI_SkillQuickSlotElement>();
+        slot.buttonIndex = buttonIndex;
+        slot.cooldownImage = Child(slotObject, "Cooldown", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        slot.iconImage = Child(slotObject, "Icon", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        slot.ammoImage = Child(slotObject, "Ammo", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        slot.ammoValueImage = Child(slot.ammoImage.gameObject, "AmmoValue", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        return slot;
     }
 
     /// <summary>The game camera with what a floor sets on it: the day cycle with its sun and moon, the weather, the sparks.</summary>
@@ -100,7 +138,21 @@ static class FirstScene
         GameObject camera = Child(root, "GameCamera", typeof(Camera), typeof(TargetTracker), typeof(Volume), typeof(GameCamera));
         camera.tag = "MainCamera";
         var gameCamera = camera.GetComponent<GameCamera>();
-        gameCamera.targetTracker = camera.GetComponent<TargetTracker>();
+        var tracker = camera.GetComponent<TargetTracker>();
+        gameCamera.targetTracker = tracker;
+        // The shakes a hit or a stomp starts: one for the very short ones, a pool for the rest.
+        tracker.veryShortShake = Child(camera, "VeryShortShake", typeof(ShakeCamera)).GetComponent<ShakeCamera>();
+        tracker.shakePool = new ShakeCamera[8];
+        for (int i = 0; i < tracker.shakePool.Length; i++)
+            tracker.shakePool[i] = Child(camera, "Shake" + i, typeof(ShakeCamera)).GetComponent<ShakeCamera>();
+        // The screen effects the events play on the camera (blank materials).
+        gameCamera.glitch = Child(camera, "Glitch", typeof(Animator), typeof(Glitch)).GetComponent<Glitch>();
+        gameCamera.glitch.glitchMaterial = new Material(Shader.Find("Sprites/Default"));
+        gameCamera.radialDistortion = Child(camera, "RadialDistortion", typeof(Animator), typeof(RadialDistortion)).GetComponent<RadialDistortion>();
+        gameCamera.radialDistortion.distortionMaterial = new Material(Shader.Find("Sprites/Default"));
+        gameCamera.reverseRadialDistortion = Child(camera, "ReverseRadialDistortion", typeof(Animator), typeof(ReverseRadialDistortion)).GetComponent<ReverseRadialDistortion>();
+        gameCamera.reverseRadialDistortion.distortionMaterial = new Material(Shader.Find("Sprites/Default"));
+        gameCamera.cameraAmbientLight = Child(camera, "AmbientLight", typeof(Light2D)).GetComponent<Light2D>();
         gameCamera.volume = camera.GetComponent<Volume>();
         gameCamera.defaultVolumeProfile = ScriptableObject.CreateInstance<VolumeProfile>();
         gameCamera.sepiaVolumeProfile = ScriptableObject.CreateInstance<VolumeProfile>();
@@ -140,19 +192,29 @@ static class FirstScene
     static GameObject PlayerPrefab()
     {
         GameObject player = EngineLoop.CreatePrefab("Player",
-            typeof(NetworkIdentity), typeof(NetworkPlayer), typeof(PlayerSpawner), typeof(PlayerAvatar), typeof(GridInventory),
+            typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(NetworkPlayer), typeof(PlayerSpawner), typeof(PlayerAvatar), typeof(GridInventory),
             typeof(PlayerLocalDataStorage), typeof(LevelController), typeof(SkillController), typeof(WeaponControllerSimple),
             typeof(WeaponSkillController), typeof(QuestController), typeof(ItemController), typeof(IntegratedActionController),
             typeof(FarmAbilityController), typeof(MiracleController), typeof(TreeShopItemStorage), typeof(PocketDimensionItemStorage),
-            typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(TopdownActorRenderingMetadata));
+            typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(CharacterDash), typeof(TopdownActorRenderingMetadata));
         player.GetComponent<NetworkPlayer>().playerSpawner = player.GetComponent<PlayerSpawner>();
         player.GetComponent<PlayerAvatar>().Inventory = player.GetComponent<GridInventory>();
+        // The players' side in the faction table (src/Resources/Faction/Player.json).
+        player.GetComponent<PlayerAvatar>().defaultFaction = Resources.Load<Faction>("Faction/Player");
         var actor = player.GetComponent<TopdownActorRenderingMetadata>();
         actor.body = Child(player, "Body", typeof(SpriteRenderer)).transform;
         actor.bodyRenderer = actor.body.GetComponent<SpriteRenderer>();
 
         player.GetComponent<ItemController>().itemRenderer = Child(player, "WieldedItem", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
         player.GetComponent<ItemController>().animator = actor.body.gameObject.AddComponent<Animator>();
+
+        // The shoulders the weapons hang on and swing from (WeaponControllerSimple aims them at the cursor).
+        var weapons = player.GetComponent<WeaponControllerSimple>();
+        weapons.animator = actor.body.GetComponent<Animator>();
+        weapons.shoulder = Shoulder(player, "Shoulder");
+        weapons.subShoulder = Shoulder(player, "SubShoulder");
+        weapons.mainWeaponParent = weapons.shoulder.swingPoint;
+        weapons.subWeaponParent = weapons.subShoulder.swingPoint;
 
         var storage = player.GetComponent<PlayerLocalDataStorage>();
         var mouseCursor = EngineLoop.CreatePrefab("MouseCursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(MultiplayerMouseCursor)).GetComponent<MultiplayerMouseCursor>();
@@ -168,6 +230,10 @@ static class FirstScene
         cursor.image = cursor.GetComponent<SpriteRenderer>();
         cursor.playerCursorByIdx = BlankSprites(4);
         spawner.cursorPrefab = cursor;
+        var ping = EngineLoop.CreatePrefab("MultiplayerPing", typeof(SpriteRenderer), typeof(MultiplayerPing)).GetComponent<MultiplayerPing>();
+        ping.spriteRenderer = ping.GetComponent<SpriteRenderer>();
+        ping.playerCursorByIdx = BlankSprites(4);
+        spawner.multiplayerPingPrefab = ping;
         return player;
     }
 
@@ -184,6 +250,13 @@ static class FirstScene
         asset.AddActionMap("Magic_Joystick");
         asset.AddActionMap("Magic_Keyboard");
         return asset;
+    }
+
+    static WeaponShoulder Shoulder(GameObject player, string name)
+    {
+        var shoulder = Child(player, name, typeof(WeaponShoulder)).GetComponent<WeaponShoulder>();
+        shoulder.swingPoint = Child(shoulder.gameObject, "SwingPoint").transform;
+        return shoulder;
     }
 
     /// <summary>Blank sprites, one a player (a lobby holds up to four), for the art arrays picked by player index.</summary>

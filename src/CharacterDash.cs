@@ -117,11 +117,11 @@ public class CharacterDash : NetworkBehaviour
     }
 
     /// <summary>
-    /// Replaces the unit's velocity while dashing.
+    /// Replaces the unit's move of this frame while dashing.
     /// </summary>
     public void DashMoveUpdate(ref Vector3 velocity)
     {
-        velocity = dashDirection * dashSpeed;
+        velocity = dashDirection * dashSpeed * Time.deltaTime;
     }
 
     /// <summary>

@@ -276,6 +276,22 @@ public class PlayerAvatar : UnitAvatar
     /// </summary>
     public override Vector2 CurrentLookingPosition => aimObject ? (Vector2)aimObject.transform.position : base.CurrentLookingPosition;
 
+    /// <summary>
+    /// The player's move input and run live on its local data storage (Move/Stop from the input controller, the run
+    /// countdown), which the owner writes; an avatar without one moves as a unit does.
+    /// </summary>
+    public override Vector2 Input => localDataStorage ? localDataStorage.currentInput : base.Input;
+    public override bool IsInputReceived => localDataStorage ? localDataStorage.isInputReceived && GetMoveSpeedMultiplier() > 0 : base.IsInputReceived;
+    public override bool IsInputReceivedWithoutMoveSpeedMultiplier => localDataStorage ? localDataStorage.isInputReceived : base.IsInputReceivedWithoutMoveSpeedMultiplier;
+    public override bool IsRunning => localDataStorage ? localDataStorage.isRunning : base.IsRunning;
+    protected override Vector3 GetRunningVelocity() => localDataStorage ? localDataStorage.runningVelocity : base.GetRunningVelocity();
+
+    public override void SetRunningVelocity(Vector3 velocity)
+    {
+        if (localDataStorage) localDataStorage.runningVelocity = velocity;
+        else base.SetRunningVelocity(velocity);
+    }
+
     #region Name, race, costume
     [Server]
     public void SetPlayerName(string playerName)

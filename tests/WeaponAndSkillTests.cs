@@ -19,7 +19,7 @@ public class WeaponAndSkillTests : IDisposable
 
     // ---------- scene built in code, as the editor's prefabs would hold it ----------
 
-    static PlayerAvatar StartWithPlayer()
+    internal static PlayerAvatar StartWithPlayer()
     {
         EngineLoop.Reset();
         Resources.Register("Shadow", EngineLoop.CreatePrefab("Shadow", typeof(SpriteRenderer), typeof(Shadow)));
@@ -50,14 +50,14 @@ public class WeaponAndSkillTests : IDisposable
         return NetworkClient.localPlayer.GetComponent<PlayerAvatar>();
     }
 
-    static GameObject Child(GameObject parent, string name)
+    internal static GameObject Child(GameObject parent, string name)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
         return go;
     }
 
-    static UnitAvatar SpawnEnemy(Vector3 position)
+    internal static UnitAvatar SpawnEnemy(Vector3 position)
     {
         RuntimeFactionManager.Instance.factionLayers["Monster"] = 1;
         GameObject prefab = EngineLoop.CreatePrefab("Slime", typeof(NetworkIdentity), typeof(UnitAvatar), typeof(TopdownActorRenderingMetadata));
@@ -144,7 +144,7 @@ public class WeaponAndSkillTests : IDisposable
         controller.EndAttckAnimation();
     }
 
-    static void StepFor(float seconds)
+    internal static void StepFor(float seconds)
     {
         for (float t = 0f; t < seconds - 1e-4f; t += EngineLoop.FrameTime) EngineLoop.Step();
     }

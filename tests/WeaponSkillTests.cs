@@ -4,6 +4,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static WeaponAndSkillTests;
 
 // The special weapons (crossbow ammo and reload, shield block), weapon addons and the weapon skills equipped from charms.
 [Collection("Engine")]
@@ -16,60 +17,7 @@ public class WeaponSkillTests : IDisposable
         ItemDatabase.Initialize();
     }
 
-    // ---------- scene built in code, as in WeaponAndSkillTests ----------
-
-    static PlayerAvatar StartWithPlayer()
-    {
-        EngineLoop.Reset();
-        Resources.Register("Shadow", EngineLoop.CreatePrefab("Shadow", typeof(SpriteRenderer), typeof(Shadow)));
-        Resources.Register("ParticleFx/Blood", EngineLoop.CreatePrefab("Blood", typeof(ParticleFx)));
-        new GameObject("Managers", typeof(CombatManager), typeof(RuntimeFactionManager), typeof(UIManager));
-        GameObject camera = new GameObject("GameCamera", typeof(Camera), typeof(TargetTracker));
-        camera.AddComponent<GameCamera>().targetTracker = camera.GetComponent<TargetTracker>();
-
-        GameObject player = EngineLoop.CreatePrefab("Player",
-            typeof(NetworkIdentity), typeof(CircleCollider2D), typeof(PlayerAvatar), typeof(GridInventory),
-            typeof(SkillController), typeof(WeaponControllerSimple), typeof(TopdownRigidbody), typeof(TopdownActorRenderingMetadata));
-        player.GetComponent<PlayerAvatar>().Inventory = player.GetComponent<GridInventory>();
-        player.GetComponent<TopdownActorRenderingMetadata>().body = Child(player, "Body").transform;
-        player.GetComponent<SkillController>().castPoint = Child(player, "CastPoint").transform;
-        var controller = player.GetComponent<WeaponControllerSimple>();
-        controller.animator = player.AddComponent<Animator>();
-        controller.mainWeaponParent = Child(player, "MainWeaponParent").transform;
-        controller.subWeaponParent = Child(player, "SubWeaponParent").transform;
-        controller.shoulder = Child(player, "Shoulder").AddComponent<WeaponShoulder>();
-        controller.shoulder.swingPoint = Child(controller.shoulder.gameObject, "SwingPoint").transform;
-        controller.subShoulder = Child(player, "SubShoulder").AddComponent<WeaponShoulder>();
-        controller.subShoulder.swingPoint = Child(controller.subShoulder.gameObject, "SwingPoint").transform;
-
-        var network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
-        network.playerPrefab = player;
-        network.StartHost();
-        EngineLoop.Step();
-        return NetworkClient.localPlayer.GetComponent<PlayerAvatar>();
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static UnitAvatar SpawnEnemy(Vector3 position)
-    {
-        RuntimeFactionManager.Instance.factionLayers["Monster"] = 1;
-        GameObject prefab = EngineLoop.CreatePrefab("Slime", typeof(NetworkIdentity), typeof(UnitAvatar), typeof(TopdownActorRenderingMetadata));
-        prefab.GetComponent<TopdownActorRenderingMetadata>().body = Child(prefab, "Body").transform;
-        prefab.GetComponent<UnitAvatar>().faction = "Monster";
-        GameObject hitbox = Child(prefab, "Hitbox");
-        hitbox.layer = CombatManager.Topdown1FLayer;
-        hitbox.AddComponent<CircleCollider2D>().radius = 0.25f;
-        hitbox.AddComponent<Hitbox>().combatBehaviour = prefab.GetComponent<UnitAvatar>();
-        GameObject enemy = Object.Instantiate(prefab, position, Quaternion.identity);
-        NetworkServer.Spawn(enemy);
-        return enemy.GetComponent<UnitAvatar>();
-    }
+    // ---------- scene built in code: WeaponAndSkillTests.StartWithPlayer, Child, SpawnEnemy, StepFor ----------
 
     /// <summary>A weapon of type T (database id 7) whose swings are melee circles of radius 1 of the given element;
     /// `setup` fills its prefab (addons go on child objects of it).</summary>
@@ -169,11 +117,6 @@ public class WeaponSkillTests : IDisposable
         CombatManager.Instance.parryFxPrefab = EngineLoop.CreatePrefab("ParryFx", typeof(SpriteRenderer));
         EngineLoop.Step();
         return (dagger, enemy);
-    }
-
-    static void StepFor(float seconds)
-    {
-        for (float t = 0f; t < seconds - 1e-4f; t += EngineLoop.FrameTime) EngineLoop.Step();
     }
 
     static void Swing(WeaponControllerSimple controller)
