@@ -1,6 +1,7 @@
 // Stand-in for the Unity Input System (UnityEngine.InputSystem): actions with their bindings (paths such as
 // "<Keyboard>/space", with overrides saved to and loaded from JSON), action maps, the action asset and references.
-// An enabled action raises started/performed when a bound control is actuated and canceled when it is released.
+// An enabled action raises started/performed when a bound control is actuated and canceled when it is released; a
+// "2DVector" composite (parts up/down/left/right) reads as the Vector2 of its pressed parts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +19,10 @@ namespace UnityEngine.InputSystem
 
     public struct InputBinding
     {
+        public string name { get; set; }
         public string path { get; set; }
+        public bool isComposite { get; set; }
+        public bool isPartOfComposite { get; set; }
         public string overridePath { get; set; }
 
         public string effectivePath
@@ -41,7 +45,8 @@ namespace UnityEngine.InputSystem
 
             public TValue ReadValue<TValue>() where TValue : struct
             {
-                return m_Control != null && m_Control.ReadValueAsObject() is TValue value ? value : default;
+                object value = m_Action != null && m_Action.HasComposite ? m_Action.CompositeValue() : m_Control?.ReadValueAsObject();
+                return value is TValue typed ? typed : default;
             }
         }
 
@@ -69,6 +74,73 @@ namespace UnityEngine.InputSystem
             m_Bindings.Add(new InputBinding { path = path });
         }
 
+        /// <summary>A composite binding ("2DVector"); its parts are added with With(part, path).</summary>
+        public CompositeSyntax AddCompositeBinding(string composite)
+        {
+            m_Bindings.Add(new InputBinding { path = composite, isComposite = true });
+            return new CompositeSyntax(this);
+        }
+
+        public struct CompositeSyntax
+        {
+            private readonly InputAction m_Action;
+
+            internal CompositeSyntax(InputAction action)
+            {
+                m_Action = action;
+            }
+
+            public CompositeSyntax With(string name, string binding)
+            {
+                m_Action.m_Bindings.Add(new InputBinding { name = name, path = binding, isPartOfComposite = true });
+                return this;
+            }
+        }
+
+        internal bool HasComposite
+        {
+            get { return m_Bindings.Exists(b => b.isComposite); }
+        }
+
+        /// <summary>The 2D vector of the composite's pressed parts (normalized, as a digital stick reads).</summary>
+        internal Vector2 CompositeValue()
+        {
+            var value = Vector2.zero;
+            foreach (InputBinding binding in m_Bindings)
+            {
+                if (!binding.isPartOfComposite || !IsPartPressed(binding.effectivePath)) continue;
+                switch (binding.name?.ToLowerInvariant())
+                {
+                    case "up": value.y += 1f; break;
+                    case "down": value.y -= 1f; break;
+                    case "left": value.x -= 1f; break;
+                    case "right": value.x += 1f; break;
+                }
+            }
+
+            return value.normalized;
+        }
+
+        private static bool IsPartPressed(string path)
+        {
+            InputControl control = ResolveControl(path);
+            return control != null && control.IsActuated();
+        }
+
+        /// <summary>The control a "&lt;Device&gt;/control" path points at (null for another form or an absent device).</summary>
+        private static InputControl ResolveControl(string path)
+        {
+            if (string.IsNullOrEmpty(path) || !path.StartsWith("<"))
+            {
+                return null;
+            }
+
+            int close = path.IndexOf('>');
+            InputDevice device = InputSystem.FindDevice(path.Substring(1, close - 1));
+            string controlName = path.Substring(close + 1).TrimStart('/');
+            return device != null && controlName.Length > 0 ? device.GetChild(controlName) : null;
+        }
+
         /// <summary>The device controls the bindings point at (controls of absent devices are left out).</summary>
         public IReadOnlyList<InputControl> controls
         {
@@ -77,20 +149,8 @@ namespace UnityEngine.InputSystem
                 var result = new List<InputControl>();
                 foreach (InputBinding binding in m_Bindings)
                 {
-                    string path = binding.effectivePath;
-                    if (string.IsNullOrEmpty(path) || !path.StartsWith("<"))
-                    {
-                        continue;
-                    }
-
-                    int close = path.IndexOf('>');
-                    InputDevice device = InputSystem.FindDevice(path.Substring(1, close - 1));
-                    string controlName = path.Substring(close + 1).TrimStart('/');
-                    if (device != null && controlName.Length > 0)
-                    {
-                        InputControl control = device.GetChild(controlName);
-                        if (!result.Contains(control)) result.Add(control);
-                    }
+                    InputControl control = ResolveControl(binding.effectivePath);
+                    if (control != null && !result.Contains(control)) result.Add(control);
                 }
 
                 return result;
@@ -163,8 +223,8 @@ namespace UnityEngine.InputSystem
                 return;
             }
 
-            // The new state is the one the next frame sees; the callbacks tell of it now.
-            bool actuated = control is Controls.ButtonControl button ? button.ReadNewState() : control.IsActuated();
+            // Called in the frame the change is seen (the input update at its start).
+            bool actuated = HasComposite ? CompositeValue() != Vector2.zero : control.IsActuated();
             var context = new CallbackContext { m_Action = this, m_Control = control };
             if (actuated)
             {

@@ -1,7 +1,7 @@
 // Stand-in for the Unity Input System (UnityEngine.InputSystem): devices and their controls. The keyboard and mouse
 // are there but idle: the pointer does not move, and nothing is pressed unless the host or a test presses a button
 // (ButtonControl.SetPressed). A change is seen from the next frame on, as input events are
-// processed at the start of a frame; the actions bound to the control raise their callbacks.
+// processed at the start of a frame; then the actions bound to the control raise their callbacks.
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
 
@@ -127,6 +127,12 @@ namespace UnityEngine.InputSystem
 
         internal static readonly List<InputAction> s_EnabledActions = new List<InputAction>();
 
+        // The engine's reset destroys the assets the enabled actions belong to.
+        static InputSystem()
+        {
+            EngineLoop.OnReset += s_EnabledActions.Clear;
+        }
+
         public static bool IsFirstLayoutBasedOnSecond(string firstLayoutName, string secondLayoutName)
         {
             string layout = firstLayoutName;
@@ -240,13 +246,13 @@ namespace UnityEngine.InputSystem.Controls
 
             m_Previous = m_Pressed;
             m_Pressed = pressed;
-            m_ChangeFrame = Time.frameCount + 1;
-            InputSystem.OnControlChanged(this);
-        }
-
-        internal bool ReadNewState()
-        {
-            return m_Pressed;
+            int changeFrame = m_ChangeFrame = Time.frameCount + 1;
+            EngineLoop.AddPending(() =>
+            {
+                if (Time.frameCount < changeFrame) return false;
+                InputSystem.OnControlChanged(this);
+                return true;
+            });
         }
 
         public override float ReadValue()
