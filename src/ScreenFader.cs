@@ -7,9 +7,10 @@ using UnityEngine.UI;
 /// <summary>
 /// Covers the screen between scenes and floors. FadeOut waits warmUpTime, fades the cover in at
 /// fadingSpeed (alpha per second, unscaled time), calls the callback behind the dark screen, waits
-/// waitTime and, with autoFadeIn, fades out again. FadingState is FadeEnd once a fade has ended
-/// (and at rest), None only before the fader has started. Also holds the loading screens, the
-/// build flags and the Steam avatars cached for the HUD.
+/// waitTime and, with autoFadeIn, fades out again. At rest, and while fading in, FadingState is
+/// FadeIn, the same state as None (the input controller opens panels on FadeIn, the HUD menu on
+/// None, the AI runs on None); it is FadeEnd while a fade that did not fade in keeps the screen
+/// covered. Also holds the loading screens, the build flags and the Steam avatars cached for the HUD.
 /// </summary>
 public class ScreenFader : MonoBehaviour
 {
@@ -25,8 +26,8 @@ public class ScreenFader : MonoBehaviour
         WarmUp,
         FadeOut,
         Wait,
-        FadeIn,
-        FadeEnd
+        FadeEnd,
+        FadeIn = None
     }
 
     public static ScreenFader Instance { get; private set; }
@@ -66,11 +67,6 @@ public class ScreenFader : MonoBehaviour
         Instance = this;
         SetAlpha(0f);
         ShowCover(ScreenType.None, true, 1f, false);
-    }
-
-    private void Start()
-    {
-        FadingState = EFadingState.FadeEnd;
     }
 
     private void OnDestroy()
@@ -169,6 +165,7 @@ public class ScreenFader : MonoBehaviour
         }
         else
         {
+            FadingState = EFadingState.FadeEnd;
             fadeCoroutine = null;
         }
     }
@@ -182,7 +179,6 @@ public class ScreenFader : MonoBehaviour
             yield return null;
         }
         ShowCover(ScreenType.None, true, 1f, false);
-        FadingState = EFadingState.FadeEnd;
         fadeCoroutine = null;
         OnChangeFadeState?.Invoke(false);
     }

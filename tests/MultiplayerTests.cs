@@ -117,15 +117,11 @@ public class MultiplayerTests : IDisposable
         return viewer;
     }
 
-    /// <summary>The chat input over the HUD log, connected to the player as the UI manager connects its panels.</summary>
+    /// <summary>The first scene's chat input over the HUD log, connected to the player as the UI manager connects its panels.</summary>
     static UI_ChatInput Chat(PlayerSpawner player, UI_HUDLogViewer log)
     {
-        var chat = Panel<UI_ChatInput>(c =>
-        {
-            c.logViewer = log;
-            c.hasControl = true;
-            c.inputField = Text<TMPro.TMP_InputField>(c.gameObject, "Input");
-        });
+        var chat = UIManager.Instance.GetElement<UI_ChatInput>();
+        chat.logViewer = log;
         chat.Connect(player.gameObject);
         return chat;
     }

@@ -229,15 +229,22 @@ namespace UnityEngine.InputSystem
             if (actuated)
             {
                 context.m_Phase = InputActionPhase.Started;
-                started?.Invoke(context);
+                Raise(started, context);
                 context.m_Phase = InputActionPhase.Performed;
-                performed?.Invoke(context);
+                Raise(performed, context);
             }
             else
             {
                 context.m_Phase = InputActionPhase.Canceled;
-                canceled?.Invoke(context);
+                Raise(canceled, context);
             }
+        }
+
+        /// <summary>As the input system does, an exception thrown by a callback is logged and the input goes on.</summary>
+        static void Raise(Action<CallbackContext> callbacks, CallbackContext context)
+        {
+            try { callbacks?.Invoke(context); }
+            catch (Exception e) { Debug.LogException(e); }
         }
     }
 
