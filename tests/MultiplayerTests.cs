@@ -200,6 +200,27 @@ public class MultiplayerTests : IDisposable
         Assert.Equal(new[] { "HOST : hello all" }, Lines(log));
     }
 
+    // Enter pressed on the keyboard while the chat is open: the UI module submits the focused input, which sends the line.
+    [Fact]
+    public void EnterOnTheOpenChatSendsTheLine()
+    {
+        PlayerSpawner host = Host();
+        UI_HUDLogViewer log = LogViewer();
+        UI_ChatInput chat = Chat(host, log);
+        var enter = (UnityEngine.InputSystem.Controls.ButtonControl)PlayerInputController.Instance.uiInputModule.submit.action.controls.Single();
+
+        chat.Chat();
+        chat.inputField.text = "hello all";
+        enter.SetPressed(true);
+        EngineLoop.Step();
+        EngineLoop.Step();
+        enter.SetPressed(false);
+        EngineLoop.Step();
+
+        Assert.False(chat.IsOpened);
+        Assert.Equal(new[] { "HOST : hello all" }, Lines(log));
+    }
+
     // Log lines fade out a while after they come, but stay shown while the chat is open.
     [Fact]
     public void OpenChatKeepsTheLogShown()

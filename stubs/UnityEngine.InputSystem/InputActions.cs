@@ -1,7 +1,8 @@
 // Stand-in for the Unity Input System (UnityEngine.InputSystem): actions with their bindings (paths such as
 // "<Keyboard>/space", with overrides saved to and loaded from JSON), action maps, the action asset and references.
 // An enabled action raises started/performed when a bound control is actuated and canceled when it is released; a
-// "2DVector" composite (parts up/down/left/right) reads as the Vector2 of its pressed parts.
+// "2DVector" composite (parts up/down/left/right) reads as the Vector2 of its pressed parts. The UI input module
+// sends Submit to the selected object when its submit action is pressed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -155,6 +156,11 @@ namespace UnityEngine.InputSystem
 
                 return result;
             }
+        }
+
+        internal bool IsEnabled
+        {
+            get { return m_Enabled; }
         }
 
         public void Enable()
@@ -407,11 +413,47 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.InputSystem.UI
 {
-    /// <summary>The UI input module: the actions that move, submit and middle-click in the UI.</summary>
+    /// <summary>
+    /// The UI input module: the actions that move, submit and middle-click in the UI (enabled with the module). In the
+    /// frame its enabled submit action is pressed, the module of the current event system sends Submit to the selected
+    /// object.
+    /// </summary>
     public class InputSystemUIInputModule : UnityEngine.EventSystems.BaseInputModule
     {
         public InputActionReference move { get; set; }
         public InputActionReference submit { get; set; }
         public InputActionReference middleClick { get; set; }
+
+        /// <summary>An enabled module enables the actions it is given.</summary>
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            foreach (InputActionReference reference in new[] { move, submit, middleClick })
+            {
+                if (reference != null && reference.action != null) reference.action.Enable();
+            }
+        }
+
+        private void Update()
+        {
+            var system = UnityEngine.EventSystems.EventSystem.current;
+            InputAction action = submit != null ? submit.action : null;
+            if (system == null || system.gameObject != gameObject || action == null || !action.IsEnabled || !action.WasPressedThisFrame())
+            {
+                return;
+            }
+
+            GameObject selected = system.currentSelectedGameObject;
+            if (selected == null)
+            {
+                return;
+            }
+
+            var eventData = new UnityEngine.EventSystems.BaseEventData(system);
+            foreach (UnityEngine.EventSystems.ISubmitHandler handler in selected.GetComponents<UnityEngine.EventSystems.ISubmitHandler>())
+            {
+                if (UnityEngine.EventSystems.EventSystem.IsLive(handler)) handler.OnSubmit(eventData);
+            }
+        }
     }
 }
