@@ -994,8 +994,8 @@ public class LibraryFloorGenerator : TileFloorGenerator
             List<LibraryFloorRoomInstance> weakRooms = new List<LibraryFloorRoomInstance>();
             List<LibraryFloorRoomInstance> clonedRoomList = new List<LibraryFloorRoomInstance>(roomList);
             // Each weak room is taken out of the clone, so the picks are distinct. Only rooms
-            // whose metadata allows monsters are accepted.
-            for (int i = 0; i < weakCombatRoomCount; i++)
+            // whose metadata allows monsters are accepted; when none is left the picking stops.
+            for (int i = 0; i < weakCombatRoomCount && clonedRoomList.Exists(r => r.Metadata.spawnMonster); i++)
             {
                 int rand = monsterRand.Next(0, clonedRoomList.Count);
                 while (!clonedRoomList[rand].Metadata.spawnMonster)
