@@ -1,0 +1,378 @@
+using System.Collections.Generic;
+using Mirror;
+using Pathfinding;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// Enemy units with rules of their own, spawned on the host and run by their brains on the engine clock: ranged units
+// that throw only in range and sight or keep their distance, a bomb demon that explodes instead of dying, a totem's
+// timed volleys, a doctor healing the most hurt ally, a huge skeleton choosing its attack, a knight demon's swing and
+// the lizard demon's dash.
+[Collection("Engine")]
+public class UnitBehaviourTests : System.IDisposable
+{
+    // The options go to the user's documents: each test gets a home of its own.
+    readonly string home = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unit-tests-" + System.Guid.NewGuid().ToString("N"));
+    readonly string oldHome = System.Environment.GetEnvironmentVariable("HOME");
+
+    public UnitBehaviourTests()
+    {
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(home, "Documents"));
+        System.Environment.SetEnvironmentVariable("HOME", home);
+        Application.persistentDataPath = home;
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        System.Environment.SetEnvironmentVariable("HOME", oldHome);
+        try { System.IO.Directory.Delete(home, true); } catch (System.IO.IOException) { }
+    }
+
+    /// <summary>The combat and faction managers, "Hero" and "Beast" hostile, and the host started with a "Hero"
+    /// player at the origin.</summary>
+    static PlayerAvatar Arena()
+    {
+        EngineLoop.Reset();
+        DamageInstance.Initialize();
+        foreach (string name in new[] { "Hero", "Beast" })
+        {
+            var faction = ScriptableObject.CreateInstance<Faction>();
+            faction.name = name;
+            Resources.Register("Faction/" + name, faction);
+        }
+        FactionDatabase.Initialize();
+        Resources.Register("ParticleFx/Blood", EngineLoop.CreatePrefab("Blood", typeof(ParticleFx)));
+
+        var managers = new GameObject("Managers");
+        Child(managers, "CombatManager", typeof(CombatManager));
+        Child(managers, "RuntimeFactionManager", typeof(RuntimeFactionManager));
+        Child(managers, "OptionsBinding", typeof(OptionsBinding));
+        GameObject ui = Child(managers, "UIManager", typeof(UIManager));
+        Child(ui, "HUD", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(UIRoot))
+            .GetComponent<UIRoot>().rootType = EUIObjectPoolingParent.HUD;
+        var pooling = (List<UI_ObjectPoolable>)typeof(UIManager).GetField("poolingPrefabs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(ui.GetComponent<UIManager>());
+        pooling.Add(EngineLoop.CreatePrefab("DamageParticle", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(UI_DamageParticle)).GetComponent<UI_DamageParticle>());
+        var circle = EngineLoop.CreatePrefab("Circle", typeof(RectTransform), typeof(CanvasGroup), typeof(Image), typeof(Animator2D_UI), typeof(UI_AOEWarning_Circle)).GetComponent<UI_AOEWarning_Circle>();
+        (circle.animator, circle.areaImage) = (circle.GetComponent<Animator2D_UI>(), circle.GetComponent<Image>());
+        pooling.Add(circle);
+        pooling.Add(EngineLoop.CreatePrefab("Line", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_AOEWarning_RangeAttackLine)).GetComponent<UI_AOEWarning_RangeAttackLine>());
+
+        GameObject player = EngineLoop.CreatePrefab("Player", typeof(NetworkIdentity), typeof(PlayerAvatar), typeof(TopdownActorRenderingMetadata));
+        player.GetComponent<TopdownActorRenderingMetadata>().body = Child(player, "Body").transform;
+        player.GetComponent<TopdownActorRenderingMetadata>().createCustomShadow = true;
+        player.GetComponent<PlayerAvatar>().faction = "Hero";
+        Hitbox(player, player.GetComponent<PlayerAvatar>());
+        var network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        network.playerPrefab = player;
+        network.StartHost();
+        EngineLoop.Step();
+
+        var relation = ScriptableObject.CreateInstance<FactionRelationEntity>();
+        Faction hero = FactionDatabase.FindFactionByName("Hero"), beast = FactionDatabase.FindFactionByName("Beast");
+        relation.metadata.Add(new FactionRelationEntity.RelationMetadata(hero, beast, 0));
+        relation.metadata.Add(new FactionRelationEntity.RelationMetadata(beast, hero, 0));
+        RuntimeFactionManager.Instance.CreateNewRelation(relation);
+        var local = NetworkClient.localPlayer.GetComponent<PlayerAvatar>();
+        CombatManager.Instance.SetCurrentPlayer(local);
+        return local;
+    }
+
+    static GameObject Child(GameObject parent, string name, params System.Type[] components)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        foreach (System.Type type in components) go.AddComponent(type);
+        return go;
+    }
+
+    static void Hitbox(GameObject unit, UnitAvatar avatar)
+    {
+        GameObject hitbox = Child(unit, "Hitbox", typeof(CircleCollider2D), typeof(Hitbox));
+        hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
+        hitbox.GetComponent<Hitbox>().combatBehaviour = avatar;
+    }
+
+    /// <summary>A unit prefab as the game makes it (movement body, rendering metadata with an animator, hitbox, the
+    /// unit and its brain with a seeker, in "Beast"), set up by setup, then a live copy spawned at the position.</summary>
+    static GameObject Unit<TUnit, TAI>(Vector2 position, System.Action<GameObject> setup = null) where TUnit : UnitAvatar where TAI : UnitAI_NewBasic
+    {
+        GameObject prefab = EngineLoop.CreatePrefab(typeof(TUnit).Name, typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody),
+            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata), typeof(TUnit), typeof(Seeker), typeof(TAI));
+        prefab.GetComponent<CircleCollider2D>().radius = 0.4f;
+        var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();
+        actor.body = Child(prefab, "Body").transform;
+        actor.createCustomShadow = true;
+        actor.body.gameObject.AddComponent<SpriteRenderer>();
+        actor.animator = actor.body.gameObject.AddComponent<Animator2D_SpriteRenderer>();
+        var unit = prefab.GetComponent<UnitAvatar>();
+        unit.faction = "Beast";
+        unit.maxHp = 100;
+        Hitbox(prefab, unit);
+        prefab.GetComponent<TAI>().sightRadius = 30f;
+        setup?.Invoke(prefab);
+        GameObject go = Object.Instantiate(prefab, position, Quaternion.identity);
+        NetworkServer.Spawn(go);
+        return go;
+    }
+
+    /// <summary>A wall tile 1 wide and 6 high standing at x.</summary>
+    static void Wall(float x)
+    {
+        GameObject tile = new GameObject("Wall", typeof(BoxCollider2D));
+        tile.layer = LayerMask.NameToLayer("Tile");
+        tile.transform.position = new Vector3(x, 0);
+        tile.GetComponent<BoxCollider2D>().size = new Vector2(1f, 6f);
+    }
+
+    static DamageInstance Hit(UnitAvatar from, UnitAvatar to, float damage)
+    {
+        return DamageInstance.GetDamage(from, "Test", to.transform.position, from.GetHostileFactionLayers(), damage, EDamageType.Slice,
+            EDamageFromType.DirectAttack, (Vector2)(to.transform.position - from.transform.position));
+    }
+
+    // A grenadier stops and throws at a target within its throwing range and in sight; one farther off it walks
+    // toward, one behind a wall it does not throw at.
+    [Theory]
+    [InlineData(4f, false, true)]
+    [InlineData(9f, false, false)]
+    [InlineData(4f, true, false)]
+    public void GrenadierThrowsOnlyAtATargetInRangeAndInSight(float distance, bool wall, bool throws)
+    {
+        Arena();
+        if (wall) Wall(distance / 2f);
+        GameObject go = Unit<Unit_Grenadier, UnitAI_Grenadier>(new Vector2(distance, 0), p => p.GetComponent<Unit_Grenadier>().showAttackWarning = false);
+        var grenadier = go.GetComponent<Unit_Grenadier>();
+        go.GetComponent<UnitAI_Grenadier>().tryAttackTimer.Ratio = 1f;
+
+        for (int i = 0; i < 10 && !grenadier.IsAttacking; i++) EngineLoop.Step(0.05f);
+
+        Assert.Equal(throws, grenadier.IsAttacking);
+        if (throws) Assert.Equal(EMonsterAttackPhase.Ready, grenadier.attackPhase);
+        else if (!wall) Assert.True(go.transform.position.x < distance - 0.1f);
+    }
+
+    // A lethal hit does not kill a bomb demon: it keeps a sliver of hp, becomes invulnerable and untargetable, slows
+    // down and shows its blast area; its explosion animation then blows it up, hurting the player next to it.
+    [Fact]
+    public void LethalHitMakesTheBombDemonExplodeInsteadOfDying()
+    {
+        PlayerAvatar player = Arena();
+        GameObject camera = new GameObject("GameCamera", typeof(Camera), typeof(TargetTracker));
+        camera.AddComponent<GameCamera>().targetTracker = camera.GetComponent<TargetTracker>();
+        GameObject go = Unit<Unit_BombDemon, UnitAI_BombDemon>(new Vector2(1, 0), p =>
+        {
+            p.GetComponent<TopdownActorRenderingMetadata>().animator.animationSet = ExplodeAnimation();
+            p.GetComponent<UnitAvatar>().attack = 10;
+        });
+        var bomb = go.GetComponent<Unit_BombDemon>();
+        EngineLoop.Step();
+
+        float speed = bomb.moveSpeedMultiplier;
+        bomb.ApplyDamage(Hit(player, bomb, 500));
+        Assert.True(bomb.IsExploding);
+        Assert.False(bomb.IsDead);
+        Assert.True(bomb.hp > 0f);
+        Assert.True(bomb.IsInvulnerable);
+        Assert.False(bomb.canBeTarget.IsTrue());
+        Assert.Equal(speed * 0.5f, bomb.moveSpeedMultiplier);
+        Assert.Single(Object.FindObjectsOfType<UI_AOEWarning_Circle>());
+        Assert.Equal(player.maxHp, player.hp);
+
+        for (int i = 0; i < 10 && !bomb.IsDead; i++) EngineLoop.Step(0.05f);
+        Assert.True(bomb.IsDead);
+        Assert.True(player.hp < player.maxHp);
+    }
+
+    /// <summary>The bomb demon's explosion states, one frame each; the last calls Explode.</summary>
+    static AnimationSet ExplodeAnimation()
+    {
+        var set = ScriptableObject.CreateInstance<AnimationSet>();
+        foreach (string state in new[] { "IDLE", "EXPLODE", "EXPLODE_PHASE1", "EXPLODE_PHASE2" })
+            set.sprites.Add(new AnimationSet.StateInfo { state = state, repeat = state == "IDLE" });
+        var explode = new AnimationSet.StateInfo.Event { componentName = nameof(Unit_BombDemon), methodName = nameof(Unit_BombDemon.Explode) };
+        set.sprites[3].frameEvents.Add(new AnimationSet.StateInfo.FrameEvent { events = { explode } });
+        return set;
+    }
+
+    // A bomb demon starts tracking a target that comes within five units, or that hits it from afar; ten seconds
+    // of tracking later it sets itself off.
+    [Theory]
+    [InlineData(3f, false)]
+    [InlineData(20f, true)]
+    public void TrackingBombDemonExplodesAfterTenSeconds(float distance, bool hit)
+    {
+        PlayerAvatar player = Arena();
+        GameObject go = Unit<Unit_BombDemon, UnitAI_BombDemon>(new Vector2(distance, 0));
+        var bomb = go.GetComponent<Unit_BombDemon>();
+        EngineLoop.Step();
+        if (hit) bomb.ApplyDamage(Hit(player, bomb, 10));
+
+        for (int i = 0; i < 180; i++) EngineLoop.Step(0.05f);
+        Assert.False(bomb.IsExploding);
+        for (int i = 0; i < 40 && !bomb.IsExploding; i++) EngineLoop.Step(0.05f);
+        Assert.True(bomb.IsExploding);
+        Assert.False(bomb.IsDead);
+    }
+
+    // An oink totem holds its fire for its first delay, then sends a flame each way round it after its warning
+    // lines; when it dies its flames go with it.
+    [Fact]
+    public void OinkTotemFiresItsFlamesRoundItselfAfterItsFirstDelayAndTakesThemAlongInDeath()
+    {
+        Arena();
+        GameObject go = Unit<Unit_OinkTotem, UnitAI_OinkTotem>(new Vector2(3, 0), p =>
+        {
+            var prefabTotem = p.GetComponent<Unit_OinkTotem>();
+            prefabTotem.firePoint = Child(p, "FirePoint").transform;
+            prefabTotem.bulletPrefab = EngineLoop.CreatePrefab("Flame", typeof(NetworkIdentity), typeof(Bullet), typeof(BulletMoveModule_UniformVector2), typeof(BulletDestroyModule), typeof(CircleCollider2D));
+            var flame = prefabTotem.bulletPrefab.GetComponent<Bullet>();
+            flame.MoveModule = flame.GetComponent<BulletMoveModule_UniformVector2>();
+            flame.DestroyModule = flame.GetComponent<BulletDestroyModule>();
+            flame.attackingCollider = flame.GetComponent<CircleCollider2D>();
+            p.GetComponent<UnitAI_OinkTotem>().tryAttackTimer.time = 0.01f;
+        });
+        var totem = go.GetComponent<Unit_OinkTotem>();
+
+        for (int i = 0; i < 75; i++) EngineLoop.Step(0.05f);
+        Assert.False(totem.IsAttacking);
+        Assert.Empty(Object.FindObjectsOfType<Bullet>());
+        for (int i = 0; i < 10 && !totem.IsAttacking; i++) EngineLoop.Step(0.05f);
+        Assert.True(totem.IsAttacking);
+        Assert.Equal(4, Object.FindObjectsOfType<UI_AOEWarning_RangeAttackLine>().Length);
+        Assert.Empty(Object.FindObjectsOfType<Bullet>());
+        for (int i = 0; i < 11; i++) EngineLoop.Step(0.05f);
+        Assert.Equal(4, Object.FindObjectsOfType<Bullet>().Length);
+
+        totem.ForceDie();
+        EngineLoop.Step();
+        Assert.Empty(Object.FindObjectsOfType<Bullet>());
+    }
+
+    // A hand bomber keeps its target at throwing distance: too close (under 1) it backs off to 5.5, too far (over 6)
+    // it closes in to 4, in between it holds its ground.
+    [Theory]
+    [InlineData(0.5f, 5.5f)]
+    [InlineData(10f, 4f)]
+    [InlineData(3f, 3f)]
+    public void HandBomberKeepsItsTargetAtThrowingDistance(float start, float kept)
+    {
+        Arena();
+        GameObject go = Unit<Unit_HandBomber, UnitAI_HandBomber>(new Vector2(start, 0), p => p.GetComponent<UnitAI_HandBomber>().tryAttackTimer.time = 1000f);
+
+        for (int i = 0; i < 200; i++) EngineLoop.Step(0.05f);
+
+        Assert.InRange(go.transform.position.x, kept - 0.4f, kept + 0.4f);
+    }
+
+    // A doctor goes to the most hurt of its allies (not the nearer healthy one) and heals it with its swing.
+    [Fact]
+    public void DoctorHealsItsMostHurtAlly()
+    {
+        Arena();
+        GameObject healthy = Unit<Unit_Bat, UnitAI_Bat>(new Vector2(5, 1.5f), p => p.GetComponent<UnitAI_Bat>().enabled = false);
+        GameObject hurt = Unit<Unit_Bat, UnitAI_Bat>(new Vector2(9, 0), p => p.GetComponent<UnitAI_Bat>().enabled = false);
+        var wounded = hurt.GetComponent<UnitAvatar>();
+        wounded.hp = 30;
+        GameObject go = Unit<Unit_Doctor, UnitAI_Doctor>(new Vector2(5, 0), p =>
+        {
+            var prefabDoctor = p.GetComponent<Unit_Doctor>();
+            prefabDoctor.shoulder = Child(p, "Shoulder", typeof(WeaponShoulder)).GetComponent<WeaponShoulder>();
+            prefabDoctor.shoulder.swingPoint = Child(prefabDoctor.shoulder.gameObject, "Swing").transform;
+            prefabDoctor.healFxPrefab = EngineLoop.CreatePrefab("HealFx", typeof(SpriteFx));
+            prefabDoctor.healSuccessFxPrefab = EngineLoop.CreatePrefab("HealedFx", typeof(SpriteFx));
+            var set = ScriptableObject.CreateInstance<AnimationSet>();
+            set.sprites.Add(new AnimationSet.StateInfo { state = "IDLE" });
+            var heal = new AnimationSet.StateInfo { state = "HEAL", repeat = false, timeline = { new AnimationSet.StateInfo.SpriteKeyFrame { frameIdx = 2 } } };
+            string[] events = { nameof(Unit_Doctor.BeginHealAnimation), nameof(Unit_Doctor.StartFireHealAnimation), nameof(Unit_Doctor.EndHealAnimation) };
+            for (int i = 0; i < 3; i++)
+                heal.frameEvents.Add(new AnimationSet.StateInfo.FrameEvent { frame = i, events = { new AnimationSet.StateInfo.Event { componentName = nameof(Unit_Doctor), methodName = events[i] } } });
+            set.sprites.Add(heal);
+            p.GetComponent<TopdownActorRenderingMetadata>().animator.animationSet = set;
+        });
+
+        for (int i = 0; i < 200 && wounded.hp < 100; i++) EngineLoop.Step(0.05f);
+
+        Assert.Equal(100f, wounded.hp);
+        Assert.True(Vector2.Distance(go.transform.position, hurt.transform.position) < 1.5f);
+    }
+
+    // A huge skeleton standing its ground swings at a target within 5, stomps with its hands on one farther off in
+    // sight, and does neither to one behind a wall or beyond 15.
+    [Theory]
+    [InlineData(3f, false, Unit_HugeSkeleton.EState.MeleeAttack)]
+    [InlineData(10f, false, Unit_HugeSkeleton.EState.HandStomp)]
+    [InlineData(10f, true, Unit_HugeSkeleton.EState.None)]
+    [InlineData(18f, false, Unit_HugeSkeleton.EState.None)]
+    public void HugeSkeletonPicksItsAttackByDistanceAndSight(float distance, bool wall, Unit_HugeSkeleton.EState attack)
+    {
+        Arena();
+        if (wall) Wall(distance / 2f);
+        GameObject go = Unit<Unit_HugeSkeleton, UnitAI_HugeSkeleton>(new Vector2(distance, 0));
+        var skeleton = go.GetComponent<Unit_HugeSkeleton>();
+        go.GetComponent<UnitAI_HugeSkeleton>().tryAttackTimer.Ratio = 1f;
+
+        for (int i = 0; i < 8 && skeleton.currentAction == Unit_HugeSkeleton.EState.None; i++) EngineLoop.Step(0.05f);
+
+        Assert.Equal(attack, skeleton.currentAction);
+        Assert.Equal(attack == Unit_HugeSkeleton.EState.HandStomp, skeleton.IsHandStompFiring);
+    }
+
+    // A knight demon closes in on its target once its attack is ready, stops within reach and swings: the target
+    // takes the swing.
+    [Fact]
+    public void KnightDemonClosesInAndStrikesItsTarget()
+    {
+        PlayerAvatar player = Arena();
+        GameObject go = Unit<Unit_KnightDemon, UnitAI_KnightDemon>(new Vector2(8, 0), p =>
+        {
+            var prefabKnight = p.GetComponent<Unit_KnightDemon>();
+            prefabKnight.attack = 10;
+            var swing = ScriptableObject.CreateInstance<NewWeaponFireData_MeleeAttack>();
+            swing.projectilePrefab = EngineLoop.CreatePrefab("Swing", typeof(NetworkIdentity), typeof(MeleeCollision_Circle));
+            prefabKnight.attackFireData = swing;
+            p.GetComponent<UnitAI_KnightDemon>().knightDemon = prefabKnight;
+        });
+        var knight = go.GetComponent<Unit_KnightDemon>();
+        go.GetComponent<UnitAI_KnightDemon>().tryAttackTimer.Ratio = 1f;
+
+        bool attacked = false;
+        for (int i = 0; i < 100 && player.hp == player.maxHp; i++)
+        {
+            EngineLoop.Step(0.05f);
+            attacked |= knight.IsAttacking;
+        }
+
+        Assert.True(attacked);
+        Assert.Equal(player.maxHp - 10, player.hp);
+        Assert.True(Vector2.Distance(go.transform.position, player.transform.position) < 1.5f);
+    }
+
+    // The lizard demon's attacking dash cuts each body it runs through once, however many frames it overlaps it;
+    // the next dash cuts again.
+    [Fact]
+    public void LizardDemonDashCutsEachBodyOncePerDash()
+    {
+        PlayerAvatar player = Arena();
+        GameObject go = Unit<Unit_LizardDemon, UnitAI_LizardDemon>(new Vector2(-4, 0), p =>
+        {
+            p.GetComponent<UnitAI_LizardDemon>().enabled = false; // its patterns need the boss arena; the dash is driven here
+            p.GetComponent<UnitAvatar>().attack = 10;
+        });
+        var lizard = go.GetComponent<Unit_LizardDemon>();
+        EngineLoop.Step();
+
+        lizard.Dash(new Vector3(4, 0), false, true);
+        for (int i = 0; i < 40 && lizard.currentAction != Unit_LizardDemon.EAction.None; i++) EngineLoop.Step(0.02f);
+        Assert.Equal(Unit_LizardDemon.EAction.None, lizard.currentAction);
+        Assert.Equal(4f, go.transform.position.x, 2);
+        Assert.Equal(player.maxHp - 10, player.hp);
+
+        lizard.Dash(new Vector3(-4, 0), false, true);
+        for (int i = 0; i < 40 && lizard.currentAction != Unit_LizardDemon.EAction.None; i++) EngineLoop.Step(0.02f);
+        Assert.Equal(player.maxHp - 20, player.hp);
+    }
+}
