@@ -36,7 +36,7 @@ public class AIAndUITests : System.IDisposable
 
     /// <summary>The managers (combat, factions, options, UI with its HUD root), "Hero" and "Beast" hostile to
     /// each other, and the host started with a "Hero" player at the origin.</summary>
-    static PlayerAvatar Arena()
+    internal static PlayerAvatar Arena()
     {
         EngineLoop.Reset();
         DamageInstance.Initialize();
@@ -86,7 +86,7 @@ public class AIAndUITests : System.IDisposable
         return local;
     }
 
-    static GameObject Child(GameObject parent, string name, params System.Type[] components)
+    internal static GameObject Child(GameObject parent, string name, params System.Type[] components)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
@@ -94,7 +94,7 @@ public class AIAndUITests : System.IDisposable
         return go;
     }
 
-    static void Hitbox(GameObject unit, UnitAvatar avatar)
+    internal static void Hitbox(GameObject unit, UnitAvatar avatar)
     {
         GameObject hitbox = Child(unit, "Hitbox", typeof(CircleCollider2D), typeof(Hitbox));
         hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
@@ -147,7 +147,7 @@ public class AIAndUITests : System.IDisposable
         return prefab;
     }
 
-    static DamageInstance Hit(UnitAvatar from, UnitAvatar to, float damage)
+    internal static DamageInstance Hit(UnitAvatar from, UnitAvatar to, float damage)
     {
         return DamageInstance.GetDamage(from, "Test", to.transform.position, from.GetHostileFactionLayers(), damage, EDamageType.Slice,
             EDamageFromType.DirectAttack, (Vector2)(to.transform.position - from.transform.position));

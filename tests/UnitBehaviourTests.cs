@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static AIAndUITests;
 
 // Enemy units with rules of their own, spawned on the host and run by their brains on the engine clock: ranged units
 // that throw only in range and sight or keep their distance, a bomb demon that explodes instead of dying, a totem's
@@ -35,65 +36,14 @@ public class UnitBehaviourTests : System.IDisposable
     /// player at the origin.</summary>
     static PlayerAvatar Arena()
     {
-        EngineLoop.Reset();
-        DamageInstance.Initialize();
-        foreach (string name in new[] { "Hero", "Beast" })
-        {
-            var faction = ScriptableObject.CreateInstance<Faction>();
-            faction.name = name;
-            Resources.Register("Faction/" + name, faction);
-        }
-        FactionDatabase.Initialize();
-        Resources.Register("ParticleFx/Blood", EngineLoop.CreatePrefab("Blood", typeof(ParticleFx)));
-
-        var managers = new GameObject("Managers");
-        Child(managers, "CombatManager", typeof(CombatManager));
-        Child(managers, "RuntimeFactionManager", typeof(RuntimeFactionManager));
-        Child(managers, "OptionsBinding", typeof(OptionsBinding));
-        GameObject ui = Child(managers, "UIManager", typeof(UIManager));
-        Child(ui, "HUD", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(UIRoot))
-            .GetComponent<UIRoot>().rootType = EUIObjectPoolingParent.HUD;
+        PlayerAvatar local = AIAndUITests.Arena();
         var pooling = (List<UI_ObjectPoolable>)typeof(UIManager).GetField("poolingPrefabs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .GetValue(ui.GetComponent<UIManager>());
-        pooling.Add(EngineLoop.CreatePrefab("DamageParticle", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(UI_DamageParticle)).GetComponent<UI_DamageParticle>());
+            .GetValue(UIManager.Instance);
         var circle = EngineLoop.CreatePrefab("Circle", typeof(RectTransform), typeof(CanvasGroup), typeof(Image), typeof(Animator2D_UI), typeof(UI_AOEWarning_Circle)).GetComponent<UI_AOEWarning_Circle>();
         (circle.animator, circle.areaImage) = (circle.GetComponent<Animator2D_UI>(), circle.GetComponent<Image>());
         pooling.Add(circle);
         pooling.Add(EngineLoop.CreatePrefab("Line", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_AOEWarning_RangeAttackLine)).GetComponent<UI_AOEWarning_RangeAttackLine>());
-
-        GameObject player = EngineLoop.CreatePrefab("Player", typeof(NetworkIdentity), typeof(PlayerAvatar), typeof(TopdownActorRenderingMetadata));
-        player.GetComponent<TopdownActorRenderingMetadata>().body = Child(player, "Body").transform;
-        player.GetComponent<TopdownActorRenderingMetadata>().createCustomShadow = true;
-        player.GetComponent<PlayerAvatar>().faction = "Hero";
-        Hitbox(player, player.GetComponent<PlayerAvatar>());
-        var network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
-        network.playerPrefab = player;
-        network.StartHost();
-        EngineLoop.Step();
-
-        var relation = ScriptableObject.CreateInstance<FactionRelationEntity>();
-        Faction hero = FactionDatabase.FindFactionByName("Hero"), beast = FactionDatabase.FindFactionByName("Beast");
-        relation.metadata.Add(new FactionRelationEntity.RelationMetadata(hero, beast, 0));
-        relation.metadata.Add(new FactionRelationEntity.RelationMetadata(beast, hero, 0));
-        RuntimeFactionManager.Instance.CreateNewRelation(relation);
-        var local = NetworkClient.localPlayer.GetComponent<PlayerAvatar>();
-        CombatManager.Instance.SetCurrentPlayer(local);
         return local;
-    }
-
-    static GameObject Child(GameObject parent, string name, params System.Type[] components)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        foreach (System.Type type in components) go.AddComponent(type);
-        return go;
-    }
-
-    static void Hitbox(GameObject unit, UnitAvatar avatar)
-    {
-        GameObject hitbox = Child(unit, "Hitbox", typeof(CircleCollider2D), typeof(Hitbox));
-        hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
-        hitbox.GetComponent<Hitbox>().combatBehaviour = avatar;
     }
 
     /// <summary>A unit prefab as the game makes it (movement body, rendering metadata with an animator, hitbox, the
@@ -126,12 +76,6 @@ public class UnitBehaviourTests : System.IDisposable
         tile.layer = LayerMask.NameToLayer("Tile");
         tile.transform.position = new Vector3(x, 0);
         tile.GetComponent<BoxCollider2D>().size = new Vector2(1f, 6f);
-    }
-
-    static DamageInstance Hit(UnitAvatar from, UnitAvatar to, float damage)
-    {
-        return DamageInstance.GetDamage(from, "Test", to.transform.position, from.GetHostileFactionLayers(), damage, EDamageType.Slice,
-            EDamageFromType.DirectAttack, (Vector2)(to.transform.position - from.transform.position));
     }
 
     // A grenadier stops and throws at a target within its throwing range and in sight; one farther off it walks
