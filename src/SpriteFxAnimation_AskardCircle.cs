@@ -1,26 +1,7 @@
-using System.Collections.Generic;
-
 /// <summary>
 /// Askard's barrier circle (e.g. the evasion barrier): BEGIN plays once, LOOP repeats until the caster sets EndRequest, then END plays
 /// and the circle exits (and returns to its pool).
 /// </summary>
-public class SpriteFxAnimation_AskardCircle : SpriteFxAnimation
+public class SpriteFxAnimation_AskardCircle : SpriteFxAnimation_MagicCircle
 {
-    public bool EndRequest { get; set; }
-
-    protected override void OnBind()
-    {
-        EndRequest = false;
-    }
-
-    public override List<FSMTransitionMetadata> GetTransitions()
-    {
-        return new List<FSMTransitionMetadata>
-        {
-            new FSMTransitionMetadata("BEGIN", "LOOP", () => true, true),
-            new FSMTransitionMetadata("BEGIN", "END", () => EndRequest, false),
-            new FSMTransitionMetadata("LOOP", "END", () => EndRequest, false),
-            new FSMTransitionMetadata("END", FSMTransitionMetadata.ExitState, () => true, true)
-        };
-    }
 }
