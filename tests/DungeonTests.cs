@@ -184,7 +184,8 @@ public class DungeonTests : System.IDisposable
             var lobby = ScriptableObject.CreateInstance<StageEntity_Lobby>();
             lobby.name = "Lobby" + id;
             lobby.firstFloor = FloorPrefab<FixedFloorGenerator>("Start" + id);
-            Asset<RaceEntity>("Race/Chapter" + id, r => { r.id = id; r.lobbyStage = lobby; r.defaultRelation = ScriptableObject.CreateInstance<FactionRelationEntity>(); });
+            // The prologue's in place of the shipped one.
+            Asset<RaceEntity>(id == 0 ? "Race/Prologue" : "Race/Chapter" + id, r => { r.id = id; r.lobbyStage = lobby; r.defaultRelation = ScriptableObject.CreateInstance<FactionRelationEntity>(); });
         }
         RaceDatabase.Initialize();
         FactionDatabase.Initialize();

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Resources — returns what the host or a test registered under a path; where
-// nothing is registered, the assets stored as JSON at <path>.json in the Resources folder (UNITY_RESOURCES_PATH, else
+// nothing is registered at a path, the asset stored as JSON at <path>.json in the Resources folder (UNITY_RESOURCES_PATH, else
 // Resources beside the program).
 using System;
 using System.Collections.Generic;
@@ -51,10 +51,12 @@ namespace UnityEngine
         {
             string key = Norm(path);
             Object[] assets = s_ByPath.Where(p => key.Length == 0 || p.Key == key || p.Key.StartsWith(key + "/")).SelectMany(p => p.Value).ToArray();
+            // The shipped assets of the folder first, but for a path where one is registered.
             string folder = Path.Combine(Folder, key);
-            if (assets.Length == 0 && Directory.Exists(folder))
+            if (Directory.Exists(folder))
                 assets = Directory.EnumerateFiles(folder, "*.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
-                    .Select(f => FromFile(Norm(Path.ChangeExtension(Path.GetRelativePath(Folder, f), null)), systemTypeInstance)).ToArray();
+                    .Select(f => Norm(Path.ChangeExtension(Path.GetRelativePath(Folder, f), null))).Where(k => !s_ByPath.ContainsKey(k))
+                    .Select(k => FromFile(k, systemTypeInstance)).Concat(assets).ToArray();
             return assets.Where(o => o && systemTypeInstance.IsInstanceOfType(o)).ToArray();
         }
 

@@ -1,0 +1,79 @@
+// The start: the first scene built in code (see FirstScene.cs): the player prefab with its parts, and the first floor's prefab.
+using Mirror;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+static partial class FirstScene
+{
+    /// <summary>
+    /// The floor a chapter starts on by default (RaceEntity.startingFloorName "TheRabbittown"), among the network
+    /// manager's spawn prefabs: a designed floor whose one prop is its starting point (DungeonCustomSpawnPoint's default
+    /// id "STARTINGPOINT", RaceEntity.startingSpawnPoint's default).
+    /// </summary>
+    static GameObject FirstFloorPrefab()
+    {
+        GameObject floor = EngineLoop.CreatePrefab("TheRabbittown", typeof(NetworkIdentity), typeof(FullyDesignedFloorGenerator));
+        GameObject start = Child(floor, "StartingPoint", typeof(DungeonCustomSpawnPoint));
+        start.transform.localPosition = new Vector3(3f, 2f, 0f);
+        floor.GetComponent<FullyDesignedFloorGenerator>().props.Add(start);
+        // The prologue's lobby stage (src/Resources/Stage/PrologueLobby.json) names it as its first floor by this path.
+        Resources.Register("TheRabbittown", floor);
+        return floor;
+    }
+
+    static GameObject PlayerPrefab()
+    {
+        GameObject player = EngineLoop.CreatePrefab("Player",
+            typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(NetworkPlayer), typeof(PlayerSpawner), typeof(PlayerAvatar), typeof(GridInventory),
+            typeof(PlayerLocalDataStorage), typeof(LevelController), typeof(SkillController), typeof(WeaponControllerSimple),
+            typeof(WeaponSkillController), typeof(QuestController), typeof(ItemController), typeof(IntegratedActionController),
+            typeof(FarmAbilityController), typeof(MiracleController), typeof(TreeShopItemStorage), typeof(PocketDimensionItemStorage),
+            typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(CharacterDash), typeof(TopdownActorRenderingMetadata));
+        player.GetComponent<NetworkPlayer>().playerSpawner = player.GetComponent<PlayerSpawner>();
+        player.GetComponent<PlayerAvatar>().Inventory = player.GetComponent<GridInventory>();
+        // The players' side in the faction table (src/Resources/Faction/Player.json).
+        player.GetComponent<PlayerAvatar>().defaultFaction = Resources.Load<Faction>("Faction/Player");
+        var actor = player.GetComponent<TopdownActorRenderingMetadata>();
+        actor.body = Child(player, "Body", typeof(SpriteRenderer)).transform;
+        actor.bodyRenderer = actor.body.GetComponent<SpriteRenderer>();
+
+        player.GetComponent<ItemController>().itemRenderer = Child(player, "WieldedItem", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        player.GetComponent<ItemController>().animator = actor.body.gameObject.AddComponent<Animator>();
+
+        // The shoulders the weapons hang on and swing from (WeaponControllerSimple aims them at the cursor).
+        var weapons = player.GetComponent<WeaponControllerSimple>();
+        weapons.animator = actor.body.GetComponent<Animator>();
+        weapons.shoulder = Shoulder(player, "Shoulder");
+        weapons.subShoulder = Shoulder(player, "SubShoulder");
+        weapons.mainWeaponParent = weapons.shoulder.swingPoint;
+        weapons.subWeaponParent = weapons.subShoulder.swingPoint;
+
+        var storage = player.GetComponent<PlayerLocalDataStorage>();
+        var mouseCursor = EngineLoop.CreatePrefab("MouseCursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(MultiplayerMouseCursor)).GetComponent<MultiplayerMouseCursor>();
+        mouseCursor.animator = mouseCursor.GetComponent<Animator2D_UI>();
+        storage.clientCursorPrefab = mouseCursor;
+        storage.thingLoopFxPrefab = EngineLoop.CreatePrefab("ThingLoopFx");
+
+        var spawner = player.GetComponent<PlayerSpawner>();
+        spawner.interactableCheckerPrefab = EngineLoop.CreatePrefab("InteractableChecker", typeof(InteractableChecker)).GetComponent<InteractableChecker>();
+        spawner.hpBarPrefab = EngineLoop.CreatePrefab("MultiplayerHPBar", typeof(RectTransform), typeof(UI_MultiplayerHPBar)).GetComponent<UI_MultiplayerHPBar>();
+        spawner.worldUserNamePrefab = EngineLoop.CreatePrefab("WorldUserName", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        var cursor = EngineLoop.CreatePrefab("MultiplayerCursor", typeof(SpriteRenderer), typeof(MultiplayerCursor_Transform)).GetComponent<MultiplayerCursor_Transform>();
+        cursor.image = cursor.GetComponent<SpriteRenderer>();
+        cursor.playerCursorByIdx = BlankSprites(4);
+        spawner.cursorPrefab = cursor;
+        var ping = EngineLoop.CreatePrefab("MultiplayerPing", typeof(SpriteRenderer), typeof(MultiplayerPing)).GetComponent<MultiplayerPing>();
+        ping.spriteRenderer = ping.GetComponent<SpriteRenderer>();
+        ping.playerCursorByIdx = BlankSprites(4);
+        spawner.multiplayerPingPrefab = ping;
+        return player;
+    }
+
+    static WeaponShoulder Shoulder(GameObject player, string name)
+    {
+        var shoulder = Child(player, name, typeof(WeaponShoulder)).GetComponent<WeaponShoulder>();
+        shoulder.swingPoint = Child(shoulder.gameObject, "SwingPoint").transform;
+        return shoulder;
+    }
+}

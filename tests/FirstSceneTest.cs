@@ -1,0 +1,134 @@
+using System.IO;
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The jobs as a player meets them: the first scene as host/ builds it (FirstScene.Build, compiled in here), the new game
+// started as the title's new-game button starts it (StartHost), frames until the player stands on the first floor; then
+// the keys of the scene's input actions, pressed as a keyboard would, and content made of the game's own classes. Each
+// test gets a home folder of its own (the save slots and options go to the user's documents).
+[Collection("Engine")]
+public abstract class FirstSceneTest : IDisposable
+{
+    /// <summary>The side of the tests' monsters: registered before the new game sets the factions' layers, hostile to the players.</summary>
+    protected const string MonsterFaction = "Monster";
+
+    readonly string home = Path.Combine(Path.GetTempPath(), "first-scene-tests-" + Guid.NewGuid().ToString("N"));
+    readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
+    readonly string oldDocuments = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
+
+    protected FirstSceneTest()
+    {
+        EngineLoop.Reset();
+        Directory.CreateDirectory(Path.Combine(home, "Documents"));
+        Environment.SetEnvironmentVariable("HOME", home);
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(home, "Documents"));
+    }
+
+    public virtual void Dispose()
+    {
+        EngineLoop.Reset();
+        Environment.SetEnvironmentVariable("HOME", oldHome);
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", oldDocuments);
+        try { Directory.Delete(home, true); } catch (IOException) { } // a background save may still be writing
+    }
+
+    protected static PlayerAvatar StartOnFirstFloor() { return StartOnFirstFloor(out _); }
+
+    /// <summary>The first scene started as the new game does, stepped until the player's avatar stands on its first floor.</summary>
+    protected static PlayerAvatar StartOnFirstFloor(out string floorGuid)
+    {
+        // The program's own data folders, afresh (earlier tests may point the engine elsewhere).
+        Application.streamingAssetsPath = null;
+        SceneManager.RegisterScene("Game", FirstScene.Build);
+        SceneManager.LoadScene("Game");
+        EngineLoop.Step();
+        Assert.True(SaveData.Exists(SaveManager.defaultSlotName));
+        var monsters = ScriptableObject.CreateInstance<Faction>();
+        monsters.name = MonsterFaction;
+        Resources.Register("Faction/" + MonsterFaction, monsters);
+        // Earlier tests leave the databases holding their own (destroyed) assets: load the shipped data again.
+        RaceDatabase.Initialize();
+        CostumeDatabase.Initialize();
+        ItemDatabase.Initialize();
+        FactionDatabase.Initialize();
+        WeaponDatabase.Initialize();
+
+        NetworkManager.singleton.StartHost();
+        PlayerAvatar avatar = null;
+        floorGuid = null;
+        for (int frame = 0; frame < 600 && floorGuid == null; frame++)
+        {
+            EngineLoop.Step();
+            avatar = NetworkClient.localPlayer ? NetworkClient.localPlayer.GetComponent<PlayerAvatar>() : null;
+            if (avatar && !DungeonManager.Instance.IsHostTraveling) DungeonManager.Instance.eachPlayersPosition.TryGetValue(avatar.netId, out floorGuid);
+        }
+        Assert.NotNull(floorGuid);
+        RuntimeFactionManager.Instance.SetRelationValue(MonsterFaction, avatar.faction, -80);
+        RuntimeFactionManager.Instance.SetRelationValue(avatar.faction, MonsterFaction, -80);
+        return avatar;
+    }
+
+    protected static void Step(int frames = 1)
+    {
+        for (int frame = 0; frame < frames; frame++) EngineLoop.Step();
+    }
+
+    /// <summary>The key or button bound to an action of the scene's Player map (the one of that name, else its first).</summary>
+    protected static ButtonControl Key(string action, string control = null)
+    {
+        var controls = PlayerInputController.Instance.playerInput.actions.FindActionMap("Player").FindAction(action).controls;
+        return (ButtonControl)controls.First(c => control == null || c.name == control);
+    }
+
+    /// <summary>Presses the action's key and steps the frame that raises its callback.</summary>
+    protected static void Press(string action, string control = null)
+    {
+        Key(action, control).SetPressed(true);
+        Step(2);
+    }
+
+    protected static void Release(string action, string control = null)
+    {
+        Key(action, control).SetPressed(false);
+        Step(2);
+    }
+
+    /// <summary>A press, held for the frames given, and its release.</summary>
+    protected static void Tap(string action, int frames = 1)
+    {
+        Press(action);
+        Step(frames);
+        Release(action);
+    }
+
+    /// <summary>
+    /// A monster as its prefab is made (movement body and collider, rendering metadata with a body and its animator, a
+    /// hitbox on the world's layer) with the components given, in the monsters' faction; the server spawns a copy at the position.
+    /// </summary>
+    protected static GameObject Monster(string name, Vector2 position, params Type[] components)
+    {
+        GameObject prefab = EngineLoop.CreatePrefab(name, new[] { typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody),
+            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata) }.Concat(components).ToArray());
+        prefab.GetComponent<CircleCollider2D>().radius = 0.4f;
+        var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();
+        actor.body = new GameObject("Body", typeof(SpriteRenderer)).transform;
+        actor.body.SetParent(prefab.transform, false);
+        actor.animator = actor.body.gameObject.AddComponent<Animator2D_SpriteRenderer>();
+        var unit = prefab.GetComponent<UnitAvatar>();
+        unit.faction = MonsterFaction;
+        unit.maxHp = 100;
+        var hitbox = new GameObject("Hitbox", typeof(CircleCollider2D), typeof(Hitbox));
+        hitbox.transform.SetParent(prefab.transform, false);
+        hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
+        hitbox.GetComponent<Hitbox>().combatBehaviour = unit;
+
+        GameObject monster = Object.Instantiate(prefab, position, Quaternion.identity);
+        NetworkServer.Spawn(monster);
+        return monster;
+    }
+}
