@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Mirror;
@@ -21,16 +22,26 @@ public abstract class FirstSceneTest : IDisposable
     readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
     readonly string oldDocuments = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
 
+    /// <summary>The exceptions the game's code threw inside the frames of this test (the engine logs them and goes on).</summary>
+    protected readonly List<string> Exceptions = new List<string>();
+
     protected FirstSceneTest()
     {
+        Application.logMessageReceived += OnLog;
         EngineLoop.Reset();
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(home, "Documents"));
     }
 
+    void OnLog(string condition, string stackTrace, LogType type)
+    {
+        if (type == LogType.Exception) Exceptions.Add(condition);
+    }
+
     public virtual void Dispose()
     {
+        Application.logMessageReceived -= OnLog;
         EngineLoop.Reset();
         Environment.SetEnvironmentVariable("HOME", oldHome);
         Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", oldDocuments);

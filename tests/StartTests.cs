@@ -18,6 +18,7 @@ public class StartTests : FirstSceneTest
         Assert.True(FloorGenerator.FindByGuid(floorGuid).GenerateSuccess);
         Assert.Equal(new Vector3(3f, 2f, 0f), avatar.transform.position);
         Assert.True(avatar.hp > 0 && avatar.hp == avatar.MaxHp);
+        Assert.Empty(Exceptions);
     }
 
     [Fact]

@@ -65,7 +65,14 @@ namespace UnityEngine
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 
         internal static void ResetState() { IsQuitRequested = false; }
+
+        /// <summary>Raised for each line the game logs, as the engine's log callback is.</summary>
+        public static event LogCallback logMessageReceived;
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        internal static void RaiseLog(string condition, string stackTrace, LogType type) { logMessageReceived?.Invoke(condition, stackTrace, type); }
     }
+
+    public enum LogType { Error, Assert, Warning, Log, Exception }
 
 
     public static class Screen

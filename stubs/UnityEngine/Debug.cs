@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): Debug — log lines go to standard error; drawing calls draw nothing.
+// Stand-in for the Unity engine (UnityEngine): Debug — log lines go to standard error and to Application.logMessageReceived;
+// drawing calls draw nothing.
 using System;
 
 namespace UnityEngine
@@ -13,18 +14,19 @@ namespace UnityEngine
         {
             switch ((v ?? "").ToLowerInvariant()) { case "warning": return 1; case "error": return 2; case "none": return 3; default: return 0; }
         }
-        static void Write(int level, string prefix, object message)
+        static void Write(int level, string prefix, object message, LogType type)
         {
             if (level >= s_Level) Console.Error.WriteLine(prefix + (message ?? "Null"));
+            Application.RaiseLog((message ?? "Null").ToString(), (message as Exception)?.StackTrace ?? "", type);
         }
 
-        public static void Log(object message) { Write(0, "", message); }
-        public static void Log(object message, Object context) { Write(0, "", message); }
-        public static void LogWarning(object message) { Write(1, "Warning: ", message); }
-        public static void LogError(object message) { Write(2, "Error: ", message); }
-        public static void LogError(object message, Object context) { Write(2, "Error: ", message); }
-        public static void LogException(Exception exception) { Write(2, "Exception: ", exception); }
-        public static void LogException(Exception exception, Object context) { Write(2, "Exception: ", exception); }
+        public static void Log(object message) { Write(0, "", message, LogType.Log); }
+        public static void Log(object message, Object context) { Write(0, "", message, LogType.Log); }
+        public static void LogWarning(object message) { Write(1, "Warning: ", message, LogType.Warning); }
+        public static void LogError(object message) { Write(2, "Error: ", message, LogType.Error); }
+        public static void LogError(object message, Object context) { Write(2, "Error: ", message, LogType.Error); }
+        public static void LogException(Exception exception) { Write(2, "Exception: ", exception, LogType.Exception); }
+        public static void LogException(Exception exception, Object context) { Write(2, "Exception: ", exception, LogType.Exception); }
 
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
