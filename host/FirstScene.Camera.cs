@@ -35,6 +35,8 @@ static partial class FirstScene
         sun.flares = Child(sun.gameObject, "Flares").transform;
         var day = Child(camera, "DayCycle", typeof(Light2D), typeof(DayCycle)).GetComponent<DayCycle>();
         day.globalLight = day.GetComponent<Light2D>();
+        // The clock's speed: a whole day in ten minutes.
+        day.realtime = 1f / 600f;
         day.sunAndMoon = sun;
         day.backgroundStar = Child(camera, "BackgroundStar", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
         day.backgroundFog = Child(camera, "BackgroundFog", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();

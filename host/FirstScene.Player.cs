@@ -29,9 +29,16 @@ static partial class FirstScene
             typeof(PlayerLocalDataStorage), typeof(LevelController), typeof(SkillController), typeof(WeaponControllerSimple),
             typeof(WeaponSkillController), typeof(QuestController), typeof(ItemController), typeof(IntegratedActionController),
             typeof(FarmAbilityController), typeof(MiracleController), typeof(TreeShopItemStorage), typeof(PocketDimensionItemStorage),
-            typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(CharacterDash), typeof(TopdownActorRenderingMetadata));
+            typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(CharacterDash), typeof(TopdownActorRenderingMetadata), typeof(LoreController));
         player.GetComponent<NetworkPlayer>().playerSpawner = player.GetComponent<PlayerSpawner>();
         player.GetComponent<PlayerAvatar>().Inventory = player.GetComponent<GridInventory>();
+        // The body the hits of the world's first floor find (melee swings and bullets hurt only hitboxes).
+        GameObject hitbox = Child(player, "Hitbox", typeof(CircleCollider2D), typeof(Hitbox));
+        hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
+        hitbox.GetComponent<CircleCollider2D>().radius = 0.4f;
+        hitbox.GetComponent<Hitbox>().combatBehaviour = player.GetComponent<PlayerAvatar>();
+        // Where the spells' circles are drawn and their magic starts.
+        player.GetComponent<SkillController>().castPoint = Child(player, "CastPoint").transform;
         // The players' side in the faction table (src/Resources/Faction/Player.json).
         player.GetComponent<PlayerAvatar>().defaultFaction = Resources.Load<Faction>("Faction/Player");
         var actor = player.GetComponent<TopdownActorRenderingMetadata>();
@@ -48,6 +55,8 @@ static partial class FirstScene
         weapons.subShoulder = Shoulder(player, "SubShoulder");
         weapons.mainWeaponParent = weapons.shoulder.swingPoint;
         weapons.subWeaponParent = weapons.subShoulder.swingPoint;
+        // The held item (a potion being drunk) follows the shoulder.
+        player.GetComponent<ItemController>().itemContainer = Child(weapons.shoulder.gameObject, "ItemContainer").transform;
 
         var storage = player.GetComponent<PlayerLocalDataStorage>();
         var mouseCursor = EngineLoop.CreatePrefab("MouseCursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(MultiplayerMouseCursor)).GetComponent<MultiplayerMouseCursor>();
@@ -56,7 +65,12 @@ static partial class FirstScene
         storage.thingLoopFxPrefab = EngineLoop.CreatePrefab("ThingLoopFx");
 
         var spawner = player.GetComponent<PlayerSpawner>();
-        spawner.interactableCheckerPrefab = EngineLoop.CreatePrefab("InteractableChecker", typeof(InteractableChecker)).GetComponent<InteractableChecker>();
+        // The trigger on its own layer that the props within reach register through (Interactable.OnTriggerEnter2D).
+        GameObject checker = EngineLoop.CreatePrefab("InteractableChecker", typeof(CircleCollider2D), typeof(InteractableChecker));
+        checker.layer = LayerMask.NameToLayer("InteractableChecker");
+        checker.GetComponent<CircleCollider2D>().isTrigger = true;
+        checker.GetComponent<CircleCollider2D>().radius = 0.75f;
+        spawner.interactableCheckerPrefab = checker.GetComponent<InteractableChecker>();
         spawner.hpBarPrefab = EngineLoop.CreatePrefab("MultiplayerHPBar", typeof(RectTransform), typeof(UI_MultiplayerHPBar)).GetComponent<UI_MultiplayerHPBar>();
         spawner.worldUserNamePrefab = EngineLoop.CreatePrefab("WorldUserName", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         var cursor = EngineLoop.CreatePrefab("MultiplayerCursor", typeof(SpriteRenderer), typeof(MultiplayerCursor_Transform)).GetComponent<MultiplayerCursor_Transform>();

@@ -68,6 +68,7 @@ static partial class FirstScene
         // The net a snared unit wears (UnitAvatar.HookSnareValue).
         Child(root, "CombatManager", typeof(CombatManager)).GetComponent<CombatManager>().snarePrefab =
             EngineLoop.CreatePrefab("Snare", typeof(SpriteRenderer));
+        CombatParts(root);
         Child(root, "RuntimeFactionManager", typeof(RuntimeFactionManager));
         Child(root, "GameTimeManager", typeof(GameTimeManager));
         Child(root, "SoundManager", typeof(SoundManager));
