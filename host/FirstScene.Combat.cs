@@ -80,6 +80,9 @@ static partial class FirstScene
             "LightningFx", "LightningHeadFx", "LightningTailFx", "LightningFx_EX", "LightningHeadFx_EX", "LightningTailFx_EX" })
             Resources.Register("SpriteFx/" + name, Fx(name).gameObject);
 
+        // The after-image a fast unit leaves behind (SilhouetteFx.Pool loads it by name).
+        Resources.Register("SilhouetteFx", EngineLoop.CreatePrefab("SilhouetteFx", typeof(SpriteRenderer), typeof(SilhouetteFx)));
+
         // The spells' casting circles by magic class (ActiveSkillDatabase's names): held at the cast point until the cast
         // ends them (BEGIN, LOOP until the end request, END).
         foreach (EMagicClass magicClass in System.Enum.GetValues(typeof(EMagicClass)))

@@ -32,7 +32,7 @@ static partial class FirstScene
             typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(CharacterDash), typeof(TopdownActorRenderingMetadata), typeof(LoreController));
         player.GetComponent<NetworkPlayer>().playerSpawner = player.GetComponent<PlayerSpawner>();
         player.GetComponent<PlayerAvatar>().Inventory = player.GetComponent<GridInventory>();
-        // The body the hits of the world's first floor find (melee swings and bullets hurt only hitboxes).
+        // The hitbox on the world's first layer: melee swings and bullets hurt only hitboxes.
         GameObject hitbox = Child(player, "Hitbox", typeof(CircleCollider2D), typeof(Hitbox));
         hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
         hitbox.GetComponent<CircleCollider2D>().radius = 0.4f;
