@@ -44,10 +44,11 @@ static partial class FirstScene
         manager.playerPrefab = PlayerPrefab();
         manager.spawnPrefabs.Add(FirstFloorPrefab());
 
-        // Localization first: the managers and panels after it read text from their Start on.
+        // The options first (the saved language), then localization: the managers and panels after it read text from their Start on.
+        InputActionAsset actions = InputActions();
+        Child(root, "OptionsBinding", typeof(OptionsBinding)).GetComponent<OptionsBinding>().actionAsset = actions;
         Child(root, "Localization", typeof(InitializeLocalization));
 
-        InputActionAsset actions = InputActions();
         Child(root, "EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
         var uiModule = root.GetComponentInChildren<InputSystemUIInputModule>(true);
         InputActionMap ui = actions.FindActionMap("UI");
@@ -63,7 +64,6 @@ static partial class FirstScene
         inputController.playerInput = playerInput;
         inputController.uiInputModule = uiModule;
 
-        Child(root, "OptionsBinding", typeof(OptionsBinding)).GetComponent<OptionsBinding>().actionAsset = actions;
         CameraRig(root);
         // The net a snared unit wears (UnitAvatar.HookSnareValue).
         Child(root, "CombatManager", typeof(CombatManager)).GetComponent<CombatManager>().snarePrefab =
@@ -92,9 +92,11 @@ static partial class FirstScene
         Root(uiManager, "GroundWorld", EUIObjectPoolingParent.GroundWorld);
         GameObject hud = Root(uiManager, "HUD", EUIObjectPoolingParent.HUD);
         Root(uiManager, "DynamicHUD", EUIObjectPoolingParent.DynamicHUD);
-        Child(hud, "FakeTitleLobby", typeof(UI_FakeTitleLobby));
+        FakeTitleLobby(hud);
         Child(hud, "DataAgreementPanel", typeof(UI_DataAgreementPanel));
-        Child(hud, "LanguagePanel", typeof(UI_LanguagePanel));
+        LanguagePanel(hud);
+        OptionsPanel(hud, actions);
+        CostumePanel(hud);
         Child(hud, "SystemMessage", typeof(UI_SystemMessage));
         Child(hud, "MapPanel", typeof(UI_MapPanel));
         Child(hud, "TargetingCursor", typeof(UI_TargetingCursor));

@@ -21,6 +21,7 @@ static class Program
         Console.WriteLine($"Data folder: {dataFolder}");
 
         SceneManager.RegisterScene(FirstSceneName, FirstScene.Build);
+        SceneManager.RegisterScene(FirstScene.TitleSceneName, FirstScene.BuildTitle);
         SceneManager.LoadScene(FirstSceneName);
         return GameRun.Play();
     }

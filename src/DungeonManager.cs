@@ -320,7 +320,12 @@ public class DungeonManager : NetworkBehaviour
 
             if (allowSave)
             {
+                // A frame later: a player who spawns with this move loads its session after asking for it
+                // (PlayerSpawner.Initialize), and each player's session is saved with the run.
+                yield return null;
                 SaveManager.CurrentRun.SetString("LastFloorGuid", floorGuid);
+                foreach (PlayerSpawner spawner in PlayerSpawner.MultiplayerList)
+                    if (spawner) spawner.SaveCurrentSessionData();
                 SaveDungeonToRun();
                 SaveManager.Save(false, true);
             }

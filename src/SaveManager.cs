@@ -45,12 +45,26 @@ public static class SaveManager
         WaitForPendingSaves();
         Current = new SaveData(true, SaveData.Extension, BackupCount);
         bool loaded = Current.Load(slotName);
-        if (loaded)
+        if (loaded && MainFileReads(Current))
         {
-            // The last good profile is kept among the rolling backups.
+            // The last good profile is kept among the rolling backups; a profile that came from a backup leaves the
+            // damaged main file out of them.
             Current.CreateBackup();
         }
         return loaded;
+    }
+
+    /// <summary>Whether the data's own file reads (a load may have taken it from a backup instead).</summary>
+    private static bool MainFileReads(SaveData data)
+    {
+        try
+        {
+            return new SaveData(data.useEncryption, SaveData.Extension, 0).LoadFromString(File.ReadAllText(data.BindedPath));
+        }
+        catch (IOException)
+        {
+            return false;
+        }
     }
 
     public static bool LoadTMP(string slotName)

@@ -13,9 +13,9 @@ public class UI_SaveProfilePanel : UIBase
     public LocalizedString deleteProfileMessage = new LocalizedString("SaveProfile_DeleteMessage");
 
     /// <summary>
-    /// The slot loaded last through this panel.
+    /// The slot loaded last through this panel, kept in the options where the game reads it.
     /// </summary>
-    public string SelectedSlot { get; private set; } = SaveManager.defaultSlotName;
+    public string SelectedSlot => OptionsBinding.Instance.Options.GetString("SelectedProfile", SaveManager.defaultSlotName);
 
     public override void OnOpened()
     {
@@ -48,7 +48,8 @@ public class UI_SaveProfilePanel : UIBase
 
     public void SelectProfile(UI_SaveProfileButton button)
     {
-        SelectedSlot = button.slotName;
+        OptionsBinding.Instance.Options.SetString("SelectedProfile", button.slotName);
+        OptionsBinding.Instance.Save();
 
         if (!SaveManager.Load(SelectedSlot))
             SaveManager.CreateNew(SelectedSlot);

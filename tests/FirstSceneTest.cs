@@ -84,6 +84,14 @@ public abstract class FirstSceneTest : IDisposable
         return avatar;
     }
 
+    /// <summary>The player quits, and the program starts again on the same home folder: the engine afresh, the first scene started again.</summary>
+    protected static PlayerAvatar RestartOnFirstFloor()
+    {
+        Application.Quit();
+        EngineLoop.Reset();
+        return StartOnFirstFloor();
+    }
+
     protected static void Step(int frames = 1)
     {
         for (int frame = 0; frame < frames; frame++) EngineLoop.Step();

@@ -84,11 +84,13 @@ namespace UnityEngine
             for (Transform t = p; t != null; t = t.m_Parent) if (t == this) return;
             Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
             bool wasActive = m_GameObject.activeInHierarchy;
+            // An object taken out to the root stays in its scene: one under a DontDestroyOnLoad root stays kept.
+            bool kept = root.m_GameObject.m_DontDestroyOnLoad;
             if (m_Parent != null) m_Parent.m_Children.Remove(this);
             else EngineLoop.RootRemoved(this);
             m_Parent = p;
             if (p != null) p.m_Children.Add(this);
-            else EngineLoop.RootAdded(this);
+            else { m_GameObject.m_DontDestroyOnLoad = kept; EngineLoop.RootAdded(this); }
             if (worldPositionStays)
             {
                 position = wp; rotation = wr;
