@@ -44,6 +44,7 @@ static partial class FirstScene
         // The shoulders the weapons hang on and swing from (WeaponControllerSimple aims them at the cursor).
         var weapons = player.GetComponent<WeaponControllerSimple>();
         weapons.animator = actor.body.GetComponent<Animator>();
+        WeaponAnimation(weapons);
         weapons.shoulder = Shoulder(player, "Shoulder");
         weapons.subShoulder = Shoulder(player, "SubShoulder");
         weapons.mainWeaponParent = weapons.shoulder.swingPoint;

@@ -1,6 +1,6 @@
 // Stand-in for the Unity Input System (UnityEngine.InputSystem): devices and their controls. The keyboard and mouse
 // are there but idle: the pointer does not move, and nothing is pressed unless the host or a test presses a button
-// (ButtonControl.SetPressed). A change is seen from the next frame on, as input events are
+// (ButtonControl.SetPressed) or moves the pointer (Vector2Control.SetValue). A change is seen from the next frame on, as input events are
 // processed at the start of a frame; then the actions bound to the control raise their callbacks.
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -271,15 +271,36 @@ namespace UnityEngine.InputSystem.Controls
     public class Vector2Control : InputControl<Vector2>
     {
         private Vector2 m_Value;
+        private Vector2 m_Previous;
+        private int m_ChangeFrame;
+
+        /// <summary>Sets the control's value (for the host or a test: there is no device), seen from the next frame.</summary>
+        public void SetValue(Vector2 value)
+        {
+            if (value == m_Value)
+            {
+                return;
+            }
+
+            m_Previous = ReadValue();
+            m_Value = value;
+            int changeFrame = m_ChangeFrame = Time.frameCount + 1;
+            EngineLoop.AddPending(() =>
+            {
+                if (Time.frameCount < changeFrame) return false;
+                InputSystem.OnControlChanged(this);
+                return true;
+            });
+        }
 
         public override Vector2 ReadValue()
         {
-            return m_Value;
+            return Time.frameCount >= m_ChangeFrame ? m_Value : m_Previous;
         }
 
         internal override bool IsActuated()
         {
-            return m_Value != Vector2.zero;
+            return ReadValue() != Vector2.zero;
         }
     }
 }

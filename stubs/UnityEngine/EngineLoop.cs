@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the player loop. The host steps frames through EngineLoop.Step;
-// it keeps every object, runs the MonoBehaviour messages in Unity's order, coroutines, Invoke and end-of-frame Destroy.
+// it keeps every object, runs the MonoBehaviour messages in Unity's order, coroutines, Invoke, the animators (after
+// Update) and end-of-frame Destroy.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,6 +59,7 @@ namespace UnityEngine
             Broadcast("Update");
             Invokes.Run();
             Coroutines.RunUpdate();
+            Animator.UpdateAll(Time.deltaTime);
             Broadcast("LateUpdate");
             Coroutines.RunEndOfFrame();
             ProcessDestroy();
@@ -69,7 +71,7 @@ namespace UnityEngine
             foreach (var t in Roots.Concat(s_AssetRoots).ToArray()) if (Object.IsAlive(t)) DestroyNow(t.gameObject);
             foreach (var a in s_Assets.ToArray()) DestroyNow(a);
             s_Objects.Clear(); Roots.Clear(); s_AssetRoots.Clear(); s_Behaviours.Clear(); s_Destroy.Clear(); s_Assets.Clear();
-            Coroutines.All.Clear(); Invokes.Clear(); s_Pending.Clear();
+            Coroutines.All.Clear(); Invokes.Clear(); s_Pending.Clear(); Animator.Clear();
             Application.ResetState();
             Time.ResetClock();
             PlayerPrefs.DeleteAll();

@@ -29,8 +29,40 @@ namespace UnityEngine
         }
         public Quaternion rotation
         {
-            get { return m_Parent != null ? m_Parent.rotation * m_LocalRotation : m_LocalRotation; }
-            set { m_LocalRotation = m_Parent != null ? Quaternion.Inverse(m_Parent.rotation) * value : value; }
+            get { return m_Parent != null ? m_Parent.MatrixRotation() * m_LocalRotation : m_LocalRotation; }
+            set { m_LocalRotation = m_Parent != null ? Quaternion.Inverse(m_Parent.MatrixRotation()) * value : value; }
+        }
+
+        /// <summary>
+        /// The rotation of this transform's world matrix, its scale left out: the rotations' product, or under a mirroring
+        /// scale (an odd number of negative axes) a half turn about y more, as the engine reads it: a child of a flipped
+        /// parent turned to an angle in the world points that way.
+        /// </summary>
+        Quaternion MatrixRotation()
+        {
+            Vector3 s = lossyScale;
+            if (s.x * s.y * s.z >= 0f) return rotation;
+            Vector3 o = TransformPoint(Vector3.zero);
+            Vector3 x = (TransformPoint(Vector3.right) - o).normalized, y = (TransformPoint(Vector3.up) - o).normalized;
+            Vector3 z = -(TransformPoint(Vector3.forward) - o).normalized;
+            float trace = x.x + y.y + z.z;
+            if (trace > 0f)
+            {
+                float k = MathF.Sqrt(trace + 1f) * 2f;
+                return new Quaternion((y.z - z.y) / k, (z.x - x.z) / k, (x.y - y.x) / k, 0.25f * k);
+            }
+            if (x.x > y.y && x.x > z.z)
+            {
+                float k = MathF.Sqrt(1f + x.x - y.y - z.z) * 2f;
+                return new Quaternion(0.25f * k, (y.x + x.y) / k, (z.x + x.z) / k, (y.z - z.y) / k);
+            }
+            if (y.y > z.z)
+            {
+                float k = MathF.Sqrt(1f + y.y - x.x - z.z) * 2f;
+                return new Quaternion((y.x + x.y) / k, 0.25f * k, (z.y + y.z) / k, (z.x - x.z) / k);
+            }
+            float m = MathF.Sqrt(1f + z.z - x.x - y.y) * 2f;
+            return new Quaternion((z.x + x.z) / m, (z.y + y.z) / m, 0.25f * m, (x.y - y.x) / m);
         }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale

@@ -1,0 +1,213 @@
+using System;
+using Mirror;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The weapons and spells as the first scene's keys run them: the fire, sub fire and quick-cast keys, the mouse's aim;
+// the swings, guards and casts happen through the animation events of the player's body animator.
+public class AnimationAndInputTests : FirstSceneTest
+{
+    public override void Dispose()
+    {
+        base.Dispose();
+        WeaponDatabase.Destroy();
+        ItemDatabase.Initialize();
+    }
+
+    /// <summary>A weapon of the game's class (database id 7) whose swings are melee circles of radius 1.</summary>
+    static WeaponSimple Equip(PlayerAvatar player, Type weapon, EWeaponType type, Action<GameObject> setup = null)
+    {
+        GameObject melee = EngineLoop.CreatePrefab("Swing", typeof(NetworkIdentity), typeof(MeleeCollision_Circle));
+        melee.GetComponent<MeleeCollision_Circle>().radius = 1f;
+        GameObject prefab = EngineLoop.CreatePrefab(weapon.Name, typeof(NetworkIdentity), weapon);
+        var simple = prefab.GetComponent<WeaponSimple>();
+        simple.weaponType = type;
+        simple.basicComboAttacks = Swings(melee, 3);
+        simple.dashAttacks = Swings(melee, 1);
+        simple.specialAttacks = Swings(melee, 1);
+        setup?.Invoke(prefab);
+        var entity = ScriptableObject.CreateInstance<WeaponEntity>();
+        entity.id = 7;
+        entity.mainWeaponPrefab = prefab;
+        Resources.Register("Weapon/" + weapon.Name, entity);
+        WeaponDatabase.Initialize();
+        var controller = player.GetComponent<WeaponControllerSimple>();
+        controller.EquipWeapon(true, entity.id);
+        Step();
+        return controller.currentWeapon;
+    }
+
+    static NewWeaponFireData[] Swings(GameObject melee, int count)
+    {
+        var swings = new NewWeaponFireData[count];
+        for (int i = 0; i < count; i++)
+        {
+            var swing = ScriptableObject.CreateInstance<NewWeaponFireData_MeleeAttack>();
+            swing.projectilePrefab = melee;
+            swings[i] = swing;
+        }
+        return swings;
+    }
+
+    /// <summary>
+    /// The first floor's player, who deals damage and has MP (test content until the costume's starting stats are in
+    /// the scene), with a cast point for spells (likewise until the scene sets SkillController.castPoint).
+    /// </summary>
+    static PlayerAvatar StartFighting()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        player.AddCustomStatUnsafe("PHYSICALDAMAGE", 10);
+        player.NetworkmaxMp = 100;
+        player.Networkmp = 100;
+        var skills = player.GetComponent<SkillController>();
+        if (!skills.castPoint) skills.castPoint = player.transform;
+        return player;
+    }
+
+    static UnitAvatar MonsterAt(PlayerAvatar player, float x)
+    {
+        return Monster("Goblin", player.transform.position + new Vector3(x, 0f), typeof(UnitAvatar)).GetComponent<UnitAvatar>();
+    }
+
+    /// <summary>The mouse over a point of the world, seen from the next frame.</summary>
+    static void AimAt(Vector3 world)
+    {
+        Mouse.current.position.SetValue(GameCamera.Instance.Camera.WorldToScreenPoint(world));
+        Step(2);
+    }
+
+    // The fire key swings the weapon toward the mouse through its attack animation's events: the monster on the aimed
+    // side is hurt and not the one behind; aimed left, the swing lands on the left.
+    [Theory]
+    [InlineData(typeof(WeaponSimple_SwordAndShield), EWeaponType.SwordAndShield)]
+    [InlineData(typeof(WeaponSimple_Dagger), EWeaponType.Dagger)]
+    [InlineData(typeof(WeaponSimple_Katana), EWeaponType.Katana)]
+    [InlineData(typeof(WeaponSimple_GreatSword), EWeaponType.GreatSword)]
+    public void FireSwingsTheWeaponTowardTheMouse(Type weapon, EWeaponType type)
+    {
+        PlayerAvatar player = StartFighting();
+        Equip(player, weapon, type);
+        UnitAvatar right = MonsterAt(player, 1f), left = MonsterAt(player, -1f);
+
+        AimAt(right.transform.position);
+        Tap("Fire");
+        Step(30);
+        Assert.Equal((right.MaxHp - 10, left.MaxHp), (right.hp, left.hp));
+
+        AimAt(left.transform.position);
+        Tap("Fire");
+        Step(30);
+        Assert.Equal((right.MaxHp - 10, left.MaxHp - 10), (right.hp, left.hp));
+        Assert.Empty(Exceptions);
+    }
+
+    // The right button raises the shield while held (its guard animation starts the unit's guard) and lowers it on release.
+    [Fact]
+    public void SubFireGuardsWithTheShield()
+    {
+        PlayerAvatar player = StartFighting();
+        GuardArc();
+        Equip(player, typeof(WeaponSimple_SwordAndShield), EWeaponType.SwordAndShield);
+
+        Press("SubFire");
+        Step(5);
+        Assert.True(player.isGuardEnabled);
+        Release("SubFire");
+        Step(5);
+        Assert.False(player.isGuardEnabled);
+        Assert.Empty(Exceptions);
+    }
+
+    /// <summary>The guard's arc in the UI pool (test content until the scene's combat prefabs hold it).</summary>
+    static void GuardArc()
+    {
+        GameObject arc = EngineLoop.CreatePrefab("ShieldDefenseRange", typeof(RectTransform), typeof(UI_ShieldDefenseRange));
+        foreach (string side in new[] { "L", "R" })
+        {
+            GameObject half = new GameObject(side, typeof(RectTransform), typeof(UnityEngine.UI.Image));
+            half.transform.SetParent(arc.transform, false);
+        }
+        arc.GetComponent<UI_ShieldDefenseRange>().l = arc.transform.GetChild(0).GetComponent<UnityEngine.UI.Image>();
+        arc.GetComponent<UI_ShieldDefenseRange>().r = arc.transform.GetChild(1).GetComponent<UnityEngine.UI.Image>();
+        ((System.Collections.Generic.List<UI_ObjectPoolable>)typeof(UIManager).GetField("poolingPrefabs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(UIManager.Instance)).Add(arc.GetComponent<UI_ShieldDefenseRange>());
+    }
+
+    /// <summary>
+    /// What a spell book in the inventory shows and the scene lacks (test content until the HUD panels hold it): the
+    /// inventory icons' sub icon, the status panel's skill icon; and the magic tutorial seen already (its tooltips are
+    /// not in this scene).
+    /// </summary>
+    static void SpellIcons()
+    {
+        SaveManager.Current.SetBool("MagicTutorial_New", false);
+        foreach (UI_NewInventoryIcon icon in Object.FindObjectsOfType<UI_NewInventoryIcon>(true))
+            icon.subIconImages = new[] { new GameObject("SubIcon", typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>() };
+        GameObject skillIcon = EngineLoop.CreatePrefab("SkillIcon", typeof(RectTransform), typeof(UI_PlayerSkillIcon));
+        skillIcon.GetComponent<UI_PlayerSkillIcon>().bg = skillIcon.AddComponent<UnityEngine.UI.Image>();
+        var image = new GameObject("Icon", typeof(RectTransform), typeof(UnityEngine.UI.Image));
+        image.transform.SetParent(skillIcon.transform, false);
+        skillIcon.GetComponent<UI_PlayerSkillIcon>().icon = image.GetComponent<UnityEngine.UI.Image>();
+        UIManager.Instance.GetElement<UI_CharacterStatusPanel>().skillIconPrefab = skillIcon.GetComponent<UI_PlayerSkillIcon>();
+    }
+
+    /// <summary>A spell book (item id) holding the skill whose prefab carries T, cast with its casting animation.</summary>
+    static void SpellBook<T>(PlayerAvatar player, int id, Action<T> setup) where T : ActiveSkill
+    {
+        var skill = ScriptableObject.CreateInstance<ActiveSkillEntity>();
+        skill.id = id;
+        skill.mpCostsByLevel = new[] { 10 };
+        skill.ammo = 1;
+        skill.cooldownTime = 1f;
+        skill.requireCastingAnimation = true;
+        skill.magicDashSpeed = 0f;
+        skill.castingCircleOverride = "Circle";
+        skill.chagingFxByTier = new[] { EngineLoop.CreatePrefab("Charge") };
+        skill.magicPrefab = EngineLoop.CreatePrefab(typeof(T).Name, typeof(NetworkIdentity), typeof(T));
+        setup(skill.magicPrefab.GetComponent<T>());
+        GameObject book = EngineLoop.CreatePrefab("Book" + id, typeof(NetworkIdentity), typeof(Charm_Magic));
+        book.GetComponent<Charm_Magic>().skill = skill;
+        var item = ScriptableObject.CreateInstance<ItemEntity>();
+        item.id = id;
+        item.type = EItemType.Charm;
+        item.resourcePrefab = book;
+        Resources.Register("Item/Book" + id, item);
+        ItemDatabase.Initialize();
+        player.Inventory.AddItem(new ItemMetadata(1, id));
+    }
+
+    // Spells in the quick slots, cast from their keys through the casting animation's events: a bolt hurts the monster
+    // it is aimed at, a heal heals the caster.
+    [Fact]
+    public void QuickCastKeysCastTheSpellsInTheirSlots()
+    {
+        PlayerAvatar player = StartFighting();
+        SpellIcons();
+        Resources.Register("SpriteFx/Circle", EngineLoop.CreatePrefab("Circle", typeof(SpriteFx)));
+        // A fire hit's spark (test content until the scene's combat effects hold it).
+        Resources.Register("SpriteFx/ElementalAttackFx-Fire", EngineLoop.CreatePrefab("Fire", typeof(SpriteFx)));
+        GameObject bolt = EngineLoop.CreatePrefab("Bolt", typeof(NetworkIdentity), typeof(Bullet), typeof(BulletMoveModule_UniformVector2),
+            typeof(BulletDestroyModule), typeof(CircleCollider2D));
+        bolt.GetComponent<Bullet>().MoveModule = bolt.GetComponent<BulletMoveModule_UniformVector2>();
+        bolt.GetComponent<Bullet>().DestroyModule = bolt.GetComponent<BulletDestroyModule>();
+        bolt.GetComponent<Bullet>().attackingCollider = bolt.GetComponent<CircleCollider2D>();
+        SpellBook<ActiveSkill_Bolt>(player, 310, b => b.boltBulletPrefab = bolt);
+        SpellBook<ActiveSkill_HealSelf>(player, 311, h => h.healTableByLevel = new[] { 5f });
+        // The mouse aims while a weapon is held.
+        Equip(player, typeof(WeaponSimple_SwordAndShield), EWeaponType.SwordAndShield);
+        Step(90);
+        UnitAvatar monster = MonsterAt(player, 2f);
+        player.Networkhp = 50;
+
+        AimAt(monster.transform.position);
+        Tap("QuickCast1");
+        Step(60);
+        Assert.True(monster.hp < monster.MaxHp, $"monster at {monster.hp}");
+        Tap("QuickCast2");
+        Step(60);
+        Assert.True(player.hp > 50, $"player at {player.hp}");
+        Assert.Empty(Exceptions);
+    }
+}
