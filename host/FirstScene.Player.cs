@@ -29,7 +29,7 @@ static partial class FirstScene
             typeof(PlayerLocalDataStorage), typeof(LevelController), typeof(SkillController), typeof(WeaponControllerSimple),
             typeof(WeaponSkillController), typeof(QuestController), typeof(ItemController), typeof(IntegratedActionController),
             typeof(FarmAbilityController), typeof(MiracleController), typeof(TreeShopItemStorage), typeof(PocketDimensionItemStorage),
-            typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(CharacterDash), typeof(TopdownActorRenderingMetadata));
+            typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(Rigidbody2D), typeof(CharacterDash), typeof(TopdownActorRenderingMetadata));
         player.GetComponent<NetworkPlayer>().playerSpawner = player.GetComponent<PlayerSpawner>();
         player.GetComponent<PlayerAvatar>().Inventory = player.GetComponent<GridInventory>();
         // The players' side in the faction table (src/Resources/Faction/Player.json).

@@ -768,8 +768,8 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
                     if (attacker.NetworkLeader)
                         attacker.NetworkLeader.OnAttackUnitAsLeader?.Invoke(this, attacker, damage);
 
-                    // 디버프 버프 처리
-                    if (CombatManager.Instance)
+                    // 디버프 버프 처리 (직접 공격만: 디버프 자신의 피해가 디버프를 다시 걸지 않도록)
+                    if (CombatManager.Instance && damage.fromType == EDamageFromType.DirectAttack)
                     {
                         // 화상
                         {

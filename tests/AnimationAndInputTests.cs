@@ -17,7 +17,7 @@ public class AnimationAndInputTests : FirstSceneTest
     }
 
     /// <summary>A weapon of the game's class (database id 7) whose swings are melee circles of radius 1.</summary>
-    static WeaponSimple Equip(PlayerAvatar player, Type weapon, EWeaponType type, Action<GameObject> setup = null)
+    internal static WeaponSimple Equip(PlayerAvatar player, Type weapon, EWeaponType type, Action<GameObject> setup = null)
     {
         GameObject melee = EngineLoop.CreatePrefab("Swing", typeof(NetworkIdentity), typeof(MeleeCollision_Circle));
         melee.GetComponent<MeleeCollision_Circle>().radius = 1f;
@@ -55,7 +55,7 @@ public class AnimationAndInputTests : FirstSceneTest
     /// The first floor's player, who deals damage and has MP (test content until the costume's starting stats are in
     /// the scene), with a cast point for spells (likewise until the scene sets SkillController.castPoint).
     /// </summary>
-    static PlayerAvatar StartFighting()
+    internal static PlayerAvatar StartFighting()
     {
         PlayerAvatar player = StartOnFirstFloor();
         player.AddCustomStatUnsafe("PHYSICALDAMAGE", 10);
@@ -66,13 +66,13 @@ public class AnimationAndInputTests : FirstSceneTest
         return player;
     }
 
-    static UnitAvatar MonsterAt(PlayerAvatar player, float x)
+    internal static UnitAvatar MonsterAt(PlayerAvatar player, float x)
     {
         return Monster("Goblin", player.transform.position + new Vector3(x, 0f), typeof(UnitAvatar)).GetComponent<UnitAvatar>();
     }
 
     /// <summary>The mouse over a point of the world, seen from the next frame.</summary>
-    static void AimAt(Vector3 world)
+    internal static void AimAt(Vector3 world)
     {
         Mouse.current.position.SetValue(GameCamera.Instance.Camera.WorldToScreenPoint(world));
         Step(2);
@@ -140,7 +140,7 @@ public class AnimationAndInputTests : FirstSceneTest
     /// inventory icons' sub icon, the status panel's skill icon; and the magic tutorial seen already (its tooltips are
     /// not in this scene).
     /// </summary>
-    static void SpellIcons()
+    internal static void SpellIcons()
     {
         SaveManager.Current.SetBool("MagicTutorial_New", false);
         foreach (UI_NewInventoryIcon icon in Object.FindObjectsOfType<UI_NewInventoryIcon>(true))
@@ -154,7 +154,7 @@ public class AnimationAndInputTests : FirstSceneTest
     }
 
     /// <summary>A spell book (item id) holding the skill whose prefab carries T, cast with its casting animation.</summary>
-    static void SpellBook<T>(PlayerAvatar player, int id, Action<T> setup) where T : ActiveSkill
+    internal static void SpellBook<T>(PlayerAvatar player, int id, Action<T> setup) where T : ActiveSkill
     {
         var skill = ScriptableObject.CreateInstance<ActiveSkillEntity>();
         skill.id = id;

@@ -123,7 +123,7 @@ public abstract class FirstSceneTest : IDisposable
     /// </summary>
     protected static GameObject Monster(string name, Vector2 position, params Type[] components)
     {
-        GameObject prefab = EngineLoop.CreatePrefab(name, new[] { typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody),
+        GameObject prefab = EngineLoop.CreatePrefab(name, new[] { typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody), typeof(Rigidbody2D),
             typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata) }.Concat(components).ToArray());
         prefab.GetComponent<CircleCollider2D>().radius = 0.4f;
         var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();

@@ -25,6 +25,9 @@ namespace UnityEngine
             set { m_Offset = value; ShapeChanged(); }
         }
 
+        /// <summary>The body on this object or the nearest one above it.</summary>
+        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>(true);
+
         public bool isTrigger
         {
             get => m_IsTrigger;
