@@ -1082,7 +1082,8 @@ public class GridInventory : NetworkBehaviour
         foreach (var pair in new List<KeyValuePair<string, ComboEffectBase>>(lastAppliedComboEffects))
         {
             if (counts.ContainsKey(pair.Key) || !pair.Value) continue;
-            pair.Value.ClearAvatar();
+            // Its statuses come off now; the avatar stays set while the object lives out the frame.
+            if (pair.Value.isEnabled) pair.Value.Disable();
             NetworkServer.Destroy(pair.Value.gameObject);
             lastAppliedComboEffects.Remove(pair.Key);
         }
@@ -1096,8 +1097,9 @@ public class GridInventory : NetworkBehaviour
                 var go = Instantiate(category.comboEffectPrefab, transform);
                 combo = go.GetComponent<ComboEffectBase>();
                 if (!combo) { Destroy(go); continue; }
-                NetworkServer.Spawn(go);
+                // The avatar is set before the spawn: the effect's start (a dark cloud's cloud) reads it.
                 combo.SetAvatar(pair.Key, UnitAvatar);
+                NetworkServer.Spawn(go);
                 lastAppliedComboEffects[pair.Key] = combo;
             }
             if (combo.isEnabled && combo.comboCount == pair.Value) continue;

@@ -1,7 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine.Events): UnityAction delegates and UnityEvent invoke lists
-// (AddListener/RemoveListener/RemoveAllListeners/Invoke run the listeners in the order they were added).
+// (AddListener/RemoveListener/RemoveAllListeners/Invoke run the listeners in the order they were added), and the
+// persistent calls an editor sets (UnityEditor.Events.UnityEventTools): a target object and its method, serialized,
+// so Instantiate copies them and points a target inside the copied hierarchy at its copy; Invoke runs them first.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -12,7 +15,34 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
+        [Serializable]
+        internal class PersistentCall
+        {
+            public Object target;
+            public string methodName;
+        }
+
         private readonly List<Delegate> listeners = new List<Delegate>();
+        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        internal void AddPersistent(Delegate call)
+        {
+            m_PersistentCalls.Add(new PersistentCall { target = call.Target as Object, methodName = call.Method.Name });
+        }
+
+        /// <summary>Runs the persistent calls whose target still lives.</summary>
+        protected void InvokePersistent(object[] args)
+        {
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            {
+                if (!call.target) continue;
+                MethodInfo method = call.target.GetType().GetMethod(call.methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                    null, Array.ConvertAll(args, a => a == null ? typeof(object) : a.GetType()), null)
+                    ?? Array.Find(call.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
+                        m => m.Name == call.methodName && m.GetParameters().Length == args.Length);
+                method?.Invoke(call.target, args);
+            }
+        }
 
         protected void Add(Delegate call)
         {
@@ -50,6 +80,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent(new object[0]);
             foreach (Delegate call in Snapshot())
             {
                 ((UnityAction)call)();
@@ -65,10 +96,21 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(new object[] { arg0 });
             foreach (Delegate call in Snapshot())
             {
                 ((UnityAction<T0>)call)(arg0);
             }
         }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    /// <summary>The editor's way of wiring a serialized call (the target object and method of the delegate).</summary>
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) { unityEvent.AddPersistent(call); }
+        public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) { unityEvent.AddPersistent(call); }
     }
 }
