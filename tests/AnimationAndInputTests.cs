@@ -210,4 +210,30 @@ public class AnimationAndInputTests : FirstSceneTest
         Assert.True(player.hp > 50, $"player at {player.hp}");
         Assert.Empty(Exceptions);
     }
+
+    // A weapon that names its own animator layer (one synced to the base layer) swings with that layer's clips instead
+    // of the default ones: here an attack whose clip strikes twice, its second strike on a fresh target list.
+    [Fact]
+    public void AWeaponsOwnLayerReplacesTheDefaultClips()
+    {
+        PlayerAvatar player = StartFighting();
+        var controller = (UnityEditor.Animations.AnimatorController)player.GetComponent<WeaponControllerSimple>().animator.runtimeAnimatorController;
+        var own = new UnityEditor.Animations.AnimatorControllerLayer { name = "Twice", syncedLayerIndex = 0 };
+        var clip = new AnimationClip { length = 0.25f };
+        clip.AddEvent(new AnimationEvent { time = 0f, functionName = "BeginAttackAnimation" });
+        clip.AddEvent(new AnimationEvent { time = 0.05f, functionName = "CreateBasicAttackProjectile" });
+        clip.AddEvent(new AnimationEvent { time = 0.1f, functionName = "ResetSharedTargetList" });
+        clip.AddEvent(new AnimationEvent { time = 0.15f, functionName = "CreateBasicAttackProjectile" });
+        clip.AddEvent(new AnimationEvent { time = 0.25f, functionName = "EndAttackAnimation" });
+        own.SetOverrideMotion(Array.Find(controller.layers[0].stateMachine.states, s => s.state.name == "Attack0").state, clip);
+        controller.AddLayer(own);
+        Equip(player, typeof(WeaponSimple_SwordAndShield), EWeaponType.SwordAndShield, w => w.GetComponent<WeaponSimple>().animatorLayer = 1);
+        UnitAvatar monster = MonsterAt(player, 1f);
+
+        AimAt(monster.transform.position);
+        Tap("Fire");
+        Step(30);
+        Assert.Equal(monster.MaxHp - 20, monster.hp);
+        Assert.Empty(Exceptions);
+    }
 }

@@ -48,7 +48,10 @@ namespace Mirror.RemoteCalls
             Register(componentType, functionFullName, RemoteCallType.ClientRpc, func, false);
         }
 
-        /// <summary>Runs the registered invoker on the component, reading the arguments from the reader.</summary>
+        /// <summary>
+        /// Runs the registered invoker on the component, reading the arguments from the reader. As with a real message,
+        /// an exception in the body is logged on the receiving side and the sender goes on.
+        /// </summary>
         internal static bool Invoke(string functionFullName, RemoteCallType callType, NetworkReader reader, NetworkBehaviour component, NetworkConnectionToClient senderConnection)
         {
             if (!remoteCallDelegates.TryGetValue(functionFullName, out Invoker invoker) || invoker.callType != callType
@@ -57,7 +60,8 @@ namespace Mirror.RemoteCalls
                 UnityEngine.Debug.LogWarning($"Found no receiver for {callType} {functionFullName} on {component}");
                 return false;
             }
-            invoker.function(component, reader, senderConnection);
+            try { invoker.function(component, reader, senderConnection); }
+            catch (Exception e) { UnityEngine.Debug.LogException(e); }
             return true;
         }
     }

@@ -70,9 +70,16 @@ namespace UnityEditor.Animations
         }
     }
 
+    public struct ChildAnimatorState
+    {
+        public AnimatorState state;
+    }
+
     public class AnimatorStateMachine
     {
         readonly List<AnimatorState> m_States = new List<AnimatorState>();
+
+        public ChildAnimatorState[] states { get { return m_States.ConvertAll(s => new ChildAnimatorState { state = s }).ToArray(); } }
 
         /// <summary>The first state added, unless set.</summary>
         public AnimatorState defaultState;
