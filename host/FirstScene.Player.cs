@@ -29,7 +29,7 @@ static partial class FirstScene
             typeof(PlayerLocalDataStorage), typeof(LevelController), typeof(SkillController), typeof(WeaponControllerSimple),
             typeof(WeaponSkillController), typeof(QuestController), typeof(ItemController), typeof(IntegratedActionController),
             typeof(FarmAbilityController), typeof(MiracleController), typeof(TreeShopItemStorage), typeof(PocketDimensionItemStorage),
-            typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(CharacterDash), typeof(TopdownActorRenderingMetadata), typeof(LoreController));
+            typeof(CircleCollider2D), typeof(TopdownRigidbody), typeof(Rigidbody2D), typeof(CharacterDash), typeof(TopdownActorRenderingMetadata), typeof(LoreController));
         player.GetComponent<NetworkPlayer>().playerSpawner = player.GetComponent<PlayerSpawner>();
         player.GetComponent<PlayerAvatar>().Inventory = player.GetComponent<GridInventory>();
         // The hitbox on the world's first layer: melee swings and bullets hurt only hitboxes.
@@ -51,6 +51,7 @@ static partial class FirstScene
         // The shoulders the weapons hang on and swing from (WeaponControllerSimple aims them at the cursor).
         var weapons = player.GetComponent<WeaponControllerSimple>();
         weapons.animator = actor.body.GetComponent<Animator>();
+        WeaponAnimation(weapons);
         weapons.shoulder = Shoulder(player, "Shoulder");
         weapons.subShoulder = Shoulder(player, "SubShoulder");
         weapons.mainWeaponParent = weapons.shoulder.swingPoint;
