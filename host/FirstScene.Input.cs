@@ -15,6 +15,7 @@ static partial class FirstScene
         ui.AddAction("Navigate", "<Keyboard>/upArrow");
         ui.AddAction("Submit", "<Keyboard>/enter");
         ui.AddAction("MiddleClick", "<Mouse>/middleButton");
+        ui.AddAction("Cancel", "<Keyboard>/escape");
         asset.AddActionMap("Magic_Joystick");
         asset.AddActionMap("Magic_Keyboard");
         return asset;

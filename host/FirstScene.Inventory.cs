@@ -93,6 +93,10 @@ static partial class FirstScene
             panel.weaponIcons[i].bg = Img(panel.weaponIcons[i].gameObject, "Bg");
             panel.weaponIcons[i].icon = Img(panel.weaponIcons[i].gameObject, "Icon");
         }
+        // The icon made for each spell and active the player holds.
+        panel.skillIconPrefab = EngineLoop.CreatePrefab("SkillIcon", typeof(RectTransform), typeof(UI_PlayerSkillIcon)).GetComponent<UI_PlayerSkillIcon>();
+        panel.skillIconPrefab.bg = Img(panel.skillIconPrefab.gameObject, "Bg");
+        panel.skillIconPrefab.icon = Img(panel.skillIconPrefab.gameObject, "Icon");
         panel.uniquePairHighlightIcon = Rect(panel.inventoryZone.gameObject, "UniquePairHighlight");
         panel.beltImage = Img(root, "Belt");
         panel.showWeaponToggle = Child(panel.skillPanel.gameObject, "ShowWeapon", typeof(RectTransform), typeof(Toggle)).GetComponent<Toggle>();
@@ -112,7 +116,8 @@ static partial class FirstScene
         icon.bgImage = Img(go, "Bg");
         icon.iconImage = Img(go, "Icon");
         icon.whiteIconImage = Img(go, "WhiteIcon");
-        icon.subIconImages = new Image[0];
+        // The sub icon a charm may show over its own (a spell book's spell).
+        icon.subIconImages = new[] { Img(go, "SubIcon") };
         icon.powerText = Child(go, "Power", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         icon.multiplyText = Child(go, "Multiply", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         icon.quantityText = Child(go, "Quantity", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
@@ -120,6 +125,8 @@ static partial class FirstScene
         icon.conditionImage = Child(go, "Condition", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI)).GetComponent<Animator2D_UI>();
         icon.chainTiedUpImage = Child(go, "Chain", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI)).GetComponent<Animator2D_UI>();
         icon.selectedImage = Child(go, "Selected", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI)).GetComponent<Animator2D_UI>();
+        // The marks' animators draw on their images (read before the closed panel's icons wake).
+        foreach (Animator2D_UI mark in new[] { icon.conditionImage, icon.chainTiedUpImage, icon.selectedImage }) mark.image = mark.GetComponent<Image>();
         return icon;
     }
 

@@ -55,7 +55,7 @@ static partial class FirstScene
         uiModule.submit = InputActionReference.Create(ui.FindAction("Submit"));
         uiModule.middleClick = InputActionReference.Create(ui.FindAction("MiddleClick"));
 
-        GameObject input = Child(root, "PlayerInput", typeof(PlayerInput), typeof(PlayerInputController));
+        GameObject input = Child(root, "PlayerInput", typeof(PlayerInput), typeof(PlayerInputController), typeof(ControlsChangeHandler));
         var playerInput = input.GetComponent<PlayerInput>();
         playerInput.actions = actions;
         playerInput.defaultControlScheme = PlayerInputController.KeyboardAndMouseScheme;
@@ -119,6 +119,8 @@ static partial class FirstScene
         var uiCursor = Child(hud, "Cursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(UI_Cursor)).GetComponent<UI_Cursor>();
         uiCursor.image = uiCursor.GetComponent<Image>();
         uiCursor.animator = uiCursor.GetComponent<Animator2D_UI>();
+        Panels(uiManager.GetComponent<UIManager>(), hud, actions);
+        Boxes(hud, manager.playerPrefab.GetComponent<PlayerSpawner>());
         return root;
     }
 

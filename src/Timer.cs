@@ -3,8 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// Counts elapsed time up to <see cref="time"/>. Update adds the given delta and reports true once
-/// the elapsed time reaches <see cref="time"/>; an auto-reset timer then starts over, otherwise it
-/// holds full and keeps reporting true until it is rewound (SetTimer, Ratio).
+/// the elapsed time reaches <see cref="time"/>; an auto-reset timer reads full (Check, Ratio) until
+/// its next Update starts the next cycle, otherwise it holds full and keeps reporting true until it
+/// is rewound (SetTimer, Ratio).
 /// </summary>
 [Serializable]
 public class Timer
@@ -37,6 +38,11 @@ public class Timer
     /// <summary>How many times the timer completed since the last ResetActiveCount.</summary>
     public int ActiveCount { get; private set; }
 
+    /// <summary>Set when an auto-reset timer completed: its next Update starts the next cycle at restartAt.</summary>
+    private bool restartPending;
+
+    private float restartAt;
+
     public Timer(float time = 0f, bool autoReset = true, bool forceInit = true, bool autoSetActive = true,
         bool autoRevertRatio = true, bool useTimeScale = true, bool applyStatusEffect = true)
     {
@@ -53,7 +59,11 @@ public class Timer
     public float Ratio
     {
         get => time > 0f ? timer / time : (timer >= time ? 1f : 0f);
-        set => timer = (autoRevertRatio ? Mathf.Clamp01(value) : value) * time;
+        set
+        {
+            timer = (autoRevertRatio ? Mathf.Clamp01(value) : value) * time;
+            restartPending = false;
+        }
     }
 
     /// <summary>Adds deltaTime and returns true when the timer has reached its time.
@@ -63,6 +73,11 @@ public class Timer
         if (!useTimeScale && Time.timeScale > 0f)
         {
             deltaTime /= Time.timeScale;
+        }
+        if (restartPending)
+        {
+            restartPending = false;
+            timer = restartAt;
         }
         timer += deltaTime;
         if (timer < time)
@@ -75,12 +90,10 @@ public class Timer
         }
         if (autoReset)
         {
-            timer = forceInit || time <= 0f ? 0f : Mathf.Min(timer - time, time);
+            restartAt = forceInit || time <= 0f ? 0f : Mathf.Min(timer - time, time);
+            restartPending = true;
         }
-        else
-        {
-            timer = time;
-        }
+        timer = time;
         return true;
     }
 
@@ -94,6 +107,7 @@ public class Timer
     public void SetTimer(float value = 0f)
     {
         timer = value;
+        restartPending = false;
     }
 
     public float GetTimer()

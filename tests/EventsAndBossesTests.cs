@@ -31,8 +31,7 @@ public class EventsAndBossesTests : IDisposable
         try { Directory.Delete(home, true); } catch (IOException) { } // a background save may still be writing
     }
 
-    /// <summary>The new game of the first scene, run until the local player stands on its first floor; the HUD gets
-    /// the panels the events open.</summary>
+    /// <summary>The new game of the first scene, run until the local player stands on its first floor.</summary>
     static PlayerAvatar Start()
     {
         // The program's localization, afresh: the shipped text folder (earlier tests may point the engine elsewhere).
@@ -64,16 +63,6 @@ public class EventsAndBossesTests : IDisposable
         avatar.Networkfaction = "Hero"; // as the player prefab would carry it
         Resources.Register("ParticleFx/Blood", EngineLoop.CreatePrefab("Blood", typeof(ParticleFx)));
         Pooled(EngineLoop.CreatePrefab("DamageParticle", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(UI_DamageParticle)).GetComponent<UI_DamageParticle>());
-        Transform hud = UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).transform;
-        // The UI's dynamic HUD root (the host builds only the world and HUD roots).
-        Child(UIManager.Instance.gameObject, "DynamicHUD", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(UIRoot))
-            .GetComponent<UIRoot>().rootType = EUIObjectPoolingParent.DynamicHUD;
-        foreach (System.Type panel in new[] { typeof(UI_BossPanel), typeof(UI_PausePanel) })
-            Child(hud.gameObject, panel.Name, typeof(RectTransform), typeof(CanvasGroup), panel).SetActive(false);
-        var letterBox = Child(hud.gameObject, "LetterBox", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_EventLetterBox)).GetComponent<UI_EventLetterBox>();
-        letterBox.canvasGroup = letterBox.GetComponent<CanvasGroup>();
-        letterBox.topImage = Child(letterBox.gameObject, "Top", typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
-        letterBox.bottomImage = Child(letterBox.gameObject, "Bottom", typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
         EngineLoop.Step();
         return avatar;
     }
@@ -383,37 +372,17 @@ public class EventsAndBossesTests : IDisposable
         Assert.True(spawner.chapter3RewardObject.activeSelf);
     }
 
-    /// <summary>The speech bubble as the UI manager prefab pools it: its box, wrapper, name and typed text.</summary>
-    static UI_SpeechBubble SpeechBubblePrefab()
-    {
-        GameObject prefab = EngineLoop.CreatePrefab("SpeechBubble", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_SpeechBubble));
-        var bubble = prefab.GetComponent<UI_SpeechBubble>();
-        bubble.talkboxRoot = Child(prefab, "Talkbox", typeof(RectTransform)).GetComponent<RectTransform>();
-        GameObject wrapper = Child(bubble.talkboxRoot.gameObject, "Wrapper", typeof(RectTransform), typeof(CanvasGroup), typeof(UnityEngine.UI.VerticalLayoutGroup));
-        bubble.wrapper = wrapper.GetComponent<RectTransform>();
-        bubble.wrapperCanvasGroup = wrapper.GetComponent<CanvasGroup>();
-        bubble.wrapperLayoutGroup = wrapper.GetComponent<UnityEngine.UI.VerticalLayoutGroup>();
-        bubble.nameText = Child(wrapper, "Name", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
-        bubble.talkingText = Child(wrapper, "Talking", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(Febucci.UI.Core.TypewriterCore)).GetComponent<TMPro.TextMeshProUGUI>();
-        bubble.point = Child(bubble.talkboxRoot.gameObject, "Point").transform;
-        bubble.despawnGuide = Child(bubble.talkboxRoot.gameObject, "DespawnGuide", typeof(RectTransform)).GetComponent<RectTransform>();
-        return bubble;
-    }
-
     /// <summary>The chapter's end event as its floor holds it, at the origin, with its seed room named after the first
-    /// floor: actors, rooms, effects; the HUD gets the flash and hit warning, the camera its glitch.</summary>
+    /// floor: actors, rooms, effects; the HUD gets the hit warning, the camera its glitch.</summary>
     static Desert_EndEvent DesertEndEvent()
     {
         Transform hud = UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).transform;
-        var flash = Child(hud.gameObject, "Flash", typeof(RectTransform), typeof(CanvasGroup), typeof(UnityEngine.UI.Image), typeof(UI_FlashScreen)).GetComponent<UI_FlashScreen>();
-        flash.flashImage = flash.GetComponent<UnityEngine.UI.Image>();
         Child(hud.gameObject, "HitWarning", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_HitWarning));
         GameCamera.Instance.glitch = GameCamera.Instance.gameObject.AddComponent<Glitch>();
         TargetTracker tracker = GameCamera.Instance.targetTracker;
         tracker.veryShortShake = Child(tracker.gameObject, "Shake", typeof(ShakeCamera)).GetComponent<ShakeCamera>();
         tracker.shakePool = new[] { Child(tracker.gameObject, "Shake1", typeof(ShakeCamera)).GetComponent<ShakeCamera>(),
             Child(tracker.gameObject, "Shake2", typeof(ShakeCamera)).GetComponent<ShakeCamera>() };
-        Pooled(SpeechBubblePrefab());
 
         GameObject prefab = EngineLoop.CreatePrefab("Desert_EndEvent", typeof(NetworkIdentity), typeof(Desert_EndEvent));
         var endEvent = prefab.GetComponent<Desert_EndEvent>();
@@ -447,8 +416,6 @@ public class EventsAndBossesTests : IDisposable
         var weapons = player.GetComponent<WeaponControllerSimple>();
         weapons.shoulder = Child(player.gameObject, "Shoulder", typeof(WeaponShoulder)).GetComponent<WeaponShoulder>();
         weapons.subShoulder = Child(player.gameObject, "SubShoulder", typeof(WeaponShoulder)).GetComponent<WeaponShoulder>();
-        // The game over label that follows the deaths is not built here: its run-ending path stays off.
-        player.SetSafeMode(true);
         player.transform.position = new Vector3(3f, -2f, 0f);
         Desert_EndEvent endEvent = DesertEndEvent();
         Steps(60);
@@ -510,7 +477,6 @@ public class EventsAndBossesTests : IDisposable
     public void BossFightEndsWhenEveryPlayerHasFallen()
     {
         PlayerAvatar player = Start();
-        player.SetSafeMode(true); // the game over label that would follow is not built here
         SeedBossSpawner spawner = BossSpawner(player);
         EngineLoop.Step();
         spawner.SpawnBoss(player.gameObject);

@@ -247,7 +247,7 @@ public class MultiplayerTests : IDisposable
     public void GameIsOverWhenTheLastLivingPlayerLeaves()
     {
         PlayerSpawner host = Host();
-        var label = Panel<UI_GameOverLabel>(); // the label only: the run's results on it are not built here
+        var label = UIManager.Instance.GetElement<UI_GameOverLabel>();
         int gameOvers = 0;
         host.OnGameOverServerside += () => gameOvers++;
         NetworkConnectionToClient client = Remote(7);
@@ -280,14 +280,7 @@ public class MultiplayerTests : IDisposable
         steam.AddComponent<SingletonObject>().singletonGUID = "SteamManager";
         LobbyManager lobbies = steam.AddComponent<LobbyManager>();
         steam.SetActive(true);
-        Panel<UI_MessageBoxHolder>();
-        var box = Panel<UI_MessageBox_YesNo>(b =>
-        {
-            b.hasControl = true;
-            b.text = Text<TMPro.TextMeshProUGUI>(b.gameObject, "Text");
-            b.yesButton = Text<UnityEngine.UI.Button>(b.gameObject, "Yes");
-            b.noButton = Text<UnityEngine.UI.Button>(b.gameObject, "No");
-        });
+        var box = UIManager.Instance.GetElement<UI_MessageBox_YesNo>();
         GameObject icon = EngineLoop.CreatePrefab("MemberIcon", typeof(RectTransform), typeof(UI_MultiplayerUserIcon));
         var iconParts = icon.GetComponent<UI_MultiplayerUserIcon>();
         (iconParts.userNameText, iconParts.hostImage, iconParts.faceImage) = (Text<TMPro.TextMeshProUGUI>(icon, "Name"), Text<UnityEngine.UI.Image>(icon, "Host"), Text<UnityEngine.UI.RawImage>(icon, "Face"));

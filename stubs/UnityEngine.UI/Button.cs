@@ -11,8 +11,8 @@ namespace UnityEngine.UI
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
-        // Not copied by Instantiate: a copy starts with no runtime listeners, as in Unity.
-        [NonSerialized] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        // Copied by Instantiate with its persistent listeners; a copy starts with no runtime listeners, as in Unity.
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
         public ButtonClickedEvent onClick
         {
