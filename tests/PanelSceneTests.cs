@@ -139,24 +139,32 @@ public class PanelSceneTests : FirstSceneTest
         Assert.False(pause.IsOpened);
         Assert.Equal(1f, Time.timeScale);
 
-        BratavexNetworkAuthenticator.AccessDeny_InDungeon = true; // the run has gone into its dungeon
-        TapUI("Cancel");
-        Assert.True(pause.giveupButton.activeSelf);
-        pause.giveupButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
-        var box = Element<UI_MessageBox_YesNo>();
-        Assert.True(box.IsOpened);
-        box.noButton.onClick.Invoke();
-        Assert.False(box.IsOpened);
-        Assert.True(pause.IsOpened);
-        Assert.False(NetworkClient.localPlayer.GetComponent<PlayerAvatar>().IsDead);
+        // Give up is offered once the run is closed to joiners in its dungeon (nothing in the game's code sets it yet).
+        BratavexNetworkAuthenticator.AccessDeny_InDungeon = true;
+        try
+        {
+            TapUI("Cancel");
+            Assert.True(pause.giveupButton.activeSelf);
+            pause.giveupButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
+            var box = Element<UI_MessageBox_YesNo>();
+            Assert.True(box.IsOpened);
+            box.noButton.onClick.Invoke();
+            Assert.False(box.IsOpened);
+            Assert.True(pause.IsOpened);
+            Assert.False(NetworkClient.localPlayer.GetComponent<PlayerAvatar>().IsDead);
 
-        pause.giveupButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
-        box.yesButton.onClick.Invoke();
-        Step();
-        Assert.False(pause.IsOpened);
-        Assert.True(NetworkClient.localPlayer.GetComponent<PlayerAvatar>().IsDead);
-        Assert.True(Element<UI_GameOverLabel>().IsOpened);
-        Assert.Empty(Exceptions);
+            pause.giveupButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
+            box.yesButton.onClick.Invoke();
+            Step();
+            Assert.False(pause.IsOpened);
+            Assert.True(NetworkClient.localPlayer.GetComponent<PlayerAvatar>().IsDead);
+            Assert.True(Element<UI_GameOverLabel>().IsOpened);
+            Assert.Empty(Exceptions);
+        }
+        finally
+        {
+            BratavexNetworkAuthenticator.AccessDeny_InDungeon = false;
+        }
     }
 
     // The player steps up to a boss: its intro plays under the boss panel and the letterbox, where Esc opens no pause;
