@@ -126,18 +126,6 @@ static partial class FirstScene
     }
 
     /// <summary>A button; its click calls the handler given (a persistent listener, as the editor wires it).</summary>
-    static UI_BratavexButton Button(GameObject parent, string name, UnityEngine.Events.UnityAction onClick)
-    {
-        var button = Child(parent, name, typeof(RectTransform), typeof(Image), typeof(UI_BratavexButton)).GetComponent<UI_BratavexButton>();
-        if (onClick != null) UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, onClick);
-        return button;
-    }
-
-    static TextMeshProUGUI Text(GameObject parent, string name)
-    {
-        return Child(parent, name, typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-    }
-
     static T Pooled<T>() where T : UI_ObjectPoolable
     {
         return EngineLoop.CreatePrefab(typeof(T).Name, typeof(RectTransform), typeof(CanvasGroup), typeof(T)).GetComponent<T>();

@@ -18,9 +18,9 @@ static partial class FirstScene
     static void FakeTitleLobby(GameObject hud)
     {
         var lobby = ClosedPanel<UI_FakeTitleLobby>(hud, "FakeTitleLobby");
-        WiredButton(lobby.gameObject, "StartButton", lobby.StartGame);
-        WiredButton(lobby.gameObject, "OptionsButton", lobby.OpenOptionPanel);
-        WiredButton(lobby.gameObject, "QuitButton", lobby.QuitGame);
+        Button(lobby.gameObject, "StartButton", lobby.StartGame);
+        Button(lobby.gameObject, "OptionsButton", lobby.OpenOptionPanel);
+        Button(lobby.gameObject, "QuitButton", lobby.QuitGame);
     }
 
     /// <summary>
@@ -37,7 +37,7 @@ static partial class FirstScene
         panel.tab.tabContents = new GameObject[pages.Length];
         for (int i = 0; i < pages.Length; i++)
         {
-            Button button = WiredButton(panel.tab.gameObject, pages[i] + "TabButton", null);
+            Button button = Button(panel.tab.gameObject, pages[i] + "TabButton", null);
             UnityEventTools.AddIntPersistentListener(button.onClick, panel.SelectTab, i);
             var tabButton = button.gameObject.AddComponent<UI_OptionTabButton>();
             tabButton.butttonImage = button.GetComponent<Image>();
@@ -69,8 +69,8 @@ static partial class FirstScene
         (fps.box, fps.valueText, fps.valueLimits) = (fps.GetComponent<UI_HorizontalSelectionBox>(), fpsText, new[] { 0, 1, 2, 3, 4 });
         fps.valueDescriptions = LocalizedTexts("UI_Options_Off", "60", "120", "144", "240");
 
-        WiredButton(panel.tab.tabContents[2], "ResetKeybindingsButton", panel.ResetKeybindings);
-        WiredButton(panel.gameObject, "CloseButton", panel.Close);
+        Button(panel.tab.tabContents[2], "ResetKeybindingsButton", panel.ResetKeybindings);
+        Button(panel.gameObject, "CloseButton", panel.Close);
     }
 
     /// <summary>An option row of an integer option: its selection box, one text a value.</summary>
@@ -123,7 +123,7 @@ static partial class FirstScene
         GameObject element = EngineLoop.CreatePrefab("CostumeListElement", typeof(RectTransform), typeof(Image), typeof(UI_BratavexButton), typeof(UI_CostumeListElement));
         var listElement = element.GetComponent<UI_CostumeListElement>();
         listElement.button = element.GetComponent<UI_BratavexButton>();
-        listElement.nameText = TextChild(element, "Name");
+        listElement.nameText = Text(element, "Name");
         listElement.iconImage = Img(element, "Icon");
         listElement.equippedCursor = Rect(element, "EquippedCursor");
         listElement.backgroundImage = element.GetComponent<Image>();
@@ -133,15 +133,15 @@ static partial class FirstScene
 
         GameObject tooltip = Rect(root, "Tooltip").gameObject;
         panel.tooltipBackgroundImage = tooltip.AddComponent<Image>();
-        panel.tooltipNameText = TextChild(tooltip, "Name");
-        panel.tooltipFlavortextText = TextChild(tooltip, "Flavortext");
-        panel.tooltipEffectText = TextChild(tooltip, "Effect");
+        panel.tooltipNameText = Text(tooltip, "Name");
+        panel.tooltipFlavortextText = Text(tooltip, "Flavortext");
+        panel.tooltipEffectText = Text(tooltip, "Effect");
         panel.tooltipIconImage = Img(tooltip, "Icon");
         panel.tooltipEquippedCursor = Rect(tooltip, "EquippedCursor");
         panel.tooltipLocked = Rect(tooltip, "Locked").gameObject;
-        panel.tooltipUnlockConditionText = TextChild(panel.tooltipLocked, "UnlockCondition");
+        panel.tooltipUnlockConditionText = Text(panel.tooltipLocked, "UnlockCondition");
         panel.hardModeValue = Rect(tooltip, "HardModeValue").gameObject;
-        panel.hardModeValueText = TextChild(panel.hardModeValue, "Value");
+        panel.hardModeValueText = Text(panel.hardModeValue, "Value");
         panel.startingItem = Rect(tooltip, "StartingItem");
         panel.startingItemContentsZone = Rect(panel.startingItem.gameObject, "Items");
         panel.startingItemIcon = EngineLoop.CreatePrefab("StartingItemIcon", typeof(RectTransform), typeof(UI_ItemIcon)).GetComponent<UI_ItemIcon>();
@@ -155,22 +155,9 @@ static partial class FirstScene
         skinIcon.equippedObject = Rect(skin, "Equipped").gameObject;
         skinIcon.purchaseObject = Rect(skin, "Purchase").gameObject;
         skinIcon.purchaseObjectImage = Img(skinIcon.purchaseObject, "Icon");
-        skinIcon.purchasePriceText = TextChild(skinIcon.purchaseObject, "Price");
+        skinIcon.purchasePriceText = Text(skinIcon.purchaseObject, "Price");
         UnityEventTools.AddPersistentListener(skin.GetComponent<UI_BratavexButton>().onClick, skinIcon.OnClick);
         panel.skinIconPrefab = skinIcon;
-    }
-
-    static TextMeshProUGUI TextChild(GameObject parent, string name)
-    {
-        return Child(parent, name, typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-    }
-
-    /// <summary>A button whose click calls a method of the scene's objects (a persistent call, as the inspector sets it).</summary>
-    static Button WiredButton(GameObject parent, string name, UnityAction click)
-    {
-        var button = Child(parent, name, typeof(RectTransform), typeof(Image), typeof(UI_BratavexButton)).GetComponent<UI_BratavexButton>();
-        if (click != null) UnityEventTools.AddPersistentListener(button.onClick, click);
-        return button;
     }
 
     /// <summary>A UI that does not take the control, closed (inactive) until its caller opens it.</summary>

@@ -6,7 +6,9 @@
 using System;
 using Mirror;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
@@ -135,6 +137,19 @@ static partial class FirstScene
     static RectTransform Rect(GameObject parent, string name)
     {
         return Child(parent, name, typeof(RectTransform)).GetComponent<RectTransform>();
+    }
+
+    /// <summary>A button whose click calls a method of the scene's objects (a persistent call, as the inspector sets it).</summary>
+    static UI_BratavexButton Button(GameObject parent, string name, UnityAction onClick)
+    {
+        var button = Child(parent, name, typeof(RectTransform), typeof(Image), typeof(UI_BratavexButton)).GetComponent<UI_BratavexButton>();
+        if (onClick != null) UnityEventTools.AddPersistentListener(button.onClick, onClick);
+        return button;
+    }
+
+    static TextMeshProUGUI Text(GameObject parent, string name)
+    {
+        return Child(parent, name, typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
     }
 
     /// <summary>A panel that takes the control when open, closed (inactive) until its key or caller opens it.</summary>

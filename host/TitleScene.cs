@@ -38,19 +38,19 @@ static partial class FirstScene
         controller.interactableHud = menu.GetComponent<CanvasGroup>();
         var titleMenu = ClosedPanel<UIBase>(menu, "TitleMenu");
         controller.defaultPanel = titleMenu;
-        Button start = WiredButton(titleMenu.gameObject, "StartButton", titleMenu.Close);
+        Button start = Button(titleMenu.gameObject, "StartButton", titleMenu.Close);
         if (NetworkManager.singleton) UnityEventTools.AddPersistentListener(start.onClick, NetworkManager.singleton.StartHost);
         titleMenu.defaultSelectable = start.gameObject;
-        WiredButton(titleMenu.gameObject, "ProfilesButton", SaveProfilePanel(menu).Open);
+        Button(titleMenu.gameObject, "ProfilesButton", SaveProfilePanel(menu).Open);
 
         controller.languagePanel = LanguagePanel(canvas);
         var data = ClosedPanel<UI_DataAgreementPanel>(canvas, "DataAgreementPanel");
-        WiredButton(data.gameObject, "AgreeButton", data.Agree);
-        WiredButton(data.gameObject, "DeclineButton", data.Decline);
+        Button(data.gameObject, "AgreeButton", data.Agree);
+        Button(data.gameObject, "DeclineButton", data.Decline);
         controller.dataPanel = data;
         var earlyAccess = ClosedPanel<UI_EAScreen>(canvas, "EAScreen");
-        WiredButton(earlyAccess.gameObject, "NeverShowAgainButton", earlyAccess.NeverShowAgain);
-        WiredButton(earlyAccess.gameObject, "CloseButton", earlyAccess.Close);
+        Button(earlyAccess.gameObject, "NeverShowAgainButton", earlyAccess.NeverShowAgain);
+        Button(earlyAccess.gameObject, "CloseButton", earlyAccess.Close);
         controller.eaScreen = earlyAccess;
         controller.cloudSaveComparePanel = CloudSaveComparer(canvas);
         title.SetActive(true);
@@ -77,17 +77,17 @@ static partial class FirstScene
         var panel = ClosedPanel<UI_SaveProfilePanel>(parent, "SaveProfilePanel");
         foreach (string slot in ProfileSlots)
         {
-            Button click = WiredButton(panel.gameObject, slot, null);
+            Button click = Button(panel.gameObject, slot, null);
             var button = click.gameObject.AddComponent<UI_SaveProfileButton>();
             button.slotName = slot;
             button.parentPanel = panel;
-            button.profileInfoText = TextChild(button.gameObject, "Info");
+            button.profileInfoText = Text(button.gameObject, "Info");
             button.selectedImage = Img(button.gameObject, "Selected");
-            button.deleteButton = WiredButton(button.gameObject, "DeleteButton", button.DeleteProfile).gameObject;
+            button.deleteButton = Button(button.gameObject, "DeleteButton", button.DeleteProfile).gameObject;
             UnityEventTools.AddPersistentListener(click.onClick, button.SelectProfile);
             panel.profileButtons.Add(button);
         }
-        WiredButton(panel.gameObject, "CloseButton", panel.Close);
+        Button(panel.gameObject, "CloseButton", panel.Close);
         return panel;
     }
 
@@ -96,13 +96,13 @@ static partial class FirstScene
     {
         var panel = ClosedPanel<UI_CloudSaveComparer>(parent, "CloudSaveComparer");
         GameObject go = panel.gameObject;
-        panel.fileNameText = TextChild(go, "FileName");
-        panel.localSaveFileLastModifiedText = TextChild(go, "LocalLastModified");
-        panel.cloudSaveFileLastModifiedText = TextChild(go, "CloudLastModified");
-        panel.localSaveFileText = TextChild(go, "LocalSave");
-        panel.cloudSaveFileText = TextChild(go, "CloudSave");
-        WiredButton(go, "LocalButton", panel.OnClickLocakButton);
-        WiredButton(go, "CloudButton", panel.OnClickCloudButton);
+        panel.fileNameText = Text(go, "FileName");
+        panel.localSaveFileLastModifiedText = Text(go, "LocalLastModified");
+        panel.cloudSaveFileLastModifiedText = Text(go, "CloudLastModified");
+        panel.localSaveFileText = Text(go, "LocalSave");
+        panel.cloudSaveFileText = Text(go, "CloudSave");
+        Button(go, "LocalButton", panel.OnClickLocakButton);
+        Button(go, "CloudButton", panel.OnClickCloudButton);
         return panel;
     }
 }
