@@ -16,7 +16,7 @@ public class UI_DamageInfo : UI_ObjectPoolable
     public TextMeshProUGUI dpsText;
     public TextMeshProUGUI dps_BestText;
     public TextMeshProUGUI totalDamageText;
-    public Timer despawnTimer = new Timer(5f);
+    public Timer despawnTimer = new Timer(5f, false);
 
     // Update is called once per frame
     void Update()

@@ -15,7 +15,7 @@ public class UI_DamageParticle : UI_ObjectPoolable
     /// <summary>
     /// Text stays fully visible for 0.33 s before it fades.
     /// </summary>
-    protected Timer destroyTimer = new Timer(0.33f);
+    protected Timer destroyTimer = new Timer(0.33f, false);
     
     protected override void Awake()
     {
