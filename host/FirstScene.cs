@@ -112,8 +112,7 @@ static partial class FirstScene
         reward.elementZone = Rect(reward.gameObject, "Elements");
         Panel<UI_AbilityPanel>(hud, "AbilityPanel");
         Panel<UI_LevelUpPanel>(hud, "LevelUpPanel");
-        Panel<UI_ShopPanel>(hud, "ShopPanel");
-        Panel<UI_MysticPotPanel>(hud, "MysticPotPanel");
+        Shops(hud);
         Panel<UI_ConversationPanel>(hud, "ConversationPanel");
         Panel<UI_CutSceneConversationEventPanel>(hud, "CutSceneConversationEventPanel");
         Panel<UI_NewWorldMapPanel>(hud, "NewWorldMapPanel");

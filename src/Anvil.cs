@@ -5,6 +5,7 @@ using UnityEngine;
 /// A prop that offers a few enhancements of the current weapon, rolled on the client
 /// (<see cref="localWeaponList"/>); it is spent once an enhancement is taken.
 /// </summary>
+[RequireComponent(typeof(Interactable))]
 public class Anvil : MonoBehaviour
 {
     [Header("Choices")]
@@ -12,6 +13,23 @@ public class Anvil : MonoBehaviour
 
     /// <summary>The enhancements offered, shown by UI_WeaponEnhancementPanel.</summary>
     public List<EnhancementMetadata> localWeaponList = new List<EnhancementMetadata>();
+
+    private void Awake()
+    {
+        var interactable = GetComponent<Interactable>();
+        if (interactable) interactable.OnInteraction += HandleInteraction;
+    }
+
+    /// <summary>
+    /// E on the anvil: the camera's player rolls the choices (once, until one is taken) and the enhancement panel shows them.
+    /// </summary>
+    private void HandleInteraction(GameObject actor)
+    {
+        var player = actor ? actor.GetComponent<PlayerAvatar>() : null;
+        if (!player || player != GameCamera.Instance.Observer) return;
+        if (localWeaponList.Count == 0) Reroll(player);
+        UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>().Open(this);
+    }
 
     /// <summary>
     /// Rolls the offered enhancements again: as many as the base count plus the player's

@@ -1708,6 +1708,23 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
     }
 
     /// <summary>
+    /// Sent by the role graph (FunctionNode_CallMethod "OpenShop"): opens the trade between the player whose camera
+    /// watches the talk (the buyer UI_ShopPanel serves) and this NPC's stock (<see cref="CurrentSelling"/>), with the
+    /// buyer's inventory beside it (closing the inventory closes the shop).
+    /// </summary>
+    public void OpenShop()
+    {
+        UnitAvatar buyer = GameCamera.Instance.Observer;
+        if (!buyer || !CurrentSelling)
+        {
+            return;
+        }
+
+        UIManager.Instance.GetElement<UI_ShopPanel>().Open(buyer.Name, buyer, buyer.Inventory, Avatar.Name, Avatar, CurrentSelling, ETradeType.BuyAndSell);
+        UIManager.Instance.GetElement<UI_CharacterStatusPanel>().Open();
+    }
+
+    /// <summary>
     /// Scans creatures within sightRadius. In Nearest mode, any hostile beats a non-hostile, and
     /// the closer hostile wins. A non-hostile is kept only if it is a player inside
     /// friendSightRadius and no candidate is held yet. Random mode picks uniformly among

@@ -1,0 +1,417 @@
+using System.Collections;
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The shops and the props' panels as a player meets them in the first scene (FirstSceneTest): a merchant's trade and
+// restock, the tree shop of the game over label, the miracle shrine, the fruit skewer, the farm, the anvil and the mystic pot.
+public class ShopSceneTests : FirstSceneTest
+{
+    public override void Dispose()
+    {
+        base.Dispose();
+        ItemDatabase.Initialize();
+    }
+
+    /// <summary>An item of the game's data (Resources "Item") at the price given.</summary>
+    static ItemEntity Item(int id, EItemType type, int price)
+    {
+        var entity = ScriptableObject.CreateInstance<ItemEntity>();
+        (entity.id, entity.type, entity.price) = (id, type, price);
+        Resources.Register("Item/Item_" + id, entity);
+        return entity;
+    }
+
+    static void Link(XNode.Node from, string output, XNode.Node to, string input)
+    {
+        from.GetOutputPort(output).Connect(to.GetInputPort(input));
+    }
+
+    /// <summary>
+    /// A merchant as a social ID places it next to the player (a SocialAvatarSpawer the server spawns): its unit with a
+    /// grid inventory holding the items, in the player's faction, whose role graph's conversation calls "OpenShop".
+    /// </summary>
+    static UnitAI_NewBasic Merchant(PlayerAvatar player, params ItemMetadata[] stock)
+    {
+        var graph = ScriptableObject.CreateInstance<RoleGraph>();
+        graph.name = "Merchant";
+        var entry = graph.AddNode<ConversationEntryNode>();
+        var call = graph.AddNode<FunctionNode_CallMethod>();
+        call.methodName = "OpenShop";
+        var end = graph.AddNode<EndRoleNode>();
+        Link(entry, "to", call, "from");
+        Link(call, "to", end, "from");
+        Resources.Register("Role/Merchant", graph);
+
+        GameObject prefab = EngineLoop.CreatePrefab("Merchant", typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody), typeof(Rigidbody2D),
+            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata), typeof(UnitAvatar), typeof(GridInventory), typeof(UnitAI_NewBasic));
+        var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();
+        actor.body = new GameObject("Body", typeof(SpriteRenderer)).transform;
+        actor.body.SetParent(prefab.transform, false);
+        actor.animator = actor.body.gameObject.AddComponent<Animator2D_SpriteRenderer>();
+        prefab.GetComponent<UnitAvatar>().faction = player.faction;
+        prefab.GetComponent<UnitAvatar>().Inventory = prefab.GetComponent<GridInventory>();
+
+        var social = ScriptableObject.CreateInstance<SocialIDEntity>();
+        social.name = "Merchant";
+        (social.avatarPrefab, social.npcRole, social.startingMoney, social.startingItems) = (prefab, graph, 100, stock);
+        GameObject spawner = Object.Instantiate(EngineLoop.CreatePrefab("MerchantSpawner", typeof(NetworkIdentity), typeof(SocialAvatarSpawer)),
+            player.transform.position + Vector3.right, Quaternion.identity);
+        spawner.GetComponent<SocialAvatarSpawer>().socialID = social;
+        NetworkServer.Spawn(spawner);
+        Step();
+        return spawner.GetComponent<SocialAvatarSpawer>().SpawnedCharacter;
+    }
+
+    /// <summary>The NPC's conversation walked as the conversation panel walks it: node after node from the entry, a frame between.</summary>
+    static IEnumerator Conversation(UnitAI_NewBasic npc)
+    {
+        var graph = SocialIDDatabase.FindRoleByName(npc.roleName).Copy() as RoleGraph;
+        graph.Bind(npc);
+        for (ConversationNode node = graph.GetRootNode(); node; node = node.MoveNext())
+        {
+            yield return node.DoSomething();
+            yield return null;
+        }
+    }
+
+    static void RightClick(Component icon)
+    {
+        ((IPointerClickHandler)icon).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+        Step();
+    }
+
+    static void Yes()
+    {
+        UIManager.Instance.GetElement<UI_MessageBox_YesNo>().yesButton.onClick.Invoke();
+        Step(3);
+    }
+
+    // The merchant's conversation opens its shop beside the player's inventory: the player buys two items with a right
+    // click each and a yes, paying their prices; the third costs more than is left and is refused.
+    [Fact]
+    public void AMerchantSellsWhatThePlayerCanAffordAndRefusesTheRest()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        Item(401, EItemType.Misc, 10);
+        Item(402, EItemType.Misc, 20);
+        Item(403, EItemType.Misc, 500);
+        ItemDatabase.Initialize();
+        UnitAI_NewBasic merchant = Merchant(player, new ItemMetadata(1, 401, 1), new ItemMetadata(2, 402, 1), new ItemMetadata(3, 403, 1));
+        player.AddMoney(50 - player.Money);
+        merchant.StartCoroutine(Conversation(merchant));
+        Step(5);
+
+        var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
+        Assert.True(shop.IsOpened);
+        Assert.Same(merchant.CurrentSelling, shop.Shop);
+        RightClick(shop.shopInventoryIconList[0]);
+        Yes();
+        RightClick(shop.shopInventoryIconList[1]);
+        Yes();
+        Assert.Equal(20, player.Money);
+        Assert.True(player.Inventory.HasItem(ItemDatabase.FindItemById(401), out _, out _, out _));
+        Assert.True(player.Inventory.HasItem(ItemDatabase.FindItemById(402), out _, out _, out _));
+
+        RightClick(shop.shopInventoryIconList[2]);
+        Assert.False(UIManager.Instance.GetElement<UI_MessageBox_YesNo>().IsOpened);
+        Assert.Equal(20, player.Money);
+        Assert.NotNull(shop.Shop.FindItem(2, 0));
+        Assert.Empty(Exceptions);
+    }
+
+    /// <summary>A charm of the game's data: an item whose resource prefab is a plain charm.</summary>
+    static ItemEntity Charm(int id, EItemRarity rarity = EItemRarity.Common)
+    {
+        ItemEntity entity = Item(id, EItemType.Charm, 30);
+        entity.rarity = rarity;
+        entity.resourcePrefab = EngineLoop.CreatePrefab("Charm" + id, typeof(NetworkIdentity), typeof(Charm_Basic));
+        return entity;
+    }
+
+    // With the restock ability, the shop's restock button spends the player's sapphires on two charms of the ones the
+    // player has unlocked, and the next restock costs twice as much: without enough sapphires it is refused.
+    [Fact]
+    public void ARestockSpendsSapphiresAndIsRefusedWithoutEnough()
+    {
+        Charm(411);
+        Charm(412);
+        Item(401, EItemType.Misc, 10);
+        PlayerAvatar player = StartOnFirstFloor();
+        var storage = player.GetComponent<PlayerLocalDataStorage>();
+        storage.Networksapphire = 3;
+        player.AddCustomStat("REPLENISHMENT", 1);
+        UnitAI_NewBasic merchant = Merchant(player, new ItemMetadata(1, 401, 1));
+        merchant.StartCoroutine(Conversation(merchant));
+        Step(5);
+
+        var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
+        Assert.True(shop.replenishmentButton.activeSelf);
+        Assert.Equal("2", shop.replenishmentCostText.text);
+        shop.replenishmentButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
+        Step();
+        Assert.Equal(1, storage.GetSapphire());
+        Assert.Equal(new[] { 411, 412 }, merchant.replenishments.Select(r => r.entityID).OrderBy(id => id));
+        Assert.Equal(2, shop.replenishmentZone.GetComponentsInChildren<UI_ReplenishmentIcon>().Length);
+        Assert.Equal("4", shop.replenishmentCostText.text);
+
+        shop.replenishmentButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
+        Step();
+        Assert.Equal(1, storage.GetSapphire());
+        Assert.Equal(1, merchant.replenishmentTryCount);
+        Assert.Equal("1", shop.sapphireText.text);
+        Assert.Empty(Exceptions);
+    }
+
+    /// <summary>
+    /// The game's UI keys module beside the scene's UI input module, where the scene does not hold it yet (the inventory
+    /// part of the scene brings it with its keys); the tree shop reads its submit and middle click through it.
+    /// </summary>
+    static void UIKeys()
+    {
+        if (!UIInputModule.current) EventSystem.current.gameObject.AddComponent<UIInputModule>();
+    }
+
+    /// <summary>A key of the scene's UI map held for the frames given, then released.</summary>
+    static void HoldUI(string action, int frames)
+    {
+        var key = (UnityEngine.InputSystem.Controls.ButtonControl)PlayerInputController.Instance.playerInput.actions.FindActionMap("UI").FindAction(action).controls.Single();
+        key.SetPressed(true);
+        Step(frames);
+        key.SetPressed(false);
+        Step(2);
+    }
+
+    // After a death the game over label offers the tree shop: its button opens it, the first visit's tutorial is
+    // confirmed, and holding Enter on a node pays its price a sapphire at a time until the node is bought.
+    [Fact]
+    public void TheGameOverLabelsTreeShopSellsANodeForSapphires()
+    {
+        var node = ScriptableObject.CreateInstance<TreeShopItemEntity>();
+        (node.id, node.behaviour, node.priceByQuantity) = (1, TreeShopItemEntity.EBehaviour.PassivePoint, new[] { 2 });
+        Resources.Register("TreeShopItem/PassivePoint", node);
+        TreeShopItemDatabase.Initialize();
+        PlayerAvatar player = StartOnFirstFloor();
+        UIKeys();
+        SwitchManager.SetDestinySwitch("EnableTowntreePortal", true);
+        var storage = player.GetComponent<PlayerLocalDataStorage>();
+        storage.Networksapphire = 3;
+        int passivePoints = player.maxPassivePoint;
+        player.ForceDie();
+        Step(60 * 10);
+
+        var label = UIManager.Instance.GetElement<UI_GameOverLabel>();
+        Assert.True(label.treeShopButton.activeSelf);
+        label.treeShopButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
+        var treeShop = UIManager.Instance.GetElement<UI_TreeShopPanel>();
+        Assert.True(treeShop.IsOpened);
+        Step(40);
+        HoldUI("Submit", 70);
+        Assert.False(UIManager.Instance.GetElement<UI_MessageBox_MultiImageYes>().IsOpened);
+
+        var item = treeShop.treeShopContents.GetComponentsInChildren<UI_TreeShopItem>().Single();
+        item.OnPointerEnter(new PointerEventData(EventSystem.current));
+        HoldUI("Submit", 130);
+        Assert.Equal(1, storage.sapphire);
+        Assert.Equal(1, SaveManager.Current.GetInt("TreeShopItem_1_PurchasedCount", 0));
+        Assert.Equal(passivePoints + 1, player.maxPassivePoint);
+        Assert.True(UIManager.Instance.GetElement<UI_TreeShopPurchasePanel>().IsOpened);
+        Assert.Empty(Exceptions);
+    }
+
+    /// <summary>A prop next to the player: its collider, its Interactable and the game's class that answers E.</summary>
+    static T Prop<T>(PlayerAvatar player) where T : Component
+    {
+        var prop = new GameObject(typeof(T).Name, typeof(BoxCollider2D), typeof(Interactable), typeof(T));
+        prop.transform.position = player.transform.position + Vector3.right;
+        Step(2);
+        return prop.GetComponent<T>();
+    }
+
+    /// <summary>A miracle of the game's data (Resources "Miracle").</summary>
+    static void Miracle(string id)
+    {
+        GameObject prefab = EngineLoop.CreatePrefab("Miracle" + id, typeof(Miracle));
+        prefab.GetComponent<Miracle>().id = id;
+        prefab.GetComponent<Miracle>().aName = new LocalizedString("Miracle_" + id);
+        Resources.Register("Miracle/" + id, prefab);
+    }
+
+    // E at a shrine opens the miracle panel with a card a miracle offered; the card's button and a yes give the player
+    // that miracle, close the panel and spend the shrine.
+    [Fact]
+    public void AShrinesMiracleIsTakenFromItsPanel()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        Miracle("A");
+        Miracle("B");
+        MiracleDatabase.Initialize();
+        var shrine = Prop<MiracleSelector2>(player);
+
+        Tap("Interactive");
+        Step(10);
+        var panel = UIManager.Instance.GetElement<UI_MiraclePanel>();
+        Assert.True(panel.IsOpened);
+        var cards = panel.iconZone.GetComponentsInChildren<UI_MiracleElement>();
+        Assert.Equal(2, cards.Length);
+        cards[1].button.onClick.Invoke();
+        Yes();
+        var miracle = Assert.Single(player.GetComponent<MiracleController>().miracles);
+        Assert.Equal(cards[1].titleText.text, "Miracle_" + miracle.id);
+        Assert.False(panel.IsOpened);
+        Assert.True(shrine.IsUsed);
+        Assert.False(shrine.GetComponent<Interactable>().enabled);
+        MiracleDatabase.Initialize();
+        Assert.Empty(Exceptions);
+    }
+
+    // E at a fruit skewer stand opens its panel: a category of the unlocked charms gets a fruit from its plus button,
+    // and eating the skewer closes the panel and makes the fruit the player's drop bonus for that category.
+    [Fact]
+    public void AFruitSkewerBendsTheDropsTowardTheChosenCategory()
+    {
+        var fruit = ScriptableObject.CreateInstance<ItemCategoryEntity>();
+        (fruit.id, fruit.categoryName) = ("FRUIT", new LocalizedString("ItemCategory_FRUIT"));
+        fruit.categoryIcon = BlankSprites(1)[0];
+        Resources.Register("ItemCategory/FRUIT", fruit);
+        Charm(421).categories.Add("FRUIT");
+        PlayerAvatar player = StartOnFirstFloor();
+        var stand = Prop<FruitSkewerSelector>(player);
+        stand.GetComponent<Interactable>().DoInteraction.AddListener(stand.OpenUI);
+
+        Tap("Interactive");
+        Step(2);
+        var panel = UIManager.Instance.GetElement<UI_FruitSkewerPanel>();
+        Assert.True(panel.IsOpened);
+        var category = panel.fruitIconContainer.GetComponentsInChildren<UI_FruitSkewerCategoryIcon>().Single(c => c.categoryNameText.text == fruit.Name);
+        category.plusButton.onClick.Invoke();
+        Assert.Single(panel.selectedFruitContainer_Plus.GetComponentsInChildren<UI_FruitSkewerSelectedIcon>());
+        Assert.Equal("<color=green>50%</color>", panel.effectInfoContainer.GetComponentInChildren<UI_FruitSkewerEffectInfo>().effectText.text);
+
+        panel.transform.Find("EatButton").GetComponent<UI_BratavexButton>().onClick.Invoke();
+        Step();
+        Assert.False(panel.IsOpened);
+        var bonus = Assert.Single(player.GetComponent<PlayerLocalDataStorage>().fruitSkewerBonus);
+        Assert.Equal(("FRUIT", 1), (bonus.categoryName, bonus.weight));
+        Assert.Empty(Exceptions);
+    }
+
+    static Sprite[] BlankSprites(int count)
+    {
+        var sprites = new Sprite[count];
+        for (int i = 0; i < count; i++) sprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        return sprites;
+    }
+
+    /// <summary>A farm ability of the game's data (Resources "FarmAbility").</summary>
+    static void FarmAbility(string name, int id, FarmAbility.Type type)
+    {
+        GameObject prefab = EngineLoop.CreatePrefab(name, typeof(NetworkIdentity), typeof(FarmAbility));
+        (prefab.GetComponent<FarmAbility>().id, prefab.GetComponent<FarmAbility>().type) = (id, type);
+        Resources.Register("FarmAbility/" + name, prefab);
+    }
+
+    // E at the farm opens its panel: the big abilities in the main zone and the small ones in the sub zone, the saved
+    // choice marked.
+    [Fact]
+    public void TheFarmListsItsAbilitiesWithTheChosenMarked()
+    {
+        FarmAbility("Sprout", 1, global::FarmAbility.Type.Big);
+        FarmAbility("Seed", 2, global::FarmAbility.Type.Small);
+        FarmAbilityDatabase.Initialize();
+        PlayerAvatar player = StartOnFirstFloor();
+        SaveManager.Current.SetString("MainFarmAbility", "Sprout");
+        Prop<FarmAbilityChange>(player);
+
+        Tap("Interactive");
+        Step(2);
+        var panel = UIManager.Instance.GetElement<UI_FarmPanel>();
+        Assert.True(panel.IsOpened);
+        var main = Assert.Single(panel.mainContentsZone.GetComponentsInChildren<UI_FarmElement>());
+        var sub = Assert.Single(panel.subContentsZone.GetComponentsInChildren<UI_FarmElement>());
+        Assert.True(main.selectedCursor.gameObject.activeSelf);
+        Assert.False(sub.selectedCursor.gameObject.activeSelf);
+        FarmAbilityDatabase.Initialize();
+        Assert.Empty(Exceptions);
+    }
+
+    // E at an anvil rolls the enhancements of the player's weapon into its panel; a choice's button and a yes equip the
+    // enhanced weapon, close the panel and spend the anvil.
+    [Fact]
+    public void AnAnvilEnhancesTheWeaponOnce()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        foreach (int id in new[] { 8, 9 })
+        {
+            var enhanced = ScriptableObject.CreateInstance<WeaponEntity>();
+            (enhanced.id, enhanced.enhanceFromId) = (id, 7);
+            enhanced.mainWeaponPrefab = EngineLoop.CreatePrefab("GreatSword" + id, typeof(NetworkIdentity), typeof(WeaponSimple_GreatSword));
+            Resources.Register("Weapon/GreatSword" + id, enhanced);
+        }
+        AnimationAndInputTests.Equip(player, typeof(WeaponSimple_GreatSword), EWeaponType.GreatSword);
+        var anvil = Prop<Anvil>(player);
+
+        Tap("Interactive");
+        Step(2);
+        var panel = UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>();
+        Assert.True(panel.IsOpened);
+        var choices = panel.tableZone.GetComponentsInChildren<UI_WeaponEnhancementButton>();
+        Assert.Equal(new[] { 8, 9 }, choices.Select(c => c.enhancementMetadata.enhanced.id).OrderBy(id => id));
+        choices[0].GetComponent<UI_BratavexButton>().onClick.Invoke();
+        Yes();
+        Assert.Equal(choices[0].enhancementMetadata.enhanced.id, player.GetComponent<WeaponControllerSimple>().currentWeapon.entityId);
+        Assert.False(panel.IsOpened);
+        Assert.False(anvil.GetComponent<Interactable>().enabled);
+        WeaponDatabase.Destroy();
+        Assert.Empty(Exceptions);
+    }
+
+    /// <summary>
+    /// The character panel's covers and item selection screen where the scene does not hold them yet (the inventory part
+    /// of the scene brings them): the inventory modes other than None show or hide them.
+    /// </summary>
+    static void InventoryModes()
+    {
+        var panel = UIManager.Instance.GetElement<UI_CharacterStatusPanel>();
+        if (panel.inventoryCover) return;
+        RectTransform Part(string name) => new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
+        (panel.inventoryCover, panel.potionStorageCover, panel.identificationScreen) = (Part("InventoryCover"), Part("PotionStorageCover"), Part("IdentificationScreen"));
+        panel.inventoryCover.SetParent(panel.inventoryZone, false);
+        panel.selectItemScreenText = panel.identificationScreen.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+    }
+
+    // E at a mystic pot opens its panel beside the inventory in the pot's mode: clicked charms go into the pot while
+    // they share the first one's rarity; closing the inventory empties the pot.
+    [Fact]
+    public void AMysticPotTakesCharmsOfOneRarity()
+    {
+        Charm(431);
+        Charm(432);
+        Charm(433, EItemRarity.Rare);
+        PlayerAvatar player = StartOnFirstFloor();
+        InventoryModes();
+        foreach (int id in new[] { 431, 433, 432 }) player.Inventory.AddItem(new ItemMetadata(id, id));
+        var pot = Prop<MysticPot>(player);
+
+        Tap("Interactive");
+        Step(2);
+        var inventory = UIManager.Instance.GetElement<UI_CharacterStatusPanel>();
+        Assert.True(UIManager.Instance.GetElement<UI_MysticPotPanel>().IsOpened);
+        Assert.True(inventory.IsOpened);
+        Assert.Same(pot, inventory.MysticPotBinding);
+        foreach (int id in new[] { 431, 433, 432 })
+        {
+            player.Inventory.HasItem(ItemDatabase.FindItemById(id), out sbyte x, out sbyte y, out _);
+            RightClick(inventory.GetItemIcon(new ItemPosition(x, y)));
+        }
+        Assert.Equal(new[] { 431, 432 }, pot.SelectedItems.Select(i => i.Entity.id));
+
+        inventory.Close();
+        Assert.Empty(pot.SelectedItems);
+        Assert.Null(inventory.MysticPotBinding);
+        Assert.Empty(Exceptions);
+    }
+}
