@@ -10,10 +10,22 @@ using Object = UnityEngine.Object;
 // restock, the tree shop of the game over label, the miracle shrine, the fruit skewer, the farm, the anvil and the mystic pot.
 public class ShopSceneTests : FirstSceneTest
 {
+    /// <summary>The databases loaded again without this test's assets.</summary>
     public override void Dispose()
     {
         base.Dispose();
         ItemDatabase.Initialize();
+        TreeShopItemDatabase.Initialize();
+        MiracleDatabase.Initialize();
+        FarmAbilityDatabase.Initialize();
+        WeaponDatabase.Destroy();
+        ReloadRoles();
+    }
+
+    /// <summary>The role graphs, which load on the first lookup, loaded again at the next.</summary>
+    static void ReloadRoles()
+    {
+        typeof(SocialIDDatabase).GetField("roles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
     }
 
     /// <summary>An item of the game's data (Resources "Item") at the price given.</summary>
@@ -45,6 +57,7 @@ public class ShopSceneTests : FirstSceneTest
         Link(entry, "to", call, "from");
         Link(call, "to", end, "from");
         Resources.Register("Role/Merchant", graph);
+        ReloadRoles();
 
         GameObject prefab = EngineLoop.CreatePrefab("Merchant", typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody), typeof(Rigidbody2D),
             typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata), typeof(UnitAvatar), typeof(GridInventory), typeof(UnitAI_NewBasic));
@@ -107,12 +120,13 @@ public class ShopSceneTests : FirstSceneTest
 
         var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
         Assert.True(shop.IsOpened);
+        Assert.True(UIManager.Instance.GetElement<UI_CharacterStatusPanel>().IsOpened);
         Assert.Same(merchant.CurrentSelling, shop.Shop);
         RightClick(shop.shopInventoryIconList[0]);
         Yes();
         RightClick(shop.shopInventoryIconList[1]);
         Yes();
-        Assert.Equal(20, player.Money);
+        Assert.Equal((20, 130), (player.Money, merchant.Avatar.Money));
         Assert.True(player.Inventory.HasItem(ItemDatabase.FindItemById(401), out _, out _, out _));
         Assert.True(player.Inventory.HasItem(ItemDatabase.FindItemById(402), out _, out _, out _));
 
@@ -132,37 +146,72 @@ public class ShopSceneTests : FirstSceneTest
         return entity;
     }
 
+    /// <summary>
+    /// The first floor's player with the restock ability, the sapphires and money given and charms 411 and 412 unlocked,
+    /// at a merchant's open shop; the restock button is pressed once.
+    /// </summary>
+    static UI_ShopPanel Restocked(int sapphires, int money, out PlayerAvatar player, out UnitAI_NewBasic merchant)
+    {
+        Charm(411);
+        Charm(412);
+        Item(401, EItemType.Misc, 10);
+        player = StartOnFirstFloor();
+        player.GetComponent<PlayerLocalDataStorage>().Networksapphire = sapphires;
+        player.AddCustomStat("REPLENISHMENT", 1);
+        player.AddMoney(money - player.Money);
+        merchant = Merchant(player, new ItemMetadata(1, 401, 1));
+        merchant.StartCoroutine(Conversation(merchant));
+        Step(5);
+        var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
+        Assert.True(shop.replenishmentButton.activeSelf);
+        Assert.Equal("2", shop.replenishmentCostText.text);
+        Restock(shop);
+        return shop;
+    }
+
+    static void Restock(UI_ShopPanel shop)
+    {
+        shop.replenishmentButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
+        Step();
+    }
+
     // With the restock ability, the shop's restock button spends the player's sapphires on two charms of the ones the
     // player has unlocked, and the next restock costs twice as much: without enough sapphires it is refused.
     [Fact]
     public void ARestockSpendsSapphiresAndIsRefusedWithoutEnough()
     {
-        Charm(411);
-        Charm(412);
-        Item(401, EItemType.Misc, 10);
-        PlayerAvatar player = StartOnFirstFloor();
+        UI_ShopPanel shop = Restocked(3, 0, out PlayerAvatar player, out UnitAI_NewBasic merchant);
         var storage = player.GetComponent<PlayerLocalDataStorage>();
-        storage.Networksapphire = 3;
-        player.AddCustomStat("REPLENISHMENT", 1);
-        UnitAI_NewBasic merchant = Merchant(player, new ItemMetadata(1, 401, 1));
-        merchant.StartCoroutine(Conversation(merchant));
-        Step(5);
-
-        var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
-        Assert.True(shop.replenishmentButton.activeSelf);
-        Assert.Equal("2", shop.replenishmentCostText.text);
-        shop.replenishmentButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
-        Step();
         Assert.Equal(1, storage.GetSapphire());
         Assert.Equal(new[] { 411, 412 }, merchant.replenishments.Select(r => r.entityID).OrderBy(id => id));
         Assert.Equal(2, shop.replenishmentZone.GetComponentsInChildren<UI_ReplenishmentIcon>().Length);
         Assert.Equal("4", shop.replenishmentCostText.text);
 
-        shop.replenishmentButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
-        Step();
+        Restock(shop);
         Assert.Equal(1, storage.GetSapphire());
         Assert.Equal(1, merchant.replenishmentTryCount);
         Assert.Equal("1", shop.sapphireText.text);
+        Assert.Empty(Exceptions);
+    }
+
+    // A restocked tile is bought with a right click and a yes: the charm goes to the inventory for its price and the
+    // tile shows it bought. Once every tile is bought a restock is refused and costs nothing.
+    [Fact]
+    public void RestockedTilesAreBoughtAndAllBoughtStopsTheRestock()
+    {
+        UI_ShopPanel shop = Restocked(10, 100, out PlayerAvatar player, out UnitAI_NewBasic merchant);
+        for (int i = 0; i < 2; i++)
+        {
+            RightClick(shop.replenishmentZone.GetComponentsInChildren<UI_ReplenishmentIcon>()[i]);
+            Yes();
+        }
+        Assert.Equal(40, player.Money);
+        Assert.All(new[] { 411, 412 }, id => Assert.True(player.Inventory.HasItem(ItemDatabase.FindItemById(id), out _, out _, out _)));
+        Assert.All(shop.replenishmentZone.GetComponentsInChildren<UI_ReplenishmentIcon>(), tile => Assert.True(tile.purchasedObject.activeSelf));
+
+        Restock(shop);
+        Assert.Equal(8, player.GetComponent<PlayerLocalDataStorage>().GetSapphire());
+        Assert.Equal(1, merchant.replenishmentTryCount);
         Assert.Empty(Exceptions);
     }
 
@@ -185,24 +234,28 @@ public class ShopSceneTests : FirstSceneTest
         Step(2);
     }
 
-    // After a death the game over label offers the tree shop: its button opens it, the first visit's tutorial is
-    // confirmed, and holding Enter on a node pays its price a sapphire at a time until the node is bought.
-    [Fact]
-    public void TheGameOverLabelsTreeShopSellsANodeForSapphires()
+    /// <summary>A tree shop item of the game's data (Resources "TreeShopItem"): a passive point a level, a price a level, the items it opens.</summary>
+    static TreeShopItemEntity TreeShopItem(int id, int[] prices, params TreeShopItemEntity[] next)
     {
-        var node = ScriptableObject.CreateInstance<TreeShopItemEntity>();
-        (node.id, node.behaviour, node.priceByQuantity) = (1, TreeShopItemEntity.EBehaviour.PassivePoint, new[] { 2 });
-        Resources.Register("TreeShopItem/PassivePoint", node);
+        var item = ScriptableObject.CreateInstance<TreeShopItemEntity>();
+        (item.id, item.behaviour, item.priceByQuantity, item.maxQuantity, item.nextConnections) = (id, TreeShopItemEntity.EBehaviour.PassivePoint, prices, prices.Length, next);
+        Resources.Register("TreeShopItem/Item" + id, item);
         TreeShopItemDatabase.Initialize();
-        PlayerAvatar player = StartOnFirstFloor();
+        return item;
+    }
+
+    /// <summary>
+    /// The first floor's player, past the prologue, with the sapphires given, falls; the game over label's tree shop
+    /// button opens the tree shop, and holding Enter confirms its first visit's tutorial.
+    /// </summary>
+    static UI_TreeShopPanel TreeShopAfterDeath(int sapphires, out PlayerAvatar player)
+    {
+        player = StartOnFirstFloor();
         UIKeys();
         SwitchManager.SetDestinySwitch("EnableTowntreePortal", true);
-        var storage = player.GetComponent<PlayerLocalDataStorage>();
-        storage.Networksapphire = 3;
-        int passivePoints = player.maxPassivePoint;
+        player.GetComponent<PlayerLocalDataStorage>().Networksapphire = sapphires;
         player.ForceDie();
         Step(60 * 10);
-
         var label = UIManager.Instance.GetElement<UI_GameOverLabel>();
         Assert.True(label.treeShopButton.activeSelf);
         label.treeShopButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
@@ -211,15 +264,38 @@ public class ShopSceneTests : FirstSceneTest
         Step(40);
         HoldUI("Submit", 70);
         Assert.False(UIManager.Instance.GetElement<UI_MessageBox_MultiImageYes>().IsOpened);
+        return treeShop;
+    }
 
-        var item = treeShop.treeShopContents.GetComponentsInChildren<UI_TreeShopItem>().Single();
-        item.OnPointerEnter(new PointerEventData(EventSystem.current));
-        HoldUI("Submit", 130);
-        Assert.Equal(1, storage.sapphire);
+    /// <summary>The mouse over a tree shop node, and Enter held for the frames given.</summary>
+    static void Pay(UI_TreeShopPanel treeShop, int id, int frames)
+    {
+        treeShop.treeShopContents.GetComponentsInChildren<UI_TreeShopItem>().Single(n => n.connected.id == id).OnPointerEnter(new PointerEventData(EventSystem.current));
+        HoldUI("Submit", frames);
+    }
+
+    // After a death the game over label offers the tree shop: holding Enter on a node pays its price a sapphire at a time
+    // until the node is bought and its purchase shows.
+    [Fact]
+    public void TheGameOverLabelsTreeShopSellsANodeForSapphires()
+    {
+        TreeShopItem(1, new[] { 2 });
+        UI_TreeShopPanel treeShop = TreeShopAfterDeath(3, out PlayerAvatar player);
+        int passivePoints = player.maxPassivePoint;
+
+        Pay(treeShop, 1, 130);
+        Assert.Equal(1, player.GetComponent<PlayerLocalDataStorage>().sapphire);
         Assert.Equal(1, SaveManager.Current.GetInt("TreeShopItem_1_PurchasedCount", 0));
         Assert.Equal(passivePoints + 1, player.maxPassivePoint);
         Assert.True(UIManager.Instance.GetElement<UI_TreeShopPurchasePanel>().IsOpened);
         Assert.Empty(Exceptions);
+    }
+
+    /// <summary>E, and the frames until the prop's interaction has answered.</summary>
+    static void Interact()
+    {
+        Tap("Interactive");
+        Step(10);
     }
 
     /// <summary>A prop next to the player: its collider, its Interactable and the game's class that answers E.</summary>
@@ -240,6 +316,33 @@ public class ShopSceneTests : FirstSceneTest
         Resources.Register("Miracle/" + id, prefab);
     }
 
+    // A node under another opens once that one is bought; each level of a node costs its own price; what is bought
+    // applies again in the next run.
+    [Fact]
+    public void TreeShopNodesOpenUnderTheBoughtOnesAndLastIntoTheNextRun()
+    {
+        TreeShopItem(1, new[] { 1 }, TreeShopItem(2, new[] { 1, 2 }));
+        UI_TreeShopPanel treeShop = TreeShopAfterDeath(5, out PlayerAvatar player);
+        int passivePoints = player.maxPassivePoint;
+        Assert.Single(treeShop.treeShopContents.GetComponentsInChildren<UI_TreeShopItem>());
+
+        Pay(treeShop, 1, 70);
+        Step(90);
+        HoldUI("Submit", 5);
+        Step(30);
+        Pay(treeShop, 2, 70);
+        HoldUI("Submit", 200);
+        Assert.Equal((1, 2), (player.GetComponent<PlayerLocalDataStorage>().sapphire, SaveManager.Current.GetInt("TreeShopItem_2_PurchasedCount", 0)));
+
+        HoldUI("Cancel", 1);
+        UIManager.Instance.GetElement<UI_GameOverLabel>().button.onClick.Invoke();
+        Step(120);
+        player = NetworkClient.localPlayer.GetComponent<PlayerAvatar>();
+        Assert.Equal(passivePoints + 3, player.maxPassivePoint);
+        Assert.Equal(1, SaveManager.Current.GetInt("Sapphire", 0));
+        Assert.Empty(Exceptions);
+    }
+
     // E at a shrine opens the miracle panel with a card a miracle offered; the card's button and a yes give the player
     // that miracle, close the panel and spend the shrine.
     [Fact]
@@ -251,8 +354,7 @@ public class ShopSceneTests : FirstSceneTest
         MiracleDatabase.Initialize();
         var shrine = Prop<MiracleSelector2>(player);
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         var panel = UIManager.Instance.GetElement<UI_MiraclePanel>();
         Assert.True(panel.IsOpened);
         var cards = panel.iconZone.GetComponentsInChildren<UI_MiracleElement>();
@@ -264,32 +366,50 @@ public class ShopSceneTests : FirstSceneTest
         Assert.False(panel.IsOpened);
         Assert.True(shrine.IsUsed);
         Assert.False(shrine.GetComponent<Interactable>().enabled);
-        MiracleDatabase.Initialize();
         Assert.Empty(Exceptions);
     }
 
-    // E at a fruit skewer stand opens its panel: a category of the unlocked charms gets a fruit from its plus button,
-    // and eating the skewer closes the panel and makes the fruit the player's drop bonus for that category.
+    /// <summary>A combo category of the game's data (Resources "ItemCategory") with its icon, and an unlocked charm in it.</summary>
+    static void FruitCategory(string id, int charm)
+    {
+        var category = ScriptableObject.CreateInstance<ItemCategoryEntity>();
+        (category.id, category.categoryName) = (id, new LocalizedString("ItemCategory_" + id));
+        category.categoryIcon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        Resources.Register("ItemCategory/" + id, category);
+        Charm(charm).categories.Add(id);
+    }
+
+    /// <summary>E at a fruit skewer stand next to the player (its Interactable's event calls OpenUI, as the prop sets it).</summary>
+    static UI_FruitSkewerPanel FruitSkewer(PlayerAvatar player)
+    {
+        var stand = Prop<FruitSkewerSelector>(player);
+        stand.GetComponent<Interactable>().DoInteraction.AddListener(stand.OpenUI);
+        Interact();
+        return UIManager.Instance.GetElement<UI_FruitSkewerPanel>();
+    }
+
+    static UI_FruitSkewerCategoryIcon Fruits(UI_FruitSkewerPanel panel, string category)
+    {
+        return panel.fruitIconContainer.GetComponentsInChildren<UI_FruitSkewerCategoryIcon>().Single(c => c.categoryNameText.text == "ItemCategory_" + category);
+    }
+
+    // E at a fruit skewer stand opens its panel: a category of the unlocked charms gets a fruit from its plus button
+    // (with the run's sapphire bonus on it), and eating the skewer closes the panel and makes the fruit the player's
+    // drop bonus for that category.
     [Fact]
     public void AFruitSkewerBendsTheDropsTowardTheChosenCategory()
     {
-        var fruit = ScriptableObject.CreateInstance<ItemCategoryEntity>();
-        (fruit.id, fruit.categoryName) = ("FRUIT", new LocalizedString("ItemCategory_FRUIT"));
-        fruit.categoryIcon = BlankSprites(1)[0];
-        Resources.Register("ItemCategory/FRUIT", fruit);
-        Charm(421).categories.Add("FRUIT");
+        FruitCategory("FRUIT", 421);
         PlayerAvatar player = StartOnFirstFloor();
-        var stand = Prop<FruitSkewerSelector>(player);
-        stand.GetComponent<Interactable>().DoInteraction.AddListener(stand.OpenUI);
+        player.GetComponent<PlayerSpawner>().sapphireBonusCategoryList.Clear();
+        player.GetComponent<PlayerSpawner>().sapphireBonusCategoryList.Add("FRUIT");
 
-        Tap("Interactive");
-        Step(2);
-        var panel = UIManager.Instance.GetElement<UI_FruitSkewerPanel>();
+        UI_FruitSkewerPanel panel = FruitSkewer(player);
         Assert.True(panel.IsOpened);
-        var category = panel.fruitIconContainer.GetComponentsInChildren<UI_FruitSkewerCategoryIcon>().Single(c => c.categoryNameText.text == fruit.Name);
-        category.plusButton.onClick.Invoke();
+        Fruits(panel, "FRUIT").plusButton.onClick.Invoke();
         Assert.Single(panel.selectedFruitContainer_Plus.GetComponentsInChildren<UI_FruitSkewerSelectedIcon>());
         Assert.Equal("<color=green>50%</color>", panel.effectInfoContainer.GetComponentInChildren<UI_FruitSkewerEffectInfo>().effectText.text);
+        Assert.True(panel.sapphireBonusEnabledMessageText.gameObject.activeSelf);
 
         panel.transform.Find("EatButton").GetComponent<UI_BratavexButton>().onClick.Invoke();
         Step();
@@ -299,11 +419,29 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    static Sprite[] BlankSprites(int count)
+    // On the skewer an ice fruit takes a fruit of its category off instead of going on; a category holds two fruits at
+    // most; the adaptive drop bonus takes one of the five places, and with them full no category takes more.
+    [Fact]
+    public void FruitSkewerRulesCancelLimitAndCountTheBonus()
     {
-        var sprites = new Sprite[count];
-        for (int i = 0; i < count; i++) sprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-        return sprites;
+        FruitCategory("FRUIT", 421);
+        FruitCategory("NUT", 422);
+        FruitCategory("BERRY", 423);
+        UI_FruitSkewerPanel panel = FruitSkewer(StartOnFirstFloor());
+        int OnSkewer() => panel.selectedFruitContainer_Plus.GetComponentsInChildren<UI_FruitSkewerSelectedIcon>().Length
+            + panel.selectedFruitContainer_Minus.GetComponentsInChildren<UI_FruitSkewerSelectedIcon>().Length;
+
+        Fruits(panel, "FRUIT").plusButton.onClick.Invoke();
+        Fruits(panel, "FRUIT").minusButton.onClick.Invoke();
+        Step();
+        Assert.Equal(0, OnSkewer());
+        foreach (string id in new[] { "FRUIT", "FRUIT", "FRUIT", "NUT", "NUT", "BERRY" }) Fruits(panel, id).plusButton.onClick.Invoke();
+        Step();
+        Assert.Equal(4, OnSkewer());
+        Assert.Equal("5 / 5", panel.fruitCountText.text);
+        Assert.False(Fruits(panel, "BERRY").plusButton.interactable);
+        Assert.True(Fruits(panel, "NUT").minusButton.interactable);
+        Assert.Empty(Exceptions);
     }
 
     /// <summary>A farm ability of the game's data (Resources "FarmAbility").</summary>
@@ -326,16 +464,27 @@ public class ShopSceneTests : FirstSceneTest
         SaveManager.Current.SetString("MainFarmAbility", "Sprout");
         Prop<FarmAbilityChange>(player);
 
-        Tap("Interactive");
-        Step(2);
+        Interact();
         var panel = UIManager.Instance.GetElement<UI_FarmPanel>();
         Assert.True(panel.IsOpened);
         var main = Assert.Single(panel.mainContentsZone.GetComponentsInChildren<UI_FarmElement>());
         var sub = Assert.Single(panel.subContentsZone.GetComponentsInChildren<UI_FarmElement>());
         Assert.True(main.selectedCursor.gameObject.activeSelf);
         Assert.False(sub.selectedCursor.gameObject.activeSelf);
-        FarmAbilityDatabase.Initialize();
         Assert.Empty(Exceptions);
+    }
+
+    /// <summary>The player's great sword (weapon 7) and the weapons of the ids given, its enhancements in the game's data.</summary>
+    static void GreatSword(PlayerAvatar player, params int[] enhancements)
+    {
+        foreach (int id in enhancements)
+        {
+            var enhanced = ScriptableObject.CreateInstance<WeaponEntity>();
+            (enhanced.id, enhanced.enhanceFromId) = (id, 7);
+            enhanced.mainWeaponPrefab = EngineLoop.CreatePrefab("GreatSword" + id, typeof(NetworkIdentity), typeof(WeaponSimple_GreatSword));
+            Resources.Register("Weapon/GreatSword" + id, enhanced);
+        }
+        AnimationAndInputTests.Equip(player, typeof(WeaponSimple_GreatSword), EWeaponType.GreatSword);
     }
 
     // E at an anvil rolls the enhancements of the player's weapon into its panel; a choice's button and a yes equip the
@@ -344,18 +493,10 @@ public class ShopSceneTests : FirstSceneTest
     public void AnAnvilEnhancesTheWeaponOnce()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        foreach (int id in new[] { 8, 9 })
-        {
-            var enhanced = ScriptableObject.CreateInstance<WeaponEntity>();
-            (enhanced.id, enhanced.enhanceFromId) = (id, 7);
-            enhanced.mainWeaponPrefab = EngineLoop.CreatePrefab("GreatSword" + id, typeof(NetworkIdentity), typeof(WeaponSimple_GreatSword));
-            Resources.Register("Weapon/GreatSword" + id, enhanced);
-        }
-        AnimationAndInputTests.Equip(player, typeof(WeaponSimple_GreatSword), EWeaponType.GreatSword);
+        GreatSword(player, 8, 9);
         var anvil = Prop<Anvil>(player);
 
-        Tap("Interactive");
-        Step(2);
+        Interact();
         var panel = UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>();
         Assert.True(panel.IsOpened);
         var choices = panel.tableZone.GetComponentsInChildren<UI_WeaponEnhancementButton>();
@@ -365,7 +506,6 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Equal(choices[0].enhancementMetadata.enhanced.id, player.GetComponent<WeaponControllerSimple>().currentWeapon.entityId);
         Assert.False(panel.IsOpened);
         Assert.False(anvil.GetComponent<Interactable>().enabled);
-        WeaponDatabase.Destroy();
         Assert.Empty(Exceptions);
     }
 
@@ -383,6 +523,54 @@ public class ShopSceneTests : FirstSceneTest
         panel.selectItemScreenText = panel.identificationScreen.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
     }
 
+    // A reroll spends a die and rolls the offer again (the choices shown give way to new ones), at the anvil and at the
+    // shrine; without dice it does nothing, and the anvil's offer stays the same when it is opened again.
+    [Fact]
+    public void RerollsSpendADie()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        GreatSword(player, 8, 9, 10, 11, 12);
+        (player.NetworkmaxRerollDice, player.NetworkrerollDice) = (1, 1);
+        var anvil = Prop<Anvil>(player);
+        Interact();
+        var panel = UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>();
+        UI_WeaponEnhancementButton[] Choices() => panel.tableZone.GetComponentsInChildren<UI_WeaponEnhancementButton>();
+        UI_WeaponEnhancementButton[] shown = Choices();
+        Assert.Equal(3, shown.Length);
+        foreach (bool hasDie in new[] { true, false })
+        {
+            panel.rerollButtonGroup.GetComponentInChildren<UI_BratavexButton>().onClick.Invoke();
+            Step();
+            Assert.Equal(0, player.rerollDice);
+            Assert.Equal(hasDie, shown.All(choice => !choice));
+            shown = Choices();
+        }
+        var rolled = anvil.localWeaponList.ToList();
+        HoldUI("Cancel", 1);
+        Interact();
+        Assert.True(panel.IsOpened);
+        Assert.Equal(rolled, anvil.localWeaponList);
+        HoldUI("Cancel", 1);
+        anvil.transform.position += Vector3.up * 10;
+
+        foreach (string id in new[] { "A", "B", "C", "D" }) Miracle(id);
+        MiracleDatabase.Initialize();
+        player.NetworkrerollDice = 1;
+        Prop<MiracleSelector2>(player);
+        Interact();
+        var miracles = UIManager.Instance.GetElement<UI_MiraclePanel>();
+        UI_MiracleElement[] cards = miracles.iconZone.GetComponentsInChildren<UI_MiracleElement>();
+        foreach (bool hasDie in new[] { true, false })
+        {
+            miracles.rerollButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
+            Step();
+            Assert.Equal(0, player.rerollDice);
+            Assert.Equal(hasDie, cards.All(card => !card));
+            cards = miracles.iconZone.GetComponentsInChildren<UI_MiracleElement>();
+        }
+        Assert.Empty(Exceptions);
+    }
+
     // E at a mystic pot opens its panel beside the inventory in the pot's mode: clicked charms go into the pot while
     // they share the first one's rarity; closing the inventory empties the pot.
     [Fact]
@@ -396,8 +584,7 @@ public class ShopSceneTests : FirstSceneTest
         foreach (int id in new[] { 431, 433, 432 }) player.Inventory.AddItem(new ItemMetadata(id, id));
         var pot = Prop<MysticPot>(player);
 
-        Tap("Interactive");
-        Step(2);
+        Interact();
         var inventory = UIManager.Instance.GetElement<UI_CharacterStatusPanel>();
         Assert.True(UIManager.Instance.GetElement<UI_MysticPotPanel>().IsOpened);
         Assert.True(inventory.IsOpened);
@@ -408,6 +595,8 @@ public class ShopSceneTests : FirstSceneTest
             RightClick(inventory.GetItemIcon(new ItemPosition(x, y)));
         }
         Assert.Equal(new[] { 431, 432 }, pot.SelectedItems.Select(i => i.Entity.id));
+        RightClick(inventory.GetItemIcon(new ItemPosition(0, 0)));
+        Assert.Equal(new[] { 432 }, pot.SelectedItems.Select(i => i.Entity.id));
 
         inventory.Close();
         Assert.Empty(pot.SelectedItems);
