@@ -1,6 +1,6 @@
 // The start: the first scene built in code (see FirstScene.cs): the shops and the panels the props open: the merchant's
 // trade panel with its restock, the tree shop the game over label opens (its purchase screen and unlock previewer),
-// the miracle, fruit skewer, farm, weapon enhancement and mystic pot panels.
+// the miracle, fruit skewer, farm, weapon enhancement and mystic pot panels, and the tooltips they open.
 using FMODUnity;
 using TMPro;
 using UnityEditor.Events;
@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 static partial class FirstScene
 {
-    /// <summary>The HUD's shop and prop panels, closed at the start.</summary>
+    /// <summary>The HUD's shop and prop panels and their tooltips, closed at the start.</summary>
     static void Shops(GameObject hud)
     {
         ShopPanel(hud);
@@ -42,6 +42,8 @@ static partial class FirstScene
         Parts<Image>(panel, "playerBackgroundChipImage", "shopBackgroundChipImage");
         Parts<RectTransform>(panel, "shopNegotiationBar", "buyerNegotiationBar", "replenishmentZone");
         Parts<UI_NegotiationTooltipOpener>(panel, "negoTooltipOpener");
+        // The plain tooltip the negotiation bar opens: a title and a text.
+        Parts<TextMeshProUGUI>(Tooltip<UI_CommonTooltip>(hud, "CommonTooltip"), "titleText", "flavorText");
         Parts<StudioEventEmitter>(panel, "notEnoughSapphireSoundEvent", "rerollSoundEvent");
         panel.replenishmentButton = Button(go, "ReplenishmentButton", panel.DoReplenishment).gameObject;
         panel.currentSapphire = Rect(go, "CurrentSapphire").gameObject;
@@ -172,7 +174,10 @@ static partial class FirstScene
         panel.effectInfoPrefab = effect;
     }
 
-    /// <summary>The farm panel: an element a farm ability (its button reports the click, its cursor marks the chosen), big ones and small ones apart.</summary>
+    /// <summary>
+    /// The farm panel: an element a farm ability (its button reports the click, its cursor marks the chosen), big ones and
+    /// small ones apart; the farm ability tooltip a selected element opens.
+    /// </summary>
     static void FarmPanel(GameObject hud)
     {
         var panel = Panel<UI_FarmPanel>(hud, "FarmPanel");
@@ -183,6 +188,13 @@ static partial class FirstScene
         element.image = element.GetComponent<Image>();
         element.selectedCursor = Rect(element.gameObject, "SelectedCursor");
         panel.elementPrefab = element;
+
+        // The farm ability's tooltip a selected element opens: its tier stars, effect, icon, exp bar and the demo's screen.
+        var tooltip = Tooltip<UI_FarmAbilityTooltip>(hud, "FarmAbilityTooltip");
+        tooltip.tiers = new[] { Img(tooltip.gameObject, "Tier0"), Img(tooltip.gameObject, "Tier1"), Img(tooltip.gameObject, "Tier2") };
+        Parts<TextMeshProUGUI>(tooltip, "effectText", "expTargetText");
+        Parts<Image>(tooltip, "iconImage", "expBarImage");
+        Parts<RectTransform>(tooltip, "demoMsgScreen");
     }
 
     /// <summary>

@@ -122,6 +122,8 @@ public class ShopSceneTests : FirstSceneTest
         Assert.True(shop.IsOpened);
         Assert.True(UIManager.Instance.GetElement<UI_CharacterStatusPanel>().IsOpened);
         Assert.Same(merchant.CurrentSelling, shop.Shop);
+        shop.negoTooltipOpener.OnPointerEnter(new PointerEventData(EventSystem.current));
+        Assert.True(UIManager.Instance.GetElement<UI_CommonTooltip>().IsOpened);
         RightClick(shop.shopInventoryIconList[0]);
         Yes();
         RightClick(shop.shopInventoryIconList[1]);
@@ -471,6 +473,8 @@ public class ShopSceneTests : FirstSceneTest
         var sub = Assert.Single(panel.subContentsZone.GetComponentsInChildren<UI_FarmElement>());
         Assert.True(main.selectedCursor.gameObject.activeSelf);
         Assert.False(sub.selectedCursor.gameObject.activeSelf);
+        main.OnSelect(new BaseEventData(EventSystem.current));
+        Assert.True(UIManager.Instance.GetElement<UI_FarmAbilityTooltip>().IsOpened);
         Assert.Empty(Exceptions);
     }
 
