@@ -26,25 +26,6 @@ public class CoreSceneTests : FirstSceneTest
         return entity;
     }
 
-    /// <summary>A monster's prefab as FirstSceneTest.Monster makes it (not spawned): body, collider, animator, hitbox.</summary>
-    static GameObject MonsterPrefab(string name, params System.Type[] components)
-    {
-        GameObject prefab = EngineLoop.CreatePrefab(name, new[] { typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody),
-            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata) }.Concat(components).ToArray());
-        var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();
-        actor.body = new GameObject("Body", typeof(SpriteRenderer)).transform;
-        actor.body.SetParent(prefab.transform, false);
-        actor.animator = actor.body.gameObject.AddComponent<Animator2D_SpriteRenderer>();
-        var unit = prefab.GetComponent<UnitAvatar>();
-        unit.faction = MonsterFaction;
-        unit.maxHp = 100;
-        var hitbox = new GameObject("Hitbox", typeof(CircleCollider2D), typeof(Hitbox));
-        hitbox.transform.SetParent(prefab.transform, false);
-        hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
-        hitbox.GetComponent<Hitbox>().combatBehaviour = unit;
-        return prefab;
-    }
-
     /// <summary>A hit of the player on the unit (a swing's or a bullet's: the player's own need the Animator's events).</summary>
     static EApplyDamageResult Hit(PlayerAvatar player, UnitAvatar unit, float damage, bool stun = false)
     {
@@ -139,40 +120,6 @@ public class CoreSceneTests : FirstSceneTest
         Step(60);
         Assert.True(monster.hp < hp, $"{hp} -> {monster.hp}");
         Assert.Empty(Exceptions);
-    }
-
-    // E at a boss altar calls its boss out: the boss stands at the altar's spawn offset, untouchable and its brain
-    // off under its intro, and the player is held in the arena. (The intro's boss panel and letter box are the HUD's:
-    // until the scene holds them the intro stops at their RPCs, the only throws allowed here, before the fight.)
-    [Fact]
-    public void EAtABossAltarCallsItsBossOut()
-    {
-        PlayerAvatar player = StartOnFirstFloor();
-        var social = ScriptableObject.CreateInstance<SocialIDEntity>();
-        social.name = "Boss_LibraryGuard";
-        social.avatarPrefab = MonsterPrefab("LibraryGuard", typeof(Unit_LibraryGuard), typeof(UnitAI_LibraryGuard));
-        GameObject prefab = EngineLoop.CreatePrefab("BossAltar", typeof(NetworkIdentity), typeof(BoxCollider2D), typeof(Interactable), typeof(BossSpawner));
-        var spawner = prefab.GetComponent<BossSpawner>();
-        (spawner.bossSocialID, spawner.spawnOffset) = (social, new Vector2(3f, 0f));
-        spawner.environment = new GameObject("Environment", typeof(BossEnvironment)).GetComponent<BossEnvironment>();
-        spawner.environment.transform.SetParent(prefab.transform, false);
-        (spawner.playerPreventArea_lb, spawner.playerPreventArea_rt) = (new Vector2(-8f, -8f), new Vector2(8f, 8f));
-        GameObject altar = Object.Instantiate(prefab, player.transform.position + Vector3.right, Quaternion.identity);
-        NetworkServer.Spawn(altar);
-        spawner = altar.GetComponent<BossSpawner>();
-        // The altar's interaction event, as its prefab's serialized listener calls it.
-        altar.GetComponent<Interactable>().DoInteraction.AddListener(spawner.SpawnBoss);
-        Step(2);
-
-        Tap("Interactive");
-        Step(10);
-        UnitAvatar boss = spawner.bossObject;
-        Assert.IsType<Unit_LibraryGuard>(boss);
-        Assert.Equal(altar.transform.position + new Vector3(3f, 0f), boss.transform.position);
-        Assert.True(boss.IsInvulnerable);
-        Assert.False(spawner.bossAI.enabled);
-        Assert.True(spawner.playerPrevent);
-        Assert.All(Exceptions, e => Assert.Contains("SeedBossSpawner.RpcHello", e));
     }
 
     // A battle room spawns its phases in turn: its first monster as the room starts, the next once the first has

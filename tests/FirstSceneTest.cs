@@ -125,11 +125,29 @@ public abstract class FirstSceneTest : IDisposable
         Release(action);
     }
 
+    /// <summary>A key of the scene's UI map (Esc is its Cancel, Enter its Submit), pressed for the frames given and released.</summary>
+    protected static void TapUI(string action, int frames = 1)
+    {
+        var key = (ButtonControl)PlayerInputController.Instance.playerInput.actions.FindActionMap("UI").FindAction(action).controls.Single();
+        key.SetPressed(true);
+        Step(1 + frames);
+        key.SetPressed(false);
+        Step(2);
+    }
+
     /// <summary>
     /// A monster as its prefab is made (movement body and collider, rendering metadata with a body and its animator, a
     /// hitbox on the world's layer) with the components given, in the monsters' faction; the server spawns a copy at the position.
     /// </summary>
     protected static GameObject Monster(string name, Vector2 position, params Type[] components)
+    {
+        GameObject monster = Object.Instantiate(MonsterPrefab(name, components), position, Quaternion.identity);
+        NetworkServer.Spawn(monster);
+        return monster;
+    }
+
+    /// <summary>The prefab Monster spawns a copy of.</summary>
+    protected static GameObject MonsterPrefab(string name, params Type[] components)
     {
         GameObject prefab = EngineLoop.CreatePrefab(name, new[] { typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody), typeof(Rigidbody2D),
             typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata) }.Concat(components).ToArray());
@@ -145,9 +163,6 @@ public abstract class FirstSceneTest : IDisposable
         hitbox.transform.SetParent(prefab.transform, false);
         hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
         hitbox.GetComponent<Hitbox>().combatBehaviour = unit;
-
-        GameObject monster = Object.Instantiate(prefab, position, Quaternion.identity);
-        NetworkServer.Spawn(monster);
-        return monster;
+        return prefab;
     }
 }

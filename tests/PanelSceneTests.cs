@@ -18,35 +18,6 @@ public class PanelSceneTests : FirstSceneTest
 
     static T Element<T>() where T : class => UIManager.Instance.GetElement<T>();
 
-    /// <summary>A key of the scene's UI map (Esc is its Cancel, Enter its Submit), pressed for the frames given and released.</summary>
-    static void TapUI(string action, int frames = 1)
-    {
-        var key = (ButtonControl)PlayerInputController.Instance.playerInput.actions.FindActionMap("UI").FindAction(action).controls.Single();
-        key.SetPressed(true);
-        Step(1 + frames);
-        key.SetPressed(false);
-        Step(2);
-    }
-
-    /// <summary>A unit's prefab in the monsters' faction (body, collider, hitbox), not spawned: what spawners bring in.</summary>
-    static GameObject UnitPrefab(string name, params System.Type[] components)
-    {
-        GameObject prefab = EngineLoop.CreatePrefab(name, new[] { typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody),
-            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata) }.Concat(components).ToArray());
-        var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();
-        actor.body = new GameObject("Body", typeof(SpriteRenderer)).transform;
-        actor.body.SetParent(prefab.transform, false);
-        actor.animator = actor.body.gameObject.AddComponent<Animator2D_SpriteRenderer>();
-        var unit = prefab.GetComponent<UnitAvatar>();
-        unit.faction = MonsterFaction;
-        unit.maxHp = 100;
-        var hitbox = new GameObject("Hitbox", typeof(CircleCollider2D), typeof(Hitbox));
-        hitbox.transform.SetParent(prefab.transform, false);
-        hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
-        hitbox.GetComponent<Hitbox>().combatBehaviour = unit;
-        return prefab;
-    }
-
     // The guard (as the shield's guard event raises it) shows its range on the ground around the player, filled by the
     // guard's angle; the hits it blocks spend MP until the guard breaks, and the range goes with it.
     [Fact]
@@ -167,16 +138,32 @@ public class PanelSceneTests : FirstSceneTest
         }
     }
 
-    // The player steps up to a boss: its intro plays under the boss panel and the letterbox, where Esc opens no pause;
-    // then the fight is on, and the boss's death plays under the panel again until the encounter ends.
+    // A hit's damage number floats up over the monster, holds a third of a second, then fades and goes back to the pool.
+    [Fact]
+    public void DamageNumbersFadeWithinASecond()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        var monster = Monster("Slime", player.transform.position + Vector3.right, typeof(UnitAvatar)).GetComponent<UnitAvatar>();
+
+        monster.ApplyDamage(Hit(player, monster, 10));
+        Step();
+        Assert.NotEmpty(Object.FindObjectsOfType<UI_DamageParticle>());
+        Step(55);
+        Assert.Empty(Object.FindObjectsOfType<UI_DamageParticle>());
+        Assert.Empty(Exceptions);
+    }
+
+    // E at a boss altar calls its boss out at the altar's offset, untouchable and its brain off, the player held in the
+    // arena: its intro plays under the boss panel and the letterbox, where Esc opens no pause; then the fight is on, and
+    // the boss's death plays under the panel again until the encounter ends.
     [Fact]
     public void BossIntroAndDeathPlayUnderTheBossPanelAndLetterbox()
     {
         PlayerAvatar player = StartOnFirstFloor();
         var social = ScriptableObject.CreateInstance<SocialIDEntity>();
         social.name = "Boss_LibraryGuard";
-        social.avatarPrefab = UnitPrefab("LibraryGuard", typeof(Unit_LibraryGuard), typeof(UnitAI_LibraryGuard));
-        GameObject prefab = EngineLoop.CreatePrefab("BossSpawner", typeof(NetworkIdentity), typeof(BossSpawner));
+        social.avatarPrefab = MonsterPrefab("LibraryGuard", typeof(Unit_LibraryGuard), typeof(UnitAI_LibraryGuard));
+        GameObject prefab = EngineLoop.CreatePrefab("BossAltar", typeof(NetworkIdentity), typeof(BoxCollider2D), typeof(Interactable), typeof(BossSpawner));
         var spawner = prefab.GetComponent<SeedBossSpawner>();
         spawner.bossSocialID = social;
         spawner.spawnOffset = new Vector2(3, 0);
@@ -184,13 +171,19 @@ public class PanelSceneTests : FirstSceneTest
         spawner.environment.transform.SetParent(prefab.transform, false);
         spawner.playerPreventArea_lb = new Vector2(-8, -8);
         spawner.playerPreventArea_rt = new Vector2(8, 8);
-        GameObject go = Object.Instantiate(prefab, player.transform.position + Vector3.right * 2, Quaternion.identity);
+        GameObject go = Object.Instantiate(prefab, player.transform.position + Vector3.right, Quaternion.identity);
         NetworkServer.Spawn(go);
         spawner = go.GetComponent<SeedBossSpawner>();
-        Step();
+        // The altar's interaction event, as its prefab's serialized listener calls it.
+        go.GetComponent<Interactable>().DoInteraction.AddListener(spawner.SpawnBoss);
+        Step(2);
 
-        spawner.SpawnBoss(player.gameObject);
-        Step();
+        Tap("Interactive");
+        Step(10);
+        Assert.Equal(go.transform.position + new Vector3(3f, 0f), spawner.bossObject.transform.position);
+        Assert.True(spawner.bossObject.IsInvulnerable);
+        Assert.False(spawner.bossAI.enabled);
+        Assert.True(spawner.playerPrevent);
         Assert.True(Element<UI_BossPanel>().IsOpened);
         Assert.True(Element<UI_EventLetterBox>().IsOpened);
         TapUI("Cancel");
@@ -219,7 +212,7 @@ public class PanelSceneTests : FirstSceneTest
     {
         PlayerAvatar player = StartOnFirstFloor();
         var entity = ScriptableObject.CreateInstance<AvatarSpawnEntity>();
-        entity.spawnTargets = new[] { UnitPrefab("Ambusher", typeof(UnitAvatar)).GetComponent<UnitAvatar>() };
+        entity.spawnTargets = new[] { MonsterPrefab("Ambusher", typeof(UnitAvatar)).GetComponent<UnitAvatar>() };
         GameObject prefab = EngineLoop.CreatePrefab("AmbushRoom", typeof(NetworkIdentity), typeof(RandomEnemyPhaseSpawner));
         var room = prefab.GetComponent<RandomEnemyPhaseSpawner>();
         room.spawnPhases.ambush = true;

@@ -18,50 +18,6 @@ public class TitleAndSaveSceneTests : FirstSceneTest
         SceneManager.RegisterScene(FirstScene.TitleSceneName, FirstScene.BuildTitle);
     }
 
-    /// <summary>
-    /// Test content until the core scene's parts are merged (host/FirstScene.Boxes.cs and the pause panel of the core
-    /// scene issue): the message box holder with its yes/no, negative yes/no and input boxes, the flash screen and the
-    /// pause panel (returned), on the HUD.
-    /// </summary>
-    static UI_PausePanel CoreBoxes()
-    {
-        HudElement<UI_MessageBoxHolder>("MessageBoxHolder");
-        YesNoBox(HudElement<UI_MessageBox_YesNo>("YesNo"));
-        YesNoBox(HudElement<UI_MessageBox_YesNo_Negative>("YesNoNegative"));
-        var input = HudElement<UI_MessageBox_InputYesNo>("InputYesNo");
-        (input.text, input.yesButton, input.noButton, input.randomButton) = (Part<TextMeshProUGUI>(input, "Text"), Part<Button>(input, "Yes"), Part<Button>(input, "No"), Part<Button>(input, "Random"));
-        input.input = Part<TMP_InputField>(input, "Input");
-        input.input.textComponent = Part<TextMeshProUGUI>(input.input, "Text");
-        var flash = HudElement<UI_FlashScreen>("FlashScreen");
-        flash.flashImage = Part<Image>(flash, "Flash");
-        var pause = HudElement<UI_PausePanel>("PausePanel");
-        pause.animator = pause.gameObject.AddComponent<Animator>();
-        (pause.starImage, pause.multiplayerButton, pause.giveupButton) = (Part<Image>(pause, "Star"), Part<Button>(pause, "Multiplayer").gameObject, Part<Button>(pause, "Giveup").gameObject);
-        Part<Button>(pause, "ToTitle").onClick.AddListener(pause.GoToTitle);
-        UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).Collect();
-        return pause;
-    }
-
-    static void YesNoBox(UI_MessageBox_YesNo box)
-    {
-        (box.text, box.yesButton, box.noButton) = (Part<TextMeshProUGUI>(box, "Text"), Part<Button>(box, "Yes"), Part<Button>(box, "No"));
-    }
-
-    static T HudElement<T>(string name) where T : UIBase
-    {
-        var go = new GameObject(name, typeof(RectTransform), typeof(CanvasGroup));
-        go.SetActive(false);
-        go.transform.SetParent(UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).transform, false);
-        return go.AddComponent<T>();
-    }
-
-    static T Part<T>(Component parent, string name) where T : Component
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
-    }
-
     /// <summary>Clicks the button of that name below the object.</summary>
     static void Click(Component under, string name)
     {
@@ -95,7 +51,6 @@ public class TitleAndSaveSceneTests : FirstSceneTest
     public void FakeTitleStartAsksForANameAndStarts()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        CoreBoxes();
         var lobby = UIManager.Instance.GetElement<UI_FakeTitleLobby>();
         Step(2);
         Assert.True(lobby.IsOpened);
@@ -148,7 +103,6 @@ public class TitleAndSaveSceneTests : FirstSceneTest
     public void LanguageChosenInThePanelHoldsAtTheNextStart()
     {
         StartOnFirstFloor();
-        CoreBoxes();
         Step(2);
         var panel = UIManager.Instance.GetElement<UI_LanguagePanel>();
         Assert.True(panel.IsOpened);
@@ -185,7 +139,6 @@ public class TitleAndSaveSceneTests : FirstSceneTest
         Costume("Knight", ECostumeUnlockType.Default);
         Costume("Ghost", ECostumeUnlockType.Locked);
         PlayerAvatar player = StartOnFirstFloor();
-        SaveManager.Current.SetBool("CostumeTutorial", false); // the panel's help already seen
         var panel = UIManager.Instance.GetElement<UI_CostumePanel>();
         panel.Open();
         Step(2);
@@ -209,7 +162,6 @@ public class TitleAndSaveSceneTests : FirstSceneTest
     public void MoneyAndARenameInARunAreThereAfterTheNextStart()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        CoreBoxes();
         int money = player.Money;
         GameObject coin = EngineLoop.CreatePrefab("Money", typeof(NetworkIdentity), typeof(TopdownActorRenderingMetadata), typeof(Money));
         var actor = coin.GetComponent<TopdownActorRenderingMetadata>();
@@ -226,11 +178,14 @@ public class TitleAndSaveSceneTests : FirstSceneTest
         Click(stats.renameButton.GetComponent<Button>());
         Answer("Hopper");
         Assert.Equal("Hopper", player.playerNameSource);
+        TapUI("Cancel");
 
         // The town's stairs lead back to its start.
-        GameObject stair = EngineLoop.CreatePrefab("Stair", typeof(Interactable), typeof(DungeonStairCustom));
+        GameObject stair = EngineLoop.CreatePrefab("Stair", typeof(BoxCollider2D), typeof(Interactable), typeof(DungeonStairCustom));
         (stair.GetComponent<DungeonStairCustom>().floorName, stair.GetComponent<DungeonStairCustom>().spawnPointId) = ("TheRabbittown", "STARTINGPOINT");
-        Object.Instantiate(stair, player.transform.position, Quaternion.identity).GetComponent<Interactable>().Interactive(player.gameObject);
+        Object.Instantiate(stair, player.transform.position + Vector3.right, Quaternion.identity);
+        Step(2);
+        Tap("Interactive");
         Step(30);
 
         player = RestartOnFirstFloor();
@@ -238,7 +193,7 @@ public class TitleAndSaveSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    // Leaving the game (the pause panel's title button) opens the title. With the data agreement and the language
+    // Leaving the game (Esc's pause panel, its title button) opens the title. With the data agreement and the language
     // answered, the tree grows and the menu takes clicks: the profiles list the slot played; choosing an empty slot
     // makes it and keeps the choice where the game reads it, the first slot is deleted with its backups, and the start
     // button plays on the new slot.
@@ -246,9 +201,11 @@ public class TitleAndSaveSceneTests : FirstSceneTest
     public void LeavingTheGameOpensTheTitleWhereSlotsAreChosenMadeAndDeleted()
     {
         StartOnFirstFloor();
-        UI_PausePanel pause = CoreBoxes();
-        pause.Open();
-        Click(pause, "ToTitle");
+        Step(60); // the loading screen fades out
+        TapUI("Cancel");
+        var pause = UIManager.Instance.GetElement<UI_PausePanel>();
+        Assert.True(pause.IsOpened);
+        Click(pause, "TitleButton");
         Yes();
         Step(90);
         Assert.Equal(FirstScene.TitleSceneName, SceneManager.GetActiveScene().name);
@@ -290,7 +247,6 @@ public class TitleAndSaveSceneTests : FirstSceneTest
     public void DamagedSlotLoadsFromItsBackupAndTheBackupsStayReadable()
     {
         StartOnFirstFloor();
-        CoreBoxes();
         Tap("OpenStatsPanel");
         Click(UIManager.Instance.GetElement<UI_StatsPanel>().renameButton.GetComponent<Button>());
         Answer("Hopper");
