@@ -211,4 +211,17 @@ public class CoreSceneTests : FirstSceneTest
         Assert.True(day.currentTime > time, $"{time} -> {day.currentTime}");
         Assert.Empty(Exceptions);
     }
+
+    // A remote call runs as a message's handler: when the game over's RPC throws on the receiving side (here the HUD
+    // has lost its game-over label), the exception is logged and the death that sent it goes on to its end.
+    [Fact]
+    public void AThrowingRemoteCallIsLoggedAndItsSenderGoesOn()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        Object.DestroyImmediate(UIManager.Instance.GetElement<UI_GameOverLabel>().gameObject);
+
+        player.ForceDie();
+        Assert.Contains(Exceptions, e => e.Contains("NullReferenceException"));
+        Assert.Equal(TopdownRigidbody.EHiddenType.Corpse, player.TopdownRigidbody.hiddenType);
+    }
 }
