@@ -37,6 +37,10 @@ static partial class FirstScene
         hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
         hitbox.GetComponent<CircleCollider2D>().radius = 0.4f;
         hitbox.GetComponent<Hitbox>().combatBehaviour = player.GetComponent<PlayerAvatar>();
+        // A cast's hit names the body's Rigidbody2D (the root): the casts read the hitbox there.
+        player.AddComponent<Hitbox>().combatBehaviour = player.GetComponent<PlayerAvatar>();
+        // The player is in battle while a foe stands near.
+        player.AddComponent<PlayerBattleChecker>();
         // Where the spells' circles are drawn and their magic starts.
         player.GetComponent<SkillController>().castPoint = Child(player, "CastPoint").transform;
         // The players' side in the faction table (src/Resources/Faction/Player.json).

@@ -1,6 +1,7 @@
 using Mirror;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 using static AnimationAndInputTests;
 
 // Combat that joins the added classes to the game's own through the first scene: electric charge on direct hits, mind
@@ -56,6 +57,67 @@ public class CombatJoinTests : FirstSceneTest
         Tap("QuickCast1");
         Step(30);
         Assert.NotEqual(MonsterFaction, goblin.faction);
+        Assert.Empty(Exceptions);
+    }
+
+    /// <summary>A charm (item id) of a category whose combo effect is the prefab carrying T; the databases reloaded.</summary>
+    static T ComboCharm<T>(int id, string category) where T : ComboEffectBase
+    {
+        var entity = ScriptableObject.CreateInstance<ItemCategoryEntity>();
+        entity.id = category;
+        entity.comboEffectPrefab = EngineLoop.CreatePrefab(typeof(T).Name, typeof(NetworkIdentity), typeof(T));
+        Resources.Register("ItemCategory/" + category, entity);
+        var item = ScriptableObject.CreateInstance<ItemEntity>();
+        item.id = id;
+        item.type = EItemType.Charm;
+        item.resourcePrefab = EngineLoop.CreatePrefab("Charm" + id, typeof(NetworkIdentity), typeof(Charm_Basic));
+        item.categories.Add(category);
+        Resources.Register("Item/Charm" + id, item);
+        ItemDatabase.Initialize();
+        return entity.comboEffectPrefab.GetComponent<T>();
+    }
+
+    // Two charms of the dark cloud's category make its cloud over the player; with a monster near, the player is in
+    // battle and the cloud's lightning strikes it; the charms taken out, the cloud goes.
+    [Fact]
+    public void DarkCloudComboStrikesAMonsterNear()
+    {
+        PlayerAvatar player = StartFighting();
+        ComboCharm<ComboEffect_DarkCloud>(320, "STORM");
+        player.Inventory.AddItemAtPosition(new ItemMetadata(1, 320), new ItemPosition(0, 0));
+        player.Inventory.AddItemAtPosition(new ItemMetadata(2, 320), new ItemPosition(1, 0));
+        Step(30);
+        Assert.NotNull(Object.FindObjectOfType<DarkCloudObject>());
+        UnitAvatar monster = MonsterAt(player, 3f);
+
+        Step(240);
+        Assert.True(monster.hp < monster.MaxHp);
+        Assert.Equal(ItemDeletionResult.Success, player.Inventory.DecreaseItemQuantity(0, 0, 1));
+        Assert.Equal(ItemDeletionResult.Success, player.Inventory.DecreaseItemQuantity(1, 0, 1));
+        Step(2);
+        Assert.Null(Object.FindObjectOfType<DarkCloudObject>());
+        Assert.Empty(Exceptions);
+    }
+
+    // The flame sword's combo, made by two charms, comes off cleanly when they are taken out: its swords go with it.
+    [Fact]
+    public void FlameSwordComboComesOffWithItsCharms()
+    {
+        PlayerAvatar player = StartFighting();
+        var flameSword = ComboCharm<ComboEffect_FlameSword>(321, "FLAME");
+        flameSword.swordImagePrefab = EngineLoop.CreatePrefab("SwordImage", typeof(FlameSwordImage));
+        flameSword.swordCountUIObj = new GameObject("SwordCount", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI));
+        flameSword.swordCountUIObj.transform.SetParent(flameSword.transform, false);
+        flameSword.swordCountText = flameSword.swordCountUIObj.GetComponent<TMPro.TextMeshProUGUI>();
+        player.Inventory.AddItemAtPosition(new ItemMetadata(1, 321), new ItemPosition(0, 0));
+        player.Inventory.AddItemAtPosition(new ItemMetadata(2, 321), new ItemPosition(1, 0));
+        Step(30);
+        Assert.NotEmpty(Object.FindObjectsOfType<FlameSwordImage>());
+
+        Assert.Equal(ItemDeletionResult.Success, player.Inventory.DecreaseItemQuantity(0, 0, 1));
+        Assert.Equal(ItemDeletionResult.Success, player.Inventory.DecreaseItemQuantity(1, 0, 1));
+        Step(2);
+        Assert.Empty(Object.FindObjectsOfType<FlameSwordImage>());
         Assert.Empty(Exceptions);
     }
 

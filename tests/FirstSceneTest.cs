@@ -163,6 +163,8 @@ public abstract class FirstSceneTest : IDisposable
         hitbox.transform.SetParent(prefab.transform, false);
         hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
         hitbox.GetComponent<Hitbox>().combatBehaviour = unit;
+        // A cast's hit names the body's Rigidbody2D (the root): the casts read the hitbox there.
+        prefab.AddComponent<Hitbox>().combatBehaviour = unit;
         return prefab;
     }
 }
