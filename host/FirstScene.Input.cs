@@ -22,9 +22,9 @@ static partial class FirstScene
     }
 
     /// <summary>
-    /// The Player map: each action with its default keyboard/mouse binding, its started, performed and canceled callbacks
-    /// sent to the scene's PlayerInputController, as the PlayerInput's Unity Events are set (the gamepad's J casts have no
-    /// keyboard binding).
+    /// The Player map: each action with its default keyboard/mouse binding, its performed and canceled callbacks sent to
+    /// the scene's PlayerInputController, as the PlayerInput's Unity Events are set (the gamepad's J casts have no keyboard
+    /// binding): a press calls its handler once (performed), a release once (canceled).
     /// </summary>
     static void PlayerActions(InputActionMap player)
     {
@@ -70,7 +70,6 @@ static partial class FirstScene
         {
             if (PlayerInputController.Instance) handler(PlayerInputController.Instance, context);
         };
-        action.started += call;
         action.performed += call;
         action.canceled += call;
         return action;

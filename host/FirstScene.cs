@@ -96,7 +96,9 @@ static partial class FirstScene
         GameObject hud = Root(uiManager, "HUD", EUIObjectPoolingParent.HUD);
         Root(uiManager, "DynamicHUD", EUIObjectPoolingParent.DynamicHUD);
         FakeTitleLobby(hud);
-        Child(hud, "DataAgreementPanel", typeof(UI_DataAgreementPanel));
+        var data = ClosedPanel<UI_DataAgreementPanel>(hud, "DataAgreementPanel");
+        Button(data.gameObject, "AgreeButton", data.Agree);
+        Button(data.gameObject, "DeclineButton", data.Decline);
         LanguagePanel(hud);
         OptionsPanel(hud, actions);
         CostumePanel(hud);
@@ -108,8 +110,7 @@ static partial class FirstScene
         ChatInput(hud);
         StatsPanel(hud);
         CharacterStatusPanel(hud);
-        var reward = Panel<UI_SephiriteRewardPanel>(hud, "SephiriteRewardPanel");
-        reward.elementZone = Rect(reward.gameObject, "Elements");
+        Rewards(hud);
         Panel<UI_AbilityPanel>(hud, "AbilityPanel");
         Panel<UI_LevelUpPanel>(hud, "LevelUpPanel");
         Panel<UI_ShopPanel>(hud, "ShopPanel");

@@ -1,12 +1,13 @@
 using System.Collections.Generic;
 using Mirror;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 /// <summary>
 /// Shows the rewards of an opened sephirite (or of a level-up) beside the character panel. The
 /// player takes one by placing it in the inventory; the sephirite is then used up, and the next
-/// waiting level-up opens.
+/// waiting level-up opens. A free reroll or a die draws the sephirite's rewards anew.
 /// </summary>
 public class UI_SephiriteRewardPanel : UIBase
 {
@@ -14,6 +15,11 @@ public class UI_SephiriteRewardPanel : UIBase
     public UI_SephiriteRewardElement elementPrefab;
 
     public LocalizedString inventorySlotFullMessage = new LocalizedString("SystemMessage_InventorySlotAlreadyFull");
+
+    [Header("Reroll")]
+    public GameObject rerollButton;
+    public TextMeshProUGUI rerollButtonText;
+    public LocalizedString rerollString = new LocalizedString("UI_SephiritePanel_RerollGuide");
 
     private readonly List<UI_SephiriteRewardElement> elements = new List<UI_SephiriteRewardElement>();
 
@@ -50,9 +56,47 @@ public class UI_SephiriteRewardPanel : UIBase
 
     private void Update()
     {
-        // Rewards generated on the server arrive after the panel opened.
-        if (sephirite && sephirite.Rewards.Count != elements.Count)
+        // Rewards generated on the server arrive after the panel opened; a reroll replaces them.
+        if (sephirite && !ShowsRewards())
             Rebuild();
+
+        UpdateRerollButton();
+    }
+
+    private bool ShowsRewards()
+    {
+        if (sephirite.Rewards.Count != elements.Count)
+            return false;
+
+        for (int i = 0; i < elements.Count; i++)
+        {
+            if (!elements[i] || !elements[i].reward.Equals(sephirite.Rewards[i]))
+                return false;
+        }
+
+        return true;
+    }
+
+    /// <summary>
+    /// The reroll button shows the dice left, and takes clicks while a free reroll or a die is left.
+    /// </summary>
+    private void UpdateRerollButton()
+    {
+        if (!rerollButton || !player || !sephirite)
+            return;
+
+        bool freeReroll = sephirite.freeRerolledCounter < player.GetCustomStatUnsafe("FREEITEMREROLL");
+        rerollButton.GetComponent<UI_BratavexButton>().interactable = freeReroll || player.rerollDice > 0;
+        rerollButtonText.text = Loc.Convert(rerollString.ToString(), "REROLL", player.rerollDice.ToString());
+    }
+
+    /// <summary>
+    /// Reroll button: the sephirite draws new rewards, for a free reroll or a die (refused without).
+    /// </summary>
+    public void Reroll()
+    {
+        if (sephirite && player && !sephirite.isAcquired)
+            sephirite.Reroll(player.gameObject);
     }
 
     private void Rebuild()
@@ -108,11 +152,12 @@ public class UI_SephiriteRewardPanel : UIBase
 
     /// <summary>
     /// Takes the reward: it is put at the position, unless dressOnIdentify says it was already used
-    /// on the spot (a tablet engraved into the inventory). The sephirite is used up.
+    /// on the spot (a tablet engraved into the inventory). The sephirite is used up. Only a reward
+    /// still in the sephirite's list is taken (a reroll replaces them).
     /// </summary>
     public void AcquireSephiriteRewardByUIElement(UI_SephiriteRewardElement element, ItemPosition position, bool dressOnIdentify)
     {
-        if (!element || !sephirite || !player || sephirite.isAcquired)
+        if (!element || !sephirite || !player || sephirite.isAcquired || !sephirite.Rewards.Contains(element.reward))
             return;
 
         // The inventory and the sephirite change on the server; the host's UI runs there.

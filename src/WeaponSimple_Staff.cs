@@ -41,6 +41,8 @@ public class WeaponSimple_Staff : WeaponSimple
                     if (remainingAmmo > 0)
                     {
                         remainingAmmo--;
+                        Networkowner.SetAttackDirection(Networkowner.aimedPositionClientside);
+                        Networkowner.CreateBasicAttackSwing(0);
                         RpcCreateBasicAttackFx(Networkowner.shoulder.swingPoint.position, Networkowner.attackDirection);
                     }
                     else

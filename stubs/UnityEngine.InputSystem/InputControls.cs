@@ -20,6 +20,9 @@ namespace UnityEngine.InputSystem
 
         internal abstract bool IsActuated();
         internal abstract object ReadValueAsObject();
+
+        /// <summary>Back to idle (nothing pressed, no value), as a new run of the program finds it.</summary>
+        internal virtual void ResetState() { }
     }
 
     public abstract class InputControl<TValue> : InputControl where TValue : struct
@@ -78,6 +81,11 @@ namespace UnityEngine.InputSystem
         {
             return null;
         }
+
+        internal override void ResetState()
+        {
+            foreach (InputControl control in m_Children.Values) control.ResetState();
+        }
     }
 
     public class Keyboard : InputDevice
@@ -127,10 +135,12 @@ namespace UnityEngine.InputSystem
 
         internal static readonly List<InputAction> s_EnabledActions = new List<InputAction>();
 
-        // The engine's reset destroys the assets the enabled actions belong to.
+        // The engine's reset destroys the assets the enabled actions belong to, and leaves the devices idle.
         static InputSystem()
         {
             EngineLoop.OnReset += s_EnabledActions.Clear;
+            EngineLoop.OnReset += Keyboard.current.ResetState;
+            EngineLoop.OnReset += Mouse.current.ResetState;
         }
 
         public static bool IsFirstLayoutBasedOnSecond(string firstLayoutName, string secondLayoutName)
@@ -264,6 +274,12 @@ namespace UnityEngine.InputSystem.Controls
         {
             return isPressed;
         }
+
+        internal override void ResetState()
+        {
+            m_Pressed = m_Previous = false;
+            m_ChangeFrame = 0;
+        }
     }
 
     public class KeyControl : ButtonControl { }
@@ -301,6 +317,12 @@ namespace UnityEngine.InputSystem.Controls
         internal override bool IsActuated()
         {
             return ReadValue() != Vector2.zero;
+        }
+
+        internal override void ResetState()
+        {
+            m_Value = m_Previous = Vector2.zero;
+            m_ChangeFrame = 0;
         }
     }
 }
