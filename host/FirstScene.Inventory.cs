@@ -1,5 +1,7 @@
 // The start: the first scene built in code (see FirstScene.cs): the HUD's quick slot bar, the chat line, the stats and character status panels with their inventory icons.
+using FMODUnity;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -59,6 +61,27 @@ static partial class FirstScene
         panel.potionZone = Rect(panel.inventoryScrollParent.gameObject, "Potions");
         panel.tooltipsParent = Rect(root, "Tooltips");
         panel.itemDropZone = Child(root, "ItemDropZone", typeof(RectTransform), typeof(UI_ItemDropZone)).GetComponent<UI_ItemDropZone>();
+        // Where the throw key drops the selected item (around it).
+        panel.itemDropPositionOnController = Rect(panel.itemDropZone.gameObject, "DropPosition");
+        // The covers over the grid and the potion row, and the screen naming what to choose, in the panel's modes.
+        panel.inventoryCover = Rect(panel.inventoryZone.gameObject, "Cover");
+        panel.potionStorageCover = Rect(panel.potionZone.gameObject, "Cover");
+        panel.identificationScreen = Rect(root, "IdentificationScreen");
+        panel.identificationScreen.gameObject.SetActive(false);
+        panel.selectItemScreenText = Text(panel.identificationScreen.gameObject, "Text");
+        // An identified item's cursor (its icon and sub icons, fading) and flash.
+        panel.identifiedCursorGroup = Child(root, "IdentifiedCursor", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+        panel.identifiedCursor = Img(panel.identifiedCursorGroup.gameObject, "Icon");
+        panel.identifiedSubCursors = new[] { Img(panel.identifiedCursor.gameObject, "SubIcon") };
+        panel.identifyFx = Child(root, "IdentifyFx", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(UI_ReusableSpriteFX)).GetComponent<UI_ReusableSpriteFX>();
+        panel.identifyFx.gameObject.SetActive(false);
+        // The fill over a stone tablet while the engrave key is held, and the engraving's sound.
+        panel.engravingImagePrefab = EngineLoop.CreatePrefab("EngravingImage", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        panel.engravingSoundEvent = root.AddComponent<StudioEventEmitter>();
+        // The items the temporary storage holds (a full inventory's), lying beside the grid to be put back.
+        panel.draggableItemZone = Rect(root, "DiscardedItems");
+        panel.draggableItemIconPrefab = EngineLoop.CreatePrefab("DraggableTempItemIcon", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_DraggableTempItemIcon)).GetComponent<UI_DraggableTempItemIcon>();
+        panel.draggableItemIconPrefab.iconImage = Img(panel.draggableItemIconPrefab.gameObject, "Icon");
         panel.setAndSkillParent = Rect(root, "SetAndSkill");
         panel.setEffectPanel = Child(panel.setAndSkillParent.gameObject, "SetEffect", typeof(RectTransform), typeof(UI_BratavexSelectable)).GetComponent<RectTransform>();
         panel.setEffectZone = Rect(panel.setEffectPanel.gameObject, "Zone");
@@ -113,6 +136,8 @@ static partial class FirstScene
     {
         var icon = Child(parent, name, typeof(RectTransform), typeof(UI_BratavexButton), typeof(UI_NewInventoryIcon)).GetComponent<UI_NewInventoryIcon>();
         GameObject go = icon.gameObject;
+        // The slot's button: a click picks the item up or puts the held one down (the panel's click handling).
+        UnityEventTools.AddPersistentListener(go.GetComponent<UI_BratavexButton>().onClick, icon.OnButtonClick);
         icon.bgImage = Img(go, "Bg");
         icon.iconImage = Img(go, "Icon");
         icon.whiteIconImage = Img(go, "WhiteIcon");

@@ -126,6 +126,7 @@ static partial class FirstScene
         uiCursor.animator = uiCursor.GetComponent<Animator2D_UI>();
         Panels(uiManager.GetComponent<UIManager>(), hud, actions);
         Boxes(hud, manager.playerPrefab.GetComponent<PlayerSpawner>());
+        ItemParts(root, hud, actions);
         return root;
     }
 

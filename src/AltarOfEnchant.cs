@@ -2,7 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// A prop that lets the inventory panel raise the enchant level of charms a limited number of times.
+/// E at the altar opens the character panel bound to it, in the enchant mode.
 /// </summary>
+[RequireComponent(typeof(Interactable))]
 public class AltarOfEnchant : MonoBehaviour
 {
     [Header("Uses")]
@@ -10,9 +12,27 @@ public class AltarOfEnchant : MonoBehaviour
 
     public int RemainingUses { get; private set; }
 
+    private Interactable interactable;
+
     private void Awake()
     {
         RemainingUses = useCount;
+        interactable = GetComponent<Interactable>();
+        interactable.OnInteraction += HandleInteraction;
+    }
+
+    private void OnDestroy()
+    {
+        interactable.OnInteraction -= HandleInteraction;
+    }
+
+    private void HandleInteraction(GameObject actor)
+    {
+        var panel = UIManager.Instance.GetElement<UI_CharacterStatusPanel>();
+        if (!panel.IsOpened)
+            panel.Open();
+        panel.EnchantBinding = this;
+        panel.SetInventoryMode(UI_CharacterStatusPanel.EInventoryMode.Enchant);
     }
 
     /// <summary>
@@ -23,8 +43,7 @@ public class AltarOfEnchant : MonoBehaviour
         if (RemainingUses > 0) RemainingUses--;
         if (RemainingUses > 0) return false;
 
-        var interactable = GetComponent<Interactable>();
-        if (interactable) interactable.enabled = false;
+        interactable.enabled = false;
         return true;
     }
 }

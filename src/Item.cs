@@ -26,6 +26,7 @@ public class Item : NetworkBehaviour
     bool hasInstance;
     public FMODUnity.StudioEventEmitter dropSoundEvent;
     bool isApplicationQuitting;
+    Interactable interactable;
 
     public static void ClearItemInstances()
     {
@@ -50,6 +51,11 @@ public class Item : NetworkBehaviour
         }
     }
 
+    private void Awake()
+    {
+        interactable = GetComponent<Interactable>();
+        interactable.OnInteraction += HandleInteraction;
+    }
     private void Start()
     {
         if(dropSoundEvent)
@@ -57,6 +63,7 @@ public class Item : NetworkBehaviour
     }
     protected virtual void OnDestroy()
     {
+        interactable.OnInteraction -= HandleInteraction;
         if(isApplicationQuitting)
             return;
 
@@ -134,6 +141,10 @@ public class Item : NetworkBehaviour
         itemQuantity = quantity;
 
         hasInstance = true;
+    }
+    void HandleInteraction(GameObject actor)
+    {
+        Acquire(actor.GetComponent<GridInventory>());
     }
     public void Acquire(GridInventory inventory)
     {

@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// A chest-like prop holding a <see cref="GridInventory"/> (a merchant's stock or stored items).
-/// Safes register themselves so a merchant can find the one standing where it spawns.
+/// Safes register themselves so a merchant can find the one standing where it spawns. A safe with
+/// an Interactable shows its storage to the player who uses it (E), to take one item or all.
 /// </summary>
 [RequireComponent(typeof(GridInventory))]
 public class Safe : NetworkBehaviour
@@ -18,9 +19,23 @@ public class Safe : NetworkBehaviour
 
     public GridInventory Inventory { get; private set; }
 
+    private Interactable interactable;
+
     private void Awake()
     {
         Inventory = GetComponent<GridInventory>();
+        interactable = GetComponent<Interactable>();
+        if (interactable) interactable.OnInteraction += HandleInteraction;
+    }
+
+    private void OnDestroy()
+    {
+        if (interactable) interactable.OnInteraction -= HandleInteraction;
+    }
+
+    private void HandleInteraction(GameObject actor)
+    {
+        UIManager.Instance.GetElement<UI_InventoryViewer>().Open(this, actor.GetComponent<UnitAvatar>());
     }
 
     private void OnEnable()

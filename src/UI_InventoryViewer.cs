@@ -3,8 +3,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Shows the items of an opened chest. AcquireAll moves every item that fits into the actor's
-/// inventory and takes it out of the chest; the viewer closes once the chest is empty.
+/// Shows the items of an opened chest or safe. AcquireAll moves every item that fits into the actor's
+/// inventory and takes it out of the chest; the viewer closes once the chest is empty. A safe's items
+/// are taken through the actor's safe commands: a click on an item's icon takes it, AcquireAll all.
 /// </summary>
 public class UI_InventoryViewer : UIBase
 {
@@ -14,6 +15,7 @@ public class UI_InventoryViewer : UIBase
     private readonly List<Image> itemIcons = new List<Image>();
 
     public ItemChest Chest { get; private set; }
+    public Safe Safe { get; private set; }
     public UnitAvatar Actor { get; private set; }
 
     public void Open(ItemChest chest, UnitAvatar actor)
@@ -24,23 +26,33 @@ public class UI_InventoryViewer : UIBase
         Refresh();
     }
 
+    public void Open(Safe safe, UnitAvatar actor)
+    {
+        Safe = safe;
+        Actor = actor;
+        Open();
+        Refresh();
+    }
+
     public override void OnClosed()
     {
         base.OnClosed();
         Chest = null;
+        Safe = null;
         Actor = null;
     }
 
     /// <summary>
-    /// The items of the chest, once each (an item may cover several cells).
+    /// The items of the chest (or safe), once each (an item may cover several cells).
     /// </summary>
     private List<NewItemOwnInstance> GetChestItems()
     {
         List<NewItemOwnInstance> items = new List<NewItemOwnInstance>();
-        if (!Chest || !Chest.inventory)
+        GridInventory inventory = Chest ? Chest.inventory : Safe ? Safe.Inventory : null;
+        if (!inventory)
             return items;
 
-        foreach (NewItemOwnInstance item in Chest.inventory.inventoryMatrix.Values)
+        foreach (NewItemOwnInstance item in inventory.inventoryMatrix.Values)
         {
             if (item != null && !items.Contains(item))
                 items.Add(item);
@@ -55,6 +67,15 @@ public class UI_InventoryViewer : UIBase
     /// </summary>
     public void AcquireAll()
     {
+        if (Safe && Actor)
+        {
+            Actor.CmdAcquireAllItemFromSafe(Safe);
+            Refresh();
+            if (GetChestItems().Count == 0)
+                Close();
+            return;
+        }
+
         if (!Chest || !Actor || !Actor.Inventory || !Actor.Inventory.isServer)
             return;
 
@@ -73,12 +94,33 @@ public class UI_InventoryViewer : UIBase
             Close();
     }
 
+    /// <summary>
+    /// The click on the index-th item's icon: a safe's item is taken into the actor's inventory.
+    /// </summary>
+    public void Acquire(int index)
+    {
+        List<NewItemOwnInstance> items = GetChestItems();
+        if (!Safe || !Actor || index >= items.Count)
+            return;
+
+        Actor.CmdAcquireItemFromSafe(Safe, items[index].XIdx, items[index].YIdx);
+        Refresh();
+        if (GetChestItems().Count == 0)
+            Close();
+    }
+
     private void Refresh()
     {
         List<NewItemOwnInstance> items = GetChestItems();
 
         while (itemIconPrefab && itemIcons.Count < items.Count)
-            itemIcons.Add(Instantiate(itemIconPrefab, itemIconContainer ? itemIconContainer : rectTransform));
+        {
+            Image icon = Instantiate(itemIconPrefab, itemIconContainer ? itemIconContainer : rectTransform);
+            int index = itemIcons.Count;
+            if (icon.TryGetComponent(out Button button))
+                button.onClick.AddListener(() => Acquire(index));
+            itemIcons.Add(icon);
+        }
 
         for (int i = 0; i < itemIcons.Count; i++)
         {

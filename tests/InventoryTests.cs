@@ -179,7 +179,7 @@ public class InventoryTests
     /// <summary>The prefab of an item lying on the ground, under the name the inventory drops it by.</summary>
     static GameObject Loot()
     {
-        GameObject loot = EngineLoop.CreatePrefab("LootableItem", typeof(NetworkIdentity), typeof(Item));
+        GameObject loot = EngineLoop.CreatePrefab("LootableItem", typeof(NetworkIdentity), typeof(Interactable), typeof(Item));
         var icon = new GameObject("Icon", typeof(SpriteRenderer));
         icon.transform.SetParent(loot.transform, false);
         loot.GetComponent<Item>().iconRenderer = icon.GetComponent<SpriteRenderer>();
