@@ -1,7 +1,9 @@
 // The start: the first scene built in code (see FirstScene.cs): the items' parts the game's code loads by name (an item
-// lying on the ground, which E picks up), a reward's element in the reward panel, and the game's UI actions beside the
-// event system's UI module (the inventory's throw, rotate and engrave keys, tab paging, scroll, detail tooltip).
+// lying on the ground, which E picks up), a reward's element in the reward panel, the viewer's item icons, the box asking
+// how many of a stack to throw, and the game's UI actions beside the event system's UI module (the inventory's throw,
+// rotate and engrave keys, tab paging, scroll, detail tooltip).
 using Mirror;
+using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
@@ -30,6 +32,16 @@ static partial class FirstScene
         var viewer = hud.GetComponentInChildren<UI_InventoryViewer>(true);
         viewer.itemIconContainer = Rect(viewer.gameObject, "Items");
         viewer.itemIconPrefab = EngineLoop.CreatePrefab("ItemIcon", typeof(RectTransform), typeof(Image), typeof(UI_BratavexButton)).GetComponent<Image>();
+
+        // The box asking how many of a stack to throw: its text, the number's field with its - and + buttons, yes and no.
+        var number = Panel<UI_MessageBox_Number>(hud, "MessageBox_Number");
+        number.text = Text(number.gameObject, "Text");
+        number.input = Child(number.gameObject, "Input", typeof(RectTransform), typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+        number.input.textComponent = Text(number.input.gameObject, "Text");
+        Button(number.gameObject, "SubButton", number.SubValue);
+        Button(number.gameObject, "AddButton", number.AddValue);
+        number.yesButton = Button(number.gameObject, "YesButton", null);
+        number.noButton = Button(number.gameObject, "NoButton", null);
 
         UIActions(root.GetComponentInChildren<InputSystemUIInputModule>(true).gameObject.AddComponent<UIInputModule>(), actions.FindActionMap("UI"));
     }

@@ -598,6 +598,7 @@ public class GridInventory : NetworkBehaviour
         var pos = item.Position;
         DetachResource(item, true);
         inventoryMatrix.Remove(pos);
+        OnItemUpdatedForClient?.Invoke(null, pos);
         OnItemRemovedForServer?.Invoke(pos);
         OnItemRemovedForClient?.Invoke(pos);
         OnItemUpdatedForServer?.Invoke();
@@ -646,8 +647,8 @@ public class GridInventory : NetworkBehaviour
         {
             MoveTo(itemA, b);
             MoveTo(itemB, a);
-            if (itemA == null) { OnItemRemovedForServer?.Invoke(a); OnItemRemovedForClient?.Invoke(a); }
-            if (itemB == null) { OnItemRemovedForServer?.Invoke(b); OnItemRemovedForClient?.Invoke(b); }
+            if (itemB == null) { OnItemUpdatedForClient?.Invoke(null, a); OnItemRemovedForServer?.Invoke(a); OnItemRemovedForClient?.Invoke(a); }
+            if (itemA == null) { OnItemUpdatedForClient?.Invoke(null, b); OnItemRemovedForServer?.Invoke(b); OnItemRemovedForClient?.Invoke(b); }
             OnItemUpdatedForServer?.Invoke();
             refreshPending = true;
         }

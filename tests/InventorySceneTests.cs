@@ -76,7 +76,7 @@ public class InventorySceneTests : FirstSceneTest
     }
 
     // A monster worth a level's EXP: its orbs level the player up once, and the use key (out of battle) offers the
-    // level up's choice of charms in the reward panel beside the inventory.
+    // level up's choice of charms in the reward panel beside the inventory; the one clicked goes to the cell clicked.
     [Fact]
     public void LevelUpOffersItsChoice()
     {
@@ -90,11 +90,19 @@ public class InventorySceneTests : FirstSceneTest
             EDamageType.Slice, EDamageFromType.DirectAttack, Vector2.right));
         Step(300);
         Assert.Equal((2, 800), (level.currentLevel, level.currentExp));
-        Sephirite choice = Assert.Single(level.levelUpQueue);
+        Assert.Single(level.levelUpQueue);
 
         Tap("UseItem");
-        Assert.True(Element<UI_SephiriteRewardPanel>().IsOpened);
-        Assert.Equal(5, choice.Rewards.Count);
+        var panel = Element<UI_SephiriteRewardPanel>();
+        Assert.True(panel.IsOpened);
+        UI_SephiriteRewardElement[] elements = panel.elementZone.GetComponentsInChildren<UI_SephiriteRewardElement>();
+        Assert.Equal(5, elements.Length);
+        elements[2].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        Slot(1, 0).button.onClick.Invoke();
+        Step(2);
+        Assert.Equal(elements[2].reward.entityID, player.Inventory.FindItem(1, 0).EntityID);
+        Assert.Empty(level.levelUpQueue);
+        Assert.False(panel.IsOpened);
         Assert.Empty(Exceptions);
     }
 
@@ -189,23 +197,29 @@ public class InventorySceneTests : FirstSceneTest
         Step(2);
     }
 
-    // The throw key throws the selected item out of the grid beside it; closing the panel drops it on the ground.
+    // The throw key throws the selected item out of the grid beside it (of a stack, as many as the box is told);
+    // closing the panel drops them on the ground.
     [Fact]
     public void ThrowKeyThrowsTheSelectedItem()
     {
         PlayerAvatar player = StartOnFirstFloor();
         Entity(900, EItemType.Misc);
-        player.Inventory.AddItem(new ItemMetadata(11, 900));
+        player.Inventory.AddItem(new ItemMetadata(11, 900, 3));
         Tap("OpenCharacterStatusPanel");
         EventSystem.current.SetSelectedGameObject(Slot(0, 0).gameObject);
         Step(2);
 
         TapUI("ThrowItem");
-        Assert.Null(player.Inventory.FindItem(0, 0));
+        var box = Element<UI_MessageBox_Number>();
+        Assert.Equal("3", box.input.text);
+        box.input.text = "2";
+        box.yesButton.onClick.Invoke();
+        Step(2);
+        Assert.Equal(1, player.Inventory.FindItem(0, 0).Quantity);
         Assert.Single(Element<UI_CharacterStatusPanel>().draggableItemZone.GetComponentsInChildren<UI_DraggableTempItemIcon>());
         Tap("OpenCharacterStatusPanel");
         Item thrown = Assert.Single(Item.managedItemInstances, i => i);
-        Assert.Equal((11, 900), (thrown.itemInstanceID, thrown.itemEntityID));
+        Assert.Equal((11, 900, 2), (thrown.itemInstanceID, thrown.itemEntityID, (int)thrown.itemQuantity));
         Assert.Empty(Exceptions);
     }
 
@@ -311,6 +325,26 @@ public class InventorySceneTests : FirstSceneTest
         TapUI("EngraveTablet", 70);
         Assert.Null(player.Inventory.FindItem(3, 1));
         Assert.Equal(0, player.Inventory.tabletEngravingCount);
+        Assert.Empty(Exceptions);
+    }
+
+    // A cell an item leaves shows it no more: the one a click moves it from, and the one it is thrown from.
+    [Fact]
+    public void CellsAnItemLeavesShowNothing()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        Entity(900, EItemType.Misc).icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        player.Inventory.AddItem(new ItemMetadata(11, 900));
+        Tap("OpenCharacterStatusPanel");
+
+        Slot(0, 0).button.onClick.Invoke();
+        Slot(2, 1).button.onClick.Invoke();
+        Step(2);
+        Assert.Null(Slot(0, 0).iconImage.sprite);
+        Assert.NotNull(Slot(2, 1).iconImage.sprite);
+        EventSystem.current.SetSelectedGameObject(Slot(2, 1).gameObject);
+        TapUI("ThrowItem");
+        Assert.Null(Slot(2, 1).iconImage.sprite);
         Assert.Empty(Exceptions);
     }
 }
