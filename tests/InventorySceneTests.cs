@@ -263,6 +263,8 @@ public class InventorySceneTests : FirstSceneTest
         Assert.True(panel.IsOpened);
         Assert.Same(altar, panel.EnchantBinding);
         var box = Element<UI_MessageBoxHolder>().yesNoBox;
+        Charm_Basic charm = player.Inventory.FindItem(0, 0).Charm;
+        int level = charm.DisplayedLevel;
         Slot(1, 0).button.onClick.Invoke();
         Step(2);
         Assert.False(box.IsOpened);
@@ -270,7 +272,7 @@ public class InventorySceneTests : FirstSceneTest
         Step(2);
         box.yesButton.onClick.Invoke();
         Step(2);
-        Assert.Equal("1", DungeonManager.Instance.GetGlobalItemStatValue(11, "Enchant"));
+        Assert.Equal(level + 1, charm.DisplayedLevel);
         Assert.Equal("1", DungeonManager.Instance.GetGlobalItemStatValue(12, "Enchant"));
         Assert.Null(panel.EnchantBinding);
         Assert.False(altar.GetComponent<Interactable>().enabled);
