@@ -14,12 +14,11 @@ public class InventorySceneTests : FirstSceneTest
     static T Element<T>() where T : class => UIManager.Instance.GetElement<T>();
 
     /// <summary>An item of the given type (its id), its resource prefab carrying the component given, set up; the item database is reloaded.</summary>
-    static ItemEntity Entity(int id, EItemType type, int price = 10, System.Type component = null)
+    static ItemEntity Entity(int id, EItemType type, System.Type component = null)
     {
         var item = ScriptableObject.CreateInstance<ItemEntity>();
         item.id = id;
         item.type = type;
-        item.price = price;
         if (component != null) item.resourcePrefab = EngineLoop.CreatePrefab("Item_" + id, typeof(NetworkIdentity), component);
         Resources.Register("Item/Item_" + id, item);
         ItemDatabase.Initialize();
@@ -80,7 +79,7 @@ public class InventorySceneTests : FirstSceneTest
     [Fact]
     public void LevelUpOffersItsChoice()
     {
-        for (int id = 910; id < 915; id++) Entity(id, EItemType.Charm, component: typeof(Charm_Basic));
+        for (int id = 910; id < 915; id++) Entity(id, EItemType.Charm, typeof(Charm_Basic));
         PlayerAvatar player = StartOnFirstFloor();
         var monster = Monster("Goblin", player.transform.position + Vector3.right * 2, typeof(UnitAvatar), typeof(DropItemOnDie)).GetComponent<UnitAvatar>();
         monster.GetComponent<DropItemOnDie>().exp = 800;
@@ -144,8 +143,8 @@ public class InventorySceneTests : FirstSceneTest
     public void IdentifyBoxIsIdentifiedWithEnoughMoneyAndRefusedWithout()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(910, EItemType.Charm, component: typeof(Charm_Basic));
-        ItemEntity box = Entity(920, EItemType.Identifiable, component: typeof(Identificable_CharmGroup));
+        Entity(910, EItemType.Charm, typeof(Charm_Basic));
+        ItemEntity box = Entity(920, EItemType.Identifiable, typeof(Identificable_CharmGroup));
         box.identifyCost = 15;
         player.Inventory.AddItem(new ItemMetadata(11, 920));
         player.AddMoney(10 - player.Money);
@@ -166,7 +165,7 @@ public class InventorySceneTests : FirstSceneTest
     {
         PlayerAvatar player = StartOnFirstFloor();
         Entity(900, EItemType.Misc);
-        Entity(910, EItemType.Charm, component: typeof(Charm_Basic));
+        Entity(910, EItemType.Charm, typeof(Charm_Basic));
         for (int i = 0; i < player.Inventory.CurrentInventoryStorage; i++) player.Inventory.AddItem(new ItemMetadata(100 + i, 910));
         Drop(11, 900, player.transform.position + Vector3.right * 0.5f);
         Step(2);
@@ -228,7 +227,7 @@ public class InventorySceneTests : FirstSceneTest
     public void PotionIsDrunkFromItsQuickSlot()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        ItemEntity potion = Entity(930, EItemType.Potion, component: typeof(WieldingPotion));
+        ItemEntity potion = Entity(930, EItemType.Potion, typeof(WieldingPotion));
         var wielding = potion.resourcePrefab.GetComponent<WieldingPotion>();
         wielding.effect = potion.resourcePrefab.AddComponent<PotionEffect>();
         PotionEffect drunk = null;
@@ -248,8 +247,8 @@ public class InventorySceneTests : FirstSceneTest
     public void EAtAnAltarEnchantsACharmButNotAMaxLevelOne()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(910, EItemType.Charm, component: typeof(Charm_Basic));
-        Entity(911, EItemType.Charm, component: typeof(Charm_Basic)).resourcePrefab.GetComponent<Charm_Basic>().maxLevel = 1;
+        Entity(910, EItemType.Charm, typeof(Charm_Basic));
+        Entity(911, EItemType.Charm, typeof(Charm_Basic)).resourcePrefab.GetComponent<Charm_Basic>().maxLevel = 1;
         player.Inventory.AddItem(new ItemMetadata(11, 910));
         player.Inventory.AddItem(new ItemMetadata(12, 911));
         DungeonManager.Instance.globalItemStatTable["12_Enchant"] = "1";
@@ -314,7 +313,7 @@ public class InventorySceneTests : FirstSceneTest
     public void RotateAndEngraveKeysTurnAndEngraveTheSelectedTablet()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(940, EItemType.StoneTablet, component: typeof(StoneTablet)).resourcePrefab.GetComponent<StoneTablet>().query = "LEFT 2";
+        Entity(940, EItemType.StoneTablet, typeof(StoneTablet)).resourcePrefab.GetComponent<StoneTablet>().query = "LEFT 2";
         SaveManager.Current.SetBool("StoneTableTutorial", false);
         player.Inventory.AddItemAtPosition(new ItemMetadata(11, 940), new ItemPosition(3, 1));
         player.Inventory.NetworktabletEngravingCount = 1;
