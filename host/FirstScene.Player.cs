@@ -72,7 +72,7 @@ static partial class FirstScene
         checker.GetComponent<CircleCollider2D>().isTrigger = true;
         checker.GetComponent<CircleCollider2D>().radius = 0.75f;
         spawner.interactableCheckerPrefab = checker.GetComponent<InteractableChecker>();
-        spawner.hpBarPrefab = EngineLoop.CreatePrefab("MultiplayerHPBar", typeof(RectTransform), typeof(UI_MultiplayerHPBar)).GetComponent<UI_MultiplayerHPBar>();
+        spawner.hpBarPrefab = MultiplayerHPBar();
         spawner.worldUserNamePrefab = EngineLoop.CreatePrefab("WorldUserName", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         var cursor = EngineLoop.CreatePrefab("MultiplayerCursor", typeof(SpriteRenderer), typeof(MultiplayerCursor_Transform)).GetComponent<MultiplayerCursor_Transform>();
         cursor.image = cursor.GetComponent<SpriteRenderer>();

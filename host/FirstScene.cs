@@ -23,6 +23,7 @@ static partial class FirstScene
         Resources.Register("Shadow", EngineLoop.CreatePrefab("Shadow", typeof(SpriteRenderer), typeof(Shadow)));
         // The blood a hit that deals damage sprays (ParticleFx.Pool.Spawn("Blood")).
         Resources.Register("ParticleFx/Blood", EngineLoop.CreatePrefab("Blood", typeof(ParticleFx)));
+        SteamManagerObject();
         GameObject prefab = NetworkManagerPrefab();
 
         // Inactive while its fields are set, so FastGameStarter.Awake sees them as a loaded scene's object would.
@@ -126,6 +127,7 @@ static partial class FirstScene
         uiCursor.animator = uiCursor.GetComponent<Animator2D_UI>();
         Panels(uiManager.GetComponent<UIManager>(), hud, actions);
         Boxes(hud, manager.playerPrefab.GetComponent<PlayerSpawner>());
+        Online(manager, hud);
         return root;
     }
 

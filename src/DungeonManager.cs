@@ -89,6 +89,8 @@ public class DungeonManager : NetworkBehaviour
     private void Awake()
     {
         Instance = this;
+        // Late joiners are refused while the run is in the dungeon, and let in again once it is back in town.
+        dungeonEnvironment.Callback += (op, key, value) => BratavexNetworkAuthenticator.AccessDeny_InDungeon = isRunStarted;
     }
 
     private void OnDestroy()
@@ -236,7 +238,16 @@ public class DungeonManager : NetworkBehaviour
 
     public void AddEnvironment(string id, int value)
     {
+        bool wasRunStarted = isRunStarted;
         dungeonEnvironment[id] = value;
+        // The run goes into the dungeon: each player's dimension pocket comes in with it.
+        if (!wasRunStarted && isRunStarted)
+        {
+            foreach (PlayerSpawner spawner in PlayerSpawner.MultiplayerList)
+            {
+                if (spawner) spawner.AddDimensionPocketItemsOnServer(spawner.LocalDataStorage.dimensionPocketItem.ToArray());
+            }
+        }
     }
 
     /// <summary>Time of day on a 0 to 1 scale, shown by the camera's day cycle.</summary>

@@ -599,6 +599,7 @@ public class PlayerSpawner : NetworkBehaviour
             foreach (ItemMetadata metadata in list)
             {
                 DungeonManager.Instance.BoundOnServer(metadata.instanceID, currentPlayerIdx);
+                PocketDimensionItemStorage.items.Add(metadata);
             }
         }
     }

@@ -22,6 +22,8 @@ public static class SteamInvitation
 
         Debug.Log("외부 호스트에 연결 : " + hostSteamId);
         waitForExternalConnect = true;
+        // A leave of one's own: the network manager keeps the UI and the lobby just entered.
+        (manager as BratavexNetworkManager).requestSelfLeave = true;
         if (NetworkServer.active)
         {
             manager.StopHost();

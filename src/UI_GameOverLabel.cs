@@ -507,6 +507,7 @@ public class UI_GameOverLabel : UIBase, IUIPlayerSettable
             {
                 var data = new AnalyticsEvent_SessionData()
                 {
+                    id = guid,
                     end_type = (short)this.openType,
 
                     created_at = DateTime.UtcNow,

@@ -19,7 +19,7 @@ public class UnitAI_BossBasic : UnitAI_NewBasic
     public bool NetworkhardPatternActivated
     {
         get => hardPatternActivated;
-        set => hardPatternActivated = value;
+        set => GeneratedSyncVarSetter(value, ref hardPatternActivated, 64uL, null);
     }
 
     /// <summary>

@@ -9,7 +9,8 @@ using Xunit;
 
 // Multiplayer as the host runs it: the first scene (host/FirstScene.cs) started as host, its own player let in by the
 // game's authenticator; a remote client's version message delivered to the authenticator as the stand-in delivers
-// messages; chat and the game log; game over when the last living player leaves; the Steam lobby of the panel.
+// messages; chat and the HUD's game log; game over when the last living player leaves; the Steam lobby of the panel,
+// a friend's lobby joined by its code; the party HUD; late joiners while the run is in the dungeon.
 [Collection("Engine")]
 public class MultiplayerTests : IDisposable
 {
@@ -19,8 +20,17 @@ public class MultiplayerTests : IDisposable
     readonly string oldStreaming = Application.streamingAssetsPath;
     readonly string oldSteamApp = Environment.GetEnvironmentVariable("SteamAppId");
 
+    /// <summary>The exceptions the game's code threw inside the frames of this test (the engine logs them and goes on).</summary>
+    readonly List<string> exceptions = new List<string>();
+
+    void OnLog(string condition, string stackTrace, LogType type)
+    {
+        if (type == LogType.Exception) exceptions.Add(condition);
+    }
+
     public MultiplayerTests()
     {
+        Application.logMessageReceived += OnLog;
         EngineLoop.Reset();
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
@@ -37,6 +47,7 @@ public class MultiplayerTests : IDisposable
 
     public void Dispose()
     {
+        Application.logMessageReceived -= OnLog;
         EngineLoop.Reset();
         BratavexNetworkAuthenticator.allowConnection = true;
         BratavexNetworkAuthenticator.AccessDeny_InDungeon = false;
@@ -98,44 +109,27 @@ public class MultiplayerTests : IDisposable
             .Invoke(null, new object[] { conn, new BratavexNetworkAuthenticator.VersionMessage { version = version } });
     }
 
-    /// <summary>A panel of the game's HUD, added inactive under the live UI manager's HUD root as the prefab holds it.</summary>
-    static T Panel<T>(Action<T> wire = null) where T : UIBase
+    /// <summary>A guest's client let in as the stand-in joins one: its connection, its version message, its player.</summary>
+    static PlayerSpawner Guest(int id)
     {
-        var go = new GameObject(typeof(T).Name, typeof(RectTransform), typeof(CanvasGroup));
-        go.SetActive(false);
-        go.transform.SetParent(UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).transform, false);
-        T panel = go.AddComponent<T>();
-        wire?.Invoke(panel);
-        return panel;
+        NetworkConnectionToClient client = Remote(id);
+        SendVersion(client, Application.version);
+        NetworkManager.singleton.OnServerAddPlayer(client);
+        return client.identity.GetComponent<PlayerSpawner>();
     }
 
-    /// <summary>The HUD's game log, shown: the lines it spawns are its text children.</summary>
+    /// <summary>The HUD's game log: the lines it spawns are its text children.</summary>
     static UI_HUDLogViewer LogViewer()
     {
-        var viewer = Panel<UI_HUDLogViewer>(v => v.logLinePrefab = EngineLoop.CreatePrefab("Line", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>());
-        viewer.gameObject.SetActive(true);
-        return viewer;
+        return UIManager.Instance.GetElement<UI_HUDLogViewer>();
     }
 
-    /// <summary>The first scene's chat input over the HUD log, connected to the player as the UI manager connects its panels.</summary>
-    static UI_ChatInput Chat(PlayerSpawner player, UI_HUDLogViewer log)
+    /// <summary>The first scene's chat input, over the HUD log.</summary>
+    static UI_ChatInput Chat(UI_HUDLogViewer log)
     {
         var chat = UIManager.Instance.GetElement<UI_ChatInput>();
-        chat.logViewer = log;
-        chat.Connect(player.gameObject);
+        Assert.Same(log, chat.logViewer);
         return chat;
-    }
-
-    static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name, components);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static T Text<T>(GameObject parent, string name) where T : Component
-    {
-        return Child(parent, name, typeof(RectTransform), typeof(T)).GetComponent<T>();
     }
 
     static string[] Lines(UI_HUDLogViewer viewer)
@@ -143,17 +137,33 @@ public class MultiplayerTests : IDisposable
         return viewer.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToArray();
     }
 
+    /// <summary>A click on a panel's button, by its path below the panel.</summary>
+    static void Click(Component panel, string button)
+    {
+        panel.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+    }
+
+    static void Press(UnityEngine.InputSystem.Controls.ButtonControl key)
+    {
+        key.SetPressed(true);
+        EngineLoop.Step();
+        EngineLoop.Step();
+        key.SetPressed(false);
+        EngineLoop.Step();
+    }
+
     [Fact]
     public void ClientOfAnotherVersionIsRefusedWithTheHostsMessage()
     {
         Host();
         UI_HUDLogViewer log = LogViewer();
+        int seen = Lines(log).Length; // the host's own join
         NetworkConnectionToClient client = Remote(7);
 
         SendVersion(client, "0.9.9");
 
         Assert.False(client.isAuthenticated);
-        string message = Assert.Single(Lines(log));
+        string message = Assert.Single(Lines(log).Skip(seen));
         Assert.Equal($"Refused a client of version 0.9.9 (this is {Application.version})", message);
         // The refusal reaches the client first; the connection is dropped a second later.
         Assert.True(NetworkServer.connections.ContainsKey(7));
@@ -184,9 +194,10 @@ public class MultiplayerTests : IDisposable
     [Fact]
     public void ChatMessageReachesTheHostsLog()
     {
-        PlayerSpawner host = Host();
+        Host();
         UI_HUDLogViewer log = LogViewer();
-        UI_ChatInput chat = Chat(host, log);
+        UI_ChatInput chat = Chat(log);
+        int seen = Lines(log).Length;
 
         // The chat key opens the input; submitting sends the line, a blank one is dropped.
         UIManager.Instance.GetElement<UI_ChatInput>().Chat();
@@ -197,39 +208,44 @@ public class MultiplayerTests : IDisposable
         chat.inputField.text = "   ";
         chat.inputField.OnSubmit(null);
 
-        Assert.Equal(new[] { "HOST : hello all" }, Lines(log));
+        Assert.Equal(new[] { "HOST : hello all" }, Lines(log).Skip(seen));
     }
 
-    // Enter pressed on the keyboard while the chat is open: the UI module submits the focused input, which sends the line.
+    // T opens the chat, Enter on the keyboard submits the line typed (the UI module submits the focused input): it shows
+    // in the HUD log, and so does a line a joined guest sends.
     [Fact]
-    public void EnterOnTheOpenChatSendsTheLine()
+    public void ChatKeyAndEnterShowTheLineInTheLogAndAGuestsToo()
     {
-        PlayerSpawner host = Host();
+        Host();
         UI_HUDLogViewer log = LogViewer();
-        UI_ChatInput chat = Chat(host, log);
+        UI_ChatInput chat = Chat(log);
+        var chatKey = (UnityEngine.InputSystem.Controls.ButtonControl)PlayerInputController.Instance.playerInput.actions.FindActionMap("Player").FindAction("Chat").controls.Single();
         var enter = (UnityEngine.InputSystem.Controls.ButtonControl)PlayerInputController.Instance.uiInputModule.submit.action.controls.Single();
+        for (int frame = 0; frame < 120; frame++) EngineLoop.Step(); // the host arrives on the first floor
+        int seen = Lines(log).Length;
 
-        chat.Chat();
+        Press(chatKey);
+        Assert.True(chat.IsOpened);
         chat.inputField.text = "hello all";
-        enter.SetPressed(true);
-        EngineLoop.Step();
-        EngineLoop.Step();
-        enter.SetPressed(false);
-        EngineLoop.Step();
-
+        Press(enter);
         Assert.False(chat.IsOpened);
-        Assert.Equal(new[] { "HOST : hello all" }, Lines(log));
+        PlayerSpawner guest = Guest(7);
+        guest.PlayerAvatar.SetPlayerName("GUEST");
+        DungeonManager.Instance.Chat(guest.PlayerAvatar, guest.PlayerAvatar.Name, "hi host");
+
+        Assert.Equal(new[] { "HOST : hello all", "GUEST : hi host" }, Lines(log).Skip(seen));
+        Assert.Empty(exceptions);
     }
 
     // Log lines fade out a while after they come, but stay shown while the chat is open.
     [Fact]
     public void OpenChatKeepsTheLogShown()
     {
-        PlayerSpawner host = Host();
+        Host();
         UI_HUDLogViewer log = LogViewer();
-        UI_ChatInput chat = Chat(host, log);
+        UI_ChatInput chat = Chat(log);
         GameLogWriter.Instance.WriteLog("a line", Color.white);
-        TMPro.TextMeshProUGUI line = log.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Single();
+        TMPro.TextMeshProUGUI line = log.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Last();
         void Wait(float seconds) { for (float t = 0; t < seconds; t += 0.1f) EngineLoop.Step(0.1f); }
 
         Wait(log.lineShowTime + 2f / log.lineFadeSpeed);
@@ -270,42 +286,25 @@ public class MultiplayerTests : IDisposable
         Assert.True(label.IsOpened);
     }
 
+    static LobbyManager Lobbies() => SingletonObject.Find("SteamManager").GetComponent<LobbyManager>();
+
+    // The panel opens on the search (no other host's lobby can be seen), makes a lobby that carries the host's game and
+    // moves the host to the shared floor; a guest who joined the game and entered the lobby is listed; leaving asks
+    // first, then puts the guest out of the lobby and the game and leaves the lobby.
     [Fact]
-    public void LobbyCreatedFromThePanelCarriesTheHostsGame()
+    public void MultiplayerPanelMakesALobbyListsTheJoinedGuestAndLeaves()
     {
         Environment.SetEnvironmentVariable("SteamAppId", "480"); // Steam is up
         PlayerSpawner host = Host();
-        var steam = new GameObject("SteamManager");
-        steam.SetActive(false);
-        steam.AddComponent<SingletonObject>().singletonGUID = "SteamManager";
-        LobbyManager lobbies = steam.AddComponent<LobbyManager>();
-        steam.SetActive(true);
+        LobbyManager lobbies = Lobbies();
         var box = UIManager.Instance.GetElement<UI_MessageBox_YesNo>();
-        GameObject icon = EngineLoop.CreatePrefab("MemberIcon", typeof(RectTransform), typeof(UI_MultiplayerUserIcon));
-        var iconParts = icon.GetComponent<UI_MultiplayerUserIcon>();
-        (iconParts.userNameText, iconParts.hostImage, iconParts.faceImage) = (Text<TMPro.TextMeshProUGUI>(icon, "Name"), Text<UnityEngine.UI.Image>(icon, "Host"), Text<UnityEngine.UI.RawImage>(icon, "Face"));
-        iconParts.kickButton = Child(icon, "Kick");
-        var panel = Panel<UI_MultiplayerPanel>(p =>
-        {
-            p.hasControl = true;
-            (p.searchLobbyGroup, p.createLobbyGroup, p.enteredLobbyGroup, p.roomCodeHideObj) = (Child(p.gameObject, "Search"), Child(p.gameObject, "Create"), Child(p.gameObject, "Entered"), Child(p.gameObject, "Hide"));
-            (p.versionText, p.roomCodeText, p.roomNameText) = (Text<TMPro.TextMeshProUGUI>(p.gameObject, "Version"), Text<TMPro.TextMeshProUGUI>(p.gameObject, "Code"), Text<TMPro.TextMeshProUGUI>(p.gameObject, "Room"));
-            p.enterMultiZoneButton = Text<UnityEngine.UI.Button>(p.gameObject, "MultiZone");
-            p.lobbyNameInput = Text<TMPro.TMP_InputField>(p.gameObject, "LobbyName");
-            (p.privacyBox, p.memberBox) = (Text<UI_HorizontalSelectionBox>(p.gameObject, "Privacy"), Text<UI_HorizontalSelectionBox>(p.gameObject, "Members"));
-            p.contentRoot = p.lobbyListZone = p.transform;
-            p.memberPrefab = icon;
-        });
-        panel.Connect(host.gameObject);
-        // Out of a run the players meet on the town's shared floor.
-        DungeonManager.Instance.generatedFloors["MultiZone"] = new FloorData { guid = "MultiZone", name = "MultiZone" };
+        var panel = UIManager.Instance.GetElement<UI_MultiplayerPanel>();
 
-        // Opening searches: no lobby of another host can be seen.
-        UIManager.Instance.GetElement<UI_MultiplayerPanel>().Open();
+        panel.Open();
         Assert.Empty(panel.lobbyElements);
-        panel.OnCreateButton();
-        panel.OnConfirmCreateButton();
-        box.yesButton.OnSubmit(null);
+        Click(panel, "SearchLobby/CreateButton");
+        Click(panel, "CreateLobby/ConfirmButton");
+        box.yesButton.onClick.Invoke();
 
         LobbyData lobby = lobbies.Lobby;
         Assert.True(lobby.IsValid && lobby.IsOwner);
@@ -314,11 +313,131 @@ public class MultiplayerTests : IDisposable
         Assert.Equal(Steamworks.ELobbyType.k_ELobbyTypeFriendsOnly, lobby.Type);
         Assert.Equal(2, lobby.MaxMembers);
         Assert.Equal(UserData.Me.id, lobby.GameServer.id);
-        Assert.Equal(RaceDatabase.FindById(DungeonManager.Instance.raceId).actualChapterNum.ToString(), lobby["Chapter"]);
+        Assert.Equal("0", lobby["Chapter"]); // the prologue: anyone may join
         Assert.Equal(lobby.SteamId.m_SteamID, DungeonManager.Instance.lobbyCreatedSteamId);
         Assert.True(panel.enteredLobbyGroup.activeSelf);
         // The room code a friend types finds this lobby.
-        panel.CopyRoomCode();
+        Click(panel, "EnteredLobby/CopyRoomCodeButton");
         Assert.Equal(lobby, LobbyData.Get(GUIUtility.systemCopyBuffer));
+        for (int frame = 0; frame < 120; frame++) EngineLoop.Step();
+        Assert.Equal(DungeonManager.Instance.FindFloorByName("MultiZone").guid, DungeonManager.Instance.eachPlayersPosition[host.netId]);
+
+        Guest(7);
+        UserData guest = UserData.Get(UserData.Me.SteamId + 1);
+        lobby.OtherUserJoins(guest);
+        panel.Open(); // the move closed it
+        string[] Members() => panel.contentRoot.GetComponentsInChildren<UI_MultiplayerUserIcon>().Select(i => i.userNameText.text).ToArray();
+        Assert.Equal(new[] { UserData.Me.Name, guest.Name }, Members());
+
+        Click(panel, "EnteredLobby/LeaveButton");
+        box.yesButton.onClick.Invoke();
+        EngineLoop.Step();
+        Assert.False(lobbies.HasLobby);
+        Assert.False(lobby.IsValid);
+        Assert.False(NetworkServer.connections.ContainsKey(7));
+        Assert.Empty(Members());
+        Assert.True(panel.searchLobbyGroup.activeSelf);
+        Assert.Empty(exceptions);
+    }
+
+    /// <summary>A friend's lobby of that version and chapter, its room code typed into the panel's join box.</summary>
+    static LobbyData JoinFriendsLobby(UserData friend, string version, string chapter)
+    {
+        LobbyData friendsLobby = LobbyData.OtherUsersLobby(friend, l => (l.Name, l.GameVersion, l["Chapter"]) = ("Friend's World", version, chapter));
+        var panel = UIManager.Instance.GetElement<UI_MultiplayerPanel>();
+        var code = UIManager.Instance.GetElement<UI_MessageBox_InputYesNo>();
+        panel.Open();
+        Click(panel, "SearchLobby/JoinButton");
+        code.input.text = friendsLobby.ToString();
+        code.yesButton.onClick.Invoke();
+        EngineLoop.Step(); // the lobby's data has come: the panel joins
+        return friendsLobby;
+    }
+
+    // A friend's lobby entered by its room code: joining it stops the host's own game as a leave of one's own, so the
+    // lobby just entered is kept and no "host disconnected" shows; the game connects to the friend's host.
+    [Fact]
+    public void JoiningAFriendsLobbyByItsCodeStaysJoined()
+    {
+        Environment.SetEnvironmentVariable("SteamAppId", "480");
+        Host();
+        UserData friend = UserData.Get(UserData.Me.SteamId + 1);
+
+        LobbyData friendsLobby = JoinFriendsLobby(friend, Application.version, "0");
+
+        Assert.Equal(friendsLobby, Lobbies().Lobby);
+        Assert.Equal(new[] { friend, UserData.Me }, friendsLobby.Members.Select(m => m.user));
+        Assert.False(NetworkServer.active);
+        Assert.Equal(friend.id.ToString(), NetworkManager.singleton.networkAddress);
+        Assert.False(UIManager.Instance.GetElement<UI_MessageBox_Yes>().IsOpened);
+        Assert.Empty(exceptions);
+    }
+
+    // A lobby of another version, or of a chapter past a fresh save's progress (the first chapter's), is not joined:
+    // the player stays in their own game with a message.
+    [Theory]
+    [InlineData("0.9.9", "0")]
+    [InlineData(null, "1")]
+    [InlineData(null, "ERR")]
+    public void FriendsLobbyOfAnotherVersionOrALaterChapterIsNotJoined(string version, string chapter)
+    {
+        Environment.SetEnvironmentVariable("SteamAppId", "480");
+        Host();
+
+        JoinFriendsLobby(UserData.Get(UserData.Me.SteamId + 1), version ?? Application.version, chapter);
+
+        Assert.False(Lobbies().HasLobby);
+        Assert.True(NetworkServer.active);
+        Assert.True(UIManager.Instance.GetElement<UI_SystemMessage>().IsOpened);
+        Assert.Empty(exceptions);
+    }
+
+    // While the host's run is in the dungeon a late joiner is refused and give up is offered; once the run is back in
+    // town (it restarts there), joiners are let in again.
+    [Fact]
+    public void ClientIsRefusedWhileTheHostsRunIsInTheDungeon()
+    {
+        PlayerSpawner host = Host();
+        void Wait() { for (int frame = 0; frame < 90; frame++) EngineLoop.Step(1f / 60f); }
+        // The dungeon's way in sets the run's environment, as its conversation node does.
+        host.PlayerAvatar.CmdSetDungeonEnvironment("IsInDungeon", 1);
+        NetworkConnectionToClient late = Remote(7);
+        SendVersion(late, Application.version);
+        Wait();
+        Assert.False(late.isAuthenticated);
+        Assert.False(NetworkServer.connections.ContainsKey(7));
+        var pause = UIManager.Instance.GetElement<UI_PausePanel>();
+        pause.Open();
+        Assert.True(pause.giveupButton.activeSelf);
+        pause.Close();
+
+        (NetworkManager.singleton as BratavexNetworkManager).RestartGame();
+        Wait();
+        NetworkConnectionToClient guest = Remote(8);
+        SendVersion(guest, Application.version);
+        Assert.True(guest.isAuthenticated);
+        Assert.Empty(exceptions);
+    }
+
+    // A guest who joined shows on the host's party HUD (its bar moved there within the HUD's scan); a click on the bar
+    // opens the guest's character panel.
+    [Fact]
+    public void JoinedGuestsBarShowsOnThePartyHUDAndOpensItsCharacterPanel()
+    {
+        PlayerSpawner host = Host();
+        PlayerSpawner guest = Guest(7);
+        guest.PlayerAvatar.SetPlayerName("GUEST");
+        var party = UIManager.Instance.GetElement<UI_MultiplayerHUD>();
+        for (int frame = 0; frame < 5 * 60; frame++) EngineLoop.Step(1f / 60f);
+
+        Assert.Same(party.contentsZone, guest.HPBarObject.transform.parent);
+        Assert.True(guest.HPBarObject.gameObject.activeInHierarchy);
+        Assert.NotSame(party.contentsZone, host.HPBarObject.transform.parent);
+        guest.HPBarObject.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        var panel = UIManager.Instance.GetElement<UI_OtherCharacterPanel>();
+        Assert.True(panel.IsOpened);
+        Assert.Equal("GUEST", panel.characterNameText.text);
+        Assert.Equal(guest.PlayerAvatar.Inventory.CurrentInventoryStorage, panel.inventoryZone.childCount);
+        Assert.Empty(exceptions);
     }
 }

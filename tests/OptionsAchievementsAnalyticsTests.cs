@@ -230,7 +230,7 @@ public class OptionsAchievementsAnalyticsTests : IDisposable
     }
 
     /// <summary>A one-request HTTP server on 127.0.0.1: answers 200 and hands back the request it read.</summary>
-    static Task<string> Collect(TcpListener listener)
+    internal static Task<string> Collect(TcpListener listener)
     {
         return Task.Run(async () =>
         {
@@ -256,7 +256,7 @@ public class OptionsAchievementsAnalyticsTests : IDisposable
     }
 
     /// <summary>Runs frames until done or the time (milliseconds) has passed.</summary>
-    static void StepUntil(Func<bool> done, int milliseconds)
+    internal static void StepUntil(Func<bool> done, int milliseconds)
     {
         var watch = System.Diagnostics.Stopwatch.StartNew();
         while (!done() && watch.ElapsedMilliseconds < milliseconds)

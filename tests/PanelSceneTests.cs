@@ -139,7 +139,7 @@ public class PanelSceneTests : FirstSceneTest
         Assert.False(pause.IsOpened);
         Assert.Equal(1f, Time.timeScale);
 
-        // Give up is offered once the run is closed to joiners in its dungeon (nothing in the game's code sets it yet).
+        // Give up is offered once the run is closed to joiners in its dungeon.
         BratavexNetworkAuthenticator.AccessDeny_InDungeon = true;
         try
         {

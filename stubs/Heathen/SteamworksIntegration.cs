@@ -1,7 +1,7 @@
 // Stand-in for Heathen's Steamworks Integration (HeathenEngineering.SteamworksIntegration, .API, .UI): no Steam
 // client runs here. The API counts as initialized only when an app id is configured (see the Steamworks stand-in);
-// the only user is a local default one, there are no friends, lobby searches find none, a created lobby exists only
-// in this process, achievements and cloud files are kept in memory only, workshop queries return nothing and
+// the only user is a local default one (another user's lobby or entry comes only from a test's own call), there are
+// no friends, lobby searches find none, a created lobby exists only in this process, achievements and cloud files are kept in memory only, workshop queries return nothing and
 // uploads fail. No purchase or ownership check answers "owned".
 using System;
 using System.Collections.Generic;
@@ -40,6 +40,8 @@ namespace HeathenEngineering.SteamworksIntegration
         public CSteamID id;
 
         public static UserData Me => me;
+
+        public static UserData Get(ulong id) => new UserData { id = new CSteamID(id) };
 
         public ulong SteamId => id.m_SteamID;
 
@@ -118,6 +120,32 @@ namespace HeathenEngineering.SteamworksIntegration
             var lobby = new LobbyData { SteamId = new CSteamID(nextId++) };
             Lobbies[lobby.SteamId.m_SteamID] = state;
             return lobby;
+        }
+
+        /// <summary>
+        /// A lobby another Steam user made, with the data its owner wrote (ownerWrites), as a room code finds it. No other
+        /// user reaches this process: only a test's own call makes one.
+        /// </summary>
+        public static LobbyData OtherUsersLobby(UserData owner, Action<LobbyData> ownerWrites)
+        {
+            LobbyData lobby = CreateLocal(UserData.Me);
+            ownerWrites?.Invoke(lobby);
+            lobby.Data.owner = owner;
+            lobby.Data.members.Clear();
+            lobby.Data.members.Add(owner);
+            return lobby;
+        }
+
+        /// <summary>
+        /// Another Steam user enters the lobby if it has room; the managers in it hear it. No other user reaches this
+        /// process: only a test's own call does this.
+        /// </summary>
+        public void OtherUserJoins(UserData user)
+        {
+            State s = Data;
+            if (s == null || s.members.Contains(user) || s.members.Count >= s.maxMembers) return;
+            s.members.Add(user);
+            LobbyManager.RaiseUserJoined(this, user);
         }
 
         State Data => Lobbies.TryGetValue(SteamId.m_SteamID, out State s) ? s : null;
@@ -253,6 +281,12 @@ namespace HeathenEngineering.SteamworksIntegration
         {
             foreach (LobbyManager m in managers.ToArray())
                 if (m.lobby == data.lobby) m.evtDataUpdated.Invoke(data);
+        }
+
+        internal static void RaiseUserJoined(LobbyData lobby, UserData user)
+        {
+            foreach (LobbyManager m in managers.ToArray())
+                if (m.lobby == lobby) m.evtUserJoined.Invoke(user);
         }
 
         internal static void RaiseUserLeft(LobbyData lobby, UserData user)

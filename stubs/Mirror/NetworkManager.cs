@@ -86,13 +86,20 @@ namespace Mirror
 
         public string networkAddress = "localhost";
 
-        /// <summary>Only host mode runs here: with no transport to reach another host the connection fails at
-        /// once, reported as Mirror reports a failed connect (OnClientDisconnect), and the manager stays offline.</summary>
+        /// <summary>Only host mode runs here: with no transport to reach another host the connection fails,
+        /// reported from the next frame as Mirror reports its transport's events (OnClientDisconnect), and the manager
+        /// stays offline.</summary>
         public void StartClient()
         {
             if (NetworkServer.active || NetworkClient.active) { Debug.LogWarning("Server or Client already started."); return; }
             if (authenticator != null) authenticator.OnStartClient();
             OnStartClient();
+            StartCoroutine(FailConnect());
+        }
+
+        System.Collections.IEnumerator FailConnect()
+        {
+            yield return null;
             Debug.LogWarning("Cannot connect to " + networkAddress + ": no transport in this build.");
             OnClientDisconnect();
         }
