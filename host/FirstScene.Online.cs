@@ -26,9 +26,13 @@ static partial class FirstScene
         steam.SetActive(true);
     }
 
-    /// <summary>The online parts of the managers prefab: the shared floor among the spawnable floors, and the HUD's online panels.</summary>
+    /// <summary>
+    /// The online parts: the scene's Steam manager (before the managers prefab is instantiated, so the localization finds
+    /// its mods), the shared floor among the spawnable floors, and the HUD's online panels.
+    /// </summary>
     static void Online(BratavexNetworkManager manager, GameObject hud)
     {
+        SteamManagerObject();
         manager.spawnPrefabs.Add(MultiZonePrefab());
 
         var log = Child(hud, "HUDLogViewer", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_HUDLogViewer)).GetComponent<UI_HUDLogViewer>();

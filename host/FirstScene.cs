@@ -23,7 +23,6 @@ static partial class FirstScene
         Resources.Register("Shadow", EngineLoop.CreatePrefab("Shadow", typeof(SpriteRenderer), typeof(Shadow)));
         // The blood a hit that deals damage sprays (ParticleFx.Pool.Spawn("Blood")).
         Resources.Register("ParticleFx/Blood", EngineLoop.CreatePrefab("Blood", typeof(ParticleFx)));
-        SteamManagerObject();
         GameObject prefab = NetworkManagerPrefab();
 
         // Inactive while its fields are set, so FastGameStarter.Awake sees them as a loaded scene's object would.
