@@ -1,8 +1,8 @@
 // Stand-in for Heathen's Steamworks Integration (HeathenEngineering.SteamworksIntegration, .API, .UI): no Steam
 // client runs here. The API counts as initialized only when an app id is configured (see the Steamworks stand-in);
 // the only user is a local default one (another user's lobby or entry comes only from a test's own call), there are
-// no friends, lobby searches find none, a created lobby exists only in this process, achievements and cloud files are kept in memory only, workshop queries return nothing and
-// uploads fail. No purchase or ownership check answers "owned".
+// no friends, lobby searches find none, a created lobby exists only in this process, achievements and cloud files are
+// kept in memory only, workshop queries return nothing and uploads fail. No purchase or ownership check answers "owned".
 using System;
 using System.Collections.Generic;
 using System.IO;
