@@ -128,6 +128,7 @@ static partial class FirstScene
         Panels(uiManager.GetComponent<UIManager>(), hud, actions);
         Boxes(hud, manager.playerPrefab.GetComponent<PlayerSpawner>());
         ItemParts(root, hud, actions);
+        Online(manager, hud);
         return root;
     }
 
