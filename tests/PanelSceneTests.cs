@@ -286,18 +286,20 @@ public class PanelSceneTests : FirstSceneTest
         return prefab.GetComponent<T>();
     }
 
-    /// <summary>A spell book (item 300) holding a self-heal that costs 5 MP.</summary>
+    /// <summary>A spell book (item 300) holding a self-heal that costs 5 MP, charged a second after it is picked up.</summary>
     static void SpellBook()
     {
         var skill = ScriptableObject.CreateInstance<ActiveSkillEntity>();
         skill.mpCostsByLevel = new[] { 5 };
+        skill.cooldownTime = 1f;
+        skill.chagingFxByTier = new[] { EngineLoop.CreatePrefab("Charge") };
         skill.magicPrefab = EngineLoop.CreatePrefab("Heal", typeof(NetworkIdentity), typeof(ActiveSkill_HealSelf));
         skill.magicPrefab.GetComponent<ActiveSkill_HealSelf>().healTableByLevel = new[] { 5f };
         Item<Charm_Magic>(300, EItemType.Charm, book => book.skill = skill);
     }
 
     // The first spell book the player gets opens the spell tutorial in the paged box; holding Enter a second confirms
-    // it. A second book opens none.
+    // it, and the book casts from its key. A second book opens none.
     [Fact]
     public void FirstSpellBookOpensTheSpellTutorialOnce()
     {
@@ -319,6 +321,13 @@ public class PanelSceneTests : FirstSceneTest
         player.Inventory.AddItem(new ItemMetadata(2, 300));
         Step(2);
         Assert.False(box.IsOpened);
+
+        // Then, a weapon in hand, the book casts from its quick slot's key.
+        AnimationAndInputTests.Equip(player, typeof(WeaponSimple_SwordAndShield), EWeaponType.SwordAndShield);
+        player.Networkhp = 50;
+        Tap("QuickCast1");
+        Step(60);
+        Assert.True(player.hp > 50, $"player at {player.hp}");
         Assert.Empty(Exceptions);
     }
 
