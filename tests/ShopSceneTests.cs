@@ -217,15 +217,6 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    /// <summary>
-    /// The game's UI keys module beside the scene's UI input module, where the scene does not hold it yet (the inventory
-    /// part of the scene brings it with its keys); the tree shop reads its submit and middle click through it.
-    /// </summary>
-    static void UIKeys()
-    {
-        if (!UIInputModule.current) EventSystem.current.gameObject.AddComponent<UIInputModule>();
-    }
-
     /// <summary>A key of the scene's UI map held for the frames given, then released.</summary>
     static void HoldUI(string action, int frames)
     {
@@ -253,7 +244,6 @@ public class ShopSceneTests : FirstSceneTest
     static UI_TreeShopPanel TreeShopAfterDeath(int sapphires, out PlayerAvatar player)
     {
         player = StartOnFirstFloor();
-        UIKeys();
         SwitchManager.SetDestinySwitch("EnableTowntreePortal", true);
         player.GetComponent<PlayerLocalDataStorage>().Networksapphire = sapphires;
         player.ForceDie();
@@ -513,20 +503,6 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    /// <summary>
-    /// The character panel's covers and item selection screen where the scene does not hold them yet (the inventory part
-    /// of the scene brings them): the inventory modes other than None show or hide them.
-    /// </summary>
-    static void InventoryModes()
-    {
-        var panel = UIManager.Instance.GetElement<UI_CharacterStatusPanel>();
-        if (panel.inventoryCover) return;
-        RectTransform Part(string name) => new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
-        (panel.inventoryCover, panel.potionStorageCover, panel.identificationScreen) = (Part("InventoryCover"), Part("PotionStorageCover"), Part("IdentificationScreen"));
-        panel.inventoryCover.SetParent(panel.inventoryZone, false);
-        panel.selectItemScreenText = panel.identificationScreen.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
-    }
-
     // A reroll spends a die and rolls the offer again (the choices shown give way to new ones), at the anvil and at the
     // shrine; without dice it does nothing, and the anvil's offer stays the same when it is opened again.
     [Fact]
@@ -584,7 +560,6 @@ public class ShopSceneTests : FirstSceneTest
         Charm(432);
         Charm(433, EItemRarity.Rare);
         PlayerAvatar player = StartOnFirstFloor();
-        InventoryModes();
         foreach (int id in new[] { 431, 433, 432 }) player.Inventory.AddItem(new ItemMetadata(id, id));
         var pot = Prop<MysticPot>(player);
 
