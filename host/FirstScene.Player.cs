@@ -17,6 +17,7 @@ static partial class FirstScene
         GameObject start = Child(floor, "StartingPoint", typeof(DungeonCustomSpawnPoint));
         start.transform.localPosition = new Vector3(3f, 2f, 0f);
         floor.GetComponent<FullyDesignedFloorGenerator>().props.Add(start);
+        floor.GetComponent<FullyDesignedFloorGenerator>().floorNodePrefab = FloorNode();
         // The prologue's lobby stage (src/Resources/Stage/PrologueLobby.json) names it as its first floor by this path.
         Resources.Register("TheRabbittown", floor);
         return floor;

@@ -100,8 +100,6 @@ static partial class FirstScene
         LanguagePanel(hud);
         OptionsPanel(hud, actions);
         CostumePanel(hud);
-        Child(hud, "SystemMessage", typeof(UI_SystemMessage));
-        Child(hud, "MapPanel", typeof(UI_MapPanel));
         Child(hud, "TargetingCursor", typeof(UI_TargetingCursor));
         QuickSlotBar(hud);
         // The panels the Player map's keys open, closed at the start, and the ones their handlers look at first.
@@ -114,9 +112,6 @@ static partial class FirstScene
         Panel<UI_LevelUpPanel>(hud, "LevelUpPanel");
         Panel<UI_ShopPanel>(hud, "ShopPanel");
         Panel<UI_MysticPotPanel>(hud, "MysticPotPanel");
-        Panel<UI_ConversationPanel>(hud, "ConversationPanel");
-        Panel<UI_CutSceneConversationEventPanel>(hud, "CutSceneConversationEventPanel");
-        Panel<UI_NewWorldMapPanel>(hud, "NewWorldMapPanel");
         Panel<UI_InventoryViewer>(hud, "InventoryViewer");
         // The pickers that hold what the mouse or the controller picked up from the inventory.
         Picker<UI_NewItemPicker>(hud, "ItemPicker");
@@ -126,6 +121,8 @@ static partial class FirstScene
         uiCursor.animator = uiCursor.GetComponent<Animator2D_UI>();
         Panels(uiManager.GetComponent<UIManager>(), hud, actions);
         Boxes(hud, manager.playerPrefab.GetComponent<PlayerSpawner>());
+        Story(root, uiManager, hud);
+        Hud(hud);
         return root;
     }
 

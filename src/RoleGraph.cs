@@ -21,9 +21,24 @@ public class RoleGraph : NodeGraph
         Self = self;
     }
 
+    /// <summary>
+    /// The conversation starts on the panel: the nodes that act on the unit talked to (the quest acceptor, the
+    /// receiver or target of the remove-item, kill and teleport nodes) get the listening unit, unless a link gives them one.
+    /// </summary>
     public void StartTalking(UI_ConversationPanel panel, UnitAvatar listening)
     {
         CurrentTalkingPanel = panel;
+        foreach (Node node in nodes)
+        {
+            switch (node)
+            {
+                case FunctionNode_AcceptQuest accept: accept.questAcceptor = listening; break;
+                case FunctionNode_AcceptDestinyQuest acceptDestiny: acceptDestiny.questAcceptor = listening; break;
+                case FunctionNode_RemoveItem remove: remove.receive = listening; break;
+                case FunctionNode_Kill kill: kill.obj = listening; break;
+                case FunctionNode_Teleport teleport: teleport.obj = listening; break;
+            }
+        }
     }
 
     public void StopTalking()

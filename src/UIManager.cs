@@ -321,7 +321,7 @@ public class UIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Connects every UI that shows the player's state (<see cref="IUIPlayerSettable"/>) to the player object.
+    /// Connects every UI under the roots that shows the player's state (<see cref="IUIPlayerSettable"/>) to the player object.
     /// </summary>
     public void ConnectPlayerObject(GameObject playerObject)
     {
@@ -361,9 +361,11 @@ public class UIManager : MonoBehaviour
             if (!root)
                 continue;
 
-            foreach (IUIBase element in root.Elements)
+            foreach (IUIPlayerSettable settable in root.GetComponentsInChildren<IUIPlayerSettable>(true))
             {
-                if (element is IUIPlayerSettable settable && !(element is UnityEngine.Object o && !o))
+                // One inside another UI that takes the player gets it from that UI (a container, the game over label's menu).
+                Transform parent = ((Component)settable).transform.parent;
+                if (!result.Contains(settable) && !(parent && parent.GetComponentInParent<IUIPlayerSettable>(true) != null))
                     result.Add(settable);
             }
         }

@@ -26,6 +26,8 @@ public class UI_HardModeIndicator : UIBase, IUIPlayerSettable
   public void Disconnect()
   {
     player.OnEnteredFloorClientside -= HandleFloorEntered;
+    // The check delayed for the player's last floor is dropped with the player (the dungeon may go with it).
+    CancelInvoke("CheckHUDMapVisible");
     player = null;
     hide = false;
   }

@@ -43,6 +43,16 @@ public class UI_MapPanel : UIBase
     protected override void Awake()
     {
         base.Awake();
+        MakeIconLayer();
+    }
+
+    /// <summary>
+    /// The icon layer over the maps, made once: floors hand in their maps and icons while the panel is still closed.
+    /// </summary>
+    private void MakeIconLayer()
+    {
+        if (iconLayer)
+            return;
 
         if (!mapParent)
             mapParent = rectTransform;
@@ -63,6 +73,7 @@ public class UI_MapPanel : UIBase
         if (!map)
             return;
 
+        MakeIconLayer();
         maps[guid] = map;
         map.transform.SetParent(mapParent, false);
         map.gameObject.SetActive(IsOpened && guid == currentGuid);
@@ -123,6 +134,7 @@ public class UI_MapPanel : UIBase
             return;
         }
 
+        MakeIconLayer();
         UI_MinimapElement icon = Instantiate(prefab, iconLayer);
         icon.gameObject.SetActive(false);
         icons.Add(target, icon);

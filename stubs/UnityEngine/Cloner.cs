@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Instantiate — copies an object, its children and the components' fields;
-// references to objects inside the copied hierarchy point to the copies.
+// references to objects inside the copied hierarchy point to the copies; and the serialized fields Unity's serializer
+// never leaves null, filled on new components and assets and on copies.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,6 +30,7 @@ namespace UnityEngine
             {
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
                 CopyFields(original, copy, new Dictionary<object, object>());
+                NewSerialized(copy);
                 copy.m_Name = original.name + "(Clone)";
                 if (copy is ScriptableObject so) { EngineLoop.RegisterAsset(so); so.AwakeAndEnable(); }
                 return copy;
@@ -38,7 +40,7 @@ namespace UnityEngine
             GameObject root = CreateShells(srcGo, map, true);
             root.m_Name = srcGo.name + "(Clone)";
             foreach (var pair in new List<KeyValuePair<object, object>>(map))
-                if (pair.Key is Component sc) CopyFields(sc, (Component)pair.Value, map);
+                if (pair.Key is Component sc) { CopyFields(sc, (Component)pair.Value, map); NewSerialized(pair.Value); }
 
             // place the root
             Transform rt = root.m_Transform, st = srcGo.m_Transform;
@@ -99,13 +101,75 @@ namespace UnityEngine
             return f.IsPublic || f.IsDefined(typeof(SerializeField), false) || f.IsDefined(typeof(SerializeReference), false);
         }
 
-        /// <summary>Unity never leaves a serialized AnimationCurve or Gradient field null: a new component or asset gets empty ones.</summary>
-        internal static void NewCurves(object o)
+        /// <summary>
+        /// Unity's serializer never leaves a serialized field of an array, a List or a [Serializable] class (an
+        /// AnimationCurve, a Gradient, a UnityEvent, the game's own) null: a new component or asset, and a copy, get an
+        /// empty or new one, and the class instances' own fields get theirs in turn. [SerializeReference] fields stay null.
+        /// </summary>
+        internal static void NewSerialized(object o) { NewSerialized(o, 0); }
+
+        static readonly Dictionary<Type, FieldInfo[]> s_Fillable = new Dictionary<Type, FieldInfo[]>();
+
+        static void NewSerialized(object o, int depth)
         {
-            for (Type t = o.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
-                foreach (var f in t.GetFields(Flags))
-                    if ((f.FieldType == typeof(AnimationCurve) || f.FieldType == typeof(Gradient)) && Serialized(f) && f.GetValue(o) == null)
-                        f.SetValue(o, Activator.CreateInstance(f.FieldType));
+            foreach (var f in Fillable(o.GetType()))
+            {
+                object v = f.GetValue(o);
+                if (v == null)
+                {
+                    Type t = f.FieldType;
+                    v = t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : NewInstance(t);
+                    f.SetValue(o, v);
+                }
+                if (depth >= 7) continue;
+                if (v is IList list)
+                {
+                    foreach (var e in list) if (e != null && SerializableClass(e.GetType())) NewSerialized(e, depth + 1);
+                }
+                else if (SerializableClass(v.GetType())) NewSerialized(v, depth + 1);
+            }
+        }
+
+        /// <summary>The type's serialized fields (the game's, not the stand-ins' own) that Unity would never leave null.</summary>
+        static FieldInfo[] Fillable(Type type)
+        {
+            lock (s_Fillable)
+            {
+                if (s_Fillable.TryGetValue(type, out var known)) return known;
+                var fields = new List<FieldInfo>();
+                for (Type t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+                {
+                    if (t.Assembly == s_Engine) continue;
+                    foreach (var f in t.GetFields(Flags))
+                    {
+                        if (!Serialized(f) || f.IsDefined(typeof(SerializeReference), false)) continue;
+                        Type ft = f.FieldType;
+                        bool list = ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>);
+                        if ((ft.IsArray && ft.GetArrayRank() == 1 && SerializableElement(ft.GetElementType()))
+                            || (list && SerializableElement(ft.GetGenericArguments()[0])) || SerializableClass(ft))
+                            fields.Add(f);
+                    }
+                }
+                return s_Fillable[type] = fields.ToArray();
+            }
+        }
+
+        static bool SerializableClass(Type t)
+        {
+            return t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+                && t.Assembly != typeof(object).Assembly && t.IsDefined(typeof(SerializableAttribute), false);
+        }
+
+        static bool SerializableElement(Type t)
+        {
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || SerializableClass(t)
+                || (t.IsValueType && (t.Assembly == s_Engine || t.IsDefined(typeof(SerializableAttribute), false)) && t.Assembly != typeof(object).Assembly);
+        }
+
+        static object NewInstance(Type t)
+        {
+            return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
         }
 
         static void CopyFields(object src, object dst, Dictionary<object, object> map)

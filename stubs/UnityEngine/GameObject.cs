@@ -85,7 +85,7 @@ namespace UnityEngine
                 return rt;
             }
             var c = (Component)Activator.CreateInstance(type, true);
-            Cloner.NewCurves(c);
+            Cloner.NewSerialized(c);
             c.m_GameObject = this;
             m_Components.Add(c);
             EngineLoop.OnComponentAdded(c);

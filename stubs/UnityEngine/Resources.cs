@@ -79,7 +79,7 @@ namespace UnityEngine
                 return null;
 
             var asset = (ScriptableObject)Activator.CreateInstance(assetType, true);
-            Cloner.NewCurves(asset);
+            Cloner.NewSerialized(asset);
             asset.name = Path.GetFileName(key);
             s_FromFiles[key] = asset;
             using (JsonReader reader = json.CreateReader()) JsonSerializer.Create(s_Settings).Populate(reader, asset);
