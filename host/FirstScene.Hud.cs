@@ -102,6 +102,8 @@ static partial class FirstScene
         panel.label = Child(go, "Label", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
         panel.labelText = Text(panel.label.gameObject, "Text");
         panel.floorClickSoundEvent = go.AddComponent<FMODUnity.StudioEventEmitter>();
+        // The move sounds, a stair's moveSoundIdx picking one.
+        panel.moveSoundEvents = new[] { Child(go, "MoveSound", typeof(FMODUnity.StudioEventEmitter)).GetComponent<FMODUnity.StudioEventEmitter>() };
         panel.worldMapLinePrefab = EngineLoop.CreatePrefab("WorldMapLine", typeof(RectTransform), typeof(Image)).GetComponent<RectTransform>();
         panel.worldMapChoiceLinePrefab = EngineLoop.CreatePrefab("WorldMapChoiceLine", typeof(RectTransform), typeof(Image)).GetComponent<RectTransform>();
 

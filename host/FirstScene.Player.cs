@@ -63,6 +63,7 @@ static partial class FirstScene
         var storage = player.GetComponent<PlayerLocalDataStorage>();
         var mouseCursor = EngineLoop.CreatePrefab("MouseCursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(MultiplayerMouseCursor)).GetComponent<MultiplayerMouseCursor>();
         mouseCursor.animator = mouseCursor.GetComponent<Animator2D_UI>();
+        mouseCursor.rectTransform = mouseCursor.GetComponent<RectTransform>();
         storage.clientCursorPrefab = mouseCursor;
         storage.thingLoopFxPrefab = EngineLoop.CreatePrefab("ThingLoopFx");
 

@@ -23,7 +23,8 @@ public class RoleGraph : NodeGraph
 
     /// <summary>
     /// The conversation starts on the panel: the nodes that act on the unit talked to (the quest acceptor, the
-    /// receiver or target of the remove-item, kill and teleport nodes) get the listening unit, unless a link gives them one.
+    /// receiver or target of the remove-item, kill and teleport nodes) get the listening unit; an input linked to
+    /// another node still wins.
     /// </summary>
     public void StartTalking(UI_ConversationPanel panel, UnitAvatar listening)
     {

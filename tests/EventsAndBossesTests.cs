@@ -180,12 +180,11 @@ public class EventsAndBossesTests : IDisposable
 
     // A floor's network cut scene: the player walking into its area starts its graph (found by name) on the server;
     // every client holds its avatar's input under the letterbox while it plays, and gets control back at its end. The
-    // played switch keeps it from starting again while the player stays.
+    // played switch keeps it from starting again while the player stays. The scene's empty panel holds the control meanwhile.
     [Fact]
     public void NetworkCutSceneStartsInItsAreaBlocksInputWhilePlayingAndPlaysOnce()
     {
         PlayerAvatar player = Start();
-        Child(UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).gameObject, "EmptyPanel", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_EmptyPanel)).SetActive(false);
         CutSceneGraph graph = Graph("T11_NetworkPlayed");
         graph.name = "T11_Graph";
         Resources.Register("CutScene/T11_Graph", graph);
@@ -205,6 +204,7 @@ public class EventsAndBossesTests : IDisposable
         Assert.True(cutScene.isPlaying);
         Assert.True(PlayerInputController.Instance.BlockAvatarInput);
         Assert.True(UIManager.Instance.GetElement<UI_EventLetterBox>().IsOpened);
+        Assert.Contains(UIManager.Instance.GetElement<UI_EmptyPanel>(), UIManager.Instance.CurrentControlStack);
         Assert.True(SwitchManager.GetSwitch("T11_NetworkCutScene"));
 
         Steps(25);
@@ -212,6 +212,7 @@ public class EventsAndBossesTests : IDisposable
         Assert.False(cutScene.isPlaying);
         Assert.False(PlayerInputController.Instance.BlockAvatarInput);
         Assert.False(UIManager.Instance.GetElement<UI_EventLetterBox>().IsOpened);
+        Assert.False(UIManager.Instance.GetElement<UI_EmptyPanel>().IsOpened);
         SwitchManager.SetSwitch("T11_NetworkPlayed", false);
         Steps(40);
         Assert.False(SwitchManager.GetSwitch("T11_NetworkPlayed"));
