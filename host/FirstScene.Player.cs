@@ -17,6 +17,7 @@ static partial class FirstScene
         GameObject start = Child(floor, "StartingPoint", typeof(DungeonCustomSpawnPoint));
         start.transform.localPosition = new Vector3(3f, 2f, 0f);
         floor.GetComponent<FullyDesignedFloorGenerator>().props.Add(start);
+        floor.GetComponent<FullyDesignedFloorGenerator>().floorNodePrefab = FloorNode();
         // The prologue's lobby stage (src/Resources/Stage/PrologueLobby.json) names it as its first floor by this path.
         Resources.Register("TheRabbittown", floor);
         return floor;
@@ -66,6 +67,7 @@ static partial class FirstScene
         var storage = player.GetComponent<PlayerLocalDataStorage>();
         var mouseCursor = EngineLoop.CreatePrefab("MouseCursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(MultiplayerMouseCursor)).GetComponent<MultiplayerMouseCursor>();
         mouseCursor.animator = mouseCursor.GetComponent<Animator2D_UI>();
+        mouseCursor.rectTransform = mouseCursor.GetComponent<RectTransform>();
         storage.clientCursorPrefab = mouseCursor;
         storage.thingLoopFxPrefab = EngineLoop.CreatePrefab("ThingLoopFx");
 
