@@ -54,6 +54,7 @@ static partial class FirstScene
             .SetValue(manager, InputActionReference.Create(actions.FindActionMap("UI").FindAction("Cancel")));
 
         GameOverLabel(hud);
+        GameOverPanels(hud);
         Child(hud, "BossPanel", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_BossPanel)).SetActive(false);
         var letterBox = Child(hud, "EventLetterBox", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_EventLetterBox)).GetComponent<UI_EventLetterBox>();
         letterBox.canvasGroup = letterBox.GetComponent<CanvasGroup>();
@@ -71,6 +72,31 @@ static partial class FirstScene
     /// the sapphires counted up, the hard mode stage), the restart button, the statistics, tree shop and hard mode
     /// buttons, and the HUD menu buttons to the panels; it holds the control and stays until the run restarts.
     /// </summary>
+    /// <summary>
+    /// The panels the game over label's buttons open: the run's damage statistics (a bar a damage source, this floor's
+    /// or all floors', chosen by two buttons) and the hard mode's shards in effect.
+    /// </summary>
+    static void GameOverPanels(GameObject hud)
+    {
+        var stats = Panel<UI_DamageStatsUI>(hud, "DamageStats");
+        GameObject go = stats.gameObject;
+        stats.dealZone = Rect(go, "Deals");
+        var deal = EngineLoop.CreatePrefab("DealLabel", typeof(RectTransform), typeof(UI_GameOver_DealLabel)).GetComponent<UI_GameOver_DealLabel>();
+        (deal.nameText, deal.damageValueText) = (Text(deal.gameObject, "Name"), Text(deal.gameObject, "Value"));
+        (deal.iconImage, deal.dealRatioImage) = (Img(deal.gameObject, "Icon"), Img(deal.gameObject, "Ratio"));
+        stats.dealLabelPrefab = deal;
+        stats.receivedDamageTitleText = Text(go, "ReceivedTitle");
+        stats.totalReceivedDamageTitleText = Text(go, "TotalTitle");
+        stats.receivedDamageValueText = Text(go, "ReceivedValue");
+        stats.totalDealDamageValueText = Text(go, "TotalValue");
+        stats.currentLocationSelected = Rect(Button(go, "CurrentLocationButton", stats.CurrentLocationDamageButtonClick).gameObject, "Selected").gameObject;
+        stats.allLocationSelected = Rect(Button(go, "AllLocationButton", stats.AllLocationDamageButtonClick).gameObject, "Selected").gameObject;
+
+        var hardMode = Panel<UI_HardModeInfoPanel>(hud, "HardModeInfo");
+        hardMode.hardModeStageText = Text(hardMode.gameObject, "Stage");
+        hardMode.hardModeEffectText = Text(hardMode.gameObject, "Effects");
+    }
+
     static void GameOverLabel(GameObject hud)
     {
         var label = Panel<UI_GameOverLabel>(hud, "GameOverLabel");
