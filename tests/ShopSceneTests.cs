@@ -60,7 +60,7 @@ public class ShopSceneTests : FirstSceneTest
         ReloadRoles();
 
         GameObject prefab = EngineLoop.CreatePrefab("Merchant", typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody), typeof(Rigidbody2D),
-            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata), typeof(UnitAvatar), typeof(GridInventory), typeof(UnitAI_NewBasic));
+            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata), typeof(UnitAvatar), typeof(GridInventory), typeof(UnitAI_NewBasic), typeof(Interactable_NPC));
         var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();
         actor.body = new GameObject("Body", typeof(SpriteRenderer)).transform;
         actor.body.SetParent(prefab.transform, false);
@@ -79,18 +79,6 @@ public class ShopSceneTests : FirstSceneTest
         return spawner.GetComponent<SocialAvatarSpawer>().SpawnedCharacter;
     }
 
-    /// <summary>The NPC's conversation walked as the conversation panel walks it: node after node from the entry, a frame between.</summary>
-    static IEnumerator Conversation(UnitAI_NewBasic npc)
-    {
-        var graph = SocialIDDatabase.FindRoleByName(npc.roleName).Copy() as RoleGraph;
-        graph.Bind(npc);
-        for (ConversationNode node = graph.GetRootNode(); node; node = node.MoveNext())
-        {
-            yield return node.DoSomething();
-            yield return null;
-        }
-    }
-
     static void RightClick(Component icon)
     {
         ((IPointerClickHandler)icon).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
@@ -103,7 +91,7 @@ public class ShopSceneTests : FirstSceneTest
         Step(3);
     }
 
-    // The merchant's conversation opens its shop beside the player's inventory: the player buys two items with a right
+    // E next to the merchant: its conversation opens its shop beside the player's inventory: the player buys two items with a right
     // click each and a yes, paying their prices; the third costs more than is left and is refused.
     [Fact]
     public void AMerchantSellsWhatThePlayerCanAffordAndRefusesTheRest()
@@ -115,8 +103,8 @@ public class ShopSceneTests : FirstSceneTest
         ItemDatabase.Initialize();
         UnitAI_NewBasic merchant = Merchant(player, new ItemMetadata(1, 401, 1), new ItemMetadata(2, 402, 1), new ItemMetadata(3, 403, 1));
         player.AddMoney(50 - player.Money);
-        merchant.StartCoroutine(Conversation(merchant));
-        Step(5);
+        Tap("Interactive");
+        Step(10);
 
         var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
         Assert.True(shop.IsOpened);
@@ -162,8 +150,8 @@ public class ShopSceneTests : FirstSceneTest
         player.AddCustomStat("REPLENISHMENT", 1);
         player.AddMoney(money - player.Money);
         merchant = Merchant(player, new ItemMetadata(1, 401, 1));
-        merchant.StartCoroutine(Conversation(merchant));
-        Step(5);
+        Tap("Interactive");
+        Step(10);
         var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
         Assert.True(shop.replenishmentButton.activeSelf);
         Assert.Equal("2", shop.replenishmentCostText.text);
