@@ -68,7 +68,7 @@ static partial class FirstScene
 
         WorldMapPanel(hud);
         var hardModePanel = HardModePanel(hud);
-        // The HUD's menu: the inventory and stats buttons, and the journal and hard mode buttons that open their panels.
+        // The HUD's menu: the inventory, stats and passive buttons, and the journal and hard mode buttons that open their panels.
         var menu = Child(hud, "HUDMenu", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_HUDMenu)).GetComponent<UI_HUDMenu>();
         menu.canvasGroup = menu.GetComponent<CanvasGroup>();
         menu.characterPanel = hud.GetComponentInChildren<UI_CharacterStatusPanel>(true);
@@ -76,6 +76,8 @@ static partial class FirstScene
         menu.inventoryButton = Button(menu.gameObject, "InventoryButton", menu.OpenInventoryUI);
         menu.inventoryReddot = Img(menu.inventoryButton.gameObject, "Reddot").gameObject;
         menu.statsButton = Button(menu.gameObject, "StatsButton", menu.OpenStatsUI);
+        menu.passiveButton = Button(menu.gameObject, "PassiveButton", menu.OpenPassiveUI);
+        menu.passivePanel = hud.GetComponentInChildren<UI_PassivePanel>(true);
         Button(menu.gameObject, "JournalButton", hud.GetComponentInChildren<UI_JournalPanel>(true).Open);
         Button(menu.gameObject, "HardModeButton", hardModePanel.Open);
     }

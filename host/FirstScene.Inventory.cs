@@ -42,6 +42,7 @@ static partial class FirstScene
         panel.renameButton = Child(panelObject, "RenameButton", typeof(RectTransform), typeof(UI_BratavexButton), typeof(UI_RenameButton)).GetComponent<UI_RenameButton>();
         panel.miracleContentsZone = Rect(panelObject, "Miracles");
         panel.miracleButtonPrefab = EngineLoop.CreatePrefab("MiracleButton", typeof(RectTransform), typeof(UI_MiracleButton)).GetComponent<UI_MiracleButton>();
+        panel.miracleButtonPrefab.iconImage = Img(panel.miracleButtonPrefab.gameObject, "Icon");
         panel.ability = Rect(panelObject, "Ability").gameObject;
         panel.abilityContentsZone = Rect(panel.ability, "Abilities");
         panel.abilityIconPrefab = EngineLoop.CreatePrefab("AbilityIcon", typeof(RectTransform), typeof(UI_AbilityIcon)).GetComponent<UI_AbilityIcon>();
@@ -87,6 +88,12 @@ static partial class FirstScene
         panel.setEffectZone = Rect(panel.setEffectPanel.gameObject, "Zone");
         panel.skillPanel = Rect(panel.setAndSkillParent.gameObject, "Skills");
         panel.skillIconZone = Rect(panel.skillPanel.gameObject, "Zone");
+        // The element made for each combo effect the player's items apply: its category's icon over the tier's background, name and count.
+        var setEffect = EngineLoop.CreatePrefab("SetEffectElement", typeof(RectTransform), typeof(UI_SetEffectElement)).GetComponent<UI_SetEffectElement>();
+        (setEffect.iconBGImage, setEffect.iconImage) = (Img(setEffect.gameObject, "IconBG"), Img(setEffect.gameObject, "Icon"));
+        (setEffect.categoryNameText, setEffect.currentEffectText) = (Text(setEffect.gameObject, "Name"), Text(setEffect.gameObject, "Effect"));
+        setEffect.tierBG = BlankSprites(5);
+        panel.setEffectElementPrefab = setEffect;
 
         var slot = EngineLoop.CreatePrefab("InventorySlot", typeof(RectTransform), typeof(UI_InventoryIconMergedData)).GetComponent<UI_InventoryIconMergedData>();
         slot.icon = InventoryIcon(slot.gameObject, "Icon");

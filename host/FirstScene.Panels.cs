@@ -134,6 +134,7 @@ static partial class FirstScene
         menu.inventoryReddot = Img(menu.inventoryButton.gameObject, "Reddot").gameObject;
         menu.statsButton = Button(menu.gameObject, "StatsButton", menu.OpenStatsUI);
         menu.passiveButton = Button(menu.gameObject, "PassiveButton", menu.OpenPassiveUI);
+        menu.passivePanel = hud.GetComponentInChildren<UI_PassivePanel>(true);
         label.hudButtons = menu;
     }
 

@@ -119,6 +119,7 @@ static partial class FirstScene
         var uiCursor = Child(hud, "Cursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(UI_Cursor)).GetComponent<UI_Cursor>();
         uiCursor.image = uiCursor.GetComponent<Image>();
         uiCursor.animator = uiCursor.GetComponent<Animator2D_UI>();
+        Extras(root, hud, actions);
         Panels(uiManager.GetComponent<UIManager>(), hud, actions);
         Boxes(hud, manager.playerPrefab.GetComponent<PlayerSpawner>());
         ItemParts(root, hud, actions);

@@ -56,7 +56,8 @@ public class UI_MessageBox_List : UI_MessageBox
             var idxCopy = idx;
             button.onClick.AddListener(() => ClickListButton(idxCopy));
 
-            var textComp = button.GetComponentInChildren<TextMeshProUGUI>();
+            // The box opens only below, so its new button is not active in the hierarchy yet.
+            var textComp = button.GetComponentInChildren<TextMeshProUGUI>(true);
             if (textComp)
             {
                 textComp.text = elementName;

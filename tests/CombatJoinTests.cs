@@ -61,7 +61,7 @@ public class CombatJoinTests : FirstSceneTest
     }
 
     /// <summary>A charm (item id) of a category whose combo effect is the prefab carrying T; the databases reloaded.</summary>
-    static T ComboCharm<T>(int id, string category) where T : ComboEffectBase
+    internal static T ComboCharm<T>(int id, string category) where T : ComboEffectBase
     {
         var entity = ScriptableObject.CreateInstance<ItemCategoryEntity>();
         entity.id = category;
