@@ -1,7 +1,7 @@
 // The start: the first scene built in code (see FirstScene.cs): combat's prefabs on the CombatManager (the debuffs an
-// elemental hit applies, the units' hp bars and the world canvas they stand on, the combo effects' dark cloud and flame
-// ground, the super armor and parry overlays), the effects the game's code spawns by name, and the pathfinding object
-// (its graph scanned over each floor by the game camera).
+// elemental hit applies, the units' and breakable props' hp bars and the world canvas they stand on, the combo effects'
+// dark cloud and flame ground, the super armor and parry overlays), the effects the game's code spawns by name, and the
+// pathfinding object (its graph scanned over each floor by the game camera).
 using FMODUnity;
 using Mirror;
 using TMPro;
@@ -48,6 +48,11 @@ static partial class FirstScene
             minibossBar.hpLostBarFxPool[i].gameObject.SetActive(false);
         }
         combat.minibossHpBarPrefab = minibossBar;
+        // The bar a breakable prop with an hp bar keeps on the World root, shown once the prop is hit.
+        var propHpBar = EngineLoop.CreatePrefab("PropHPBar", typeof(RectTransform), typeof(UI_PropHPBar)).GetComponent<UI_PropHPBar>();
+        propHpBar.frameImage = Img(propHpBar.gameObject, "Frame");
+        propHpBar.valueImage = Img(propHpBar.gameObject, "Value");
+        combat.propHpBarPrefab = propHpBar;
 
         // The overlays a unit wears while its super armor or parry holds (their sprite copies the body's).
         combat.superArmorFxPrefab = EngineLoop.CreatePrefab("SuperArmorFx", typeof(SpriteRenderer));
