@@ -49,6 +49,8 @@ static partial class FirstScene
         var actor = player.GetComponent<TopdownActorRenderingMetadata>();
         actor.body = Child(player, "Body", typeof(SpriteRenderer)).transform;
         actor.bodyRenderer = actor.body.GetComponent<SpriteRenderer>();
+        // The body's silhouette tinted by the faction as the others see it.
+        player.GetComponent<PlayerAvatar>().stencilSolidColor = Child(actor.body.gameObject, "StencilSolidColor", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
 
         player.GetComponent<ItemController>().itemRenderer = Child(player, "WieldedItem", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
         player.GetComponent<ItemController>().animator = actor.body.gameObject.AddComponent<Animator>();

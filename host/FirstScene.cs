@@ -119,6 +119,8 @@ static partial class FirstScene
         var uiCursor = Child(hud, "Cursor", typeof(RectTransform), typeof(Image), typeof(Animator2D_UI), typeof(UI_Cursor)).GetComponent<UI_Cursor>();
         uiCursor.image = uiCursor.GetComponent<Image>();
         uiCursor.animator = uiCursor.GetComponent<Animator2D_UI>();
+        // The cursor's mark while the player is in battle.
+        uiCursor.battleImage = Img(uiCursor.gameObject, "Battle");
         Extras(root, hud, actions);
         Panels(uiManager.GetComponent<UIManager>(), hud, actions);
         Boxes(hud, manager.playerPrefab.GetComponent<PlayerSpawner>());
