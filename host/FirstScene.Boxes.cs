@@ -144,19 +144,25 @@ static partial class FirstScene
 
         tooltip.keywordPrefab = Button(go, "KeywordButton", null);
         tooltip.keywordPrefab.gameObject.SetActive(false);
-        var keywords = Child(go, "Keywords", typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(UI_CharmTooltipKeyword)).GetComponent<UI_CharmTooltipKeyword>();
+        tooltip.keywordViewer = KeywordViewer(go);
+
+        var tier = Child(go, "Tier", typeof(RectTransform), typeof(UI_CharmTierDisplay)).GetComponent<UI_CharmTierDisplay>();
+        tier.pipContainer = Rect(tier.gameObject, "Pips");
+        tier.pipPrefab = EngineLoop.CreatePrefab("Pip", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        FieldOf(tooltip, "tierDisplay").SetValue(tooltip, tier);
+    }
+
+    /// <summary>The keywords' viewer of a tooltip or panel: its contents and the hidden keyword element (name, effect) it copies.</summary>
+    static UI_CharmTooltipKeyword KeywordViewer(GameObject parent)
+    {
+        var keywords = Child(parent, "Keywords", typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(UI_CharmTooltipKeyword)).GetComponent<UI_CharmTooltipKeyword>();
         keywords.verticalLayoutGroup = keywords.GetComponent<VerticalLayoutGroup>();
         keywords.contentsParent = Rect(keywords.gameObject, "Contents");
         keywords.prefab = Child(keywords.gameObject, "Keyword", typeof(RectTransform), typeof(UI_CharmTooltipKeywordElement)).GetComponent<UI_CharmTooltipKeywordElement>();
         keywords.prefab.keywordNameText = Text(keywords.prefab.gameObject, "Name");
         keywords.prefab.keywordEffectText = Text(keywords.prefab.gameObject, "Effect");
         keywords.prefab.gameObject.SetActive(false);
-        tooltip.keywordViewer = keywords;
-
-        var tier = Child(go, "Tier", typeof(RectTransform), typeof(UI_CharmTierDisplay)).GetComponent<UI_CharmTierDisplay>();
-        tier.pipContainer = Rect(tier.gameObject, "Pips");
-        tier.pipPrefab = EngineLoop.CreatePrefab("Pip", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
-        FieldOf(tooltip, "tierDisplay").SetValue(tooltip, tier);
+        return keywords;
     }
 
     /// <summary>

@@ -133,14 +133,7 @@ static partial class FirstScene
         tooltip.crossbowInfoObject = Rect(go, "CrossbowInfo").gameObject;
         Parts<TextMeshProUGUI>(tooltip, "crossbowAmmoText", "crossbowMagazineText", "crossbowReloadText", "crossbowFireIntervalText");
 
-        var keywords = Child(go, "Keywords", typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(UI_CharmTooltipKeyword)).GetComponent<UI_CharmTooltipKeyword>();
-        keywords.verticalLayoutGroup = keywords.GetComponent<VerticalLayoutGroup>();
-        keywords.contentsParent = Rect(keywords.gameObject, "Contents");
-        keywords.prefab = Child(keywords.gameObject, "Keyword", typeof(RectTransform), typeof(UI_CharmTooltipKeywordElement)).GetComponent<UI_CharmTooltipKeywordElement>();
-        keywords.prefab.keywordNameText = Text(keywords.prefab.gameObject, "Name");
-        keywords.prefab.keywordEffectText = Text(keywords.prefab.gameObject, "Effect");
-        keywords.prefab.gameObject.SetActive(false);
-        tooltip.keywordViewer = keywords;
+        tooltip.keywordViewer = KeywordViewer(go);
     }
 
     /// <summary>The miracle tooltip: icon, title, categories, effect, the acquire guide, and a slot a miracle's item (up to three).</summary>

@@ -69,7 +69,15 @@ static partial class FirstScene
         WorldMapPanel(hud);
         var hardModePanel = HardModePanel(hud);
         // The HUD's menu: the inventory, stats and passive buttons, and the journal and hard mode buttons that open their panels.
-        var menu = Child(hud, "HUDMenu", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_HUDMenu)).GetComponent<UI_HUDMenu>();
+        var menu = HudMenu(hud, hud, "HUDMenu");
+        Button(menu.gameObject, "JournalButton", hud.GetComponentInChildren<UI_JournalPanel>(true).Open);
+        Button(menu.gameObject, "HardModeButton", hardModePanel.Open);
+    }
+
+    /// <summary>A HUD menu: its inventory (with the red dot), stats and passive buttons, to the HUD's panels they open.</summary>
+    static UI_HUDMenu HudMenu(GameObject parent, GameObject hud, string name)
+    {
+        var menu = Child(parent, name, typeof(RectTransform), typeof(CanvasGroup), typeof(UI_HUDMenu)).GetComponent<UI_HUDMenu>();
         menu.canvasGroup = menu.GetComponent<CanvasGroup>();
         menu.characterPanel = hud.GetComponentInChildren<UI_CharacterStatusPanel>(true);
         menu.statsPanel = hud.GetComponentInChildren<UI_StatsPanel>(true);
@@ -78,8 +86,7 @@ static partial class FirstScene
         menu.statsButton = Button(menu.gameObject, "StatsButton", menu.OpenStatsUI);
         menu.passiveButton = Button(menu.gameObject, "PassiveButton", menu.OpenPassiveUI);
         menu.passivePanel = hud.GetComponentInChildren<UI_PassivePanel>(true);
-        Button(menu.gameObject, "JournalButton", hud.GetComponentInChildren<UI_JournalPanel>(true).Open);
-        Button(menu.gameObject, "HardModeButton", hardModePanel.Open);
+        return menu;
     }
 
     /// <summary>

@@ -126,16 +126,7 @@ static partial class FirstScene
         label.hardModeStageText = Text(label.hardModeInfo, "Stage");
 
         // The HUD menu's buttons on the label, to the panels the keys open too (the passive one shows once unlocked).
-        var menu = Child(go, "HUDButtons", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_HUDMenu)).GetComponent<UI_HUDMenu>();
-        menu.canvasGroup = menu.GetComponent<CanvasGroup>();
-        menu.characterPanel = hud.GetComponentInChildren<UI_CharacterStatusPanel>(true);
-        menu.statsPanel = hud.GetComponentInChildren<UI_StatsPanel>(true);
-        menu.inventoryButton = Button(menu.gameObject, "InventoryButton", menu.OpenInventoryUI);
-        menu.inventoryReddot = Img(menu.inventoryButton.gameObject, "Reddot").gameObject;
-        menu.statsButton = Button(menu.gameObject, "StatsButton", menu.OpenStatsUI);
-        menu.passiveButton = Button(menu.gameObject, "PassiveButton", menu.OpenPassiveUI);
-        menu.passivePanel = hud.GetComponentInChildren<UI_PassivePanel>(true);
-        label.hudButtons = menu;
+        label.hudButtons = HudMenu(go, hud, "HUDButtons");
     }
 
     /// <summary>The pause panel Esc opens: its animator, the star, the give up, title and desktop buttons.</summary>

@@ -212,14 +212,7 @@ static partial class FirstScene
         Parts<TextMeshProUGUI>(crossbow, "crossbowAmmoText", "crossbowMagazineText", "crossbowReloadText", "crossbowFireIntervalText");
         panel.buttonPrefab_Crossbow = crossbow;
 
-        var keywords = Child(go, "Keywords", typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(UI_CharmTooltipKeyword)).GetComponent<UI_CharmTooltipKeyword>();
-        keywords.verticalLayoutGroup = keywords.GetComponent<VerticalLayoutGroup>();
-        keywords.contentsParent = Rect(keywords.gameObject, "Contents");
-        keywords.prefab = Child(keywords.gameObject, "Keyword", typeof(RectTransform), typeof(UI_CharmTooltipKeywordElement)).GetComponent<UI_CharmTooltipKeywordElement>();
-        keywords.prefab.keywordNameText = Text(keywords.prefab.gameObject, "Name");
-        keywords.prefab.keywordEffectText = Text(keywords.prefab.gameObject, "Effect");
-        keywords.prefab.gameObject.SetActive(false);
-        panel.keywordViewer = keywords;
+        panel.keywordViewer = KeywordViewer(go);
 
         panel.rerollButtonGroup = Child(go, "Reroll", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
         Button(panel.rerollButtonGroup.gameObject, "RerollButton", panel.Reroll);

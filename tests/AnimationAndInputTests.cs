@@ -161,14 +161,7 @@ public class AnimationAndInputTests : FirstSceneTest
         skill.chagingFxByTier = new[] { EngineLoop.CreatePrefab("Charge") };
         skill.magicPrefab = EngineLoop.CreatePrefab(typeof(T).Name, typeof(NetworkIdentity), typeof(T));
         setup(skill.magicPrefab.GetComponent<T>());
-        GameObject book = EngineLoop.CreatePrefab("Book" + id, typeof(NetworkIdentity), typeof(Charm_Magic));
-        book.GetComponent<Charm_Magic>().skill = skill;
-        var item = ScriptableObject.CreateInstance<ItemEntity>();
-        item.id = id;
-        item.type = EItemType.Charm;
-        item.resourcePrefab = book;
-        Resources.Register("Item/Book" + id, item);
-        ItemDatabase.Initialize();
+        DataItem(id, EItemType.Charm, typeof(Charm_Magic)).resourcePrefab.GetComponent<Charm_Magic>().skill = skill;
         player.Inventory.AddItem(new ItemMetadata(1, id));
     }
 

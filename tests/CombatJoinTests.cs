@@ -67,13 +67,7 @@ public class CombatJoinTests : FirstSceneTest
         entity.id = category;
         entity.comboEffectPrefab = EngineLoop.CreatePrefab(typeof(T).Name, typeof(NetworkIdentity), typeof(T));
         Resources.Register("ItemCategory/" + category, entity);
-        var item = ScriptableObject.CreateInstance<ItemEntity>();
-        item.id = id;
-        item.type = EItemType.Charm;
-        item.resourcePrefab = EngineLoop.CreatePrefab("Charm" + id, typeof(NetworkIdentity), typeof(Charm_Basic));
-        item.categories.Add(category);
-        Resources.Register("Item/Charm" + id, item);
-        ItemDatabase.Initialize();
+        Charm(id).categories.Add(category);
         return entity.comboEffectPrefab.GetComponent<T>();
     }
 

@@ -102,12 +102,8 @@ public class CoreSceneTests : FirstSceneTest
     public void ABurnCharmsHitSetsTheMonsterOnFire()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        GameObject charm = EngineLoop.CreatePrefab("BurnCharm", typeof(NetworkIdentity), typeof(Charm_StatusInstance));
-        charm.GetComponent<Charm_StatusInstance>().statuses = new[] { new Charm_StatusInstance.StatusByLevel { id = "DIRECT_ATTACK_BURN", valueByLevel = new[] { 100 } } };
-        var item = ScriptableObject.CreateInstance<ItemEntity>();
-        (item.id, item.type, item.resourcePrefab) = (305, EItemType.Charm, charm);
-        Resources.Register("Item/BurnCharm", item);
-        ItemDatabase.Initialize();
+        DataItem(305, EItemType.Charm, typeof(Charm_StatusInstance)).resourcePrefab.GetComponent<Charm_StatusInstance>().statuses =
+            new[] { new Charm_StatusInstance.StatusByLevel { id = "DIRECT_ATTACK_BURN", valueByLevel = new[] { 100 } } };
         player.Inventory.AddItem(new ItemMetadata(1, 305));
         var monster = Monster("Slime", (Vector2)player.transform.position + Vector2.right, typeof(UnitAvatar)).GetComponent<UnitAvatar>();
         Step(2);

@@ -1,96 +1,16 @@
-using System.IO;
 using Mirror;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Events with a real player (the start of host/FirstScene.cs, as StartTests runs it): a cut scene player holds the
+// Events with a real player (the first scene, FirstSceneTest): a cut scene player holds the
 // avatar's input while it plays, once; a boss spawner brings its boss in when the player steps up, opens its panel and
 // hp bar, and ends the encounter at the boss's death; a floor event runs its scenario once the players stand in place.
-[Collection("Engine")]
-public class EventsAndBossesTests : IDisposable
+public class EventsAndBossesTests : FirstSceneTest
 {
-    readonly string home = Path.Combine(Path.GetTempPath(), "events-tests-" + Guid.NewGuid().ToString("N"));
-    readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
-    readonly string oldDocuments = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
-
-    public EventsAndBossesTests()
-    {
-        EngineLoop.Reset();
-        Directory.CreateDirectory(Path.Combine(home, "Documents"));
-        Environment.SetEnvironmentVariable("HOME", home);
-        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(home, "Documents"));
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Environment.SetEnvironmentVariable("HOME", oldHome);
-        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", oldDocuments);
-        try { Directory.Delete(home, true); } catch (IOException) { } // a background save may still be writing
-    }
-
-    /// <summary>The new game of the first scene, run until the local player stands on its first floor.</summary>
-    static PlayerAvatar Start()
-    {
-        // The program's localization, afresh: the shipped text folder (earlier tests may point the engine elsewhere).
-        Application.streamingAssetsPath = null;
-        LocalizationManager.Instance.Destroy();
-        SceneManager.RegisterScene("Game", FirstScene.Build);
-        SceneManager.LoadScene("Game");
-        EngineLoop.Step();
-        RaceDatabase.Initialize();
-        CostumeDatabase.Initialize();
-        ItemDatabase.Initialize();
-        // The player's and the bosses' factions (the game's factions are assets the repo does not ship).
-        foreach (string name in new[] { "Hero", "Beast" })
-        {
-            var faction = ScriptableObject.CreateInstance<Faction>();
-            faction.name = name;
-            Resources.Register("Faction/" + name, faction);
-        }
-        FactionDatabase.Initialize();
-        WeaponDatabase.Initialize();
-        NetworkManager.singleton.StartHost();
-        PlayerAvatar avatar = null;
-        for (int frame = 0; frame < 600; frame++)
-        {
-            EngineLoop.Step();
-            avatar = NetworkClient.localPlayer ? NetworkClient.localPlayer.GetComponent<PlayerAvatar>() : null;
-            if (avatar && !DungeonManager.Instance.IsHostTraveling && DungeonManager.Instance.eachPlayersPosition.ContainsKey(avatar.netId)) break;
-        }
-        avatar.Networkfaction = "Hero"; // as the player prefab would carry it
-        Resources.Register("ParticleFx/Blood", EngineLoop.CreatePrefab("Blood", typeof(ParticleFx)));
-        Pooled(EngineLoop.CreatePrefab("DamageParticle", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(UI_DamageParticle)).GetComponent<UI_DamageParticle>());
-        EngineLoop.Step();
-        return avatar;
-    }
-
-    static GameObject Child(GameObject parent, string name, params System.Type[] components)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        foreach (System.Type type in components) go.AddComponent(type);
-        return go;
-    }
-
-    /// <summary>A prefab among the UI manager prefab's pooled ones.</summary>
-    static void Pooled(UI_ObjectPoolable prefab)
-    {
-        var pooling = (System.Collections.Generic.List<UI_ObjectPoolable>)typeof(UIManager).GetField("poolingPrefabs",
-            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(UIManager.Instance);
-        pooling.Add(prefab);
-    }
-
     static void Steps(int count, float dt = 0.05f)
     {
         for (int i = 0; i < count; i++) EngineLoop.Step(dt);
-    }
-
-    static void Link(XNode.Node from, string output, XNode.Node to, string input)
-    {
-        from.GetOutputPort(output).Connect(to.GetInputPort(input));
     }
 
     /// <summary>A cut scene graph that waits a second, then sets the switch.</summary>
@@ -121,7 +41,7 @@ public class EventsAndBossesTests : IDisposable
     [Fact]
     public void CutScenePlayerBlocksInputWhilePlayingOnceAndGivesControlBack()
     {
-        PlayerAvatar player = Start();
+        PlayerAvatar player = StartOnFirstFloor();
         CutScenePlayer cutScene = CutScene("T11_Played");
         int ended = 0;
         cutScene.onEndCutscene = () => ended++;
@@ -160,7 +80,7 @@ public class EventsAndBossesTests : IDisposable
     [Fact]
     public void CutSceneAskedForWhileAnotherPlaysIsDroppedUncounted()
     {
-        Start();
+        StartOnFirstFloor();
         CutScenePlayer first = CutScene("T11_First"), second = CutScene("T11_Second");
         first.PlayCutScene();
         Steps(5);
@@ -184,11 +104,11 @@ public class EventsAndBossesTests : IDisposable
     [Fact]
     public void NetworkCutSceneStartsInItsAreaBlocksInputWhilePlayingAndPlaysOnce()
     {
-        PlayerAvatar player = Start();
+        PlayerAvatar player = StartOnFirstFloor();
         CutSceneGraph graph = Graph("T11_NetworkPlayed");
         graph.name = "T11_Graph";
         Resources.Register("CutScene/T11_Graph", graph);
-        typeof(SocialIDDatabase).GetField("cutScenes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        Reload(typeof(SocialIDDatabase), "cutScenes");
         GameObject prefab = EngineLoop.CreatePrefab("NetworkCutScene", typeof(NetworkIdentity), typeof(NetworkCutScenePlayer));
         var cutScene = prefab.GetComponent<NetworkCutScenePlayer>();
         cutScene.graphName = "T11_Graph";
@@ -225,7 +145,7 @@ public class EventsAndBossesTests : IDisposable
     [InlineData(typeof(SwitchRelatedProp_Host))]
     public void SwitchBoundPropOpensItsStairWhenTheSwitchIsSet(System.Type type)
     {
-        Start();
+        StartOnFirstFloor();
         GameObject prefab = EngineLoop.CreatePrefab("SwitchProp", typeof(NetworkIdentity), type);
         dynamic prop = prefab.GetComponent(type);
         prop.relatedSwitch = "T11_StairOpen";
@@ -251,7 +171,7 @@ public class EventsAndBossesTests : IDisposable
     [Fact]
     public void CustomStairTakesThePlayerToItsFloorsSpawnPoint()
     {
-        PlayerAvatar player = Start();
+        PlayerAvatar player = StartOnFirstFloor();
         GameObject prefab = EngineLoop.CreatePrefab("Stair", typeof(Interactable), typeof(DungeonStairCustom));
         GameObject go = Object.Instantiate(prefab, new Vector3(8f, 0f, 0f), Quaternion.identity);
         var interactable = go.GetComponent<Interactable>();
@@ -274,31 +194,13 @@ public class EventsAndBossesTests : IDisposable
         Assert.False(DungeonManager.Instance.IsHostTraveling);
     }
 
-    /// <summary>The library guard's prefab as AIAndUITests builds a unit: body, collider, animator, hitbox.</summary>
-    static GameObject LibraryGuardPrefab()
-    {
-        GameObject prefab = EngineLoop.CreatePrefab("LibraryGuard", typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody),
-            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata), typeof(Unit_LibraryGuard), typeof(UnitAI_LibraryGuard));
-        var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();
-        actor.body = Child(prefab, "Body", typeof(SpriteRenderer)).transform;
-        actor.createCustomShadow = true;
-        actor.animator = actor.body.gameObject.AddComponent<Animator2D_SpriteRenderer>();
-        var unit = prefab.GetComponent<UnitAvatar>();
-        unit.maxHp = 100;
-        unit.faction = "Beast";
-        GameObject hitbox = Child(prefab, "Hitbox", typeof(CircleCollider2D), typeof(Hitbox));
-        hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
-        hitbox.GetComponent<Hitbox>().combatBehaviour = unit;
-        return prefab;
-    }
-
     /// <summary>A boss spawner (a BossSpawner unless another type is given) as its prefab is made, 2 units right of the
     /// player, spawned by the server: the library guard's social ID, the arena, the hp bar and an inactive reward.</summary>
     static SeedBossSpawner BossSpawner(PlayerAvatar player, System.Type type = null)
     {
         var social = ScriptableObject.CreateInstance<SocialIDEntity>();
         social.name = "Boss_LibraryGuard";
-        social.avatarPrefab = LibraryGuardPrefab();
+        social.avatarPrefab = MonsterPrefab("LibraryGuard", typeof(Unit_LibraryGuard), typeof(UnitAI_LibraryGuard));
         GameObject prefab = EngineLoop.CreatePrefab("BossSpawner", typeof(NetworkIdentity), type ?? typeof(BossSpawner));
         var spawner = prefab.GetComponent<SeedBossSpawner>();
         spawner.bossSocialID = social;
@@ -322,12 +224,7 @@ public class EventsAndBossesTests : IDisposable
     [Fact]
     public void BossSpawnerRunsTheEncounterFromEntranceToReward()
     {
-        PlayerAvatar player = Start();
-        // The sapphire pickup the game loads for the reward.
-        GameObject sapphire = EngineLoop.CreatePrefab("Sapphire", typeof(NetworkIdentity), typeof(TopdownActorRenderingMetadata), typeof(Dice));
-        sapphire.GetComponent<TopdownActorRenderingMetadata>().body = Child(sapphire, "Body", typeof(SpriteRenderer)).transform;
-        sapphire.GetComponent<TopdownActorRenderingMetadata>().bodyRenderer = sapphire.GetComponent<Dice>().spriteRenderer = sapphire.GetComponentInChildren<SpriteRenderer>();
-        Resources.Register("Sapphire", sapphire);
+        PlayerAvatar player = StartOnFirstFloor();
         var playerSpawner = player.GetComponent<PlayerSpawner>();
         int sapphires = playerSpawner.sapphireInRun;
         SeedBossSpawner spawner = BossSpawner(player);
@@ -374,17 +271,9 @@ public class EventsAndBossesTests : IDisposable
     }
 
     /// <summary>The chapter's end event as its floor holds it, at the origin, with its seed room named after the first
-    /// floor: actors, rooms, effects; the HUD gets the hit warning, the camera its glitch.</summary>
+    /// floor: actors, rooms, effects.</summary>
     static Desert_EndEvent DesertEndEvent()
     {
-        Transform hud = UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).transform;
-        Child(hud.gameObject, "HitWarning", typeof(RectTransform), typeof(CanvasGroup), typeof(UI_HitWarning));
-        GameCamera.Instance.glitch = GameCamera.Instance.gameObject.AddComponent<Glitch>();
-        TargetTracker tracker = GameCamera.Instance.targetTracker;
-        tracker.veryShortShake = Child(tracker.gameObject, "Shake", typeof(ShakeCamera)).GetComponent<ShakeCamera>();
-        tracker.shakePool = new[] { Child(tracker.gameObject, "Shake1", typeof(ShakeCamera)).GetComponent<ShakeCamera>(),
-            Child(tracker.gameObject, "Shake2", typeof(ShakeCamera)).GetComponent<ShakeCamera>() };
-
         GameObject prefab = EngineLoop.CreatePrefab("Desert_EndEvent", typeof(NetworkIdentity), typeof(Desert_EndEvent));
         var endEvent = prefab.GetComponent<Desert_EndEvent>();
         endEvent.seedRoomName = "TheRabbittown";
@@ -411,12 +300,7 @@ public class EventsAndBossesTests : IDisposable
     [Fact]
     public void DesertEndEventPlaysItsScenarioOnceThePlayersStandInTheSeedRoom()
     {
-        PlayerAvatar player = Start();
-        // What the combat manager's and the player's prefabs hold for a snare: its effect, the shoulders it hides.
-        CombatManager.Instance.snarePrefab = EngineLoop.CreatePrefab("Snare", typeof(SpriteRenderer));
-        var weapons = player.GetComponent<WeaponControllerSimple>();
-        weapons.shoulder = Child(player.gameObject, "Shoulder", typeof(WeaponShoulder)).GetComponent<WeaponShoulder>();
-        weapons.subShoulder = Child(player.gameObject, "SubShoulder", typeof(WeaponShoulder)).GetComponent<WeaponShoulder>();
+        PlayerAvatar player = StartOnFirstFloor();
         player.transform.position = new Vector3(3f, -2f, 0f);
         Desert_EndEvent endEvent = DesertEndEvent();
         Steps(60);
@@ -454,7 +338,7 @@ public class EventsAndBossesTests : IDisposable
     [Fact]
     public void BossFightStartsOnlyWithThePartyNearAndOnlyOnce()
     {
-        PlayerAvatar player = Start();
+        PlayerAvatar player = StartOnFirstFloor();
         SeedBossSpawner spawner = BossSpawner(player);
         player.transform.position = spawner.transform.position + new Vector3(-11f, 0f, 0f);
         EngineLoop.Step();
@@ -477,7 +361,7 @@ public class EventsAndBossesTests : IDisposable
     [Fact]
     public void BossFightEndsWhenEveryPlayerHasFallen()
     {
-        PlayerAvatar player = Start();
+        PlayerAvatar player = StartOnFirstFloor();
         SeedBossSpawner spawner = BossSpawner(player);
         EngineLoop.Step();
         spawner.SpawnBoss(player.gameObject);
@@ -502,7 +386,7 @@ public class EventsAndBossesTests : IDisposable
     [Fact]
     public void BossHpBarBreaksOffEachLossWithAnEffectByItsSize()
     {
-        PlayerAvatar player = Start();
+        PlayerAvatar player = StartOnFirstFloor();
         SeedBossSpawner spawner = BossSpawner(player);
         UI_BossHPBar prefab = spawner.bossHpBarPrefab;
         prefab.valueImage.rectTransform.sizeDelta = new Vector2(200f, 10f);
@@ -541,7 +425,7 @@ public class EventsAndBossesTests : IDisposable
     [InlineData(0, 50f)]
     public void LibraryBossStartsWithTheHpTheArmadilloKept(int armadilloHp, float startingHp)
     {
-        PlayerAvatar player = Start();
+        PlayerAvatar player = StartOnFirstFloor();
         SaveManager.CurrentRun.SetInt("ArmadilloHP", armadilloHp);
         SeedBossSpawner library = BossSpawner(player, typeof(LibraryBossSpawner));
         EngineLoop.Step();

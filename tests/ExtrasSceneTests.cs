@@ -22,27 +22,10 @@ public class ExtrasSceneTests : FirstSceneTest
         Reload(typeof(QuestDatabase), "mainQuestNodes");
     }
 
-    /// <summary>A database's static cache, emptied so it loads the registered content (earlier tests leave theirs).</summary>
-    static void Reload(System.Type database, string field)
-    {
-        database.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-    }
-
-    static T Element<T>() where T : class => UIManager.Instance.GetElement<T>();
-
     static void Select(Component target)
     {
         EventSystem.current.SetSelectedGameObject(target ? target.gameObject : null);
         Step(2);
-    }
-
-    /// <summary>A prop next to the player carrying the game's classes given.</summary>
-    static GameObject Prop(PlayerAvatar player, params System.Type[] components)
-    {
-        var prop = new GameObject("Prop", new[] { typeof(BoxCollider2D) }.Concat(components).ToArray());
-        prop.transform.position = player.transform.position + Vector3.right;
-        Step(2);
-        return prop;
     }
 
     // C's stats panel: selecting the equipped weapon's icon shows the weapon tooltip with its name and skill (its command's
@@ -53,9 +36,7 @@ public class ExtrasSceneTests : FirstSceneTest
         PlayerAvatar player = StartOnFirstFloor();
         WeaponSimple weapon = Equip(player, typeof(WeaponSimple_SwordAndShield), EWeaponType.SwordAndShield, prefab =>
             prefab.GetComponent<WeaponSimple>().actions = new[] { new MicroActionInformation(new LocalizedString("Skill_Bash"), new LocalizedString("Skill_Bash_Desc"), null, new LocalizedString("L")) });
-        GameObject miracle = EngineLoop.CreatePrefab("MiracleA", typeof(Miracle));
-        (miracle.GetComponent<Miracle>().id, miracle.GetComponent<Miracle>().aName) = ("A", new LocalizedString("Miracle_A"));
-        Resources.Register("Miracle/A", miracle);
+        Miracle("A");
         MiracleDatabase.Initialize();
         player.GetComponent<MiracleController>().AddMiracle("A");
 
@@ -157,7 +138,7 @@ public class ExtrasSceneTests : FirstSceneTest
     {
         PlayerAvatar player = StartOnFirstFloor();
         SwitchManager.SetDestinySwitch("DaggerUnlocked", true, false);
-        var door = Prop(player, typeof(Interactable), typeof(TrainingSchoolDoor)).GetComponent<TrainingSchoolDoor>();
+        var door = Prop<TrainingSchoolDoor>(player);
         FloorGenerator Training(string name) => EngineLoop.CreatePrefab(name, typeof(Mirror.NetworkIdentity), typeof(FullyDesignedFloorGenerator)).GetComponent<FloorGenerator>();
         (door.greatswordTraining, door.daggerTraining, door.crossbowTraining, door.katanaTraining) = (Training("Greatsword"), Training("Dagger"), Training("Crossbow"), Training("Katana"));
         door.daggerTraining.aName = new LocalizedString("Floor_DaggerTraining_Name");

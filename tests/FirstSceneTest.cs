@@ -167,4 +167,69 @@ public abstract class FirstSceneTest : IDisposable
         prefab.AddComponent<Hitbox>().combatBehaviour = unit;
         return prefab;
     }
+
+    /// <summary>A child of the object, carrying the components given.</summary>
+    protected static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        foreach (Type type in components) child.AddComponent(type);
+        return child;
+    }
+
+    /// <summary>The scene's UI element of that type.</summary>
+    protected static T Element<T>() where T : class => UIManager.Instance.GetElement<T>();
+
+    /// <summary>A database's static caches, emptied so it loads the registered content (earlier tests leave theirs).</summary>
+    protected static void Reload(Type database, params string[] fields)
+    {
+        foreach (string field in fields)
+            database.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+    }
+
+    protected static void Link(XNode.Node from, string output, XNode.Node to, string input) => from.GetOutputPort(output).Connect(to.GetInputPort(input));
+
+    /// <summary>An item of the game's data (Resources "Item", its id), its resource prefab carrying the components given (none: no prefab); the item database is reloaded.</summary>
+    protected static ItemEntity DataItem(int id, EItemType type, params Type[] components)
+    {
+        var item = ScriptableObject.CreateInstance<ItemEntity>();
+        item.id = id;
+        item.type = type;
+        if (components.Length > 0) item.resourcePrefab = EngineLoop.CreatePrefab("Item_" + id, new[] { typeof(NetworkIdentity) }.Concat(components).ToArray());
+        Resources.Register("Item/Item_" + id, item);
+        ItemDatabase.Initialize();
+        return item;
+    }
+
+    /// <summary>A charm of the game's data: an item whose resource prefab is a plain charm.</summary>
+    protected static ItemEntity Charm(int id) => DataItem(id, EItemType.Charm, typeof(Charm_Basic));
+
+    /// <summary>A prop next to the player carrying the game's classes given (and its collider).</summary>
+    protected static GameObject Prop(PlayerAvatar player, params Type[] components)
+    {
+        var prop = new GameObject(components.Last().Name, new[] { typeof(BoxCollider2D) }.Concat(components).ToArray());
+        prop.transform.position = player.transform.position + Vector3.right;
+        Step(2);
+        return prop;
+    }
+
+    /// <summary>A prop next to the player: its collider, its Interactable and the game's class that answers E.</summary>
+    protected static T Prop<T>(PlayerAvatar player) where T : Component => Prop(player, typeof(Interactable), typeof(T)).GetComponent<T>();
+
+    /// <summary>A miracle of the game's data (Resources "Miracle").</summary>
+    protected static void Miracle(string id)
+    {
+        GameObject prefab = EngineLoop.CreatePrefab("Miracle" + id, typeof(Miracle));
+        prefab.GetComponent<Miracle>().id = id;
+        prefab.GetComponent<Miracle>().aName = new LocalizedString("Miracle_" + id);
+        Resources.Register("Miracle/" + id, prefab);
+    }
+
+    /// <summary>A right click on an icon (the event system's pointer click).</summary>
+    protected static void RightClick(Component icon)
+    {
+        ((UnityEngine.EventSystems.IPointerClickHandler)icon).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)
+            { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right });
+        Step(2);
+    }
 }

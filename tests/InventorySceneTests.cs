@@ -11,20 +11,6 @@ using Object = UnityEngine.Object;
 // an altar's enchant and a safe's storage.
 public class InventorySceneTests : FirstSceneTest
 {
-    static T Element<T>() where T : class => UIManager.Instance.GetElement<T>();
-
-    /// <summary>An item of the given type (its id), its resource prefab carrying the component given, set up; the item database is reloaded.</summary>
-    static ItemEntity Entity(int id, EItemType type, System.Type component = null)
-    {
-        var item = ScriptableObject.CreateInstance<ItemEntity>();
-        item.id = id;
-        item.type = type;
-        if (component != null) item.resourcePrefab = EngineLoop.CreatePrefab("Item_" + id, typeof(NetworkIdentity), component);
-        Resources.Register("Item/Item_" + id, item);
-        ItemDatabase.Initialize();
-        return item;
-    }
-
     /// <summary>An item dropped on the ground as a broken prop drops it (the scene's LootableItem), spawned by the server.</summary>
     static Item Drop(int instanceID, int entityID, Vector3 position)
     {
@@ -39,8 +25,8 @@ public class InventorySceneTests : FirstSceneTest
     public void EPicksUpDroppedItemsIntoTheGrid()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(900, EItemType.Misc);
-        Entity(901, EItemType.Misc);
+        DataItem(900, EItemType.Misc);
+        DataItem(901, EItemType.Misc);
         Item first = Drop(11, 900, player.transform.position + Vector3.right * 0.5f);
         Item second = Drop(12, 901, player.transform.position + Vector3.left * 0.5f);
         Step(2);
@@ -79,7 +65,7 @@ public class InventorySceneTests : FirstSceneTest
     [Fact]
     public void LevelUpOffersItsChoice()
     {
-        for (int id = 910; id < 915; id++) Entity(id, EItemType.Charm, typeof(Charm_Basic));
+        for (int id = 910; id < 915; id++) DataItem(id, EItemType.Charm, typeof(Charm_Basic));
         PlayerAvatar player = StartOnFirstFloor();
         var monster = Monster("Goblin", player.transform.position + Vector3.right * 2, typeof(UnitAvatar), typeof(DropItemOnDie)).GetComponent<UnitAvatar>();
         monster.GetComponent<DropItemOnDie>().exp = 800;
@@ -117,7 +103,7 @@ public class InventorySceneTests : FirstSceneTest
     public void CharacterKeyOpensThePanelAndClicksMoveAnItem()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(900, EItemType.Misc);
+        DataItem(900, EItemType.Misc);
         player.Inventory.AddItem(new ItemMetadata(11, 900));
 
         Tap("OpenCharacterStatusPanel");
@@ -130,21 +116,14 @@ public class InventorySceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    /// <summary>A right click on the slot (the event system's pointer click).</summary>
-    static void RightClick(UI_NewInventoryIcon icon)
-    {
-        icon.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
-        Step(2);
-    }
-
     // A right click on an identify box in the open panel identifies it into a charm for its cost; without the money it
     // stays a box.
     [Fact]
     public void IdentifyBoxIsIdentifiedWithEnoughMoneyAndRefusedWithout()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(910, EItemType.Charm, typeof(Charm_Basic));
-        ItemEntity box = Entity(920, EItemType.Identifiable, typeof(Identificable_CharmGroup));
+        DataItem(910, EItemType.Charm, typeof(Charm_Basic));
+        ItemEntity box = DataItem(920, EItemType.Identifiable, typeof(Identificable_CharmGroup));
         box.identifyCost = 15;
         player.Inventory.AddItem(new ItemMetadata(11, 920));
         player.AddMoney(10 - player.Money);
@@ -164,8 +143,8 @@ public class InventorySceneTests : FirstSceneTest
     public void FullInventorySendsTheItemToTemporaryStorage()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(900, EItemType.Misc);
-        Entity(910, EItemType.Charm, typeof(Charm_Basic));
+        DataItem(900, EItemType.Misc);
+        DataItem(910, EItemType.Charm, typeof(Charm_Basic));
         for (int i = 0; i < player.Inventory.CurrentInventoryStorage; i++) player.Inventory.AddItem(new ItemMetadata(100 + i, 910));
         Drop(11, 900, player.transform.position + Vector3.right * 0.5f);
         Step(2);
@@ -186,23 +165,13 @@ public class InventorySceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    /// <summary>A key of the scene's UI map, pressed for the frames given and released.</summary>
-    static void TapUI(string action, int frames = 1)
-    {
-        var key = (ButtonControl)PlayerInputController.Instance.playerInput.actions.FindActionMap("UI").FindAction(action).controls.Single();
-        key.SetPressed(true);
-        Step(1 + frames);
-        key.SetPressed(false);
-        Step(2);
-    }
-
     // The throw key throws the selected item out of the grid beside it (of a stack, as many as the box is told);
     // closing the panel drops them on the ground.
     [Fact]
     public void ThrowKeyThrowsTheSelectedItem()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(900, EItemType.Misc);
+        DataItem(900, EItemType.Misc);
         player.Inventory.AddItem(new ItemMetadata(11, 900, 3));
         Tap("OpenCharacterStatusPanel");
         EventSystem.current.SetSelectedGameObject(Slot(0, 0).gameObject);
@@ -227,7 +196,7 @@ public class InventorySceneTests : FirstSceneTest
     public void PotionIsDrunkFromItsQuickSlot()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        ItemEntity potion = Entity(930, EItemType.Potion, typeof(WieldingPotion));
+        ItemEntity potion = DataItem(930, EItemType.Potion, typeof(WieldingPotion));
         var wielding = potion.resourcePrefab.GetComponent<WieldingPotion>();
         wielding.effect = potion.resourcePrefab.AddComponent<PotionEffect>();
         PotionEffect drunk = null;
@@ -247,8 +216,8 @@ public class InventorySceneTests : FirstSceneTest
     public void EAtAnAltarEnchantsACharmButNotAMaxLevelOne()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(910, EItemType.Charm, typeof(Charm_Basic));
-        Entity(911, EItemType.Charm, typeof(Charm_Basic)).resourcePrefab.GetComponent<Charm_Basic>().maxLevel = 1;
+        DataItem(910, EItemType.Charm, typeof(Charm_Basic));
+        DataItem(911, EItemType.Charm, typeof(Charm_Basic)).resourcePrefab.GetComponent<Charm_Basic>().maxLevel = 1;
         player.Inventory.AddItem(new ItemMetadata(11, 910));
         player.Inventory.AddItem(new ItemMetadata(12, 911));
         DungeonManager.Instance.globalItemStatTable["12_Enchant"] = "1";
@@ -283,8 +252,8 @@ public class InventorySceneTests : FirstSceneTest
     public void EAtASafeTakesOneItemThenAll()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(900, EItemType.Misc);
-        Entity(901, EItemType.Misc);
+        DataItem(900, EItemType.Misc);
+        DataItem(901, EItemType.Misc);
         GameObject prefab = EngineLoop.CreatePrefab("Safe", typeof(NetworkIdentity), typeof(BoxCollider2D), typeof(Interactable), typeof(GridInventory), typeof(Safe));
         var safe = Object.Instantiate(prefab, player.transform.position + Vector3.right, Quaternion.identity).GetComponent<Safe>();
         NetworkServer.Spawn(safe.gameObject);
@@ -313,7 +282,7 @@ public class InventorySceneTests : FirstSceneTest
     public void RotateAndEngraveKeysTurnAndEngraveTheSelectedTablet()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(940, EItemType.StoneTablet, typeof(StoneTablet)).resourcePrefab.GetComponent<StoneTablet>().query = "LEFT 2";
+        DataItem(940, EItemType.StoneTablet, typeof(StoneTablet)).resourcePrefab.GetComponent<StoneTablet>().query = "LEFT 2";
         SaveManager.Current.SetBool("StoneTableTutorial", false);
         player.Inventory.AddItemAtPosition(new ItemMetadata(11, 940), new ItemPosition(3, 1));
         player.Inventory.NetworktabletEngravingCount = 1;
@@ -334,7 +303,7 @@ public class InventorySceneTests : FirstSceneTest
     public void CellsAnItemLeavesShowNothing()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Entity(900, EItemType.Misc).icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        DataItem(900, EItemType.Misc).icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
         player.Inventory.AddItem(new ItemMetadata(11, 900));
         Tap("OpenCharacterStatusPanel");
 

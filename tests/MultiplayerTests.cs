@@ -4,78 +4,33 @@ using System.Reflection;
 using HeathenEngineering.SteamworksIntegration;
 using Mirror;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
-// Multiplayer as the host runs it: the first scene (host/FirstScene.cs) started as host, its own player let in by the
+// Multiplayer as the host runs it: the first scene (FirstSceneTest) started as host, its own player let in by the
 // game's authenticator; a remote client's version message delivered to the authenticator as the stand-in delivers
 // messages; chat and the HUD's game log; game over when the last living player leaves; the Steam lobby of the panel,
 // a friend's lobby joined by its code; the party HUD; late joiners while the run is in the dungeon.
-[Collection("Engine")]
-public class MultiplayerTests : IDisposable
+public class MultiplayerTests : FirstSceneTest
 {
-    readonly string home = Path.Combine(Path.GetTempPath(), "multiplayer-tests-" + Guid.NewGuid().ToString("N"));
-    readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
-    readonly string oldDocuments = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
-    readonly string oldStreaming = Application.streamingAssetsPath;
     readonly string oldSteamApp = Environment.GetEnvironmentVariable("SteamAppId");
-
-    /// <summary>The exceptions the game's code threw inside the frames of this test (the engine logs them and goes on).</summary>
-    readonly List<string> exceptions = new List<string>();
-
-    void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception) exceptions.Add(condition);
-    }
 
     public MultiplayerTests()
     {
-        Application.logMessageReceived += OnLog;
-        EngineLoop.Reset();
-        Directory.CreateDirectory(Path.Combine(home, "Documents"));
-        Environment.SetEnvironmentVariable("HOME", home);
-        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(home, "Documents"));
-        Application.persistentDataPath = home;
-        // The game's text for the host's refusal notice, in the language files the localization reads.
-        Application.streamingAssetsPath = Path.Combine(home, "StreamingAssets");
-        Directory.CreateDirectory(Path.Combine(home, "StreamingAssets", "Localization"));
-        File.WriteAllText(Path.Combine(home, "StreamingAssets", "Localization", "en-US.json"),
-            "{ \"UI_Multiplayer_Error_DenyClient_DifferentVersion\": \"Refused a client of version {CLIENT_VERSION} (this is {MY_VERSION})\" }");
         BratavexNetworkAuthenticator.allowConnection = true;
         BratavexNetworkAuthenticator.AccessDeny_InDungeon = false;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        Application.logMessageReceived -= OnLog;
-        EngineLoop.Reset();
         BratavexNetworkAuthenticator.allowConnection = true;
         BratavexNetworkAuthenticator.AccessDeny_InDungeon = false;
-        Application.streamingAssetsPath = oldStreaming;
+        Application.streamingAssetsPath = null;
         Environment.SetEnvironmentVariable("SteamAppId", oldSteamApp);
-        Environment.SetEnvironmentVariable("HOME", oldHome);
-        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", oldDocuments);
-        try { Directory.Delete(home, true); } catch (IOException) { } // a background save may still be writing
+        base.Dispose();
     }
 
-    /// <summary>The first scene loaded and started as host, stepped until the host's player has sent its data.</summary>
-    static PlayerSpawner Host()
-    {
-        SceneManager.RegisterScene("Game", FirstScene.Build);
-        SceneManager.LoadScene("Game");
-        EngineLoop.Step();
-        RaceDatabase.Initialize();
-        CostumeDatabase.Initialize();
-        ItemDatabase.Initialize();
-        FactionDatabase.Initialize();
-        WeaponDatabase.Initialize();
-        // The player prefab's item animator (the potion drinking pose), as the prefab wires it.
-        GameObject player = NetworkManager.singleton.playerPrefab;
-        player.GetComponent<ItemController>().animator = player.AddComponent<Animator>();
-        NetworkManager.singleton.StartHost();
-        for (int frame = 0; frame < 300 && DungeonManager.Instance.hostName == ""; frame++) EngineLoop.Step();
-        return NetworkClient.localPlayer.GetComponent<PlayerSpawner>();
-    }
+    /// <summary>The first scene started as host (FirstSceneTest): the host's player on its first floor.</summary>
+    static PlayerSpawner Host() => StartOnFirstFloor().GetComponent<PlayerSpawner>();
 
     [Fact]
     public void HostsOwnPlayerJoinsThroughTheAuthenticator()
@@ -143,19 +98,16 @@ public class MultiplayerTests : IDisposable
         panel.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
     }
 
-    static void Press(UnityEngine.InputSystem.Controls.ButtonControl key)
-    {
-        key.SetPressed(true);
-        EngineLoop.Step();
-        EngineLoop.Step();
-        key.SetPressed(false);
-        EngineLoop.Step();
-    }
-
     [Fact]
     public void ClientOfAnotherVersionIsRefusedWithTheHostsMessage()
     {
         Host();
+        // The game's text for the host's refusal notice, in the language files the localization reads (read again).
+        Application.streamingAssetsPath = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "StreamingAssets");
+        Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "Localization"));
+        File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "Localization", "en-US.json"),
+            "{ \"UI_Multiplayer_Error_DenyClient_DifferentVersion\": \"Refused a client of version {CLIENT_VERSION} (this is {MY_VERSION})\" }");
+        LocalizationManager.Instance.Initialize();
         UI_HUDLogViewer log = LogViewer();
         int seen = Lines(log).Length; // the host's own join
         NetworkConnectionToClient client = Remote(7);
@@ -167,7 +119,7 @@ public class MultiplayerTests : IDisposable
         Assert.Equal($"Refused a client of version 0.9.9 (this is {Application.version})", message);
         // The refusal reaches the client first; the connection is dropped a second later.
         Assert.True(NetworkServer.connections.ContainsKey(7));
-        for (int frame = 0; frame < 70; frame++) EngineLoop.Step(1f / 60f);
+        Step(70);
         Assert.False(NetworkServer.connections.ContainsKey(7));
         Assert.NotNull(NetworkClient.localPlayer);
     }
@@ -185,7 +137,7 @@ public class MultiplayerTests : IDisposable
         NetworkConnectionToClient client = Remote(7);
 
         SendVersion(client, Application.version);
-        for (int frame = 0; frame < 70; frame++) EngineLoop.Step(1f / 60f);
+        Step(70);
 
         Assert.Equal(accepted, client.isAuthenticated);
         Assert.Equal(accepted, NetworkServer.connections.ContainsKey(7));
@@ -219,22 +171,19 @@ public class MultiplayerTests : IDisposable
         Host();
         UI_HUDLogViewer log = LogViewer();
         UI_ChatInput chat = Chat(log);
-        var chatKey = (UnityEngine.InputSystem.Controls.ButtonControl)PlayerInputController.Instance.playerInput.actions.FindActionMap("Player").FindAction("Chat").controls.Single();
-        var enter = (UnityEngine.InputSystem.Controls.ButtonControl)PlayerInputController.Instance.uiInputModule.submit.action.controls.Single();
-        for (int frame = 0; frame < 120; frame++) EngineLoop.Step(); // the host arrives on the first floor
         int seen = Lines(log).Length;
 
-        Press(chatKey);
+        Tap("Chat");
         Assert.True(chat.IsOpened);
         chat.inputField.text = "hello all";
-        Press(enter);
+        TapUI("Submit");
         Assert.False(chat.IsOpened);
         PlayerSpawner guest = Guest(7);
         guest.PlayerAvatar.SetPlayerName("GUEST");
         DungeonManager.Instance.Chat(guest.PlayerAvatar, guest.PlayerAvatar.Name, "hi host");
 
         Assert.Equal(new[] { "HOST : hello all", "GUEST : hi host" }, Lines(log).Skip(seen));
-        Assert.Empty(exceptions);
+        Assert.Empty(Exceptions);
     }
 
     // Log lines fade out a while after they come, but stay shown while the chat is open.
@@ -319,7 +268,7 @@ public class MultiplayerTests : IDisposable
         // The room code a friend types finds this lobby.
         Click(panel, "EnteredLobby/CopyRoomCodeButton");
         Assert.Equal(lobby, LobbyData.Get(GUIUtility.systemCopyBuffer));
-        for (int frame = 0; frame < 120; frame++) EngineLoop.Step();
+        Step(120);
         Assert.Equal(DungeonManager.Instance.FindFloorByName("MultiZone").guid, DungeonManager.Instance.eachPlayersPosition[host.netId]);
 
         Guest(7);
@@ -331,13 +280,13 @@ public class MultiplayerTests : IDisposable
 
         Click(panel, "EnteredLobby/LeaveButton");
         box.yesButton.onClick.Invoke();
-        EngineLoop.Step();
+        Step();
         Assert.False(lobbies.HasLobby);
         Assert.False(lobby.IsValid);
         Assert.False(NetworkServer.connections.ContainsKey(7));
         Assert.Empty(Members());
         Assert.True(panel.searchLobbyGroup.activeSelf);
-        Assert.Empty(exceptions);
+        Assert.Empty(Exceptions);
     }
 
     /// <summary>A friend's lobby of that version and chapter, its room code typed into the panel's join box.</summary>
@@ -350,7 +299,7 @@ public class MultiplayerTests : IDisposable
         Click(panel, "SearchLobby/JoinButton");
         code.input.text = friendsLobby.ToString();
         code.yesButton.onClick.Invoke();
-        EngineLoop.Step(); // the lobby's data has come: the panel joins
+        Step(); // the lobby's data has come: the panel joins
         return friendsLobby;
     }
 
@@ -370,7 +319,7 @@ public class MultiplayerTests : IDisposable
         Assert.False(NetworkServer.active);
         Assert.Equal(friend.id.ToString(), NetworkManager.singleton.networkAddress);
         Assert.False(UIManager.Instance.GetElement<UI_MessageBox_Yes>().IsOpened);
-        Assert.Empty(exceptions);
+        Assert.Empty(Exceptions);
     }
 
     // A lobby of another version, or of a chapter past a fresh save's progress (the first chapter's), is not joined:
@@ -389,7 +338,7 @@ public class MultiplayerTests : IDisposable
         Assert.False(Lobbies().HasLobby);
         Assert.True(NetworkServer.active);
         Assert.True(UIManager.Instance.GetElement<UI_SystemMessage>().IsOpened);
-        Assert.Empty(exceptions);
+        Assert.Empty(Exceptions);
     }
 
     // While the host's run is in the dungeon a late joiner is refused and give up is offered; once the run is back in
@@ -398,7 +347,7 @@ public class MultiplayerTests : IDisposable
     public void ClientIsRefusedWhileTheHostsRunIsInTheDungeon()
     {
         PlayerSpawner host = Host();
-        void Wait() { for (int frame = 0; frame < 90; frame++) EngineLoop.Step(1f / 60f); }
+        void Wait() => Step(90);
         // The dungeon's way in sets the run's environment, as its conversation node does.
         host.PlayerAvatar.CmdSetDungeonEnvironment("IsInDungeon", 1);
         NetworkConnectionToClient late = Remote(7);
@@ -416,7 +365,7 @@ public class MultiplayerTests : IDisposable
         NetworkConnectionToClient guest = Remote(8);
         SendVersion(guest, Application.version);
         Assert.True(guest.isAuthenticated);
-        Assert.Empty(exceptions);
+        Assert.Empty(Exceptions);
     }
 
     // A guest who joined shows on the host's party HUD (its bar moved there within the HUD's scan); a click on the bar
@@ -428,7 +377,7 @@ public class MultiplayerTests : IDisposable
         PlayerSpawner guest = Guest(7);
         guest.PlayerAvatar.SetPlayerName("GUEST");
         var party = UIManager.Instance.GetElement<UI_MultiplayerHUD>();
-        for (int frame = 0; frame < 5 * 60; frame++) EngineLoop.Step(1f / 60f);
+        Step(5 * 60);
 
         Assert.Same(party.contentsZone, guest.HPBarObject.transform.parent);
         Assert.True(guest.HPBarObject.gameObject.activeInHierarchy);
@@ -438,6 +387,6 @@ public class MultiplayerTests : IDisposable
         Assert.True(panel.IsOpened);
         Assert.Equal("GUEST", panel.characterNameText.text);
         Assert.Equal(guest.PlayerAvatar.Inventory.CurrentInventoryStorage, panel.inventoryZone.childCount);
-        Assert.Empty(exceptions);
+        Assert.Empty(Exceptions);
     }
 }

@@ -32,18 +32,6 @@ public class OnlineSceneTests : FirstSceneTest
         base.Dispose();
     }
 
-    static T Element<T>() where T : class => UIManager.Instance.GetElement<T>();
-
-    /// <summary>Esc, the UI map's cancel: closes the UI on top.</summary>
-    static void Escape()
-    {
-        var key = (ButtonControl)PlayerInputController.Instance.playerInput.actions.FindActionMap("UI").FindAction("Cancel").controls.Single();
-        key.SetPressed(true);
-        Step(2);
-        key.SetPressed(false);
-        Step(2);
-    }
-
     /// <summary>An achievement trigger of a scene: its achievement, unlocked at its start while its destiny switch is on.</summary>
     static void AchievementTrigger(string switchId, string achievementId)
     {
@@ -148,10 +136,7 @@ public class OnlineSceneTests : FirstSceneTest
     public void PocketItemsChosenAtAGameOverComeIntoTheNextRun()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        var item = ScriptableObject.CreateInstance<ItemEntity>();
-        (item.id, item.type, item.resourcePrefab) = (306, EItemType.Charm, EngineLoop.CreatePrefab("Charm", typeof(NetworkIdentity), typeof(Charm_Basic)));
-        Resources.Register("Item/PocketCharm", item);
-        ItemDatabase.Initialize();
+        Charm(306);
         player.Inventory.dimensionPocket = 1; // the pocket's size, as the game grants it
         player.Inventory.AddItem(new ItemMetadata(101, 306));
         player.Inventory.AddItem(new ItemMetadata(102, 306));
@@ -165,7 +150,7 @@ public class OnlineSceneTests : FirstSceneTest
         Assert.Equal(new[] { 101, 102 }, icons.Select(i => i.Item.instanceID).OrderBy(i => i));
         foreach (UI_ItemIcon icon in icons) icon.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
         Assert.Equal("1 / 1", pocket.capacityText.text);
-        Escape();
+        TapUI("Cancel");
         Assert.False(pocket.IsOpened);
         Assert.Equal(new[] { 306 }, player.localDataStorage.dimensionPocketItem);
 

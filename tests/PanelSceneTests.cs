@@ -16,8 +16,6 @@ public class PanelSceneTests : FirstSceneTest
             EDamageFromType.DirectAttack, (Vector2)(to.transform.position - from.transform.position));
     }
 
-    static T Element<T>() where T : class => UIManager.Instance.GetElement<T>();
-
     // The guard (as the shield's guard event raises it) shows its range on the ground around the player, filled by the
     // guard's angle; the hits it blocks spend MP until the guard breaks, and the range goes with it.
     [Fact]
@@ -272,20 +270,6 @@ public class PanelSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    /// <summary>An item (its id) whose resource prefab carries the component given, set up; the item database is reloaded.</summary>
-    static T Item<T>(int id, EItemType type, System.Action<T> setup) where T : Component
-    {
-        GameObject prefab = EngineLoop.CreatePrefab(typeof(T).Name, typeof(NetworkIdentity), typeof(T));
-        setup(prefab.GetComponent<T>());
-        var item = ScriptableObject.CreateInstance<ItemEntity>();
-        item.id = id;
-        item.type = type;
-        item.resourcePrefab = prefab;
-        Resources.Register("Item/" + typeof(T).Name, item);
-        ItemDatabase.Initialize();
-        return prefab.GetComponent<T>();
-    }
-
     /// <summary>A spell book (item 300) holding a self-heal that costs 5 MP, charged a second after it is picked up.</summary>
     static void SpellBook()
     {
@@ -295,7 +279,7 @@ public class PanelSceneTests : FirstSceneTest
         skill.chagingFxByTier = new[] { EngineLoop.CreatePrefab("Charge") };
         skill.magicPrefab = EngineLoop.CreatePrefab("Heal", typeof(NetworkIdentity), typeof(ActiveSkill_HealSelf));
         skill.magicPrefab.GetComponent<ActiveSkill_HealSelf>().healTableByLevel = new[] { 5f };
-        Item<Charm_Magic>(300, EItemType.Charm, book => book.skill = skill);
+        DataItem(300, EItemType.Charm, typeof(Charm_Magic)).resourcePrefab.GetComponent<Charm_Magic>().skill = skill;
     }
 
     // The first spell book the player gets opens the spell tutorial in the paged box; holding Enter a second confirms
@@ -338,7 +322,8 @@ public class PanelSceneTests : FirstSceneTest
     {
         PlayerAvatar player = StartOnFirstFloor();
         SpellBook();
-        Item<StoneTablet>(301, EItemType.StoneTablet, tablet => (tablet.query, tablet.conditionQuery) = ("O +1", "O PLACED"));
+        var tablet = DataItem(301, EItemType.StoneTablet, typeof(StoneTablet)).resourcePrefab.GetComponent<StoneTablet>();
+        (tablet.query, tablet.conditionQuery) = ("O +1", "O PLACED");
         SaveManager.Current.SetBool("MagicTutorial_New", false);
         SaveManager.Current.SetBool("StoneTableTutorial", false);
         player.Inventory.AddItem(new ItemMetadata(1, 300));

@@ -22,14 +22,9 @@ public class RewardSceneTests : FirstSceneTest
     {
         for (int id = 401; id <= 412; id++)
         {
-            var item = ScriptableObject.CreateInstance<ItemEntity>();
-            item.id = id;
-            item.type = EItemType.Charm;
-            item.resourcePrefab = EngineLoop.CreatePrefab("Charm" + id, typeof(NetworkIdentity), typeof(Charm_Basic));
-            Resources.Register("Item/Charm" + id, item);
+            Charm(id);
             player.GetComponent<PlayerSpawner>().unlockedCharms.Add(id);
         }
-        ItemDatabase.Initialize();
     }
 
     /// <summary>A floor's crystal spawner next to the player: the server spawns the player's own reward crystal on it.</summary>
@@ -40,11 +35,6 @@ public class RewardSceneTests : FirstSceneTest
         NetworkServer.Spawn(spawner);
         Step(2);
         return Object.FindObjectsOfType<Sephirite>().Single();
-    }
-
-    static T Element<T>() where T : UIBase
-    {
-        return UIManager.Instance.GetElement<T>();
     }
 
     /// <summary>The reward's element dragged by the mouse onto the first free cell of the player's inventory.</summary>

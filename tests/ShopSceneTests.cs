@@ -19,32 +19,12 @@ public class ShopSceneTests : FirstSceneTest
         MiracleDatabase.Initialize();
         FarmAbilityDatabase.Initialize();
         WeaponDatabase.Destroy();
-        ReloadRoles();
-    }
-
-    /// <summary>The role graphs, which load on the first lookup, loaded again at the next.</summary>
-    static void ReloadRoles()
-    {
-        typeof(SocialIDDatabase).GetField("roles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-    }
-
-    /// <summary>An item of the game's data (Resources "Item") at the price given.</summary>
-    static ItemEntity Item(int id, EItemType type, int price)
-    {
-        var entity = ScriptableObject.CreateInstance<ItemEntity>();
-        (entity.id, entity.type, entity.price) = (id, type, price);
-        Resources.Register("Item/Item_" + id, entity);
-        return entity;
-    }
-
-    static void Link(XNode.Node from, string output, XNode.Node to, string input)
-    {
-        from.GetOutputPort(output).Connect(to.GetInputPort(input));
+        Reload(typeof(SocialIDDatabase), "roles");
     }
 
     /// <summary>
-    /// A merchant as a social ID places it next to the player (a SocialAvatarSpawer the server spawns): its unit with a
-    /// grid inventory holding the items, in the player's faction, whose role graph's conversation calls "OpenShop".
+    /// A merchant as a social ID places it next to the player (a SocialAvatarSpawer the server spawns): its unit (made as
+    /// the tests' monsters) with a grid inventory holding the items, in the player's faction, whose role graph's conversation calls "OpenShop".
     /// </summary>
     static UnitAI_NewBasic Merchant(PlayerAvatar player, params ItemMetadata[] stock)
     {
@@ -57,14 +37,9 @@ public class ShopSceneTests : FirstSceneTest
         Link(entry, "to", call, "from");
         Link(call, "to", end, "from");
         Resources.Register("Role/Merchant", graph);
-        ReloadRoles();
+        Reload(typeof(SocialIDDatabase), "roles");
 
-        GameObject prefab = EngineLoop.CreatePrefab("Merchant", typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody), typeof(Rigidbody2D),
-            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata), typeof(UnitAvatar), typeof(GridInventory), typeof(UnitAI_NewBasic), typeof(Interactable_NPC));
-        var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();
-        actor.body = new GameObject("Body", typeof(SpriteRenderer)).transform;
-        actor.body.SetParent(prefab.transform, false);
-        actor.animator = actor.body.gameObject.AddComponent<Animator2D_SpriteRenderer>();
+        GameObject prefab = MonsterPrefab("Merchant", typeof(UnitAvatar), typeof(GridInventory), typeof(UnitAI_NewBasic), typeof(Interactable_NPC));
         prefab.GetComponent<UnitAvatar>().faction = player.faction;
         prefab.GetComponent<UnitAvatar>().Inventory = prefab.GetComponent<GridInventory>();
 
@@ -79,12 +54,6 @@ public class ShopSceneTests : FirstSceneTest
         return spawner.GetComponent<SocialAvatarSpawer>().SpawnedCharacter;
     }
 
-    static void RightClick(Component icon)
-    {
-        ((IPointerClickHandler)icon).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
-        Step();
-    }
-
     static void Yes()
     {
         UIManager.Instance.GetElement<UI_MessageBox_YesNo>().yesButton.onClick.Invoke();
@@ -97,10 +66,9 @@ public class ShopSceneTests : FirstSceneTest
     public void AMerchantSellsWhatThePlayerCanAffordAndRefusesTheRest()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Item(401, EItemType.Misc, 10);
-        Item(402, EItemType.Misc, 20);
-        Item(403, EItemType.Misc, 500);
-        ItemDatabase.Initialize();
+        DataItem(401, EItemType.Misc).price = 10;
+        DataItem(402, EItemType.Misc).price = 20;
+        DataItem(403, EItemType.Misc).price = 500;
         UnitAI_NewBasic merchant = Merchant(player, new ItemMetadata(1, 401, 1), new ItemMetadata(2, 402, 1), new ItemMetadata(3, 403, 1));
         player.AddMoney(50 - player.Money);
         Tap("Interactive");
@@ -127,24 +95,15 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    /// <summary>A charm of the game's data: an item whose resource prefab is a plain charm.</summary>
-    static ItemEntity Charm(int id, EItemRarity rarity = EItemRarity.Common)
-    {
-        ItemEntity entity = Item(id, EItemType.Charm, 30);
-        entity.rarity = rarity;
-        entity.resourcePrefab = EngineLoop.CreatePrefab("Charm" + id, typeof(NetworkIdentity), typeof(Charm_Basic));
-        return entity;
-    }
-
     /// <summary>
     /// The first floor's player with the restock ability, the sapphires and money given and charms 411 and 412 unlocked,
     /// at a merchant's open shop; the restock button is pressed once.
     /// </summary>
     static UI_ShopPanel Restocked(int sapphires, int money, out PlayerAvatar player, out UnitAI_NewBasic merchant)
     {
-        Charm(411);
-        Charm(412);
-        Item(401, EItemType.Misc, 10);
+        Charm(411).price = 30;
+        Charm(412).price = 30;
+        DataItem(401, EItemType.Misc).price = 10;
         player = StartOnFirstFloor();
         player.GetComponent<PlayerLocalDataStorage>().Networksapphire = sapphires;
         player.AddCustomStat("REPLENISHMENT", 1);
@@ -205,16 +164,6 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    /// <summary>A key of the scene's UI map held for the frames given, then released.</summary>
-    static void HoldUI(string action, int frames)
-    {
-        var key = (UnityEngine.InputSystem.Controls.ButtonControl)PlayerInputController.Instance.playerInput.actions.FindActionMap("UI").FindAction(action).controls.Single();
-        key.SetPressed(true);
-        Step(frames);
-        key.SetPressed(false);
-        Step(2);
-    }
-
     /// <summary>A tree shop item of the game's data (Resources "TreeShopItem"): a passive point a level, a price a level, the items it opens.</summary>
     static TreeShopItemEntity TreeShopItem(int id, int[] prices, params TreeShopItemEntity[] next)
     {
@@ -242,7 +191,7 @@ public class ShopSceneTests : FirstSceneTest
         var treeShop = UIManager.Instance.GetElement<UI_TreeShopPanel>();
         Assert.True(treeShop.IsOpened);
         Step(40);
-        HoldUI("Submit", 70);
+        TapUI("Submit", 69);
         Assert.False(UIManager.Instance.GetElement<UI_MessageBox_MultiImageYes>().IsOpened);
         return treeShop;
     }
@@ -251,7 +200,7 @@ public class ShopSceneTests : FirstSceneTest
     static void Pay(UI_TreeShopPanel treeShop, int id, int frames)
     {
         treeShop.treeShopContents.GetComponentsInChildren<UI_TreeShopItem>().Single(n => n.connected.id == id).OnPointerEnter(new PointerEventData(EventSystem.current));
-        HoldUI("Submit", frames);
+        TapUI("Submit", frames - 1);
     }
 
     // After a death the game over label offers the tree shop: holding Enter on a node pays its price a sapphire at a time
@@ -278,24 +227,6 @@ public class ShopSceneTests : FirstSceneTest
         Step(10);
     }
 
-    /// <summary>A prop next to the player: its collider, its Interactable and the game's class that answers E.</summary>
-    static T Prop<T>(PlayerAvatar player) where T : Component
-    {
-        var prop = new GameObject(typeof(T).Name, typeof(BoxCollider2D), typeof(Interactable), typeof(T));
-        prop.transform.position = player.transform.position + Vector3.right;
-        Step(2);
-        return prop.GetComponent<T>();
-    }
-
-    /// <summary>A miracle of the game's data (Resources "Miracle").</summary>
-    static void Miracle(string id)
-    {
-        GameObject prefab = EngineLoop.CreatePrefab("Miracle" + id, typeof(Miracle));
-        prefab.GetComponent<Miracle>().id = id;
-        prefab.GetComponent<Miracle>().aName = new LocalizedString("Miracle_" + id);
-        Resources.Register("Miracle/" + id, prefab);
-    }
-
     // A node under another opens once that one is bought; each level of a node costs its own price; what is bought
     // applies again in the next run.
     [Fact]
@@ -308,13 +239,13 @@ public class ShopSceneTests : FirstSceneTest
 
         Pay(treeShop, 1, 70);
         Step(90);
-        HoldUI("Submit", 5);
+        TapUI("Submit", 4);
         Step(30);
         Pay(treeShop, 2, 70);
-        HoldUI("Submit", 200);
+        TapUI("Submit", 199);
         Assert.Equal((1, 2), (player.GetComponent<PlayerLocalDataStorage>().sapphire, SaveManager.Current.GetInt("TreeShopItem_2_PurchasedCount", 0)));
 
-        HoldUI("Cancel", 1);
+        TapUI("Cancel", 0);
         UIManager.Instance.GetElement<UI_GameOverLabel>().button.onClick.Invoke();
         Step(120);
         player = NetworkClient.localPlayer.GetComponent<PlayerAvatar>();
@@ -514,11 +445,11 @@ public class ShopSceneTests : FirstSceneTest
             shown = Choices();
         }
         var rolled = anvil.localWeaponList.ToList();
-        HoldUI("Cancel", 1);
+        TapUI("Cancel", 0);
         Interact();
         Assert.True(panel.IsOpened);
         Assert.Equal(rolled, anvil.localWeaponList);
-        HoldUI("Cancel", 1);
+        TapUI("Cancel", 0);
         anvil.transform.position += Vector3.up * 10;
 
         foreach (string id in new[] { "A", "B", "C", "D" }) Miracle(id);
@@ -546,7 +477,7 @@ public class ShopSceneTests : FirstSceneTest
     {
         Charm(431);
         Charm(432);
-        Charm(433, EItemRarity.Rare);
+        Charm(433).rarity = EItemRarity.Rare;
         PlayerAvatar player = StartOnFirstFloor();
         foreach (int id in new[] { 431, 433, 432 }) player.Inventory.AddItem(new ItemMetadata(id, id));
         var pot = Prop<MysticPot>(player);

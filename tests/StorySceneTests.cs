@@ -13,16 +13,7 @@ public class StorySceneTests : FirstSceneTest
 {
     const string Villagers = "Villager";
 
-    /// <summary>A database's static cache, emptied so it loads the registered content (earlier tests leave theirs).</summary>
-    static void Reload(System.Type database, params string[] fields)
-    {
-        foreach (string field in fields)
-            database.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-    }
-
     static void Click(Component button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-
-    static void Link(XNode.Node from, string output, XNode.Node to, string input) => from.GetOutputPort(output).Connect(to.GetInputPort(input));
 
     /// <summary>The villagers' faction, registered before the new game sets the factions' layers.</summary>
     static void VillagerFaction()
@@ -44,27 +35,14 @@ public class StorySceneTests : FirstSceneTest
     }
 
     /// <summary>
-    /// An NPC of the villagers (a unit with its brain and its talk) spawned by a social avatar spawner next to the
-    /// player: its social ID gives its name, temperament and role.
+    /// An NPC of the villagers (a unit made as the tests' monsters, with its brain and its talk) spawned by a social avatar
+    /// spawner next to the player: its social ID gives its name, faction, temperament and role.
     /// </summary>
     static UnitAI_NewBasic Npc(string socialId, EPersonality personality, RoleGraph role, Vector3 position)
     {
-        GameObject prefab = EngineLoop.CreatePrefab(socialId, typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody), typeof(Rigidbody2D),
-            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata), typeof(UnitAvatar), typeof(UnitAI_NewBasic), typeof(Interactable_NPC));
-        prefab.GetComponent<CircleCollider2D>().radius = 0.4f;
-        var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();
-        actor.body = new GameObject("Body", typeof(SpriteRenderer)).transform;
-        actor.body.SetParent(prefab.transform, false);
-        actor.animator = actor.body.gameObject.AddComponent<Animator2D_SpriteRenderer>();
-        prefab.GetComponent<UnitAvatar>().maxHp = 100;
-        var hitbox = new GameObject("Hitbox", typeof(CircleCollider2D), typeof(Hitbox));
-        hitbox.transform.SetParent(prefab.transform, false);
-        hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
-        hitbox.GetComponent<Hitbox>().combatBehaviour = prefab.GetComponent<UnitAvatar>();
-
         var social = ScriptableObject.CreateInstance<SocialIDEntity>();
         social.name = socialId;
-        social.avatarPrefab = prefab;
+        social.avatarPrefab = MonsterPrefab(socialId, typeof(UnitAvatar), typeof(UnitAI_NewBasic), typeof(Interactable_NPC));
         social.aName = new LocalizedString(socialId + "_Name");
         social.startingFaction = Resources.Load<Faction>("Faction/" + Villagers);
         social.personality = personality;
@@ -75,8 +53,6 @@ public class StorySceneTests : FirstSceneTest
         NetworkServer.Spawn(spawner);
         return spawner.GetComponent<SocialAvatarSpawer>().SpawnedCharacter;
     }
-
-    static T Element<T>() where T : class => UIManager.Instance.GetElement<T>();
 
     static void StepUntil(System.Func<bool> done, int frames = 600)
     {
@@ -286,9 +262,7 @@ public class StorySceneTests : FirstSceneTest
     [Fact]
     public void TheHudShowsTheHpFallingOnAHitAndAnItemsNotification()
     {
-        var bread = ScriptableObject.CreateInstance<ItemEntity>();
-        (bread.id, bread.aName) = (5021, new LocalizedString("Item_Bread_Name"));
-        Resources.Register("Item/Bread", bread);
+        DataItem(5021, EItemType.Misc).aName = new LocalizedString("Item_Bread_Name");
         PlayerAvatar player = StartOnFirstFloor();
         var bar = UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).GetComponentInChildren<UI_PlayerHP>().hpBar;
         Step(2);
