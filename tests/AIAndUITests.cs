@@ -7,6 +7,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static CombatTests;
 
 // Enemy AI: a spawner brings enemies in when a player enters its area; their brain finds the hostile player,
 // walks the A* path around walls and attacks once it sees its target; a boss spends its lives before it dies.
@@ -145,12 +146,6 @@ public class AIAndUITests : System.IDisposable
         unit.maxHp = 100;
         Hitbox(prefab, unit);
         return prefab;
-    }
-
-    internal static DamageInstance Hit(UnitAvatar from, UnitAvatar to, float damage)
-    {
-        return DamageInstance.GetDamage(from, "Test", to.transform.position, from.GetHostileFactionLayers(), damage, EDamageType.Slice,
-            EDamageFromType.DirectAttack, (Vector2)(to.transform.position - from.transform.position));
     }
 
     /// <summary>The golem cow as its prefab is made: the unit with its unlit animator and charge attack, its brain

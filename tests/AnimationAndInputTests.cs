@@ -17,7 +17,7 @@ public class AnimationAndInputTests : FirstSceneTest
     }
 
     /// <summary>A weapon of the game's class (database id 7) whose swings are melee circles of radius 1.</summary>
-    internal static WeaponSimple Equip(PlayerAvatar player, Type weapon, EWeaponType type, Action<GameObject> setup = null)
+    internal static WeaponEntity Weapon(Type weapon, EWeaponType type, Action<GameObject> setup = null)
     {
         GameObject melee = EngineLoop.CreatePrefab("Swing", typeof(NetworkIdentity), typeof(MeleeCollision_Circle));
         melee.GetComponent<MeleeCollision_Circle>().radius = 1f;
@@ -33,8 +33,14 @@ public class AnimationAndInputTests : FirstSceneTest
         entity.mainWeaponPrefab = prefab;
         Resources.Register("Weapon/" + weapon.Name, entity);
         WeaponDatabase.Initialize();
+        return entity;
+    }
+
+    /// <summary>The Weapon equipped by the player.</summary>
+    internal static WeaponSimple Equip(PlayerAvatar player, Type weapon, EWeaponType type, Action<GameObject> setup = null)
+    {
         var controller = player.GetComponent<WeaponControllerSimple>();
-        controller.EquipWeapon(true, entity.id);
+        controller.EquipWeapon(true, Weapon(weapon, type, setup).id);
         Step();
         return controller.currentWeapon;
     }
@@ -102,7 +108,6 @@ public class AnimationAndInputTests : FirstSceneTest
     public void SubFireGuardsWithTheShield()
     {
         PlayerAvatar player = StartFighting();
-        GuardArc();
         Equip(player, typeof(WeaponSimple_SwordAndShield), EWeaponType.SwordAndShield);
 
         Press("SubFire");
@@ -114,38 +119,11 @@ public class AnimationAndInputTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    /// <summary>The guard's arc in the UI pool (test content until the scene's combat prefabs hold it).</summary>
-    static void GuardArc()
-    {
-        GameObject arc = EngineLoop.CreatePrefab("ShieldDefenseRange", typeof(RectTransform), typeof(UI_ShieldDefenseRange));
-        foreach (string side in new[] { "L", "R" })
-        {
-            GameObject half = new GameObject(side, typeof(RectTransform), typeof(UnityEngine.UI.Image));
-            half.transform.SetParent(arc.transform, false);
-        }
-        arc.GetComponent<UI_ShieldDefenseRange>().l = arc.transform.GetChild(0).GetComponent<UnityEngine.UI.Image>();
-        arc.GetComponent<UI_ShieldDefenseRange>().r = arc.transform.GetChild(1).GetComponent<UnityEngine.UI.Image>();
-        ((System.Collections.Generic.List<UI_ObjectPoolable>)typeof(UIManager).GetField("poolingPrefabs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .GetValue(UIManager.Instance)).Add(arc.GetComponent<UI_ShieldDefenseRange>());
-    }
-
     /// <summary>
-    /// What a spell book in the inventory shows and the scene lacks (test content until the HUD panels hold it): the
-    /// inventory icons' sub icon, the status panel's skill icon; and the magic tutorial seen already (its tooltips are
-    /// not in this scene).
+    /// What a spell book in the inventory needs beside the scene's icons: the magic tutorial seen already (a spell book's
+    /// first pick-up opens it over the game otherwise).
     /// </summary>
-    internal static void SpellIcons()
-    {
-        SaveManager.Current.SetBool("MagicTutorial_New", false);
-        foreach (UI_NewInventoryIcon icon in Object.FindObjectsOfType<UI_NewInventoryIcon>(true))
-            icon.subIconImages = new[] { new GameObject("SubIcon", typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>() };
-        GameObject skillIcon = EngineLoop.CreatePrefab("SkillIcon", typeof(RectTransform), typeof(UI_PlayerSkillIcon));
-        skillIcon.GetComponent<UI_PlayerSkillIcon>().bg = skillIcon.AddComponent<UnityEngine.UI.Image>();
-        var image = new GameObject("Icon", typeof(RectTransform), typeof(UnityEngine.UI.Image));
-        image.transform.SetParent(skillIcon.transform, false);
-        skillIcon.GetComponent<UI_PlayerSkillIcon>().icon = image.GetComponent<UnityEngine.UI.Image>();
-        UIManager.Instance.GetElement<UI_CharacterStatusPanel>().skillIconPrefab = skillIcon.GetComponent<UI_PlayerSkillIcon>();
-    }
+    internal static void SpellIcons() => SaveManager.Current.SetBool("MagicTutorial_New", false);
 
     /// <summary>A spell book (item id) holding the skill whose prefab carries T, cast with its casting animation.</summary>
     internal static void SpellBook<T>(PlayerAvatar player, int id, Action<T> setup) where T : ActiveSkill

@@ -15,20 +15,7 @@ public class CharmTests : IDisposable
         ItemDatabase.Initialize();
     }
 
-    // ---------- scene built in code: WeaponAndSkillTests.StartWithPlayer, SpawnEnemy ----------
-
-    /// <summary>An item (id) whose resource prefab carries the charm; the item database is reloaded.</summary>
-    static void CharmItem<T>(int id, Action<T> setup) where T : Charm_Basic
-    {
-        GameObject prefab = EngineLoop.CreatePrefab(typeof(T).Name, typeof(NetworkIdentity), typeof(T));
-        setup(prefab.GetComponent<T>());
-        var item = ScriptableObject.CreateInstance<ItemEntity>();
-        item.id = id;
-        item.type = EItemType.Charm;
-        item.resourcePrefab = prefab;
-        Resources.Register("Item/" + typeof(T).Name, item);
-        ItemDatabase.Initialize();
-    }
+    // ---------- scene built in code: WeaponAndSkillTests.StartWithPlayer, SpawnEnemy, CharmItem ----------
 
     /// <summary>A max-MP charm (item 301, +30) that works only where the criterion of type `criteria` holds.</summary>
     static void MpCharmWithCriteria(Type criteria)

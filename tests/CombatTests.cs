@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static AIAndUITests;
 
 // Combat between units: the damage path (ApplyDamage with a DamageInstance, melee areas and bullets hitting hitboxes
 // through Physics2D), death, revival and the corpse, the HP bar, stagger and stun, factions deciding who can be hit,
@@ -101,15 +102,7 @@ public class CombatTests : System.IDisposable
         return go.GetComponent<UnitAvatar>();
     }
 
-    static GameObject Child(GameObject parent, string name, params System.Type[] components)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        foreach (System.Type type in components) go.AddComponent(type);
-        return go;
-    }
-
-    static DamageInstance Hit(UnitAvatar from, UnitAvatar to, float damage, EDamageType type = EDamageType.Slice)
+    internal static DamageInstance Hit(UnitAvatar from, UnitAvatar to, float damage, EDamageType type = EDamageType.Slice)
     {
         return DamageInstance.GetDamage(from, "Test", to.transform.position, from.GetHostileFactionLayers(), damage, type,
             EDamageFromType.DirectAttack, (Vector2)(to.transform.position - from.transform.position));

@@ -9,23 +9,6 @@ using Object = UnityEngine.Object;
 // starting stats, combat's prefabs and named effects, the pathfinding graph, the day.
 public class CoreSceneTests : FirstSceneTest
 {
-    /// <summary>A great sword (in the weapon database as id 7) whose swings are melee circles of radius 1.</summary>
-    static WeaponEntity GreatSword()
-    {
-        var swing = ScriptableObject.CreateInstance<NewWeaponFireData_MeleeAttack>();
-        swing.projectilePrefab = EngineLoop.CreatePrefab("Swing", typeof(NetworkIdentity), typeof(MeleeCollision_Circle));
-        swing.projectilePrefab.GetComponent<MeleeCollision_Circle>().radius = 1f;
-        GameObject weapon = EngineLoop.CreatePrefab("GreatSword", typeof(NetworkIdentity), typeof(WeaponSimple_GreatSword));
-        weapon.GetComponent<WeaponSimple_GreatSword>().basicComboAttacks = new NewWeaponFireData[] { swing, swing, swing };
-        weapon.GetComponent<WeaponSimple_GreatSword>().weaponType = EWeaponType.GreatSword;
-        var entity = ScriptableObject.CreateInstance<WeaponEntity>();
-        entity.id = 7;
-        entity.mainWeaponPrefab = weapon;
-        Resources.Register("Weapon/GreatSword", entity);
-        WeaponDatabase.Initialize();
-        return entity;
-    }
-
     /// <summary>A hit of the player on the unit (a swing's or a bullet's: the player's own need the Animator's events).</summary>
     static EApplyDamageResult Hit(PlayerAvatar player, UnitAvatar unit, float damage, bool stun = false)
     {
@@ -42,12 +25,11 @@ public class CoreSceneTests : FirstSceneTest
     {
         PlayerAvatar player = StartOnFirstFloor();
         var stand = new GameObject("WeaponStand", typeof(BoxCollider2D), typeof(TownWeaponStand)).GetComponent<TownWeaponStand>();
-        stand.weapon = GreatSword();
+        stand.weapon = AnimationAndInputTests.Weapon(typeof(WeaponSimple_GreatSword), EWeaponType.GreatSword);
         stand.transform.position = player.transform.position + Vector3.right;
         Step(2);
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         WeaponSimple weapon = player.GetComponent<WeaponControllerSimple>().currentWeapon;
         Assert.NotNull(weapon);
         Assert.Equal(7, weapon.entityId);
@@ -187,8 +169,7 @@ public class CoreSceneTests : FirstSceneTest
         Step(2);
         Assert.True(path.error);
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         Assert.False(door.GetComponent<BoxCollider2D>().enabled);
         seeker.StartPath(new Vector3(3f, 0f), new Vector3(9f, 0f), p => path = p);
         Step(2);

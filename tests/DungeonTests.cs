@@ -324,7 +324,8 @@ public class DungeonTests : System.IDisposable
         return WithTilemaps(floor, outlineWall);
     }
 
-    static T WithTilemaps<T>(T floor, TileBase outlineWall) where T : TileFloorGenerator
+    /// <summary>The floor's ground, wall and roof tilemaps, and its outline tile.</summary>
+    internal static T WithTilemaps<T>(T floor, TileBase outlineWall) where T : TileFloorGenerator
     {
         Tilemap Layer(string name)
         {
@@ -339,7 +340,8 @@ public class DungeonTests : System.IDisposable
         return floor;
     }
 
-    static T Asset<T>(string path, System.Action<T> fill) where T : ScriptableObject
+    /// <summary>A data asset of the game's class, named after its path's last part, filled and registered there.</summary>
+    internal static T Asset<T>(string path, System.Action<T> fill) where T : ScriptableObject
     {
         var asset = ScriptableObject.CreateInstance<T>();
         asset.name = path.Split('/').Last();

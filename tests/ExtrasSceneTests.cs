@@ -143,8 +143,7 @@ public class ExtrasSceneTests : FirstSceneTest
         (door.greatswordTraining, door.daggerTraining, door.crossbowTraining, door.katanaTraining) = (Training("Greatsword"), Training("Dagger"), Training("Crossbow"), Training("Katana"));
         door.daggerTraining.aName = new LocalizedString("Floor_DaggerTraining_Name");
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         var list = Element<UI_MessageBox_List>();
         Assert.True(list.IsOpened);
         var buttons = list.content.GetComponentsInChildren<UnityEngine.UI.Button>();

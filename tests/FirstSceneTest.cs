@@ -204,6 +204,13 @@ public abstract class FirstSceneTest : IDisposable
     /// <summary>A charm of the game's data: an item whose resource prefab is a plain charm.</summary>
     protected static ItemEntity Charm(int id) => DataItem(id, EItemType.Charm, typeof(Charm_Basic));
 
+    /// <summary>E, and the frames until the prop's interaction has answered.</summary>
+    protected static void Interact()
+    {
+        Tap("Interactive");
+        Step(10);
+    }
+
     /// <summary>A prop next to the player carrying the game's classes given (and its collider).</summary>
     protected static GameObject Prop(PlayerAvatar player, params Type[] components)
     {

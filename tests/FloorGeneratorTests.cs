@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.Tilemaps;
 using Xunit;
 using Object = UnityEngine.Object;
+using static DungeonTests;
 
 // The floor generators besides the grid ones: the library floor grows rooms of any size from their passage points,
 // the fully designed floor wires up the props placed by hand, and the grassland presets are read from XML.
@@ -170,15 +171,6 @@ public class FloorGeneratorTests : System.IDisposable
         NetworkServer.Spawn(Object.Instantiate(EngineLoop.CreatePrefab("DungeonManager", typeof(NetworkIdentity), typeof(DungeonManager))));
     }
 
-    static T Asset<T>(string path, System.Action<T> fill) where T : ScriptableObject
-    {
-        var asset = ScriptableObject.CreateInstance<T>();
-        asset.name = path.Split('/').Last();
-        fill(asset);
-        Resources.Register(path, asset);
-        return asset;
-    }
-
     /// <summary>A w x h library room preset with its tag: ground, a wall ring, the props, the given passage points on its edge.</summary>
     static string RoomPreset(int w, int h, bool monsters, string tag, string props, params string[] points)
     {
@@ -225,17 +217,7 @@ public class FloorGeneratorTests : System.IDisposable
         floor.weakCombatRoomCount = 1;
         floor.weakMonsterSpawnPool = new[] { new MonsterSpawnPhases() };
         floor.monsterSpawnPool = new[] { new MonsterSpawnPhases(), new MonsterSpawnPhases() };
-        Tilemap Layer(string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(floor.transform, false);
-            return go.AddComponent<Tilemap>();
-        }
-        floor.ground = Layer("Ground");
-        floor.wall = Layer("Wall");
-        floor.roof = Layer("Roof");
-        floor.defaultOutlineWallTile = floor.defaultOutlineRoofTile = outline;
-        floor.passageFloorTile = groundTile;
+        WithTilemaps(floor, outline).passageFloorTile = groundTile;
         floor.passageWallTile = wallTile;
         return floor;
     }

@@ -2,7 +2,6 @@ using System.Linq;
 using Mirror;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem.Controls;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -31,10 +30,8 @@ public class InventorySceneTests : FirstSceneTest
         Item second = Drop(12, 901, player.transform.position + Vector3.left * 0.5f);
         Step(2);
 
-        Tap("Interactive");
-        Step(10);
-        Tap("Interactive");
-        Step(10);
+        Interact();
+        Interact();
         Assert.True(first == null && second == null);
         Assert.Equal(900, player.Inventory.FindItem(0, 0).EntityID);
         Assert.Equal(901, player.Inventory.FindItem(1, 0).EntityID);
@@ -149,8 +146,7 @@ public class InventorySceneTests : FirstSceneTest
         Drop(11, 900, player.transform.position + Vector3.right * 0.5f);
         Step(2);
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         Assert.Equal(11, Assert.Single(player.Inventory.temporaryInventory).instanceID);
         Tap("OpenCharacterStatusPanel");
         var discarded = Assert.Single(Element<UI_CharacterStatusPanel>().draggableItemZone.GetComponentsInChildren<UI_DraggableTempItemIcon>());
@@ -225,8 +221,7 @@ public class InventorySceneTests : FirstSceneTest
         altar.transform.position = player.transform.position + Vector3.right;
         Step(2);
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         var panel = Element<UI_CharacterStatusPanel>();
         Assert.True(panel.IsOpened);
         Assert.Same(altar, panel.EnchantBinding);
@@ -260,8 +255,7 @@ public class InventorySceneTests : FirstSceneTest
         safe.GenerateItemInInventory(new[] { new ItemMetadata(11, 900, 3), new ItemMetadata(12, 901) });
         Step(2);
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         var viewer = Element<UI_InventoryViewer>();
         Assert.True(viewer.IsOpened);
         viewer.itemIconContainer.GetChild(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();

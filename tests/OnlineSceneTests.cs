@@ -7,7 +7,6 @@ using Mirror;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem.Controls;
 using Xunit;
 using AchievementData = HeathenEngineering.SteamworksIntegration.AchievementData;
 using Object = UnityEngine.Object;

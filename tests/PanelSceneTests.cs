@@ -4,18 +4,13 @@ using UnityEngine;
 using UnityEngine.InputSystem.Controls;
 using Xunit;
 using Object = UnityEngine.Object;
+using static WeaponSkillTests;
 
 // The first scene's pooled UI, fight panels and boxes as a player meets them: the guard's range, the game over and its
 // restart button, Esc's pause panel and its give up, a boss's intro and death, an ambush's alert, a mole chieftain's
 // last words, the first spell book's tutorial, the inventory's tooltips, the rename box.
 public class PanelSceneTests : FirstSceneTest
 {
-    static DamageInstance Hit(UnitAvatar from, UnitAvatar to, float damage)
-    {
-        return DamageInstance.GetDamage(from, "Test", to.transform.position, -1L, damage, EDamageType.Slice,
-            EDamageFromType.DirectAttack, (Vector2)(to.transform.position - from.transform.position));
-    }
-
     // The guard (as the shield's guard event raises it) shows its range on the ground around the player, filled by the
     // guard's angle; the hits it blocks spend MP until the guard breaks, and the range goes with it.
     [Fact]
@@ -176,8 +171,7 @@ public class PanelSceneTests : FirstSceneTest
         go.GetComponent<Interactable>().DoInteraction.AddListener(spawner.SpawnBoss);
         Step(2);
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         Assert.Equal(go.transform.position + new Vector3(3f, 0f), spawner.bossObject.transform.position);
         Assert.True(spawner.bossObject.IsInvulnerable);
         Assert.False(spawner.bossAI.enabled);

@@ -8,6 +8,8 @@ using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static AIAndUITests;
+using static DungeonTests;
 
 // Progression outside the grid: potions drunk from the quick slot, exp and level ups, the tree shop's nodes,
 // miracles from a shrine, farm abilities growing tiers, hard mode shards reaching the dungeon, costume unlocks.
@@ -50,13 +52,6 @@ public class ProgressionTests : System.IDisposable
         network.autoCreatePlayer = false;
         network.StartHost();
         EngineLoop.Step();
-    }
-
-    static GameObject Child(GameObject parent, string name, params System.Type[] components)
-    {
-        var go = new GameObject(name, components);
-        go.transform.SetParent(parent.transform, false);
-        return go;
     }
 
     /// <summary>A player as the player prefab carries the parts these jobs use, joined as the host's player.</summary>
@@ -153,15 +148,6 @@ public class ProgressionTests : System.IDisposable
 
         level.AddExp(1000000);
         Assert.Equal(LevelController.ExpTableByLevel.Length, level.currentLevel);
-    }
-
-    static T Asset<T>(string path, System.Action<T> fill) where T : ScriptableObject
-    {
-        var asset = ScriptableObject.CreateInstance<T>();
-        asset.name = path.Substring(path.LastIndexOf('/') + 1);
-        fill(asset);
-        Resources.Register(path, asset);
-        return asset;
     }
 
     /// <summary>Holds the submit key on the selected node for the given seconds, then lets go.</summary>

@@ -71,8 +71,7 @@ public class ShopSceneTests : FirstSceneTest
         DataItem(403, EItemType.Misc).price = 500;
         UnitAI_NewBasic merchant = Merchant(player, new ItemMetadata(1, 401, 1), new ItemMetadata(2, 402, 1), new ItemMetadata(3, 403, 1));
         player.AddMoney(50 - player.Money);
-        Tap("Interactive");
-        Step(10);
+        Interact();
 
         var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
         Assert.True(shop.IsOpened);
@@ -109,8 +108,7 @@ public class ShopSceneTests : FirstSceneTest
         player.AddCustomStat("REPLENISHMENT", 1);
         player.AddMoney(money - player.Money);
         merchant = Merchant(player, new ItemMetadata(1, 401, 1));
-        Tap("Interactive");
-        Step(10);
+        Interact();
         var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
         Assert.True(shop.replenishmentButton.activeSelf);
         Assert.Equal("2", shop.replenishmentCostText.text);
@@ -218,13 +216,6 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Equal(passivePoints + 1, player.maxPassivePoint);
         Assert.True(UIManager.Instance.GetElement<UI_TreeShopPurchasePanel>().IsOpened);
         Assert.Empty(Exceptions);
-    }
-
-    /// <summary>E, and the frames until the prop's interaction has answered.</summary>
-    static void Interact()
-    {
-        Tap("Interactive");
-        Step(10);
     }
 
     // A node under another opens once that one is bought; each level of a node costs its own price; what is bought

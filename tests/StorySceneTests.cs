@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.Tilemaps;
 using Xunit;
 using Object = UnityEngine.Object;
+using static DungeonTests;
 
 // The story as a player meets it in the first scene: an NPC's name card, destiny quest marker and conversation, the
 // quest it gives shown on the HUD; an NPC that won't talk; the quest board's side stages; the quest choice and accept
@@ -103,8 +104,7 @@ public class StorySceneTests : FirstSceneTest
         Assert.Equal("Baker_Name", card.avatarNameText.text);
         Assert.Equal("Faction_System_Relation_2", card.factionImageLabel.text.text);
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         DestinyQuestMarker marker = Object.FindObjectOfType<DestinyQuestMarker>();
         Assert.NotNull(marker);
         Assert.Equal(baker.transform.position.x, marker.transform.position.x);
@@ -143,8 +143,7 @@ public class StorySceneTests : FirstSceneTest
         Npc("Guard", EPersonality.Rational, role, player.transform.position + Vector3.right);
         Step(5);
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         Assert.False(Element<UI_ConversationPanel>().IsOpened);
         var message = Element<UI_SystemMessage>();
         Assert.True(message.IsOpened);
@@ -169,8 +168,7 @@ public class StorySceneTests : FirstSceneTest
         board.GetComponent<Interactable>().DoInteraction.AddListener(board.GetComponent<QuestSelectionBoard>().OpenQuestSelectionBoard);
         Step(2);
 
-        Tap("Interactive");
-        Step(10);
+        Interact();
         var panel = Element<UI_SideStageSelectionPanel>();
         Assert.True(panel.IsOpened);
         var stages = panel.contentsZone.GetComponentsInChildren<UI_SideStageSelectionElement>();
@@ -327,15 +325,6 @@ public class StorySceneTests : FirstSceneTest
     }
 
     class WarrenTile : TileBase { }
-
-    static T Asset<T>(string path, System.Action<T> fill) where T : ScriptableObject
-    {
-        var asset = ScriptableObject.CreateInstance<T>();
-        asset.name = path.Split('/').Last();
-        fill(asset);
-        Resources.Register(path, asset);
-        return asset;
-    }
 
     /// <summary>A 26 x 18 room preset: ground everywhere in a wall ring, the prop given, open onto ground on every side.</summary>
     static string RoomPreset(string prop)

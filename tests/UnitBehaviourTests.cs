@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 using static AIAndUITests;
+using static CombatTests;
 
 // Enemy units with rules of their own, spawned on the host and run by their brains on the engine clock: ranged units
 // that throw only in range and sight or keep their distance, a bomb demon that explodes instead of dying, a totem's

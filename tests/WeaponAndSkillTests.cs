@@ -4,6 +4,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static AIAndUITests;
 
 // The player's weapons, spells and charms as the player's controllers run them, and the sprite animator's state machine.
 [Collection("Engine")]
@@ -50,13 +51,6 @@ public class WeaponAndSkillTests : IDisposable
         return NetworkClient.localPlayer.GetComponent<PlayerAvatar>();
     }
 
-    internal static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
     internal static UnitAvatar SpawnEnemy(Vector3 position)
     {
         RuntimeFactionManager.Instance.factionLayers["Monster"] = 1;
@@ -98,7 +92,7 @@ public class WeaponAndSkillTests : IDisposable
     }
 
     /// <summary>An item (id) whose resource prefab carries the charm; the item database is reloaded.</summary>
-    static T CharmItem<T>(int id, Action<T> setup) where T : Charm_Basic
+    internal static T CharmItem<T>(int id, Action<T> setup) where T : Charm_Basic
     {
         GameObject prefab = EngineLoop.CreatePrefab(typeof(T).Name, typeof(NetworkIdentity), typeof(T));
         setup(prefab.GetComponent<T>());

@@ -4,6 +4,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static AIAndUITests;
 using static WeaponAndSkillTests;
 
 // The special weapons (crossbow ammo and reload, shield block), weapon addons and the weapon skills equipped from charms.
@@ -17,7 +18,7 @@ public class WeaponSkillTests : IDisposable
         ItemDatabase.Initialize();
     }
 
-    // ---------- scene built in code: WeaponAndSkillTests.StartWithPlayer, Child, SpawnEnemy, StepFor ----------
+    // ---------- scene built in code: WeaponAndSkillTests.StartWithPlayer, SpawnEnemy, StepFor; AIAndUITests.Child ----------
 
     /// <summary>A weapon of type T (database id 7) whose swings are melee circles of radius 1 of the given element;
     /// `setup` fills its prefab (addons go on child objects of it).</summary>
@@ -147,7 +148,7 @@ public class WeaponSkillTests : IDisposable
             .GetComponent<UI_DamageParticle>());
     }
 
-    static DamageInstance Hit(UnitAvatar from, UnitAvatar to, float damage)
+    internal static DamageInstance Hit(UnitAvatar from, UnitAvatar to, float damage)
     {
         return DamageInstance.GetDamage(from, "Test", to.transform.position, -1L, damage, EDamageType.Slice,
             EDamageFromType.DirectAttack, (Vector2)(to.transform.position - from.transform.position));
