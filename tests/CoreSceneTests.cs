@@ -195,7 +195,7 @@ public class CoreSceneTests : FirstSceneTest
     public void AThrowingRemoteCallIsLoggedAndItsSenderGoesOn()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Object.DestroyImmediate(UIManager.Instance.GetElement<UI_GameOverLabel>().gameObject);
+        Object.DestroyImmediate(Element<UI_GameOverLabel>().gameObject);
 
         player.ForceDie();
         Assert.Contains(Exceptions, e => e.Contains("NullReferenceException"));

@@ -123,16 +123,16 @@ public class EventsAndBossesTests : FirstSceneTest
         Steps(10);
         Assert.True(cutScene.isPlaying);
         Assert.True(PlayerInputController.Instance.BlockAvatarInput);
-        Assert.True(UIManager.Instance.GetElement<UI_EventLetterBox>().IsOpened);
-        Assert.Contains(UIManager.Instance.GetElement<UI_EmptyPanel>(), UIManager.Instance.CurrentControlStack);
+        Assert.True(Element<UI_EventLetterBox>().IsOpened);
+        Assert.Contains(Element<UI_EmptyPanel>(), UIManager.Instance.CurrentControlStack);
         Assert.True(SwitchManager.GetSwitch("T11_NetworkCutScene"));
 
         Steps(25);
         Assert.True(SwitchManager.GetSwitch("T11_NetworkPlayed"));
         Assert.False(cutScene.isPlaying);
         Assert.False(PlayerInputController.Instance.BlockAvatarInput);
-        Assert.False(UIManager.Instance.GetElement<UI_EventLetterBox>().IsOpened);
-        Assert.False(UIManager.Instance.GetElement<UI_EmptyPanel>().IsOpened);
+        Assert.False(Element<UI_EventLetterBox>().IsOpened);
+        Assert.False(Element<UI_EmptyPanel>().IsOpened);
         SwitchManager.SetSwitch("T11_NetworkPlayed", false);
         Steps(40);
         Assert.False(SwitchManager.GetSwitch("T11_NetworkPlayed"));
@@ -235,14 +235,14 @@ public class EventsAndBossesTests : FirstSceneTest
         UnitAvatar boss = spawner.bossObject;
         Assert.NotNull(boss);
         Assert.Equal(spawner.transform.position + Vector3.right * 3, boss.transform.position);
-        Assert.True(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
-        Assert.True(UIManager.Instance.GetElement<UI_EventLetterBox>().IsOpened);
+        Assert.True(Element<UI_BossPanel>().IsOpened);
+        Assert.True(Element<UI_EventLetterBox>().IsOpened);
         Assert.False(boss.canBeTarget.IsTrue());
         Assert.False(spawner.bossAI.enabled);
         Assert.True(spawner.playerPrevent);
 
         Steps(50); // 0.5 s, the guard's 1.5 s entrance, 0.15 s
-        Assert.False(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
+        Assert.False(Element<UI_BossPanel>().IsOpened);
         Assert.True(boss.canBeTarget.IsTrue());
         Assert.True(spawner.bossAI.enabled);
         UI_BossHPBar bar = Object.FindObjectOfType<UI_BossHPBar>();
@@ -256,14 +256,14 @@ public class EventsAndBossesTests : FirstSceneTest
         Assert.Equal(0.6f, bar.valueImage.fillAmount, 3);
         boss.ApplyDamage(DamageInstance.GetDamage(player, "Test", boss.transform.position, -1L, 500, EDamageType.Slice));
         EngineLoop.Step();
-        Assert.True(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
+        Assert.True(Element<UI_BossPanel>().IsOpened);
         Assert.False(spawner.chapter3RewardObject.activeSelf);
 
         Steps(200);
         Assert.Equal(sapphires + spawner.sapphireRewardAmount, playerSpawner.sapphireInRun);
         Assert.True(boss == null || boss.IsDead);
-        Assert.False(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
-        Assert.False(UIManager.Instance.GetElement<UI_EventLetterBox>().IsOpened);
+        Assert.False(Element<UI_BossPanel>().IsOpened);
+        Assert.False(Element<UI_EventLetterBox>().IsOpened);
         Assert.True(bar == null);
         Assert.False(spawner.playerPrevent);
         Assert.False(spawner.hasPlayerPrevented);
@@ -311,7 +311,7 @@ public class EventsAndBossesTests : FirstSceneTest
         Assert.Equal(1, endEvent.cutScenePhase);
         Assert.Equal(2, DungeonManager.Instance.victoryType);
         Assert.True(SwitchManager.GetDestinySwitch("Chapter1Clear"));
-        Assert.True(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
+        Assert.True(Element<UI_BossPanel>().IsOpened);
         Steps(40);
         Assert.True(player.isSnared);
 
@@ -328,7 +328,7 @@ public class EventsAndBossesTests : FirstSceneTest
         Steps(500);
         Assert.True(player.IsDead);
         Assert.False(player.isSnared);
-        Assert.False(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
+        Assert.False(Element<UI_BossPanel>().IsOpened);
     }
 
     static int Bosses() => Object.FindObjectsOfType<UnitAI_BossBasic>().Length;
@@ -345,7 +345,7 @@ public class EventsAndBossesTests : FirstSceneTest
         spawner.SpawnBoss(player.gameObject);
         Steps(5);
         Assert.Equal(0, Bosses());
-        Assert.False(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
+        Assert.False(Element<UI_BossPanel>().IsOpened);
 
         player.transform.position = spawner.transform.position + new Vector3(-9f, 0f, 0f);
         EngineLoop.Step();

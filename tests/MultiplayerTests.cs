@@ -76,13 +76,13 @@ public class MultiplayerTests : FirstSceneTest
     /// <summary>The HUD's game log: the lines it spawns are its text children.</summary>
     static UI_HUDLogViewer LogViewer()
     {
-        return UIManager.Instance.GetElement<UI_HUDLogViewer>();
+        return Element<UI_HUDLogViewer>();
     }
 
     /// <summary>The first scene's chat input, over the HUD log.</summary>
     static UI_ChatInput Chat(UI_HUDLogViewer log)
     {
-        var chat = UIManager.Instance.GetElement<UI_ChatInput>();
+        var chat = Element<UI_ChatInput>();
         Assert.Same(log, chat.logViewer);
         return chat;
     }
@@ -152,7 +152,7 @@ public class MultiplayerTests : FirstSceneTest
         int seen = Lines(log).Length;
 
         // The chat key opens the input; submitting sends the line, a blank one is dropped.
-        UIManager.Instance.GetElement<UI_ChatInput>().Chat();
+        Element<UI_ChatInput>().Chat();
         chat.inputField.text = "hello all";
         chat.inputField.OnSubmit(null);
         Assert.False(chat.IsOpened);
@@ -199,7 +199,7 @@ public class MultiplayerTests : FirstSceneTest
 
         Wait(log.lineShowTime + 2f / log.lineFadeSpeed);
         Assert.Equal(0f, line.color.a);
-        UIManager.Instance.GetElement<UI_ChatInput>().Chat();
+        Element<UI_ChatInput>().Chat();
         Assert.Equal(1f, line.color.a);
         Wait(log.lineShowTime + 2f / log.lineFadeSpeed);
         Assert.Equal(1f, line.color.a);
@@ -212,7 +212,7 @@ public class MultiplayerTests : FirstSceneTest
     public void GameIsOverWhenTheLastLivingPlayerLeaves()
     {
         PlayerSpawner host = Host();
-        var label = UIManager.Instance.GetElement<UI_GameOverLabel>();
+        var label = Element<UI_GameOverLabel>();
         int gameOvers = 0;
         host.OnGameOverServerside += () => gameOvers++;
         NetworkConnectionToClient client = Remote(7);
@@ -246,8 +246,8 @@ public class MultiplayerTests : FirstSceneTest
         Environment.SetEnvironmentVariable("SteamAppId", "480"); // Steam is up
         PlayerSpawner host = Host();
         LobbyManager lobbies = Lobbies();
-        var box = UIManager.Instance.GetElement<UI_MessageBox_YesNo>();
-        var panel = UIManager.Instance.GetElement<UI_MultiplayerPanel>();
+        var box = Element<UI_MessageBox_YesNo>();
+        var panel = Element<UI_MultiplayerPanel>();
 
         panel.Open();
         Assert.Empty(panel.lobbyElements);
@@ -293,8 +293,8 @@ public class MultiplayerTests : FirstSceneTest
     static LobbyData JoinFriendsLobby(UserData friend, string version, string chapter)
     {
         LobbyData friendsLobby = LobbyData.OtherUsersLobby(friend, l => (l.Name, l.GameVersion, l["Chapter"]) = ("Friend's World", version, chapter));
-        var panel = UIManager.Instance.GetElement<UI_MultiplayerPanel>();
-        var code = UIManager.Instance.GetElement<UI_MessageBox_InputYesNo>();
+        var panel = Element<UI_MultiplayerPanel>();
+        var code = Element<UI_MessageBox_InputYesNo>();
         panel.Open();
         Click(panel, "SearchLobby/JoinButton");
         code.input.text = friendsLobby.ToString();
@@ -318,7 +318,7 @@ public class MultiplayerTests : FirstSceneTest
         Assert.Equal(new[] { friend, UserData.Me }, friendsLobby.Members.Select(m => m.user));
         Assert.False(NetworkServer.active);
         Assert.Equal(friend.id.ToString(), NetworkManager.singleton.networkAddress);
-        Assert.False(UIManager.Instance.GetElement<UI_MessageBox_Yes>().IsOpened);
+        Assert.False(Element<UI_MessageBox_Yes>().IsOpened);
         Assert.Empty(Exceptions);
     }
 
@@ -337,7 +337,7 @@ public class MultiplayerTests : FirstSceneTest
 
         Assert.False(Lobbies().HasLobby);
         Assert.True(NetworkServer.active);
-        Assert.True(UIManager.Instance.GetElement<UI_SystemMessage>().IsOpened);
+        Assert.True(Element<UI_SystemMessage>().IsOpened);
         Assert.Empty(Exceptions);
     }
 
@@ -355,7 +355,7 @@ public class MultiplayerTests : FirstSceneTest
         Wait();
         Assert.False(late.isAuthenticated);
         Assert.False(NetworkServer.connections.ContainsKey(7));
-        var pause = UIManager.Instance.GetElement<UI_PausePanel>();
+        var pause = Element<UI_PausePanel>();
         pause.Open();
         Assert.True(pause.giveupButton.activeSelf);
         pause.Close();
@@ -376,14 +376,14 @@ public class MultiplayerTests : FirstSceneTest
         PlayerSpawner host = Host();
         PlayerSpawner guest = Guest(7);
         guest.PlayerAvatar.SetPlayerName("GUEST");
-        var party = UIManager.Instance.GetElement<UI_MultiplayerHUD>();
+        var party = Element<UI_MultiplayerHUD>();
         Step(5 * 60);
 
         Assert.Same(party.contentsZone, guest.HPBarObject.transform.parent);
         Assert.True(guest.HPBarObject.gameObject.activeInHierarchy);
         Assert.NotSame(party.contentsZone, host.HPBarObject.transform.parent);
         guest.HPBarObject.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-        var panel = UIManager.Instance.GetElement<UI_OtherCharacterPanel>();
+        var panel = Element<UI_OtherCharacterPanel>();
         Assert.True(panel.IsOpened);
         Assert.Equal("GUEST", panel.characterNameText.text);
         Assert.Equal(guest.PlayerAvatar.Inventory.CurrentInventoryStorage, panel.inventoryZone.childCount);

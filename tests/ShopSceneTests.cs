@@ -56,7 +56,7 @@ public class ShopSceneTests : FirstSceneTest
 
     static void Yes()
     {
-        UIManager.Instance.GetElement<UI_MessageBox_YesNo>().yesButton.onClick.Invoke();
+        Element<UI_MessageBox_YesNo>().yesButton.onClick.Invoke();
         Step(3);
     }
 
@@ -73,12 +73,12 @@ public class ShopSceneTests : FirstSceneTest
         player.AddMoney(50 - player.Money);
         Interact();
 
-        var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
+        var shop = Element<UI_ShopPanel>();
         Assert.True(shop.IsOpened);
-        Assert.True(UIManager.Instance.GetElement<UI_CharacterStatusPanel>().IsOpened);
+        Assert.True(Element<UI_CharacterStatusPanel>().IsOpened);
         Assert.Same(merchant.CurrentSelling, shop.Shop);
         shop.negoTooltipOpener.OnPointerEnter(new PointerEventData(EventSystem.current));
-        Assert.True(UIManager.Instance.GetElement<UI_CommonTooltip>().IsOpened);
+        Assert.True(Element<UI_CommonTooltip>().IsOpened);
         RightClick(shop.shopInventoryIconList[0]);
         Yes();
         RightClick(shop.shopInventoryIconList[1]);
@@ -88,7 +88,7 @@ public class ShopSceneTests : FirstSceneTest
         Assert.True(player.Inventory.HasItem(ItemDatabase.FindItemById(402), out _, out _, out _));
 
         RightClick(shop.shopInventoryIconList[2]);
-        Assert.False(UIManager.Instance.GetElement<UI_MessageBox_YesNo>().IsOpened);
+        Assert.False(Element<UI_MessageBox_YesNo>().IsOpened);
         Assert.Equal(20, player.Money);
         Assert.NotNull(shop.Shop.FindItem(2, 0));
         Assert.Empty(Exceptions);
@@ -109,7 +109,7 @@ public class ShopSceneTests : FirstSceneTest
         player.AddMoney(money - player.Money);
         merchant = Merchant(player, new ItemMetadata(1, 401, 1));
         Interact();
-        var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
+        var shop = Element<UI_ShopPanel>();
         Assert.True(shop.replenishmentButton.activeSelf);
         Assert.Equal("2", shop.replenishmentCostText.text);
         Restock(shop);
@@ -183,14 +183,14 @@ public class ShopSceneTests : FirstSceneTest
         player.GetComponent<PlayerLocalDataStorage>().Networksapphire = sapphires;
         player.ForceDie();
         Step(60 * 10);
-        var label = UIManager.Instance.GetElement<UI_GameOverLabel>();
+        var label = Element<UI_GameOverLabel>();
         Assert.True(label.treeShopButton.activeSelf);
         label.treeShopButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
-        var treeShop = UIManager.Instance.GetElement<UI_TreeShopPanel>();
+        var treeShop = Element<UI_TreeShopPanel>();
         Assert.True(treeShop.IsOpened);
         Step(40);
         TapUI("Submit", 69);
-        Assert.False(UIManager.Instance.GetElement<UI_MessageBox_MultiImageYes>().IsOpened);
+        Assert.False(Element<UI_MessageBox_MultiImageYes>().IsOpened);
         return treeShop;
     }
 
@@ -214,7 +214,7 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Equal(1, player.GetComponent<PlayerLocalDataStorage>().sapphire);
         Assert.Equal(1, SaveManager.Current.GetInt("TreeShopItem_1_PurchasedCount", 0));
         Assert.Equal(passivePoints + 1, player.maxPassivePoint);
-        Assert.True(UIManager.Instance.GetElement<UI_TreeShopPurchasePanel>().IsOpened);
+        Assert.True(Element<UI_TreeShopPurchasePanel>().IsOpened);
         Assert.Empty(Exceptions);
     }
 
@@ -237,7 +237,7 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Equal((1, 2), (player.GetComponent<PlayerLocalDataStorage>().sapphire, SaveManager.Current.GetInt("TreeShopItem_2_PurchasedCount", 0)));
 
         TapUI("Cancel", 0);
-        UIManager.Instance.GetElement<UI_GameOverLabel>().button.onClick.Invoke();
+        Element<UI_GameOverLabel>().button.onClick.Invoke();
         Step(120);
         player = NetworkClient.localPlayer.GetComponent<PlayerAvatar>();
         Assert.Equal(passivePoints + 3, player.maxPassivePoint);
@@ -257,7 +257,7 @@ public class ShopSceneTests : FirstSceneTest
         var shrine = Prop<MiracleSelector2>(player);
 
         Interact();
-        var panel = UIManager.Instance.GetElement<UI_MiraclePanel>();
+        var panel = Element<UI_MiraclePanel>();
         Assert.True(panel.IsOpened);
         var cards = panel.iconZone.GetComponentsInChildren<UI_MiracleElement>();
         Assert.Equal(2, cards.Length);
@@ -287,7 +287,7 @@ public class ShopSceneTests : FirstSceneTest
         var stand = Prop<FruitSkewerSelector>(player);
         stand.GetComponent<Interactable>().DoInteraction.AddListener(stand.OpenUI);
         Interact();
-        return UIManager.Instance.GetElement<UI_FruitSkewerPanel>();
+        return Element<UI_FruitSkewerPanel>();
     }
 
     static UI_FruitSkewerCategoryIcon Fruits(UI_FruitSkewerPanel panel, string category)
@@ -367,14 +367,14 @@ public class ShopSceneTests : FirstSceneTest
         Prop<FarmAbilityChange>(player);
 
         Interact();
-        var panel = UIManager.Instance.GetElement<UI_FarmPanel>();
+        var panel = Element<UI_FarmPanel>();
         Assert.True(panel.IsOpened);
         var main = Assert.Single(panel.mainContentsZone.GetComponentsInChildren<UI_FarmElement>());
         var sub = Assert.Single(panel.subContentsZone.GetComponentsInChildren<UI_FarmElement>());
         Assert.True(main.selectedCursor.gameObject.activeSelf);
         Assert.False(sub.selectedCursor.gameObject.activeSelf);
         main.OnSelect(new BaseEventData(EventSystem.current));
-        Assert.True(UIManager.Instance.GetElement<UI_FarmAbilityTooltip>().IsOpened);
+        Assert.True(Element<UI_FarmAbilityTooltip>().IsOpened);
         Assert.Empty(Exceptions);
     }
 
@@ -401,7 +401,7 @@ public class ShopSceneTests : FirstSceneTest
         var anvil = Prop<Anvil>(player);
 
         Interact();
-        var panel = UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>();
+        var panel = Element<UI_WeaponEnhancementPanel>();
         Assert.True(panel.IsOpened);
         var choices = panel.tableZone.GetComponentsInChildren<UI_WeaponEnhancementButton>();
         Assert.Equal(new[] { 8, 9 }, choices.Select(c => c.enhancementMetadata.enhanced.id).OrderBy(id => id));
@@ -423,7 +423,7 @@ public class ShopSceneTests : FirstSceneTest
         (player.NetworkmaxRerollDice, player.NetworkrerollDice) = (1, 1);
         var anvil = Prop<Anvil>(player);
         Interact();
-        var panel = UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>();
+        var panel = Element<UI_WeaponEnhancementPanel>();
         UI_WeaponEnhancementButton[] Choices() => panel.tableZone.GetComponentsInChildren<UI_WeaponEnhancementButton>();
         UI_WeaponEnhancementButton[] shown = Choices();
         Assert.Equal(3, shown.Length);
@@ -448,7 +448,7 @@ public class ShopSceneTests : FirstSceneTest
         player.NetworkrerollDice = 1;
         Prop<MiracleSelector2>(player);
         Interact();
-        var miracles = UIManager.Instance.GetElement<UI_MiraclePanel>();
+        var miracles = Element<UI_MiraclePanel>();
         UI_MiracleElement[] cards = miracles.iconZone.GetComponentsInChildren<UI_MiracleElement>();
         foreach (bool hasDie in new[] { true, false })
         {
@@ -474,8 +474,8 @@ public class ShopSceneTests : FirstSceneTest
         var pot = Prop<MysticPot>(player);
 
         Interact();
-        var inventory = UIManager.Instance.GetElement<UI_CharacterStatusPanel>();
-        Assert.True(UIManager.Instance.GetElement<UI_MysticPotPanel>().IsOpened);
+        var inventory = Element<UI_CharacterStatusPanel>();
+        Assert.True(Element<UI_MysticPotPanel>().IsOpened);
         Assert.True(inventory.IsOpened);
         Assert.Same(pot, inventory.MysticPotBinding);
         foreach (int id in new[] { 431, 433, 432 })

@@ -35,7 +35,7 @@ public class TitleAndSaveSceneTests : FirstSceneTest
     /// <summary>The open input box: types the text and clicks yes.</summary>
     static UI_MessageBox_InputYesNo Answer(string text)
     {
-        var box = UIManager.Instance.GetElement<UI_MessageBox_InputYesNo>();
+        var box = Element<UI_MessageBox_InputYesNo>();
         Assert.True(box.IsOpened);
         box.input.text = text;
         Click(box.yesButton);
@@ -51,7 +51,7 @@ public class TitleAndSaveSceneTests : FirstSceneTest
     public void FakeTitleStartAsksForANameAndStarts()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        var lobby = UIManager.Instance.GetElement<UI_FakeTitleLobby>();
+        var lobby = Element<UI_FakeTitleLobby>();
         Step(2);
         Assert.True(lobby.IsOpened);
 
@@ -78,8 +78,8 @@ public class TitleAndSaveSceneTests : FirstSceneTest
     {
         StartOnFirstFloor();
         Step(2);
-        Click(UIManager.Instance.GetElement<UI_FakeTitleLobby>(), "OptionsButton");
-        var options = UIManager.Instance.GetElement<UI_OptionsPanel>();
+        Click(Element<UI_FakeTitleLobby>(), "OptionsButton");
+        var options = Element<UI_OptionsPanel>();
         Assert.True(options.IsOpened);
         Assert.Equal(new[] { true, false, false }, options.tab.tabContents.Select(c => c.activeSelf));
         Right(options.tab.tabContents[0].transform, "CameraShake");
@@ -104,7 +104,7 @@ public class TitleAndSaveSceneTests : FirstSceneTest
     {
         StartOnFirstFloor();
         Step(2);
-        var panel = UIManager.Instance.GetElement<UI_LanguagePanel>();
+        var panel = Element<UI_LanguagePanel>();
         Assert.True(panel.IsOpened);
         var buttons = panel.buttonContainer.GetComponentsInChildren<UI_LanguageButton>();
         Assert.Equal(new[] { "en-US", "ko-KR" }, buttons.Select(b => b.text.text).OrderBy(t => t));
@@ -116,7 +116,7 @@ public class TitleAndSaveSceneTests : FirstSceneTest
         RestartOnFirstFloor();
         Step(2);
         Assert.Equal("ko-KR", LocalizationManager.Instance.CurrentLanguage);
-        Assert.False(UIManager.Instance.GetElement<UI_LanguagePanel>().IsOpened);
+        Assert.False(Element<UI_LanguagePanel>().IsOpened);
         Assert.Empty(Exceptions);
     }
 
@@ -139,7 +139,7 @@ public class TitleAndSaveSceneTests : FirstSceneTest
         Costume("Knight", ECostumeUnlockType.Default);
         Costume("Ghost", ECostumeUnlockType.Locked);
         PlayerAvatar player = StartOnFirstFloor();
-        var panel = UIManager.Instance.GetElement<UI_CostumePanel>();
+        var panel = Element<UI_CostumePanel>();
         panel.Open();
         Step(2);
         var elements = panel.contentsZone.GetComponentsInChildren<UI_CostumeListElement>();
@@ -173,7 +173,7 @@ public class TitleAndSaveSceneTests : FirstSceneTest
         Assert.Equal(money + 10, player.Money);
 
         Tap("OpenStatsPanel");
-        var stats = UIManager.Instance.GetElement<UI_StatsPanel>();
+        var stats = Element<UI_StatsPanel>();
         Assert.True(stats.IsOpened);
         Click(stats.renameButton.GetComponent<Button>());
         Answer("Hopper");
@@ -203,7 +203,7 @@ public class TitleAndSaveSceneTests : FirstSceneTest
         StartOnFirstFloor();
         Step(60); // the loading screen fades out
         TapUI("Cancel");
-        var pause = UIManager.Instance.GetElement<UI_PausePanel>();
+        var pause = Element<UI_PausePanel>();
         Assert.True(pause.IsOpened);
         Click(pause, "TitleButton");
         Yes();
@@ -248,7 +248,7 @@ public class TitleAndSaveSceneTests : FirstSceneTest
     {
         StartOnFirstFloor();
         Tap("OpenStatsPanel");
-        Click(UIManager.Instance.GetElement<UI_StatsPanel>().renameButton.GetComponent<Button>());
+        Click(Element<UI_StatsPanel>().renameButton.GetComponent<Button>());
         Answer("Hopper");
         RestartOnFirstFloor();
         File.WriteAllText(Path.Combine(SaveData.CommonPath, SaveManager.defaultSlotName + SaveData.Extension), "damaged");
