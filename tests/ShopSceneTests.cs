@@ -19,32 +19,12 @@ public class ShopSceneTests : FirstSceneTest
         MiracleDatabase.Initialize();
         FarmAbilityDatabase.Initialize();
         WeaponDatabase.Destroy();
-        ReloadRoles();
-    }
-
-    /// <summary>The role graphs, which load on the first lookup, loaded again at the next.</summary>
-    static void ReloadRoles()
-    {
-        typeof(SocialIDDatabase).GetField("roles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-    }
-
-    /// <summary>An item of the game's data (Resources "Item") at the price given.</summary>
-    static ItemEntity Item(int id, EItemType type, int price)
-    {
-        var entity = ScriptableObject.CreateInstance<ItemEntity>();
-        (entity.id, entity.type, entity.price) = (id, type, price);
-        Resources.Register("Item/Item_" + id, entity);
-        return entity;
-    }
-
-    static void Link(XNode.Node from, string output, XNode.Node to, string input)
-    {
-        from.GetOutputPort(output).Connect(to.GetInputPort(input));
+        Reload(typeof(SocialIDDatabase), "roles");
     }
 
     /// <summary>
-    /// A merchant as a social ID places it next to the player (a SocialAvatarSpawer the server spawns): its unit with a
-    /// grid inventory holding the items, in the player's faction, whose role graph's conversation calls "OpenShop".
+    /// A merchant as a social ID places it next to the player (a SocialAvatarSpawer the server spawns): its unit (made as
+    /// the tests' monsters) with a grid inventory holding the items, in the player's faction, whose role graph's conversation calls "OpenShop".
     /// </summary>
     static UnitAI_NewBasic Merchant(PlayerAvatar player, params ItemMetadata[] stock)
     {
@@ -57,14 +37,9 @@ public class ShopSceneTests : FirstSceneTest
         Link(entry, "to", call, "from");
         Link(call, "to", end, "from");
         Resources.Register("Role/Merchant", graph);
-        ReloadRoles();
+        Reload(typeof(SocialIDDatabase), "roles");
 
-        GameObject prefab = EngineLoop.CreatePrefab("Merchant", typeof(NetworkIdentity), typeof(NetworkTransformReliable), typeof(TopdownRigidbody), typeof(Rigidbody2D),
-            typeof(CircleCollider2D), typeof(TopdownActorRenderingMetadata), typeof(UnitAvatar), typeof(GridInventory), typeof(UnitAI_NewBasic), typeof(Interactable_NPC));
-        var actor = prefab.GetComponent<TopdownActorRenderingMetadata>();
-        actor.body = new GameObject("Body", typeof(SpriteRenderer)).transform;
-        actor.body.SetParent(prefab.transform, false);
-        actor.animator = actor.body.gameObject.AddComponent<Animator2D_SpriteRenderer>();
+        GameObject prefab = MonsterPrefab("Merchant", typeof(UnitAvatar), typeof(GridInventory), typeof(UnitAI_NewBasic), typeof(Interactable_NPC));
         prefab.GetComponent<UnitAvatar>().faction = player.faction;
         prefab.GetComponent<UnitAvatar>().Inventory = prefab.GetComponent<GridInventory>();
 
@@ -79,15 +54,9 @@ public class ShopSceneTests : FirstSceneTest
         return spawner.GetComponent<SocialAvatarSpawer>().SpawnedCharacter;
     }
 
-    static void RightClick(Component icon)
-    {
-        ((IPointerClickHandler)icon).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
-        Step();
-    }
-
     static void Yes()
     {
-        UIManager.Instance.GetElement<UI_MessageBox_YesNo>().yesButton.onClick.Invoke();
+        Element<UI_MessageBox_YesNo>().yesButton.onClick.Invoke();
         Step(3);
     }
 
@@ -97,21 +66,19 @@ public class ShopSceneTests : FirstSceneTest
     public void AMerchantSellsWhatThePlayerCanAffordAndRefusesTheRest()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        Item(401, EItemType.Misc, 10);
-        Item(402, EItemType.Misc, 20);
-        Item(403, EItemType.Misc, 500);
-        ItemDatabase.Initialize();
+        DataItem(401, EItemType.Misc).price = 10;
+        DataItem(402, EItemType.Misc).price = 20;
+        DataItem(403, EItemType.Misc).price = 500;
         UnitAI_NewBasic merchant = Merchant(player, new ItemMetadata(1, 401, 1), new ItemMetadata(2, 402, 1), new ItemMetadata(3, 403, 1));
         player.AddMoney(50 - player.Money);
-        Tap("Interactive");
-        Step(10);
+        Interact();
 
-        var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
+        var shop = Element<UI_ShopPanel>();
         Assert.True(shop.IsOpened);
-        Assert.True(UIManager.Instance.GetElement<UI_CharacterStatusPanel>().IsOpened);
+        Assert.True(Element<UI_CharacterStatusPanel>().IsOpened);
         Assert.Same(merchant.CurrentSelling, shop.Shop);
         shop.negoTooltipOpener.OnPointerEnter(new PointerEventData(EventSystem.current));
-        Assert.True(UIManager.Instance.GetElement<UI_CommonTooltip>().IsOpened);
+        Assert.True(Element<UI_CommonTooltip>().IsOpened);
         RightClick(shop.shopInventoryIconList[0]);
         Yes();
         RightClick(shop.shopInventoryIconList[1]);
@@ -121,19 +88,10 @@ public class ShopSceneTests : FirstSceneTest
         Assert.True(player.Inventory.HasItem(ItemDatabase.FindItemById(402), out _, out _, out _));
 
         RightClick(shop.shopInventoryIconList[2]);
-        Assert.False(UIManager.Instance.GetElement<UI_MessageBox_YesNo>().IsOpened);
+        Assert.False(Element<UI_MessageBox_YesNo>().IsOpened);
         Assert.Equal(20, player.Money);
         Assert.NotNull(shop.Shop.FindItem(2, 0));
         Assert.Empty(Exceptions);
-    }
-
-    /// <summary>A charm of the game's data: an item whose resource prefab is a plain charm.</summary>
-    static ItemEntity Charm(int id, EItemRarity rarity = EItemRarity.Common)
-    {
-        ItemEntity entity = Item(id, EItemType.Charm, 30);
-        entity.rarity = rarity;
-        entity.resourcePrefab = EngineLoop.CreatePrefab("Charm" + id, typeof(NetworkIdentity), typeof(Charm_Basic));
-        return entity;
     }
 
     /// <summary>
@@ -142,17 +100,16 @@ public class ShopSceneTests : FirstSceneTest
     /// </summary>
     static UI_ShopPanel Restocked(int sapphires, int money, out PlayerAvatar player, out UnitAI_NewBasic merchant)
     {
-        Charm(411);
-        Charm(412);
-        Item(401, EItemType.Misc, 10);
+        Charm(411).price = 30;
+        Charm(412).price = 30;
+        DataItem(401, EItemType.Misc).price = 10;
         player = StartOnFirstFloor();
         player.GetComponent<PlayerLocalDataStorage>().Networksapphire = sapphires;
         player.AddCustomStat("REPLENISHMENT", 1);
         player.AddMoney(money - player.Money);
         merchant = Merchant(player, new ItemMetadata(1, 401, 1));
-        Tap("Interactive");
-        Step(10);
-        var shop = UIManager.Instance.GetElement<UI_ShopPanel>();
+        Interact();
+        var shop = Element<UI_ShopPanel>();
         Assert.True(shop.replenishmentButton.activeSelf);
         Assert.Equal("2", shop.replenishmentCostText.text);
         Restock(shop);
@@ -205,16 +162,6 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    /// <summary>A key of the scene's UI map held for the frames given, then released.</summary>
-    static void HoldUI(string action, int frames)
-    {
-        var key = (UnityEngine.InputSystem.Controls.ButtonControl)PlayerInputController.Instance.playerInput.actions.FindActionMap("UI").FindAction(action).controls.Single();
-        key.SetPressed(true);
-        Step(frames);
-        key.SetPressed(false);
-        Step(2);
-    }
-
     /// <summary>A tree shop item of the game's data (Resources "TreeShopItem"): a passive point a level, a price a level, the items it opens.</summary>
     static TreeShopItemEntity TreeShopItem(int id, int[] prices, params TreeShopItemEntity[] next)
     {
@@ -236,14 +183,14 @@ public class ShopSceneTests : FirstSceneTest
         player.GetComponent<PlayerLocalDataStorage>().Networksapphire = sapphires;
         player.ForceDie();
         Step(60 * 10);
-        var label = UIManager.Instance.GetElement<UI_GameOverLabel>();
+        var label = Element<UI_GameOverLabel>();
         Assert.True(label.treeShopButton.activeSelf);
         label.treeShopButton.GetComponent<UI_BratavexButton>().onClick.Invoke();
-        var treeShop = UIManager.Instance.GetElement<UI_TreeShopPanel>();
+        var treeShop = Element<UI_TreeShopPanel>();
         Assert.True(treeShop.IsOpened);
         Step(40);
-        HoldUI("Submit", 70);
-        Assert.False(UIManager.Instance.GetElement<UI_MessageBox_MultiImageYes>().IsOpened);
+        TapUI("Submit", 69);
+        Assert.False(Element<UI_MessageBox_MultiImageYes>().IsOpened);
         return treeShop;
     }
 
@@ -251,7 +198,7 @@ public class ShopSceneTests : FirstSceneTest
     static void Pay(UI_TreeShopPanel treeShop, int id, int frames)
     {
         treeShop.treeShopContents.GetComponentsInChildren<UI_TreeShopItem>().Single(n => n.connected.id == id).OnPointerEnter(new PointerEventData(EventSystem.current));
-        HoldUI("Submit", frames);
+        TapUI("Submit", frames - 1);
     }
 
     // After a death the game over label offers the tree shop: holding Enter on a node pays its price a sapphire at a time
@@ -267,33 +214,8 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Equal(1, player.GetComponent<PlayerLocalDataStorage>().sapphire);
         Assert.Equal(1, SaveManager.Current.GetInt("TreeShopItem_1_PurchasedCount", 0));
         Assert.Equal(passivePoints + 1, player.maxPassivePoint);
-        Assert.True(UIManager.Instance.GetElement<UI_TreeShopPurchasePanel>().IsOpened);
+        Assert.True(Element<UI_TreeShopPurchasePanel>().IsOpened);
         Assert.Empty(Exceptions);
-    }
-
-    /// <summary>E, and the frames until the prop's interaction has answered.</summary>
-    static void Interact()
-    {
-        Tap("Interactive");
-        Step(10);
-    }
-
-    /// <summary>A prop next to the player: its collider, its Interactable and the game's class that answers E.</summary>
-    static T Prop<T>(PlayerAvatar player) where T : Component
-    {
-        var prop = new GameObject(typeof(T).Name, typeof(BoxCollider2D), typeof(Interactable), typeof(T));
-        prop.transform.position = player.transform.position + Vector3.right;
-        Step(2);
-        return prop.GetComponent<T>();
-    }
-
-    /// <summary>A miracle of the game's data (Resources "Miracle").</summary>
-    static void Miracle(string id)
-    {
-        GameObject prefab = EngineLoop.CreatePrefab("Miracle" + id, typeof(Miracle));
-        prefab.GetComponent<Miracle>().id = id;
-        prefab.GetComponent<Miracle>().aName = new LocalizedString("Miracle_" + id);
-        Resources.Register("Miracle/" + id, prefab);
     }
 
     // A node under another opens once that one is bought; each level of a node costs its own price; what is bought
@@ -308,14 +230,14 @@ public class ShopSceneTests : FirstSceneTest
 
         Pay(treeShop, 1, 70);
         Step(90);
-        HoldUI("Submit", 5);
+        TapUI("Submit", 4);
         Step(30);
         Pay(treeShop, 2, 70);
-        HoldUI("Submit", 200);
+        TapUI("Submit", 199);
         Assert.Equal((1, 2), (player.GetComponent<PlayerLocalDataStorage>().sapphire, SaveManager.Current.GetInt("TreeShopItem_2_PurchasedCount", 0)));
 
-        HoldUI("Cancel", 1);
-        UIManager.Instance.GetElement<UI_GameOverLabel>().button.onClick.Invoke();
+        TapUI("Cancel", 0);
+        Element<UI_GameOverLabel>().button.onClick.Invoke();
         Step(120);
         player = NetworkClient.localPlayer.GetComponent<PlayerAvatar>();
         Assert.Equal(passivePoints + 3, player.maxPassivePoint);
@@ -335,7 +257,7 @@ public class ShopSceneTests : FirstSceneTest
         var shrine = Prop<MiracleSelector2>(player);
 
         Interact();
-        var panel = UIManager.Instance.GetElement<UI_MiraclePanel>();
+        var panel = Element<UI_MiraclePanel>();
         Assert.True(panel.IsOpened);
         var cards = panel.iconZone.GetComponentsInChildren<UI_MiracleElement>();
         Assert.Equal(2, cards.Length);
@@ -365,7 +287,7 @@ public class ShopSceneTests : FirstSceneTest
         var stand = Prop<FruitSkewerSelector>(player);
         stand.GetComponent<Interactable>().DoInteraction.AddListener(stand.OpenUI);
         Interact();
-        return UIManager.Instance.GetElement<UI_FruitSkewerPanel>();
+        return Element<UI_FruitSkewerPanel>();
     }
 
     static UI_FruitSkewerCategoryIcon Fruits(UI_FruitSkewerPanel panel, string category)
@@ -445,14 +367,14 @@ public class ShopSceneTests : FirstSceneTest
         Prop<FarmAbilityChange>(player);
 
         Interact();
-        var panel = UIManager.Instance.GetElement<UI_FarmPanel>();
+        var panel = Element<UI_FarmPanel>();
         Assert.True(panel.IsOpened);
         var main = Assert.Single(panel.mainContentsZone.GetComponentsInChildren<UI_FarmElement>());
         var sub = Assert.Single(panel.subContentsZone.GetComponentsInChildren<UI_FarmElement>());
         Assert.True(main.selectedCursor.gameObject.activeSelf);
         Assert.False(sub.selectedCursor.gameObject.activeSelf);
         main.OnSelect(new BaseEventData(EventSystem.current));
-        Assert.True(UIManager.Instance.GetElement<UI_FarmAbilityTooltip>().IsOpened);
+        Assert.True(Element<UI_FarmAbilityTooltip>().IsOpened);
         Assert.Empty(Exceptions);
     }
 
@@ -479,7 +401,7 @@ public class ShopSceneTests : FirstSceneTest
         var anvil = Prop<Anvil>(player);
 
         Interact();
-        var panel = UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>();
+        var panel = Element<UI_WeaponEnhancementPanel>();
         Assert.True(panel.IsOpened);
         var choices = panel.tableZone.GetComponentsInChildren<UI_WeaponEnhancementButton>();
         Assert.Equal(new[] { 8, 9 }, choices.Select(c => c.enhancementMetadata.enhanced.id).OrderBy(id => id));
@@ -501,7 +423,7 @@ public class ShopSceneTests : FirstSceneTest
         (player.NetworkmaxRerollDice, player.NetworkrerollDice) = (1, 1);
         var anvil = Prop<Anvil>(player);
         Interact();
-        var panel = UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>();
+        var panel = Element<UI_WeaponEnhancementPanel>();
         UI_WeaponEnhancementButton[] Choices() => panel.tableZone.GetComponentsInChildren<UI_WeaponEnhancementButton>();
         UI_WeaponEnhancementButton[] shown = Choices();
         Assert.Equal(3, shown.Length);
@@ -514,11 +436,11 @@ public class ShopSceneTests : FirstSceneTest
             shown = Choices();
         }
         var rolled = anvil.localWeaponList.ToList();
-        HoldUI("Cancel", 1);
+        TapUI("Cancel", 0);
         Interact();
         Assert.True(panel.IsOpened);
         Assert.Equal(rolled, anvil.localWeaponList);
-        HoldUI("Cancel", 1);
+        TapUI("Cancel", 0);
         anvil.transform.position += Vector3.up * 10;
 
         foreach (string id in new[] { "A", "B", "C", "D" }) Miracle(id);
@@ -526,7 +448,7 @@ public class ShopSceneTests : FirstSceneTest
         player.NetworkrerollDice = 1;
         Prop<MiracleSelector2>(player);
         Interact();
-        var miracles = UIManager.Instance.GetElement<UI_MiraclePanel>();
+        var miracles = Element<UI_MiraclePanel>();
         UI_MiracleElement[] cards = miracles.iconZone.GetComponentsInChildren<UI_MiracleElement>();
         foreach (bool hasDie in new[] { true, false })
         {
@@ -546,14 +468,14 @@ public class ShopSceneTests : FirstSceneTest
     {
         Charm(431);
         Charm(432);
-        Charm(433, EItemRarity.Rare);
+        Charm(433).rarity = EItemRarity.Rare;
         PlayerAvatar player = StartOnFirstFloor();
         foreach (int id in new[] { 431, 433, 432 }) player.Inventory.AddItem(new ItemMetadata(id, id));
         var pot = Prop<MysticPot>(player);
 
         Interact();
-        var inventory = UIManager.Instance.GetElement<UI_CharacterStatusPanel>();
-        Assert.True(UIManager.Instance.GetElement<UI_MysticPotPanel>().IsOpened);
+        var inventory = Element<UI_CharacterStatusPanel>();
+        Assert.True(Element<UI_MysticPotPanel>().IsOpened);
         Assert.True(inventory.IsOpened);
         Assert.Same(pot, inventory.MysticPotBinding);
         foreach (int id in new[] { 431, 433, 432 })
