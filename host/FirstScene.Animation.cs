@@ -38,8 +38,19 @@ static partial class FirstScene
         // The parry is the special swing 10, with its invincibility.
         AnimatorState parry = Once(states, "Parry", 0.3f, Event(0f, "BeginSpecialAttackAnimation", 10), Event(0f, "StartDodgeInvincible_Parry"),
             Event(0.1f, "CreateSpecialAttackProjectile", 10), Event(0.3f, "EndAttackAnimation"));
+        // The dagger's fury is the DashAttack trigger with FuryNum 0 (-2 the lightning fury): the special swing 20. Other
+        // FuryNum values (-1 before any is set) keep the dash.
+        AnimatorState fury = Once(states, "Fury", 0.25f, Event(0f, "BeginSpecialAttackAnimation", 20),
+            Event(0.05f, "CreateSpecialAttackProjectile", 20), Event(0.25f, "EndAttackAnimation"));
+        controller.AddParameter(new AnimatorControllerParameter { name = "FuryNum", defaultInt = -1 });
         foreach (AnimatorState from in new[] { idle, swings[0], swings[1], swings[2] })
         {
+            foreach (int furyNum in new[] { 0, -2 })
+            {
+                AnimatorStateTransition toFury = from.AddTransition(fury);
+                toFury.AddCondition(AnimatorConditionMode.If, 0f, "DashAttack");
+                toFury.AddCondition(AnimatorConditionMode.Equals, furyNum, "FuryNum");
+            }
             On(from, dash, "DashAttack");
             On(from, sweep, "Sweep");
             On(from, parry, "Parry");
@@ -79,8 +90,14 @@ static partial class FirstScene
         use.AddTransition(stop).AddCondition(AnimatorConditionMode.IfNot, 0f, "WeaponMagic_IsUsing");
 
         // Once its clip has played, a state that took no other way goes back to the default state.
-        foreach (AnimatorState once in new[] { swings[0], swings[1], swings[2], dash, sweep, parry, guardEnd, castBegin, fire, stop, cancel })
+        foreach (AnimatorState once in new[] { swings[0], swings[1], swings[2], dash, fury, sweep, parry, guardEnd, castBegin, fire, stop, cancel })
             once.AddExitTransition().hasExitTime = true;
+
+        // A weapon that shoots in its own code (a crossbow: its animatorLayer 1) sets the attack trigger for the look
+        // only: its layer's Attack clips raise no event.
+        var shooting = new AnimatorControllerLayer { name = "Shooting", syncedLayerIndex = 0 };
+        foreach (AnimatorState swing in swings) shooting.SetOverrideMotion(swing, Clip(swing.name, 0.25f, false, new AnimationEvent[0]));
+        controller.AddLayer(shooting);
         weapons.animator.runtimeAnimatorController = controller;
     }
 

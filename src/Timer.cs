@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Counts elapsed time up to <see cref="time"/>. Update adds the given delta and reports true once
 /// the elapsed time reaches <see cref="time"/>; an auto-reset timer reads full (Check, Ratio) until
-/// its next Update starts the next cycle, otherwise it holds full and keeps reporting true until it
-/// is rewound (SetTimer, Ratio).
+/// its next Update or AddTimer starts the next cycle, otherwise it holds full and keeps reporting
+/// true until it is rewound (SetTimer, Ratio).
 /// </summary>
 [Serializable]
 public class Timer
@@ -38,7 +38,7 @@ public class Timer
     /// <summary>How many times the timer completed since the last ResetActiveCount.</summary>
     public int ActiveCount { get; private set; }
 
-    /// <summary>Set when an auto-reset timer completed: its next Update starts the next cycle at restartAt.</summary>
+    /// <summary>Set when an auto-reset timer completed: its next Update or AddTimer starts the next cycle at restartAt.</summary>
     private bool restartPending;
 
     private float restartAt;
@@ -118,12 +118,20 @@ public class Timer
     /// <summary>Adds time without reporting, held at the timer's time.</summary>
     public void AddTimer(float deltaTime)
     {
+        if (restartPending)
+        {
+            SetTimer(restartAt);
+        }
         timer = Mathf.Min(timer + deltaTime, Mathf.Max(time, timer));
     }
 
     /// <summary>Adds time without reporting and without a limit, so Ratio can go past 1.</summary>
     public void AddTimerNoLimit(float deltaTime)
     {
+        if (restartPending)
+        {
+            SetTimer(restartAt);
+        }
         timer += deltaTime;
     }
 

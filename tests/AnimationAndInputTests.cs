@@ -190,13 +190,50 @@ public class AnimationAndInputTests : FirstSceneTest
         clip.AddEvent(new AnimationEvent { time = 0.25f, functionName = "EndAttackAnimation" });
         own.SetOverrideMotion(Array.Find(controller.layers[0].stateMachine.states, s => s.state.name == "Attack0").state, clip);
         controller.AddLayer(own);
-        Equip(player, typeof(WeaponSimple_SwordAndShield), EWeaponType.SwordAndShield, w => w.GetComponent<WeaponSimple>().animatorLayer = 1);
+        Equip(player, typeof(WeaponSimple_SwordAndShield), EWeaponType.SwordAndShield, w => w.GetComponent<WeaponSimple>().animatorLayer = controller.layers.Length - 1);
         UnitAvatar monster = MonsterAt(player, 1f);
 
         AimAt(monster.transform.position);
         Tap("Fire");
         Step(30);
         Assert.Equal(monster.MaxHp - 20, monster.hp);
+        Assert.Empty(Exceptions);
+    }
+
+    // The crossbow shoots in its own code, one bolt a click (its own layer's Attack clips raise no bolt of their own),
+    // and again on the next click, however short: two taps, two bolts.
+    [Fact]
+    public void TheCrossbowShootsOneBoltATap()
+    {
+        PlayerAvatar player = StartFighting();
+        var crossbow = (WeaponSimple_Crossbow)Equip(player, typeof(WeaponSimple_Crossbow), EWeaponType.Crossbow, w =>
+            (w.GetComponent<WeaponSimple>().animatorLayer, w.GetComponent<WeaponSimple_Crossbow>().defaultMagazineCapacity) = (1, 5));
+        int bolts = 0;
+        player.GetComponent<WeaponControllerSimple>().OnBaisAttackSwing += idx => bolts++;
+        AimAt(player.transform.position + Vector3.right);
+
+        Tap("Fire", 0);
+        Step(30);
+        Assert.Equal((1, 4), (bolts, crossbow.ammoInCurrentMagazine));
+        Tap("Fire", 0);
+        Step(30);
+        Assert.Equal((2, 3), (bolts, crossbow.ammoInCurrentMagazine));
+        Assert.Empty(Exceptions);
+    }
+
+    // The dagger's right button with a fury stored plays the fury attack, which spends the fury and hurts the monster in front.
+    [Fact]
+    public void TheDaggersSubFireSpendsItsFury()
+    {
+        PlayerAvatar player = StartFighting();
+        var dagger = (WeaponSimple_Dagger)Equip(player, typeof(WeaponSimple_Dagger), EWeaponType.Dagger);
+        dagger.NetworkcurrentFury = 1;
+        UnitAvatar monster = MonsterAt(player, 1f);
+
+        AimAt(monster.transform.position);
+        Tap("SubFire");
+        Step(30);
+        Assert.Equal((0, monster.MaxHp - 10), (dagger.currentFury, monster.hp));
         Assert.Empty(Exceptions);
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine): Animator, RuntimeAnimatorController, AnimationClip, AnimationEvent — the
 // animator plays its controller (UnityEditor.Animations.AnimatorController, AnimatorController.cs) each frame after
-// Update: a layer's state takes the first transition whose conditions hold on the parameters (and whose exit time has
-// come), a trigger is used up by the transition it fires, and the state's clip advances, its events sent to the
-// components of the animator's object as Unity's messages are. A layer synced to another plays that layer's states with
-// its own clips while its weight is above 0. Nothing is drawn.
+// Update: a layer's state takes the first transition whose conditions hold on the parameters (the controller's default
+// until set; and whose exit time has come), a trigger is used up by the transition it fires, and the state's clip
+// advances, its events sent to the components of the animator's object as Unity's messages are. A layer synced to
+// another plays that layer's states with its own clips while its weight is above 0. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEditor.Animations;
@@ -24,6 +24,13 @@ namespace UnityEngine
         public AnimationEvent[] events { get { return m_Events.ToArray(); } }
 
         public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); }
+    }
+
+    /// <summary>A controller's parameter and its default value (an int's), read until the animator sets its own.</summary>
+    public class AnimatorControllerParameter
+    {
+        public string name;
+        public int defaultInt;
     }
 
     public class AnimationEvent
@@ -198,7 +205,8 @@ namespace UnityEngine
 
         bool Holds(AnimatorCondition condition)
         {
-            m_Params.TryGetValue(StringToHash(condition.parameter), out object value);
+            if (!m_Params.TryGetValue(StringToHash(condition.parameter), out object value) && m_Controller is AnimatorController controller)
+                value = Array.Find(controller.parameters, p => p.name == condition.parameter)?.defaultInt;
             float number = value is int i ? i : value is float f ? f : 0f;
             switch (condition.mode)
             {

@@ -1,7 +1,7 @@
 // Stand-in for the Unity editor's animator controller asset (UnityEditor.Animations), as the engine plays it: layers of
 // states, each state a clip (motion) and the transitions out of it, a transition's conditions on the animator's
-// parameters by name, its exit time (normalized), or a way out to the layer's default state. The Animator
-// (Animator.cs) plays it; a host or test builds it as the editor would.
+// parameters by name (a parameter added here gives its default), its exit time (normalized), or a way out to the
+// layer's default state. The Animator (Animator.cs) plays it; a host or test builds it as the editor would.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -112,10 +112,13 @@ namespace UnityEditor.Animations
     public class AnimatorController : RuntimeAnimatorController
     {
         readonly List<AnimatorControllerLayer> m_Layers = new List<AnimatorControllerLayer>();
+        readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
 
         public AnimatorControllerLayer[] layers { get { return m_Layers.ToArray(); } }
 
         public void AddLayer(string name) { AddLayer(new AnimatorControllerLayer { name = name }); }
         public void AddLayer(AnimatorControllerLayer layer) { m_Layers.Add(layer); }
+        public AnimatorControllerParameter[] parameters { get { return m_Parameters.ToArray(); } }
+        public void AddParameter(AnimatorControllerParameter parameter) { m_Parameters.Add(parameter); }
     }
 }
