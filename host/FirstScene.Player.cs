@@ -38,8 +38,12 @@ static partial class FirstScene
         hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
         hitbox.GetComponent<CircleCollider2D>().radius = 0.4f;
         hitbox.GetComponent<Hitbox>().combatBehaviour = player.GetComponent<PlayerAvatar>();
-        // A cast's hit names the body's Rigidbody2D (the root): the casts read the hitbox there.
+        // A cast's hit names the body's Rigidbody2D (the root): the casts read the hitbox there. The root's own collider
+        // only shapes its movement (TopdownRigidbody), off: a query meets the unit once, at its hitbox child.
         player.AddComponent<Hitbox>().combatBehaviour = player.GetComponent<PlayerAvatar>();
+        player.GetComponent<CircleCollider2D>().enabled = false;
+        // A guard raised less than 0.1 s before a hit guards it perfectly (half the MP).
+        player.GetComponent<PlayerAvatar>().perfectGuardTime = 0.1f;
         // The player is in battle while a foe stands near.
         player.AddComponent<PlayerBattleChecker>();
         // Where the spells' circles are drawn and their magic starts.

@@ -163,8 +163,10 @@ public abstract class FirstSceneTest : IDisposable
         hitbox.transform.SetParent(prefab.transform, false);
         hitbox.layer = LayerMask.NameToLayer("TopdownWorld_1F");
         hitbox.GetComponent<Hitbox>().combatBehaviour = unit;
-        // A cast's hit names the body's Rigidbody2D (the root): the casts read the hitbox there.
+        // A cast's hit names the body's Rigidbody2D (the root): the casts read the hitbox there; the root's own collider
+        // (its movement's shape) is off, so a query meets the unit once.
         prefab.AddComponent<Hitbox>().combatBehaviour = unit;
+        prefab.GetComponent<CircleCollider2D>().enabled = false;
         return prefab;
     }
 

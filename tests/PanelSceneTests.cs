@@ -23,7 +23,7 @@ public class PanelSceneTests : FirstSceneTest
         player.aimObject.transform.position = claw.transform.position;
 
         player.ActivateGuard();
-        Step(2);
+        Step(10); // past the perfect guard's window
         UI_ShieldDefenseRange range = Object.FindObjectsOfType<UI_ShieldDefenseRange>().Single();
         Assert.True(range.IsSpawned);
         Assert.Equal(player.guardAngle / 360f, range.l.fillAmount, 3);

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): Physics2D's trigger messages. After each FixedUpdate pass the engine
 // loop's physics step finds the pairs of enabled colliders that overlap where at least one is a trigger, and sends
 // OnTriggerEnter2D when a pair starts touching and OnTriggerExit2D when it stops (or a collider goes away), to the
-// GameObjects of both, each told the other collider. Colliders on one object or one hierarchy branch (one body) don't pair.
+// GameObjects of both (and of each one's Rigidbody2D, when that is on another object), each told the other collider.
+// Colliders on one object or one hierarchy branch (one body) don't pair.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -54,11 +55,18 @@ namespace UnityEngine
         {
             if (pair.a && pair.b)
             {
-                pair.a.gameObject.SendMessage(message, pair.b, SendMessageOptions.DontRequireReceiver);
-                if (pair.a && pair.b) pair.b.gameObject.SendMessage(message, pair.a, SendMessageOptions.DontRequireReceiver);
+                Tell(pair.a, message, pair.b);
+                if (pair.a && pair.b) Tell(pair.b, message, pair.a);
             }
-            else if (pair.a && pair.a.gameObject) pair.a.gameObject.SendMessage(message, (Collider2D)pair.b, SendMessageOptions.DontRequireReceiver);
-            else if (pair.b && pair.b.gameObject) pair.b.gameObject.SendMessage(message, (Collider2D)pair.a, SendMessageOptions.DontRequireReceiver);
+            else if (pair.a && pair.a.gameObject) Tell(pair.a, message, pair.b);
+            else if (pair.b && pair.b.gameObject) Tell(pair.b, message, pair.a);
+        }
+
+        private static void Tell(Collider2D collider, string message, Collider2D other)
+        {
+            Rigidbody2D body = collider.attachedRigidbody;
+            collider.gameObject.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+            if (body && body.gameObject != collider.gameObject) body.gameObject.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
         }
     }
 }
