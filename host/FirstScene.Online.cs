@@ -83,7 +83,7 @@ static partial class FirstScene
     /// <summary>
     /// The lobby panel: the search view with the lobbies found, create and join by code; the create form (name,
     /// privacy, members); the entered lobby (name, room code, members with their kick buttons, invite and leave); the
-    /// shared floor's button.
+    /// shared floor's button; the listen toggle; the pause panel's button to it.
     /// </summary>
     static void MultiplayerPanel(GameObject hud)
     {
@@ -91,6 +91,11 @@ static partial class FirstScene
         GameObject go = panel.gameObject;
         panel.versionText = Text(go, "Version");
         panel.enterMultiZoneButton = Button(go, "EnterMultiZoneButton", panel.EnterMultiZone);
+        var listen = Child(go, "AllowListenToggle", typeof(RectTransform), typeof(Toggle), typeof(UI_MultiplayerAllowListenToggle)).GetComponent<UI_MultiplayerAllowListenToggle>();
+        listen.toggle = listen.GetComponent<Toggle>();
+        UnityEventTools.AddPersistentListener(listen.toggle.onValueChanged, listen.SetListenState);
+        var pause = hud.GetComponentInChildren<UI_PausePanel>(true);
+        pause.multiplayerButton = Button(pause.gameObject, "MultiplayerButton", panel.Open).gameObject;
 
         GameObject search = panel.searchLobbyGroup = Rect(go, "SearchLobby").gameObject;
         panel.lobbyListZone = Rect(search, "Lobbies");

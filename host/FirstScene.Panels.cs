@@ -129,15 +129,14 @@ static partial class FirstScene
         label.hudButtons = HudMenu(go, hud, "HUDButtons");
     }
 
-    /// <summary>The pause panel Esc opens: its animator, the star, the give up, title and desktop buttons.</summary>
+    /// <summary>The pause panel Esc opens: its animator, the star, the hard mode info, give up, title and desktop buttons (the lobby's in Online).</summary>
     static void PausePanel(GameObject hud)
     {
         var pause = Panel<UI_PausePanel>(hud, "PausePanel");
         GameObject go = pause.gameObject;
         pause.animator = go.AddComponent<Animator>();
         pause.starImage = Img(go, "Star");
-        pause.multiplayerButton = Rect(go, "MultiplayerButton").gameObject;
-        pause.hardModeInfoButton = Rect(go, "HardModeInfoButton").gameObject;
+        pause.hardModeInfoButton = Button(go, "HardModeInfoButton", hud.GetComponentInChildren<UI_HardModeInfoPanel>(true).Open).gameObject;
         pause.giveupButton = Button(go, "GiveupButton", pause.Giveup).gameObject;
         Button(go, "TitleButton", pause.GoToTitle);
         Button(go, "DesktopButton", pause.GoToDesktop);

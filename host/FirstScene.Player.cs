@@ -1,6 +1,7 @@
 // The start: the first scene built in code (see FirstScene.cs): the player prefab with its parts, and the first floor's prefab.
 using Mirror;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,7 +10,8 @@ static partial class FirstScene
     /// <summary>
     /// The floor a chapter starts on by default (RaceEntity.startingFloorName "TheRabbittown"), among the network
     /// manager's spawn prefabs: a designed floor whose one prop is its starting point (DungeonCustomSpawnPoint's default
-    /// id "STARTINGPOINT", RaceEntity.startingSpawnPoint's default).
+    /// id "STARTINGPOINT", RaceEntity.startingSpawnPoint's default), and the town's boards whose E opens the lobby and
+    /// workshop panels.
     /// </summary>
     static GameObject FirstFloorPrefab()
     {
@@ -18,9 +20,19 @@ static partial class FirstScene
         start.transform.localPosition = new Vector3(3f, 2f, 0f);
         floor.GetComponent<FullyDesignedFloorGenerator>().props.Add(start);
         floor.GetComponent<FullyDesignedFloorGenerator>().floorNodePrefab = FloorNode();
+        Board<UI_MultiplayerPanel>(floor, "LobbyBoard", new Vector3(-3f, 2f, 0f));
+        Board<UI_SteamWorkshopPanel>(floor, "WorkshopBoard", new Vector3(9f, 2f, 0f));
         // The prologue's lobby stage (src/Resources/Stage/PrologueLobby.json) names it as its first floor by this path.
         Resources.Register("TheRabbittown", floor);
         return floor;
+    }
+
+    /// <summary>A town prop whose E (its Interactable's event, a persistent call) opens the HUD's panel of that type.</summary>
+    static void Board<T>(GameObject floor, string name, Vector3 position) where T : UIBase
+    {
+        GameObject board = Child(floor, name, typeof(BoxCollider2D), typeof(Interactable), typeof(PanelOpener<T>));
+        board.transform.localPosition = position;
+        UnityEventTools.AddVoidPersistentListener(board.GetComponent<Interactable>().DoInteraction, board.GetComponent<PanelOpener<T>>().Open);
     }
 
     static GameObject PlayerPrefab()
@@ -99,4 +111,10 @@ static partial class FirstScene
         shoulder.swingPoint = Child(shoulder.gameObject, "SwingPoint").transform;
         return shoulder;
     }
+}
+
+/// <summary>A town prop's part: opens the HUD's panel of type T, which the floor, a prefab of its own, cannot reference.</summary>
+class PanelOpener<T> : MonoBehaviour where T : UIBase
+{
+    public void Open() => UIManager.Instance.GetElement<T>().Open();
 }

@@ -289,6 +289,54 @@ public class MultiplayerTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
+    // E at the town's boards opens the workshop and lobby panels. The lobby panel's listen toggle, off, refuses a joiner;
+    // on, makes a lobby and lets a guest in; off again, leaves the lobby. During a run with the guest, the pause panel's
+    // multiplayer button opens the lobby panel, which makes the host's lobby, and its hard mode button the hard mode's info.
+    [Fact]
+    public void TheTownsBoardsAndThePausePanelOpenTheLobbyPanelWhoseToggleListens()
+    {
+        Environment.SetEnvironmentVariable("SteamAppId", "480");
+        PlayerSpawner host = Host();
+        void EAt<T>() where T : UIBase
+        {
+            host.PlayerAvatar.transform.position = UnityEngine.Object.FindObjectOfType<PanelOpener<T>>().transform.position + Vector3.left;
+            Step(2);
+            Interact();
+            Assert.True(Element<T>().IsOpened);
+        }
+        EAt<UI_SteamWorkshopPanel>();
+        TapUI("Cancel");
+        EAt<UI_MultiplayerPanel>();
+        var panel = Element<UI_MultiplayerPanel>();
+        Assert.True(panel.enterMultiZoneButton.gameObject.activeSelf);
+
+        var listen = panel.GetComponentInChildren<UnityEngine.UI.Toggle>();
+        void Flip() => listen.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Flip();
+        NetworkConnectionToClient refused = Remote(8);
+        SendVersion(refused, Application.version);
+        Assert.False(refused.isAuthenticated);
+        Flip();
+        Assert.True(Lobbies().HasLobby);
+        Guest(7);
+        Assert.True(NetworkServer.connections[7].isAuthenticated);
+        Flip();
+        Assert.False(Lobbies().HasLobby);
+        TapUI("Cancel");
+
+        SwitchManager.SetDestinySwitch("EnableTowntreePortal", true);
+        host.PlayerAvatar.CmdSetDungeonEnvironment("IsInDungeon", 1);
+        TapUI("Cancel");
+        var pause = Element<UI_PausePanel>();
+        Assert.True(pause.IsOpened && pause.multiplayerButton.activeSelf);
+        Click(pause, "MultiplayerButton");
+        Assert.True(panel.IsOpened);
+        Assert.True(Lobbies().Lobby.IsOwner);
+        Click(pause, "HardModeInfoButton");
+        Assert.True(Element<UI_HardModeInfoPanel>().IsOpened);
+        Assert.Empty(Exceptions);
+    }
+
     /// <summary>A friend's lobby of that version and chapter, its room code typed into the panel's join box.</summary>
     static LobbyData JoinFriendsLobby(UserData friend, string version, string chapter)
     {

@@ -54,7 +54,7 @@ namespace UnityEngine.UI
 
         [SerializeField] private bool m_IsOn;
 
-        [NonSerialized] public ToggleEvent onValueChanged = new ToggleEvent();
+        public ToggleEvent onValueChanged = new ToggleEvent();
 
         public bool isOn
         {
