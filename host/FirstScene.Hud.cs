@@ -1,7 +1,7 @@
 // The start: the first scene built in code (see FirstScene.cs): the HUD the player sees all along (the HP bar, the dash
 // bar, the item notifications, the system message line, the minimap, the level-up and hard-mode badges, the menu's
-// journal and hard-mode buttons), the floor map and the world map, the hard-mode panel, and the world map's node of
-// the first floor.
+// journal and hard-mode buttons), the floor map (and its icons) and the world map, the hard-mode panel, and the world
+// map's node of the first floor.
 using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
@@ -49,6 +49,9 @@ static partial class FirstScene
         // The floor map M opens, with the player's cursor over it.
         var map = Panel<UI_MapPanel>(hud, "MapPanel");
         map.playerCursor = Img(map.gameObject, "PlayerCursor").rectTransform;
+        // A blank icon for each name the code shows on it: the items lying on the ground and the reward crystal.
+        foreach (string name in new[] { "Item_Potion", "Item_Charm", "Item_StoneTablet", "Sephirite" })
+            map.iconPrefabs.Add(EngineLoop.CreatePrefab(name, typeof(RectTransform), typeof(UI_MinimapElement)).GetComponent<UI_MinimapElement>());
         var minimap = Child(hud, "HUDMapViewer", typeof(RectTransform), typeof(UI_HUDMapViewer)).GetComponent<UI_HUDMapViewer>();
         minimap.mapContent = Rect(minimap.gameObject, "Map");
         minimap.characterContent = Rect(minimap.gameObject, "Characters");

@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 public class InventorySceneTests : FirstSceneTest
 {
     /// <summary>An item dropped on the ground as a broken prop drops it (the scene's LootableItem), spawned by the server.</summary>
-    static Item Drop(int instanceID, int entityID, Vector3 position)
+    internal static Item Drop(int instanceID, int entityID, Vector3 position)
     {
         var item = Object.Instantiate(Resources.Load<GameObject>("LootableItem"), position, Quaternion.identity).GetComponent<Item>();
         item.Initialize(instanceID, entityID, 1);

@@ -28,7 +28,7 @@ public class RewardSceneTests : FirstSceneTest
     }
 
     /// <summary>A floor's crystal spawner next to the player: the server spawns the player's own reward crystal on it.</summary>
-    static Sephirite Crystal(PlayerAvatar player)
+    internal static Sephirite Crystal(PlayerAvatar player)
     {
         GameObject spawner = new GameObject("SephiriteSpawner", typeof(NetworkIdentity), typeof(SephiriteSpawner));
         spawner.transform.position = player.transform.position + Vector3.right;

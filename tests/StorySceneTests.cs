@@ -281,21 +281,11 @@ public class StorySceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    // The HUD menu's hard mode button opens the panel with a shard's icon; the chosen shard's buttons raise and lower
-    // its level within 0 and its most, which the profile keeps and the icon shows.
+    // The HUD menu's hard mode button opens the panel with the shipped shard and reward; the chosen shard's buttons raise
+    // and lower its level within 0 and its most, which the profile keeps and the icon shows.
     [Fact]
     public void TheHardModePanelChangesAShardsLevel()
     {
-        var shard = ScriptableObject.CreateInstance<HardModeShardEntity>();
-        shard.shardKey = "T21_MOREHP";
-        shard.shardMaxLevel = 2;
-        shard.effectPerLevel = new[] { 10, 20 };
-        shard.stepIncreasePerLevel = new[] { 1, 2 };
-        Resources.Register("HardModeShard/MoreHp", shard);
-        var reward = ScriptableObject.CreateInstance<HardModeRewardEntity>();
-        reward.guid = "T21_Reward";
-        reward.stage = 3;
-        Resources.Register("HardModeReward/Reward", reward);
         HardModeDatebase.Initialize();
         StartOnFirstFloor();
         var menu = UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).GetComponentsInChildren<UI_HUDMenu>().Single(m => m.name == "HUDMenu");
@@ -303,7 +293,9 @@ public class StorySceneTests : FirstSceneTest
         Step(2);
         var panel = Element<UI_HardModePanel>();
         Assert.True(panel.IsOpened);
-        var icon = panel.demonShardContent.GetComponentInChildren<UI_HardModeShardIcon>();
+        Assert.Equal("2", Assert.Single(panel.rewardListContent.GetComponentsInChildren<UI_HardModeRewardListIcon>()).stepText.text);
+        var icon = Assert.Single(panel.demonShardContent.GetComponentsInChildren<UI_HardModeShardIcon>());
+        Assert.Equal("HardModeShard_TENACIOUSBODY_Name", icon.shardNameText.text);
         Click(icon.shardButton);
         Step();
         Assert.True(panel.tooltip.activeSelf);
@@ -313,13 +305,13 @@ public class StorySceneTests : FirstSceneTest
         Click(levelUp);
         Click(levelUp);
         Click(levelUp);
-        Assert.Equal(2, SaveManager.Current.GetInt("HardModeShard_T21_MOREHP_Level"));
-        Assert.Equal("3", icon.displayLevelText.text);
-        Assert.Equal("3", panel.stageValueText.text);
+        Assert.Equal(2, SaveManager.Current.GetInt("HardModeShard_TENACIOUSBODY_Level"));
+        Assert.Equal("2", icon.displayLevelText.text);
+        Assert.Equal("2", panel.stageValueText.text);
         Click(levelDown);
         Click(levelDown);
         Click(levelDown);
-        Assert.Equal(0, SaveManager.Current.GetInt("HardModeShard_T21_MOREHP_Level"));
+        Assert.Equal(0, SaveManager.Current.GetInt("HardModeShard_TENACIOUSBODY_Level"));
         Assert.Equal("1", icon.displayLevelText.text);
         Assert.Empty(Exceptions);
     }
@@ -437,7 +429,7 @@ public class StorySceneTests : FirstSceneTest
     }
 
     // On a procedural floor the minimap shows its rooms, an image a room; M opens the floor map on the player's floor,
-    // the player's cursor over it, and M again closes it.
+    // the player's cursor, a charm dropped and the player's reward crystal over it, and M again closes it.
     [Fact]
     public void MOpensTheFloorMapAndTheMinimapShowsAProceduralFloorsRooms()
     {
@@ -451,6 +443,8 @@ public class StorySceneTests : FirstSceneTest
         Assert.Equal(floor.CreateHUDMapUI().Count(), minimap.mapContent.GetComponentsInChildren<UnityEngine.UI.RawImage>().Length);
         Assert.Equal(5, floor.CreateHUDMapUI().Count());
 
+        InventorySceneTests.Drop(11, 1, player.transform.position + Vector3.left);
+        RewardSceneTests.Crystal(player);
         var map = Element<UI_MapPanel>();
         Assert.False(map.IsOpened);
         Tap("OpenMapPanel");
@@ -458,6 +452,7 @@ public class StorySceneTests : FirstSceneTest
         Assert.NotNull(map.CurrentMap);
         Assert.True(map.CurrentMap.gameObject.activeSelf);
         Assert.True(map.playerCursor.gameObject.activeSelf);
+        Assert.Equal(new[] { "Item_Charm(Clone)", "Sephirite(Clone)" }, map.GetComponentsInChildren<UI_MinimapElement>().Select(i => i.name));
         Tap("OpenMapPanel");
         Assert.False(map.IsOpened);
         Assert.Empty(Exceptions);
