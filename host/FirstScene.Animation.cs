@@ -30,18 +30,18 @@ static partial class FirstScene
         On(idle, swings[0], "Attack");
         for (int i = 0; i < swings.Length; i++) On(swings[i], swings[(i + 1) % swings.Length], "Attack");
 
-        AnimatorState dash = Once(states, "DashAttack", 0.25f, Event(0f, "BeginDashAttackAnimation", 0),
-            Event(0.05f, "CreateDashAttackProjectile", 0), Event(0.25f, "EndAttackAnimation"));
+        var dashEvents = new[] { Event(0f, "BeginDashAttackAnimation", 0), Event(0.05f, "CreateDashAttackProjectile", 0), Event(0.25f, "EndAttackAnimation") };
+        AnimatorState dash = Once(states, "DashAttack", 0.25f, dashEvents);
         // The sweep leaves a guard, so it lets the guard go first.
         AnimatorState sweep = Once(states, "Sweep", 0.3f, Event(0f, "SendMessageToWeapon", "StopGuard"), Event(0f, "BeginSpecialAttackAnimation", 0),
             Event(0.1f, "CreateSpecialAttackProjectile", 0), Event(0.3f, "EndAttackAnimation"));
         // The parry is the special swing 10, with its invincibility.
         AnimatorState parry = Once(states, "Parry", 0.3f, Event(0f, "BeginSpecialAttackAnimation", 10), Event(0f, "StartDodgeInvincible_Parry"),
             Event(0.1f, "CreateSpecialAttackProjectile", 10), Event(0.3f, "EndAttackAnimation"));
-        // The dagger's fury is the DashAttack trigger with FuryNum 0 (-2 the lightning fury): the special swing 20. Other
-        // FuryNum values (-1 before any is set) keep the dash.
-        AnimatorState fury = Once(states, "Fury", 0.25f, Event(0f, "BeginSpecialAttackAnimation", 20),
-            Event(0.05f, "CreateSpecialAttackProjectile", 20), Event(0.25f, "EndAttackAnimation"));
+        // The dagger's fury is the DashAttack trigger with FuryNum 0 (-2 the lightning fury). FuryNum stays after a fury,
+        // so on this layer, which every weapon plays, the Fury state plays the dash; the dagger's own layer plays the
+        // special swing 20 there. Other FuryNum values (-1 before any is set) take the DashAttack state.
+        AnimatorState fury = Once(states, "Fury", 0.25f, dashEvents);
         controller.AddParameter(new AnimatorControllerParameter { name = "FuryNum", defaultInt = -1 });
         foreach (AnimatorState from in new[] { idle, swings[0], swings[1], swings[2] })
         {
@@ -98,6 +98,11 @@ static partial class FirstScene
         var shooting = new AnimatorControllerLayer { name = "Shooting", syncedLayerIndex = 0 };
         foreach (AnimatorState swing in swings) shooting.SetOverrideMotion(swing, Clip(swing.name, 0.25f, false, new AnimationEvent[0]));
         controller.AddLayer(shooting);
+        // The dagger (its animatorLayer 2): its Fury clip is the special swing 20, which spends the fury.
+        var dagger = new AnimatorControllerLayer { name = "Dagger", syncedLayerIndex = 0 };
+        dagger.SetOverrideMotion(fury, Clip("Fury", 0.25f, false, new[] { Event(0f, "BeginSpecialAttackAnimation", 20),
+            Event(0.05f, "CreateSpecialAttackProjectile", 20), Event(0.25f, "EndAttackAnimation") }));
+        controller.AddLayer(dagger);
         weapons.animator.runtimeAnimatorController = controller;
     }
 

@@ -221,12 +221,13 @@ public class AnimationAndInputTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
-    // The dagger's right button with a fury stored plays the fury attack, which spends the fury and hurts the monster in front.
+    // The dagger's right button with a fury stored plays the fury attack (on the dagger's own layer 2), which spends the
+    // fury and hurts the monster in front; the great sword taken next dashes and its dash attack is its own, not the fury.
     [Fact]
     public void TheDaggersSubFireSpendsItsFury()
     {
         PlayerAvatar player = StartFighting();
-        var dagger = (WeaponSimple_Dagger)Equip(player, typeof(WeaponSimple_Dagger), EWeaponType.Dagger);
+        var dagger = (WeaponSimple_Dagger)Equip(player, typeof(WeaponSimple_Dagger), EWeaponType.Dagger, w => w.GetComponent<WeaponSimple>().animatorLayer = 2);
         dagger.NetworkcurrentFury = 1;
         UnitAvatar monster = MonsterAt(player, 1f);
 
@@ -234,6 +235,19 @@ public class AnimationAndInputTests : FirstSceneTest
         Tap("SubFire");
         Step(30);
         Assert.Equal((0, monster.MaxHp - 10), (dagger.currentFury, monster.hp));
+
+        var weapons = player.GetComponent<WeaponControllerSimple>();
+        Resources.Load<WeaponEntity>("Weapon/WeaponSimple_Dagger").id = 8;
+        WeaponDatabase.Destroy();
+        Equip(player, typeof(WeaponSimple_GreatSword), EWeaponType.GreatSword);
+        int dashAttacks = 0;
+        weapons.OnBeginDashAttackAnimation += () => dashAttacks++;
+        UnitAvatar ahead = MonsterAt(player, 3f);
+        AimAt(ahead.transform.position);
+        Tap("Dash");
+        Tap("Fire");
+        Step(30);
+        Assert.Equal((1, ahead.MaxHp - 10), (dashAttacks, ahead.hp));
         Assert.Empty(Exceptions);
     }
 }
