@@ -151,7 +151,7 @@ public class ActiveSkill_Ball : ActiveSkill
                         var isPlayer = NetworkCaster is PlayerAvatar;
                         // A dead caster still consumes the ball without spawning a bullet, so the
                         // ring still empties and the skill ends.
-                        if (!NetworkCaster.IsDead)
+                        if (NetworkCaster && !NetworkCaster.IsDead)
                         {
                             var bullet = Bullet.Pool.Spawn(ballPrefab, startPosition
                                 , isPlayer
