@@ -158,12 +158,12 @@ public class AskardGlitchObject_Laser : NetworkBehaviour
             // delta is captured before the wait, so the end angle stays fixed to the locked target
             // and does not follow later movement.
             float angle = delta.GetAngle() + laserStartAngle * dir;
-            curAngle = Mathf.MoveTowardsAngle(curAngle, angle, angleTurnSpeed * Time.deltaTime);
+            curAngle = Mathf.MoveTowards(curAngle, angle, angleTurnSpeed * Time.deltaTime);
             curLaser.SetLaserAngle(curAngle, false);
             // The turn rate accelerates by laserMoveSpeedAngle every second. With 200, the laser
             // turns at about 200 deg/s after one second and 400 deg/s after two.
             angleTurnSpeed += laserMoveSpeedAngle * Time.deltaTime;
-            // MoveTowardsAngle lands exactly on the target, so this ends the sweep. The loop also
+            // MoveTowards lands exactly on the target, so this ends the sweep. The loop also
             // stops early if the bullet despawns on its own.
             if (Mathf.Abs(curAngle - angle) <= Mathf.Epsilon)
             {
