@@ -67,6 +67,7 @@ public class AskardSummonTrigger : NetworkBehaviour
         this.damage = damage;
         this.target = target;
         moveAngle = startAngle;
+        curHomingAngleSpeed = homingAngleSpeed;
         // Sent from Initialize, so this must be called on the server after the object is spawned
         // or the sound never reaches clients.
         RpcTriggerSummonPlayCreateSound();
