@@ -165,7 +165,10 @@ public class AutoScrollRect : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 
             // If content fits in viewport, no need to scroll
             if (scrollableRange <= 0)
+            {
+                scrollCoroutine = null;
                 yield break;
+            }
 
             bool goingToEnd = true;
             float currentNormalizedPos = isVertical ? scrollRect.normalizedPosition.y : scrollRect.normalizedPosition.x;
@@ -198,6 +201,7 @@ public class AutoScrollRect : MonoBehaviour, IBeginDragHandler, IEndDragHandler
                     switch (scrollMode)
                     {
                         case ScrollMode.Once:
+                            scrollCoroutine = null;
                             yield break;
                         case ScrollMode.PingPong:
                             goingToEnd = !goingToEnd;
