@@ -283,11 +283,13 @@ public static class BratavexUtility
         return float.Parse(str, CultureInfo.InvariantCulture);
     }
 
+    private static readonly System.Random sharedRandom = new System.Random();
+
     public static int GetRandomSign(int seed = 0)
     {
-        // A seed of 0 or below uses a time-based seed. A positive seed always returns the same
+        // A seed of 0 or below uses a shared time-seeded generator. A positive seed always returns the same
         // sign. A draw of exactly 0.5 returns -1.
-        System.Random rand = seed > 0 ? new System.Random(seed) : new System.Random();
+        System.Random rand = seed > 0 ? new System.Random(seed) : sharedRandom;
         return rand.NextDouble() > 0.5 ? 1 : -1;
     }
 
@@ -295,7 +297,7 @@ public static class BratavexUtility
     {
         // Aliased enum members each appear here, which weights them more.
         var enumValues = Enum.GetValues(typeof(T));
-        var random = new System.Random();
+        var random = sharedRandom;
         return (T)enumValues.GetValue(random.Next(enumValues.Length));
     }
 
