@@ -813,6 +813,8 @@ public class Bullet : ProjectileBase
         IsSpawned = false;
         hitCount = 0;
         HomingTarget = null;
+        CancelInvoke("TurnOnDelayedHoming");
+        delayedFirstTarget = null;
         // Clearing onAttack prevents handlers added through Initialize or AddAttackEvent from
         // carrying over to the next reuse.
         onAttack = null;
