@@ -31,10 +31,10 @@ public class BulletBreaker : NetworkBehaviour
 
 		for (int i = 0; i < count; i++)
 		{
-			// The loop stops at its own transform, so hits listed after it are not processed.
+			// The breaker's own transform is skipped, and hits listed after it are still processed.
 			if (hits[i].transform == transform)
 			{
-				break;
+				continue;
 			}
 
 			var destroyableBullet = hits[i].transform.GetComponent<Bullet>();
