@@ -96,8 +96,7 @@ public class BulletMoveModule_AccelerationVector3 : BulletMoveModule
                 if (moveSpeedSet == false) {
                     moveSpeedSet = true;
                     // Picks a vertical speed that would cover the starting height over the destroy
-                    // time. It is computed only once per instance, since moveSpeedSet is never
-                    // reset.
+                    // time. It is computed once per launch; SetMotionData clears moveSpeedSet.
                     moveHeightSpeed = Mathf.Abs(Bullet.TopdownActor.YPos / destroyTimer.time);
                 }
 
@@ -149,6 +148,7 @@ public class BulletMoveModule_AccelerationVector3 : BulletMoveModule
         moveVelocity = BratavexUtility.GetVector3FromAngle(moveAngle) * curSpeed;
         // Resetting the timer each launch matters for pooled bullets.
         destroyTimer.SetTimer(0);
+        moveSpeedSet = false;
     }
     [ClientRpc(channel = Channels.Unreliable)]
     public void RpcSetRotation(float angle) {
@@ -180,10 +180,10 @@ public class BulletMoveModule_AccelerationVector3 : BulletMoveModule
         // Reflects only when moving into the surface, so repeated contacts in one frame don't flip
         // it back.
         if (Vector2.Dot(direction, hit.normal) < 0) {
-            moveAngle = BratavexUtility.GetAngleFromVector(hit.normal);
-            // Reflection v - 2(v·n)n; moveAngle is set to the normal, so next frame's recompute
-            // from moveAngle sends the bullet along the normal.
+            // Reflection v - 2(v·n)n; moveAngle follows the reflected velocity, so next frame's
+            // recompute from moveAngle keeps the reflection.
             moveVelocity = (direction - 2 * (Vector2.Dot(direction, hit.normal)) * hit.normal) * curSpeed;
+            moveAngle = BratavexUtility.GetAngleFromVector(moveVelocity);
 
             if (lookAtDirection) {
                 float angle = BratavexUtility.GetAngleFromVector(moveVelocity);
