@@ -107,11 +107,11 @@ public class BulletMoveModule_AskardDarkness : BulletMoveModule
         Vector2 direction = moveVelocity.normalized;
 
         if (Vector2.Dot(direction, hit.normal) < 0) {
-            // moveAngle becomes the wall normal, so after the next frame's rebuild the bullet
-            // travels along the normal, not the reflection.
-            moveAngle = BratavexUtility.GetAngleFromVector(hit.normal);
+            // moveAngle becomes the reflected direction, so the next frame's rebuild keeps the
+            // bullet on the reflection.
             moveVelocity = (direction - 2 * (Vector2.Dot(direction, hit.normal)) * hit.normal) * curSpeed;
             float angle = BratavexUtility.GetAngleFromVector(moveVelocity);
+            moveAngle = angle;
             Bullet.TopdownActor.body.eulerAngles = new Vector3(0, 0, angle);
         }
     }
