@@ -172,6 +172,9 @@ public class BulletMoveModule_BirdDemonCircleBullet : BulletMoveModule
         CanMove = true;
 
         curSpeed = startSpeed;
+        circleBulletMoving = true;
+        dataIndex = 0;
+        lifeTimer = 0f;
 
         moveAngle = BratavexUtility.GetAngleFromVector(end - begin);
         moveVelocity = BratavexUtility.GetVector3FromAngle(moveAngle) * curSpeed;
@@ -209,9 +212,9 @@ public class BulletMoveModule_BirdDemonCircleBullet : BulletMoveModule
 
         // Any bounce leaves the bullet at maxSpeed, even while stages are still running.
         curSpeed = maxSpeed;
-        moveAngle = BratavexUtility.GetAngleFromVector(hit.normal);
         // Mirror reflection: d - 2(d·n)n keeps the speed and flips the normal component.
         moveVelocity = (dir - 2f * Vector2.Dot(dir, hit.normal) * hit.normal) * curSpeed;
+        moveAngle = BratavexUtility.GetAngleFromVector(moveVelocity);
         if (lookAtDirection)
         {
             var rotAngle = BratavexUtility.GetAngleFromVector(moveVelocity);
