@@ -103,7 +103,10 @@ public class BulletMoveModule_CrossbowMineHoming : BulletMoveModule
                     }
                 }
             }
-            animator.spriteRenderer.flipX = velocity.x < 0f;
+            if (animator)
+            {
+                animator.spriteRenderer.flipX = velocity.x < 0f;
+            }
         }
     }
 
