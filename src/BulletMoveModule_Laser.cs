@@ -23,11 +23,16 @@ public class BulletMoveModule_Laser : BulletMoveModule
     private Transform headPart;
     private Transform endPart;
     private float height;
+    private Vector3? aimedBodyPosition;
 
     public void SetDelayActiveTime(float time)
     {
         // Only the server sends the change; clients receive it through the RPC.
-        if (isServer) RpcSetDelayActivateTimer(time);
+        if (isServer)
+        {
+            delayActivateTimer.time = time;
+            RpcSetDelayActivateTimer(time);
+        }
     }
 
     [ClientRpc]
@@ -84,8 +89,10 @@ public class BulletMoveModule_Laser : BulletMoveModule
 
         transform.position = begin;
         // Body height is re-read each launch because RpcSetBodyAngle overwrites the body's local
-        // position with it.
-        height = Bullet.TopdownActor.body.localPosition.y;
+        // position with it; a body still where the last aim left it carries that aim's offset, so
+        // the height is kept then.
+        if (Bullet.TopdownActor.body.localPosition != aimedBodyPosition)
+            height = Bullet.TopdownActor.body.localPosition.y;
     }
 
     public override void OnSpawnFinalized()
@@ -172,7 +179,8 @@ public class BulletMoveModule_Laser : BulletMoveModule
         var dir = BratavexUtility.GetVector3FromAngle(angle);
         // The body is shifted forward by the head size along the aim direction and kept at its
         // original height.
-        Bullet.TopdownActor.body.localPosition = dir * headPartSize + Vector3.up * height;
+        aimedBodyPosition = dir * headPartSize + Vector3.up * height;
+        Bullet.TopdownActor.body.localPosition = aimedBodyPosition.Value;
         Bullet.TopdownActor.body.eulerAngles = new Vector3(0, 0, angle);
 
         if (headPart)
