@@ -102,6 +102,7 @@ public class BulletMoveModule_Parabola : BulletMoveModule
         float speed = (EndPosition - BeginPosition).magnitude / parabolaTime;
         moveVelocity = ((EndPosition - BeginPosition).normalized) * speed;
         CanMove = true;
+        parabolaTimer = 0f;
         destroyTimer.SetTimer(0f);
     }
 
