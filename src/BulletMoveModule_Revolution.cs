@@ -7,8 +7,9 @@ public class BulletMoveModule_Revolution : BulletMoveModule
 
 	public override int OnMove(RaycastHit2D[] hits)
 	{
+		angle += speed * Time.deltaTime;
 		Vector3 dest = BratavexUtility.GetVector3FromAngle(angle);
-		// Sits at unit distance from the owner at a fixed angle.
+		// Sits at unit distance from the owner, revolving as the angle advances.
 		transform.position = Bullet.NetworkOwner.transform.position + dest;
 		return 0;
 	}
