@@ -78,7 +78,7 @@ public class Chapter1EndCutSceneAskardObj : NetworkBehaviour
     private void Update()
     {
         // Everything in this block needs the host avatar, which is only known once
-        // RpcCreateCatchFx has run on this peer.
+        // RpcCreateCatchFx has run on the host and the value has synced to this peer.
         if (hostAvatar != null)
         {
             if (avatarDrainEffectSpriteRenderer.gameObject.activeSelf)
@@ -167,6 +167,14 @@ public class Chapter1EndCutSceneAskardObj : NetworkBehaviour
             }
         }
 
+        // Remote clients have no server connection list, so they attach the catch effect to the
+        // synced host avatar here.
+        if (!isServer && catchFx == null && hostAvatar != null)
+        {
+            catchFx = SpriteFx.Pool.Spawn(catchFxPrefab, hostAvatar.transform.position);
+            catchFxAnimationTransition = catchFx.overrideAnimationTransition as SpriteFxAnimation_AskardCatchFx;
+            catchFx.SetParent(hostAvatar.transform);
+        }
         if (catchFx != null && hostAvatar != null)
         {
             catchFx.SetBodyYPos(hostAvatar.TopdownRigidbody.YPosition);
