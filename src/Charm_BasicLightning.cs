@@ -139,14 +139,13 @@ public class Charm_BasicLightning : Charm_Basic
 
             if (NetworkAvatar && NetworkAvatar.Inventory)
             {
-                // This lookup key and the fixed amount of 1 differ from the basic attack path.
-                var comboEffect = NetworkAvatar.Inventory.FindComboEffect("DarkCloud");
+                var comboEffect = NetworkAvatar.Inventory.FindComboEffect("DARKCLOUD");
                 if (comboEffect != null && comboEffect.isEnabled)
                 {
                     var darkCloudEffect = comboEffect as ComboEffect_DarkCloud;
                     if (darkCloudEffect is not null)
                     {
-                        darkCloudEffect.AddCloud(1);
+                        darkCloudEffect.AddCloud(cloudByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp));
                     }
                 }
                 NetworkAvatar.SetEffectHUDFlash(GetCharmHUDID());
