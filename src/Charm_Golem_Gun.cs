@@ -66,7 +66,7 @@ public class Charm_Golem_Gun : Charm_GolemPart
 	public float[] damagePercentByLevel = new float[]
 	{
 		80f,
-		900f,
+		90f,
 		100f,
 		115f,
 		130f
