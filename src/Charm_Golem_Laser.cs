@@ -116,7 +116,7 @@ public class Charm_Golem_Laser : Charm_Golem
 	public float[] damagePercentByLevel = new float[]
 	{
 		80f,
-		900f,
+		90f,
 		100f,
 		115f,
 		130f
