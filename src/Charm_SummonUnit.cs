@@ -235,6 +235,7 @@ public class Charm_SummonUnit : Charm_Basic, ICompanionCharm
         return true;
     }
 
+    [ClientRpc]
     private void RpcSummon(Vector3 pos)
     {
         if (summonSound)
