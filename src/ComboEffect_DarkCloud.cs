@@ -496,6 +496,7 @@ public class ComboEffect_DarkCloud : ComboEffectBase {
         darkCloudObject.Attack();
     }
 
+    [ClientRpc]
     private void RpcCreateWarning(Vector3 targetPos) {
         if (!darkCloudObject) {
             return;
