@@ -205,7 +205,7 @@ public class CommonEnemySpawner : NetworkAreaProp, IXml, IRandomID
 
                                             follower.ReqSetPosition(warpPos, true);
 
-                                            follower.TopdownRigidbody.PreventPosition(1, detectArea_lb + new Vector2(1.125f, 1.125f), detectArea_rt - new Vector2(1.125f, 1.125f));
+                                            follower.TopdownRigidbody.PreventPosition(1, (Vector2)this.transform.position + detectArea_lb + new Vector2(1.125f, 1.125f), (Vector2)this.transform.position + detectArea_rt - new Vector2(1.125f, 1.125f));
                                         }
                                     }
                                     challengers.Add(player);
