@@ -20,8 +20,8 @@ public class CutSceneActorDownNode : CutSceneNode {
     #region Main
     public override IEnumerator DoMicroEvent() {
         var target = GetInputValue<TopdownActorRenderingMetadata>("cutSceneActor");
-        // An unconnected actor input gives null here, and TryGetComponent on it throws instead of
-        // skipping.
+        // An unconnected actor input gives null here, and the step is skipped.
+        if(target == null) yield break;
         if(target.TryGetComponent<UnitAvatar>(out var avatar)) {
             avatar.StartHitFeedback(999, 0, customTime);
         } else {
