@@ -111,6 +111,7 @@ public class CutSceneActorMoveNode : CutSceneNode {
                 reachDist = Mathf.Max(stopDistance, 0.26f);
             }
             
+            if(!position) yield break;
             scenarioProp.SetCutSceneMoving(true, lookAtDirection, position.position, reachDist);
 
             // Wait for movement to finish
@@ -136,6 +137,11 @@ public class CutSceneActorMoveNode : CutSceneNode {
         
         // 이동을 멈추거나 제어권을 해제합니다.
         // 여기서는 간단히 이동 명령을 멈추는 것으로 처리합니다.
+        if (added && cachedAvatar) {
+            var ai = cachedAvatar.GetComponent<UnitAI_NewBasic>();
+            if (ai) ai.externalCommandReceived--;
+        }
+        added = false;
         if (cachedPlayer) {
             cachedPlayer.Stop();
         }
