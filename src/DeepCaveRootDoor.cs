@@ -122,17 +122,17 @@ public class DeepCaveRootDoor : NetworkBehaviour
 		if (actor.TryGetComponent(out PlayerAvatar avatar))
 		{
 			int count = 0;
-			foreach (var conn in NetworkServer.connections)
+			var pAvatars = FindObjectsOfType<PlayerAvatar>();
+			foreach (var pAvatar in pAvatars)
 			{
-				var pAvatar = conn.Value.identity.GetComponent<PlayerAvatar>();
 				var diff = transform.position - pAvatar.transform.position;
 				if (diff.magnitude <= moveTogetherDistance)
 					count++;
 			}
 
-			// The count includes every connection, so one player out of range is enough to block
+			// The count includes every player avatar, so one player out of range is enough to block
 			// the group opening.
-			if (count >= NetworkServer.connections.Count)
+			if (count >= pAvatars.Length)
 			{
 				if (isServer)
 				{
@@ -148,7 +148,7 @@ public class DeepCaveRootDoor : NetworkBehaviour
 		}
 	}
 
-	[Command]
+	[Command(requiresAuthority = false)]
 	void CmdStartMoving()
 	{
 		isStartMoving = true;
