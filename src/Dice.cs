@@ -88,6 +88,7 @@ public class Dice : NetworkBehaviour
                     TargetAcquire(target.connectionToClient);
                 }
                 RpcHide();
+                topdownActor.bodyRenderer.enabled = false;
             }
             else
             {
