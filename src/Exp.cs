@@ -97,6 +97,7 @@ public class Exp : NetworkBehaviour
                     {
                         TargetAcquire(target.connectionToClient);
                     }
+                    topdownActor.bodyRenderer.enabled = false;
                     RpcHide();
                 }
                 else
