@@ -54,10 +54,10 @@ public class FixedInputField : InputField
         base.Append(input);
         int finish = m_CaretPosition;
 
-        // When base.Append moves the caret by anything other than 1, the caret is corrected by the
+        // When base.Append moves the caret by anything other than 0 or 1, the caret is corrected by the
         // difference, for example a jump of 3 gives diff -2.
         int diff = 1 - (finish - start);
-        if (diff == 0)
+        if (diff == 0 || finish == start)
             return;
 
         m_CaretSelectPosition = Mathf.Clamp(m_CaretSelectPosition + diff, 0, m_Text.Length);
