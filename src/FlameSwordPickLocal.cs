@@ -181,7 +181,7 @@ public class FlameSwordPickLocal : MonoBehaviour
                     }
                 }
 
-                Vector2 dir = positionError - comboEffect.Networkavatar.transform.position;
+                Vector2 dir = comboEffect.Networkavatar.transform.position - positionError;
 
                 // Candidates whose ray hits a BlockCharacter collider are rejected and retried.
                 RaycastHit2D ray = Physics2D.Raycast(positionError, dir.normalized, dir.magnitude, CombatManager.BlockCharacterLayerMask);
