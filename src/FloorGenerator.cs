@@ -169,7 +169,7 @@ public abstract class FloorGenerator : NetworkBehaviour
                                 Debug.Log($"{rebuildEnvironmentKey} increased to {curClearedEvent + 1}");
 
                                 // EventCountToClear가 지정되어있지 않다면 환경 완료 처리 하지 않음
-                                if (!string.IsNullOrEmpty(stage.rebuildCompleteEnvironmentKey) && clearedEvent >= stage.eventCountToClear)
+                                if (!string.IsNullOrEmpty(stage.rebuildCompleteEnvironmentKey) && stage.eventCountToClear > 0 && clearedEvent >= stage.eventCountToClear)
                                 {
                                     string rebuildCompleteEnvironmentKey = stage.rebuildCompleteEnvironmentKey;
                                     DungeonManager.Instance.dungeonEnvironment[rebuildCompleteEnvironmentKey] = 1;
