@@ -28,8 +28,8 @@ public class HealingZone : MonoBehaviour
             foreach (UnitAvatar unit in CombatManager.Instance.GetAllCreatureInFaction(targetFaction))
             {
                 float distance = (transform.position - unit.transform.position).magnitude;
-                // The heal radius is fixed at 3, so healRange only affects the gizmo drawing.
-                if (distance < 3f)
+                // The heal radius is healRange, matching the gizmo drawing.
+                if (distance < healRange)
                 {
                     unit.Heal(healAmount, false);
                 }
