@@ -88,7 +88,7 @@ public class InteractableChecker : MonoBehaviour
             {
                 this.OnInteractionStop();
             }
-            else if (!currentInteractionTarget.IsInteractable(actorBody))
+            else if (currentInteractionTarget == null || !currentInteractionTarget.IsInteractable(actorBody))
             {
                 this.OnInteractionStop();
             }
@@ -166,7 +166,10 @@ public class InteractableChecker : MonoBehaviour
         if (this.IsInteraction)
         {
             this.IsInteraction = false;
-            this.currentInteractionTarget.InteractionStop(actorBody);
+            if (this.currentInteractionTarget != null)
+            {
+                this.currentInteractionTarget.InteractionStop(actorBody);
+            }
             this.currentInteractionTarget = null;
         }
     }
