@@ -588,10 +588,15 @@ public class ItemController : NetworkBehaviour, IAvatarStuckModule
         WieldingScroll scrollPrefab = currentWieldingItem as WieldingScroll;
         if (scrollPrefab)
         {
-            scrollPrefab.Use(AimedPosition);
             ItemPosition itemPos = Avatar.Inventory.IdxToPos(quickSlotTable[SelectedQuickSlotIdx].idx);
-            Avatar.Inventory.DecreaseItemQuantity(itemPos.x, itemPos.y, 1);
+            NewItemOwnInstance item = Avatar.Inventory.FindItem(itemPos);
+            if (item != null && item.EntityID == currentWieldingItem.entityID)
+            {
+                scrollPrefab.Use(AimedPosition);
+                Avatar.Inventory.DecreaseItemQuantity(itemPos.x, itemPos.y, 1);
+            }
         }
-        (currentWieldingItem as Component).gameObject.SetActive(false);
+        if (currentWieldingItem)
+            (currentWieldingItem as Component).gameObject.SetActive(false);
     }
 }
