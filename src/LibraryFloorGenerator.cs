@@ -2152,7 +2152,8 @@ public class LibraryFloorGenerator : TileFloorGenerator
                             PickedPresetData temp = new PickedPresetData
                             {
                                 passagePoint = temp2,
-                                presetData = preset
+                                presetData = preset,
+                                passageLength = this.passageLength
                             };
 
                             // Here passageLength is the class field, not the picked length. Only
@@ -2163,7 +2164,7 @@ public class LibraryFloorGenerator : TileFloorGenerator
                             {
                                 int rand1 = rand.Next(6, passageLength);
 
-                                Vector2Int retemp = roomPos - passageDirection * rand1;
+                                Vector2Int retemp = roomPos - passageDirection * (passageLength - rand1);
 
                                 if (CheckRoomArea(retemp, preset) && CheckPassageArea(passagePoint.GetParentRoomPos() + passagePoint.position, lastPos - passageDirection * (passageLength - rand1), passagePoint.dir, passagePoint.parentRoom))
                                 {
