@@ -12,7 +12,7 @@ public class LibraryPlatformPower : NetworkBehaviour, IPower
 
     void Start()
     {
-        HookActivatedValue(false, true);
+        HookActivatedValue(!platformUp, platformUp);
     }
 
     public void SetPowerByLever(bool value)
