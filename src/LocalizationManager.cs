@@ -61,8 +61,7 @@ public class LocalizationManager
     /// </summary>
     public void Initialize()
     {
-        // Initialize rebuilds the text table from scratch, but fontMaterialPresets is never
-        // cleared, so a second call in play mode throws on Add for a duplicate preset name.
+        // Initialize rebuilds the text table and the font lookups from scratch.
         ValueHasChanged = false;
         textTable = new Dictionary<string, SortedDictionary<string, string>>();
 
@@ -71,6 +70,7 @@ public class LocalizationManager
 
         // 인게임인 경우 폰트 에셋 찾아놓기
         fontAssets.Clear(); // 폰트 리셋
+        fontMaterialPresets.Clear();
 
         if (Application.isPlaying)
         {
