@@ -195,6 +195,8 @@ public class NetworkCutScenePlayer : NetworkBehaviour, IXml
 		CutSceneGraph val = SocialIDDatabase.FindCutSceneGraphByName(graphName);
 		if (!val)
 		{
+			NetworkisPlaying = false;
+			CurrentPlayingServerside = null;
 			yield break;
 		}
 		currentNode = val.GetCutSceneBeginNode();
