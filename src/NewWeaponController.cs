@@ -534,9 +534,10 @@ public class NewWeaponController : MonoBehaviour, IAimable, IAvatarStuckModule
         // the movement block count.
         if (currentAttackingAnimationId == -1)
             return;
+        var endedAttackingAnimationId = currentAttackingAnimationId;
         currentAttackingAnimationId = -1;
         isAttackAnimationRunning.SetValue(false);
-        OnEndAttackAnimation?.Invoke(currentAttackingAnimationId);
+        OnEndAttackAnimation?.Invoke(endedAttackingAnimationId);
 
         if (currentWieldEntity.speedWhenAttacking == EControlTypeWhenAttacking.Stop)
         {
@@ -593,6 +594,11 @@ public class NewWeaponController : MonoBehaviour, IAimable, IAvatarStuckModule
         }
         // All end hooks run unconditionally. Each has its own guard, so calling this when idle has
         // no effect.
+        if (isCastAnimationRunning || isNonAnimationCasting)
+        {
+            MagicEvent_StopFire?.Invoke();
+            MagicEvent_EndCast?.Invoke();
+        }
         isCastAnimationRunning = false;
         isNonAnimationCasting = false;
         EndSwingAnimation();
