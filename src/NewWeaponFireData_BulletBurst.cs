@@ -88,21 +88,21 @@ public class NewWeaponFireData_BulletBurst : NewWeaponFireData
         }
         else
         {
-            // Straight bursts always use DirectAttack for source and hostile layers, unlike the
-            // arc branch, which uses the passed type.
+            // Straight bursts use the passed type for source and hostile layers, like the
+            // arc branch.
             for (int i = 0; i < burstRound; i++)
             {
                 Bullet bullet = Bullet.Pool.Spawn(bulletPrefab,
 
                     (Vector3)motionFrom + new Vector3(0, 0, height),
                     canBeTransparentOnMultiplayer,
-                    EDamageFromType.DirectAttack,
+                    damageFromType,
                     damageId,
                     calculatedDamage, staggeringLevel, externalForcePower,
 
                     owner,
 
-                    owner.GetHostileFactionLayers(EDamageFromType.DirectAttack),
+                    owner.GetHostileFactionLayers(damageFromType),
                     height,
 
                     motionFrom, motionTo, sharedTarget,
