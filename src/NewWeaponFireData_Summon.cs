@@ -33,7 +33,7 @@ public class NewWeaponFireData_Summon : NewWeaponFireData
         foreach (var summoned in owner.followers)
         {
             if (!summoned) continue;
-            if (summoned.unitID != unitId) continue;
+            if ((summoned.unitID == "" ? "(UNIDENTIFIED)" : summoned.unitID) != unitId) continue;
             if (longestBeingSummoned == null) longestBeingSummoned = summoned;
             summonedCount++;
         }
