@@ -75,8 +75,8 @@ public class QuestCheckMethod_DestroyPropWithWeapon : QuestCheckMethod
 
         if (victim is BreakableProp prop)
         {
-            // Unlike the dash and special handlers, this one does not compare prop.id with propID.
-            if (prop.IsBroken)
+            // Like the dash and special handlers, this one compares prop.id with propID.
+            if (prop.IsBroken && prop.id.CompareTo(propID) == 0)
             {
                 Debug.Log("일반공격으로 부숨");
                 AddProgress();
