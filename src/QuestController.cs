@@ -198,8 +198,8 @@ public class QuestController : MonoBehaviour
     public void FailQuest(IQuest quest)
     {
         Debug.Log("퀘스트 실패");
-        // Unlike ClearQuest, this throws KeyNotFoundException if the quest is not active.
-        IQuest cq = currentDoingQuests[quest.ID];
+        // Like ClearQuest, returns quietly if the quest is no longer active.
+        if (!currentDoingQuests.TryGetValue(quest.ID, out IQuest cq)) return;
         currentDoingQuests.Remove(quest.ID);
 
         // 목표들을 모두 삭제
