@@ -313,13 +313,15 @@ public class RandomEnemyPhaseSpawner : NetworkAreaProp, IRandomID
                                 Vector3 playerPos = conn.Value.identity.transform.position;
 
                                 // Every connected player standing in the area receives the ambush
-                                // alert. StartSpawn can run more than once in that same frame, and
-                                // each call restarts from phase 0 with a fresh seed.
+                                // alert. StartSpawn runs only for the first of them.
                                 if ((playerPos.x >= detectArea_lb.x && playerPos.y >= detectArea_lb.y && playerPos.x <= detectArea_rt.x && playerPos.y <= detectArea_rt.y))
                                 {
                                     TargetAmbush(player.connectionToClient);
 
-                                    StartSpawn();
+                                    if (!isSpawned)
+                                    {
+                                        StartSpawn();
+                                    }
                                 }
                             }
                         }
