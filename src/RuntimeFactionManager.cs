@@ -213,11 +213,11 @@ public class RuntimeFactionManager : NetworkBehaviour
     {
         if (tempDynamicEnemies.TryGetValue(lhs, out long val))
         {
-            tempDynamicEnemies[lhs] = 0;
+            tempDynamicEnemies[lhs] = val & ~FindFactionLayer(rhs);
         }
         if (tempDynamicEnemies.TryGetValue(rhs, out val))
         {
-            tempDynamicEnemies[rhs] = 0;
+            tempDynamicEnemies[rhs] = val & ~FindFactionLayer(lhs);
         }
     }
 
