@@ -340,8 +340,8 @@ public class SaveData : ISaveData
         foreach (var key in bakedData.Keys)
         {
             var obj = bakedData[key];
-            var objType = obj.GetType();
-            if (!objType.IsPrimitive && !serializedTypes.Contains(objType))
+            var objType = obj?.GetType();
+            if (objType != null && !objType.IsPrimitive && !serializedTypes.Contains(objType))
             {
                 serializedTypes.Add(objType);
                 serializeCalls.Add(objType.AssemblyQualifiedName);
