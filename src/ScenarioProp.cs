@@ -136,7 +136,8 @@ public class ScenarioProp : MonoBehaviour
 
                         // When a cutscene starts more than 10 units from the player, this prop is
                         // placed on a random point 1.125 units around the player.
-                        if ((CombatManager.Instance.CurrentPlayer.transform.position -
+                        if (CombatManager.Instance.CurrentPlayer &&
+                            (CombatManager.Instance.CurrentPlayer.transform.position -
                              transform.position).magnitude > 10f)
                         {
                             moveVelocity = Vector3.zero;
@@ -296,9 +297,13 @@ public class ScenarioProp : MonoBehaviour
                                 break;
 
                             case EApproachMovementType.Closer:
-                                // Approaching uses only the path; without a path or seeker the
-                                // prop stands still.
-                                if (IsPathAvailable)
+                                // Approaching uses the path when a seeker exists, standing still
+                                // without a path; without a seeker it walks straight to the player.
+                                if (!IsUsingPathfinding)
+                                {
+                                    moveVelocity = playerMovementDirection.normalized * moveSpeed; // 플레이어에게 가까워짐
+                                }
+                                else if (IsPathAvailable)
                                 {
                                     Vector2 moveDir = CurrentPathNode - transform.position;
 
