@@ -14,8 +14,8 @@ public class ScreenUVFollow : MonoBehaviour
     // Update is called once per frame
     public void Update()
     {
-        // The offset is object position plus camera position per axis, for example 2 and 5 give 7.
-        Material.SetFloat("_OffsetX", transform.position.x + Camera.main.transform.position.x);
-        Material.SetFloat("_OffsetY", transform.position.y + Camera.main.transform.position.y);
+        // The offset is object position minus camera position per axis, for example 7 and 5 give 2.
+        Material.SetFloat("_OffsetX", transform.position.x - Camera.main.transform.position.x);
+        Material.SetFloat("_OffsetY", transform.position.y - Camera.main.transform.position.y);
     }
 }
