@@ -346,6 +346,19 @@ public class Sephirite : NetworkBehaviour
 
         for (int i = 0; i < itemCount; i++)
         {
+            bool hasAnyItems = false;
+            foreach (var selector in availableItems.Values)
+            {
+                if (selector.HasItems())
+                {
+                    hasAnyItems = true;
+                    break;
+                }
+            }
+            if (!hasAnyItems)
+            {
+                break;
+            }
             int appearLimit = this.appearLimit;
             EItemRarity rarity;
             if (type == Type.TABLET_BOSS)
@@ -361,6 +374,10 @@ public class Sephirite : NetworkBehaviour
                     else
                     {
                         rarity = EItemRarity.Uncommon;
+                    }
+                    if (!availableItems.ContainsKey(rarity) || !availableItems[rarity].HasItems())
+                    {
+                        break;
                     }
                 }
                 else
