@@ -15,7 +15,7 @@ public class SephiriteSpawner : NetworkAreaProp, IRandomID {
         base.OnStartServer();
         foreach (KeyValuePair<int, NetworkConnectionToClient> item in NetworkServer.connections) {
             GameObject owner = null;
-            if(item.Value != null) {
+            if(item.Value != null && item.Value.identity != null) {
                 owner = item.Value.identity.gameObject;
             }
             int clientSeed = 0;
