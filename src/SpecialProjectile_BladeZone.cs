@@ -93,6 +93,11 @@ public class SpecialProjectile_BladeZone : ProjectileBase
 			// Restarting partway into the cycle varies the spacing between effects.
 			bladeZoneFxSpawnTimer.Ratio = Random.Range(0f, bladeZoneFxOnCycleRandomRatio);
 		}
+
+		if (isClient && bladeZoneFxSlashSpawnTimer.Update(Time.deltaTime) && (bool)bladeZoneFxSlashPrefab)
+		{
+			CreateSlashFx();
+		}
 	}
 
 	private void CreateSlashFx()
@@ -187,7 +192,7 @@ public class SpecialProjectile_BladeZone : ProjectileBase
 			{
 				damageInstance.SetCustomColor(true, chaosDamageColor);
 			}
-			if (combatBehaviour.ApplyDamage(damageInstance) == EHitResult.Failed)
+			if (combatBehaviour.ApplyDamage(damageInstance) == EApplyDamageResult.Success)
 			{
 				onAttack?.Invoke(combatBehaviour, damageInstance, this);
 				flag = true;
@@ -259,6 +264,7 @@ public class SpecialProjectile_BladeZone : ProjectileBase
     public override void OnSpawn()
 	{
 		attackedInSwing.Clear();
+		attackedCount = 0;
 		bladeZoneAttackTimer.SetTimer(0f);
 	}
 
