@@ -124,6 +124,7 @@ public class SpecialProjectile_WoundExplosion : ProjectileBase
         // Pooled objects are reused, so the per-spawn hit list and timer reset here.
         attackedInSwing.Clear();
         durationTimer.SetTimer(0f);
+        explode = false;
     }
 
     public override void OnSpawnFinalized()
