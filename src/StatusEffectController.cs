@@ -41,9 +41,13 @@ public class StatusEffectController : MonoBehaviour
     // Start is called before the first frame update
     private void Start()
     {
+        if (statusEffectContainer)
+            return;
+
         var go = new GameObject("SEC");
         statusEffectContainer = go.transform;
         statusEffectContainer.SetParent(transform);
+        statusEffectContainer.localPosition = Vector3.zero;
         statusEffectContainer.localEulerAngles = Vector3.zero;
     }
 
@@ -68,6 +72,9 @@ public class StatusEffectController : MonoBehaviour
                 // Keeps stuckCounter matched with the increment done when a stun was added.
                 if (item.controlType == EStatusEffectControlType.Stun)
                     stuckCounter--;
+
+                if (activated[item].IsActivated)
+                    activated[item].Deactivate();
 
                 activated.Remove(item);
             }
@@ -112,6 +119,9 @@ public class StatusEffectController : MonoBehaviour
             ).Compile()();
 
         effectClass.Initialize(unitAvatar);
+
+        if (!statusEffectContainer)
+            Start();
 
         if (statusEffectContainer)
         {
