@@ -696,7 +696,7 @@ public class StoneTablet : NetworkBehaviour {
               humanReadable.Add(new HumanReadableAddition("Y_MINUS", textMetadata[1]));
               break;
             case 3:
-              for(int y = originPos.y; y < height; y++) {
+              for(int y = originPos.y + 1; y < height; y++) {
                 metadatas.Add(new AdditionMetadata(new ItemPosition(originPos.x, y), textMetadata[1]));
               }
               humanReadable.Add(new HumanReadableAddition("Y_PLUS", textMetadata[1]));
@@ -718,7 +718,7 @@ public class StoneTablet : NetworkBehaviour {
               humanReadable.Add(new HumanReadableAddition("X_PLUS", textMetadata[1]));
               break;
             case 1:
-              for(int y = originPos.y; y < height; y++) {
+              for(int y = originPos.y + 1; y < height; y++) {
                 metadatas.Add(new AdditionMetadata(new ItemPosition(originPos.x, y), textMetadata[1]));
               }
               humanReadable.Add(new HumanReadableAddition("Y_PLUS", textMetadata[1]));
@@ -734,7 +734,7 @@ public class StoneTablet : NetworkBehaviour {
         case "Y_PLUS":
           switch(rotation) {
             case 0:
-              for(int y = originPos.y; y < height; y++) {
+              for(int y = originPos.y + 1; y < height; y++) {
                 metadatas.Add(new AdditionMetadata(new ItemPosition(originPos.x, y), textMetadata[1]));
               }
               humanReadable.Add(new HumanReadableAddition("Y_PLUS", textMetadata[1]));
@@ -768,7 +768,7 @@ public class StoneTablet : NetworkBehaviour {
               humanReadable.Add(new HumanReadableAddition("Y_MINUS", textMetadata[1]));
               break;
             case 2:
-              for(int y = originPos.y; y < height; y++) {
+              for(int y = originPos.y + 1; y < height; y++) {
                 metadatas.Add(new AdditionMetadata(new ItemPosition(originPos.x, y), textMetadata[1]));
               }
               humanReadable.Add(new HumanReadableAddition("Y_PLUS", textMetadata[1]));
