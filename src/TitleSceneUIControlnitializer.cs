@@ -325,7 +325,7 @@ public class TitleSceneUIControlnitializer : MonoBehaviour
 
         // Other startup panels may still be open. The wait is skipped while
         // SteamInvitation.waitForExternalConnect is set.
-        while (!SteamInvitation.waitForExternalConnect && (languagePanel.IsOpened || dataPanel.IsOpened || cloudSaveComparePanel.IsOpened || eaScreen.IsOpened))
+        while (!SteamInvitation.waitForExternalConnect && (languagePanel.IsOpened || dataPanel.IsOpened || cloudSaveComparePanel.IsOpened || (eaScreen && eaScreen.IsOpened)))
         {
             await UniTask.Delay(100, false, PlayerLoopTiming.Update);
         }
