@@ -215,7 +215,7 @@ public class TopdownParticleRigidbody : MonoBehaviour
         {
             for (int i = 0; i < verticalRayCount; i++)
             {
-                var hit = Physics2D.Raycast(transform.position + new Vector3(GetSlicedBound(movementColliderRadius, i, verticalRayCount), -movementColliderRadius), Vector2.up, move.y, layer);
+                var hit = Physics2D.Raycast(transform.position + new Vector3(GetSlicedBound(movementColliderRadius, i, verticalRayCount), -movementColliderRadius), Vector2.down, -move.y, layer);
                 if (hit)
                 {
                     isContactY = true;
@@ -248,7 +248,7 @@ public class TopdownParticleRigidbody : MonoBehaviour
         {
             for (int i = 0; i < horizontalRayCount; i++)
             {
-                var hit = Physics2D.Raycast((Vector3)transform.position + new Vector3(-movementColliderRadius, GetSlicedBound(movementColliderRadius, i, horizontalRayCount)), Vector2.right, move.x, layer);
+                var hit = Physics2D.Raycast((Vector3)transform.position + new Vector3(-movementColliderRadius, GetSlicedBound(movementColliderRadius, i, horizontalRayCount)), Vector2.left, -move.x, layer);
                 if (hit)
                 {
                     isContactX = true;
