@@ -25,9 +25,9 @@ public class Totem_Bullet : BreakableProp
             // 如果开始射击，则按间隔发射子弹
             if (bulletFireTimer.Update(Time.deltaTime))
             {
-                // Each volley fires three bullets, spaced by 360/bulletCount degrees. With the
-                // default of 2 this means 0, 180 and 360 degrees, so the first and third overlap.
-                for(int i = 0; i < 3; i ++)
+                // Each volley fires bulletCount bullets, spaced by 360/bulletCount degrees. With the
+                // default of 2 this means 0 and 180 degrees.
+                for(int i = 0; i < bulletCount; i ++)
                 {
                     Vector3 aimVector = BratavexUtility.GetVector3FromAngle(360f / bulletCount * i + fireAngle);
                     Bullet.Pool.Spawn(bulletPrefab, transform.position, false, EDamageFromType.None, null, damage, 0, 0f, owner, owner.GetHostileFactionLayers(EDamageFromType.None),
