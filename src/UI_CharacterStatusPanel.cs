@@ -713,8 +713,8 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 		cachedItemReddots = null;
 		cachedItemIconCanvases = null;
 		defaultSelectable = null;
-		// The set panel's select handlers are cleared here and set again only by Connect, so a
-		// storage rebuild alone leaves them unset.
+		// The set panel's select handlers are cleared here and set again by Connect or by a
+		// storage rebuild.
 		UI_BratavexSelectable setEffectSelectable = setEffectPanel.GetComponent<UI_BratavexSelectable>();
 		setEffectSelectable.OnSelected = null;
 		setEffectSelectable.OnDeselected = null;
@@ -1280,6 +1280,15 @@ public partial class UI_CharacterStatusPanel : UIBase, IUIPlayerSettable
 	{
 		CreateItemIcons(playerAvatar.Inventory.Width, playerAvatar.Inventory.GetHeight(newStorage), newStorage);
 		UpdateInventorySize(playerAvatar.Inventory.Width, playerAvatar.Inventory.GetHeight(newStorage), playerAvatar.Inventory.numberOfPotionStorage);
+		UI_BratavexSelectable setEffectSelectable = setEffectPanel.GetComponent<UI_BratavexSelectable>();
+		setEffectSelectable.OnSelected = delegate
+		{
+			isSetEffectSelected = true;
+		};
+		setEffectSelectable.OnDeselected = delegate
+		{
+			isSetEffectSelected = false;
+		};
 	}
 
 	private void HandleInventoryClear()
