@@ -60,10 +60,11 @@ public class UI_ConversationChoicePanel : UIBase
 
 			icons.Add(icon);
 		}
-		if(icons.Count > 0)
+		var firstActiveIcon = icons.Find(i => i.gameObject.activeSelf);
+		if(firstActiveIcon != null)
         {
-			// The first icon becomes the default selection, even when it is inactive.
-			defaultSelectable = icons[0].gameObject;
+			// The first active icon becomes the default selection.
+			defaultSelectable = firstActiveIcon.gameObject;
 		}
 	}
 
