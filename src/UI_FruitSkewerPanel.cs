@@ -254,8 +254,8 @@ public class UI_FruitSkewerPanel : UIBase, IUIPlayerSettable
             int value = SaveManager.Current.GetInt($"FruitSkewer_Fruit{i}_Value", 0);
 
             // A category can still be known to the database but have no icon, and AddFruit would
-            // then throw on the dictionary lookup.
-            if (ItemDatabase.FindItemCategory(category) != null)
+            // then throw on the dictionary lookup, so only categories with an icon are restored.
+            if (categorySelectedCount.ContainsKey(category))
             {
                 AddFruit(category, value, true);
             }
