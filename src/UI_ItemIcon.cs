@@ -38,6 +38,8 @@ public class UI_ItemIcon : UIBase, ISelectHandler, IDeselectHandler, IUITooltipO
   public Sprite rareBGSpriteDual;
   public Sprite legendBGSpriteDual;
   private Sprite defaultBGSprite;
+  private bool isUnknown;
+  private bool showTooltipBeforeUnknown;
 
   [Header("Favorite Icon")]
   public GameObject favoriteIcon;
@@ -181,6 +183,11 @@ public class UI_ItemIcon : UIBase, ISelectHandler, IDeselectHandler, IUITooltipO
   /// </summary>
   public void SetItemToUnkown(Sprite unknownItemSprite)
   {
+    if (!isUnknown)
+    {
+      showTooltipBeforeUnknown = showTooltip;
+      isUnknown = true;
+    }
     showTooltip = false;
     iconImage.sprite = unknownItemSprite;
 
@@ -210,6 +217,12 @@ public class UI_ItemIcon : UIBase, ISelectHandler, IDeselectHandler, IUITooltipO
     // Cleared first so sub icons left from an earlier charm vanish when the new item has fewer.
     ClearSubIcons();
 
+    if (isUnknown)
+    {
+      showTooltip = showTooltipBeforeUnknown;
+      isUnknown = false;
+    }
+
     Item = item;
 
     OnClick = onClick;
@@ -229,6 +242,7 @@ public class UI_ItemIcon : UIBase, ISelectHandler, IDeselectHandler, IUITooltipO
         for (int i = 0; i < ResourceCharm.GetSubIconCount(); i++)
         {
           subIconImages[i].sprite = ResourceCharm.GetSubIconImage(new ItemPosition(0, 0), false, i);
+          subIconImages[i].enabled = true;
           subIconImages[i].rectTransform.anchoredPosition = ResourceCharm.GetSubIconImageOffset(i);
         }
       }
@@ -313,7 +327,7 @@ public class UI_ItemIcon : UIBase, ISelectHandler, IDeselectHandler, IUITooltipO
       return;
     }
 
-    ItemEntity entity = ItemDatabase.FindItemById(Item.entityID);
+    ItemEntity entity = unknown ? null : ItemDatabase.FindItemById(Item.entityID);
 
     if (!unknown && entity && entity.type == EItemType.StoneTablet == true)
     {
