@@ -697,7 +697,8 @@ public class UI_MultiplayerPanel : UIBase, IUIPlayerSettable
 		this.searchLobbyGroup.SetActive(false);
 		this.createLobbyGroup.SetActive(false);
 		this.enteredLobbyGroup.SetActive(true);
-		this.roomCodeText.text = arg0.ToString();
+		this.roomCode = arg0.ToString();
+		this.UpdateRoomCode(this.isRoomCodeHide);
 		this.roomNameText.text = arg0.Name;
 		foreach (LobbyMemberData lobbyMemberData in arg0.Members)
 		{
