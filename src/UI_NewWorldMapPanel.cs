@@ -376,11 +376,14 @@ public class UI_NewWorldMapPanel : UIBase, IUIPlayerSettable
 
                     foreach (var neighborFloorID in data.connectionToOtherFloors)
                     {
-                        // Indexers here throw if a connected floor was never generated or is
-                        // hidden with no element; the surrounding catch logs it and leaves later
-                        // neighbours unset.
-                        var neighborFloorNode = DungeonManager.Instance.generatedFloors[neighborFloorID];
-                        floorElements[neighborFloorID].SetInteractable(true);
+                        // A connected floor that was never generated or is hidden with no element
+                        // is skipped, so later neighbours are still set.
+                        if (!DungeonManager.Instance.generatedFloors.TryGetValue(neighborFloorID, out var neighborFloorNode)
+                            || !floorElements.TryGetValue(neighborFloorID, out var neighborElementToEnable))
+                        {
+                            continue;
+                        }
+                        neighborElementToEnable.SetInteractable(true);
 
                         if (floorElements.TryGetValue(guid, out var currentFloorElement2) && floorElements.TryGetValue(neighborFloorID, out var neighborFloorElement))
                         {
