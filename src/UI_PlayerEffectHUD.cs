@@ -32,6 +32,19 @@ public class UI_PlayerEffectHUD : UIBase, IUIPlayerSettable
 
 	public void Disconnect()
 	{
+		foreach (UI_EffectHUD_Basic hud in instantiatedHUDs.Values)
+		{
+			if (hud)
+			{
+				Destroy(hud.gameObject);
+			}
+		}
+
+		instantiatedHUDs.Clear();
+		instantiatedBoons.Clear();
+		instantiatedConditions.Clear();
+		RefreshBoonAndConditionZone();
+
 		if (!playerAvatar)
 		{
 			return;
