@@ -179,6 +179,7 @@ public class UI_ResultInventoryIcon : UIBase,
         // Resets the disabled state and warning on each refresh, so they only show when the new
         // state calls for them.
         isDisabled = false;
+        iconImage.rectTransform.localEulerAngles = new Vector3(0f, 0f, 0f);
         if (warningImage)
         {
             warningImage.gameObject.SetActive(false);
