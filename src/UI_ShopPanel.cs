@@ -292,7 +292,7 @@ public class UI_ShopPanel : UIBase
             // The picked icon's coordinates are looked up in Shop. A picked item that is not in
             // the shop is ignored.
             NewItemOwnInstance item = Shop.FindItem(current.CurrentPickedUp.X, current.CurrentPickedUp.Y);
-            if (item == null)
+            if (item == null || current.CurrentPickedUp.Inventory != Shop)
             {
                 return;
             }
@@ -387,7 +387,7 @@ public class UI_ShopPanel : UIBase
 
     public void BuyFromShop(sbyte shopX, sbyte shopY, sbyte buyerX, sbyte buyerY)
     {
-        if (canSell == false)
+        if (canBuy == false)
         {
             UIManager.Instance.GetElement<UI_SystemMessage>().Open(buyNotAllowedText.ToString());
             return;
@@ -513,7 +513,7 @@ public class UI_ShopPanel : UIBase
 
     public void SellToShopDraggable(int instanceId, int entityId, sbyte quantity)
     {
-        if (canBuy == false)
+        if (canSell == false)
         {
             UIManager.Instance.GetElement<UI_SystemMessage>().Open(sellNotAllowedText.ToString());
             return;
@@ -579,7 +579,7 @@ public class UI_ShopPanel : UIBase
 
     public void SellToShop(sbyte buyerX, sbyte buyerY)
     {
-        if (canBuy == false)
+        if (canSell == false)
         {
             UIManager.Instance.GetElement<UI_SystemMessage>().Open(sellNotAllowedText.ToString());
             return;
@@ -939,7 +939,7 @@ public class UI_ShopPanel : UIBase
     /// </summary>
     public void BuyReplenishmentItem(UnitAI_NewBasic shop, int idx, int buyerX, int buyerY)
     {
-        if (canSell == false)
+        if (canBuy == false)
         {
             UIManager.Instance.GetElement<UI_SystemMessage>().Open(buyNotAllowedText.ToString());
             return;
