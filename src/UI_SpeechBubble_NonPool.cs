@@ -105,7 +105,7 @@ public class UI_SpeechBubble_NonPool : MonoBehaviour
 
     private void Start()
     {
-        point.gameObject.SetActive(value: true);
+        point.gameObject.SetActive(originalHasPoint);
         if (LocalizationManager.Instance.CurrentLanguage == "en-US")
         {
             typewriter.SetTypewriterSpeed(3f);
