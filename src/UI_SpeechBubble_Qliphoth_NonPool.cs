@@ -42,7 +42,7 @@ public class UI_SpeechBubble_Qliphoth_NonPool : UI_SpeechBubble_NonPool
             float num = image2.color.a;
             // Movement scales with alpha, so shadows slow down as they fade.
             image2.rectTransform.anchoredPosition += createdShadowMovements[image2] * Time.deltaTime * shadowMovementSpeed * num;
-            if (color.a <= 0f)
+            if (((Color32)color).a == 0)
             {
                 createdShadowImages.Remove(image2);
                 createdShadowMovements.Remove(image2);
