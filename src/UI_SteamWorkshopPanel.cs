@@ -68,9 +68,8 @@ public class UI_SteamWorkshopPanel : UIBase
                         string metadataPath = Path.Combine(
                             modFolderPath, "metadata.json");
 
-                        // Looks for "Thumbnail.png" while UploadButton looks for "thumbnail.png";
-                        // on a case-sensitive file system only one of the two names can match.
-                        FileInfo fileInfo = new FileInfo(Path.Combine(uploadPath, "Thumbnail.png"));
+                        // Looks for "thumbnail.png", the same name UploadButton looks for.
+                        FileInfo fileInfo = new FileInfo(Path.Combine(uploadPath, "thumbnail.png"));
 
                         if (File.Exists(metadataPath) && fileInfo.Exists)
                         {
@@ -272,8 +271,18 @@ public class UI_SteamWorkshopPanel : UIBase
                         return;
                     }
                     
-                    WorkshopMetadata metadata = JsonUtility.FromJson<WorkshopMetadata>(
-                        File.ReadAllText(metadataPath));
+                    WorkshopMetadata metadata;
+                    try
+                    {
+                        metadata = JsonUtility.FromJson<WorkshopMetadata>(
+                            File.ReadAllText(metadataPath));
+                    }
+                    catch (System.Exception)
+                    {
+                        isUploadProgresing = false;
+                        UIManager.Instance.GetElement<UI_MessageBoxHolder>().OpenYes("Upload Fail : metadata.json is invalid", null);
+                        return;
+                    }
 
                     // Every upload, new or updated, is sent as Private; the content is the whole
                     // Mod folder and the preview is the thumbnail file.
