@@ -168,8 +168,8 @@ public class UI_StoneTabletAppliedFrame : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the criteria image immediately without setting its flag. If the image was fully
-    /// transparent, Update sees the flag as false and hides it again on the next frame.
+    /// Shows the criteria image immediately at 0.7 alpha without setting its flag, so Update sees
+    /// the flag as false and fades it out again.
     /// </summary>
     public void FailCriteria(StoneTablet.CriteriaType type)
     {
@@ -180,10 +180,12 @@ public class UI_StoneTabletAppliedFrame : MonoBehaviour
                 break;
 
             case StoneTablet.CriteriaType.OnlyCharm:
+                criteriaCharmImage.color = new Color(criteriaCharmImage.color.r, criteriaCharmImage.color.g, criteriaCharmImage.color.b, 0.7f);
                 criteriaCharmImage.gameObject.SetActive(true);
                 break;
 
             case StoneTablet.CriteriaType.Placed:
+                criteriaPlacedImage.color = new Color(criteriaPlacedImage.color.r, criteriaPlacedImage.color.g, criteriaPlacedImage.color.b, 0.7f);
                 criteriaPlacedImage.gameObject.SetActive(true);
                 break;
 
