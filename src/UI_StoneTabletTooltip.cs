@@ -205,17 +205,17 @@ public class UI_StoneTabletTooltip : UI_BaseTooltip, IUIPlayerSettable
                     gw = avatar.Inventory.Width;
                     gh = avatar.Inventory.Height;
                 }
-                // Effects are parsed before the condition query here, so a PLACED criterion moves
-                // center only for the icon, not for effect positions.
-                foreach (var addition in StoneTablet.ParseQuery(nioi.StoneTablet.query, gw, gh, gw * gh, center, rot, out readableCriteria))
-                {
-                    // Add throws if the query yields two additions at the same position.
-                    effects.Add(addition.position, new StoneTablet.AdditionEffectData(addition));
-                }
+                // The condition query goes first, so a PLACED cell becomes the center the effect
+                // query is parsed around.
                 foreach (var addition in StoneTablet.ParseQuery(nioi.StoneTablet.conditionQuery, gw, gh, gw * gh, center, rot, out readableCriteria))
                 {
                     criteria.Add(addition.position, new StoneTablet.AdditionCriteriaData(addition));
                     if (addition.value == "PLACED") center = addition.position;
+                }
+                foreach (var addition in StoneTablet.ParseQuery(nioi.StoneTablet.query, gw, gh, gw * gh, center, rot, out _))
+                {
+                    // Add throws if the query yields two additions at the same position.
+                    effects.Add(addition.position, new StoneTablet.AdditionEffectData(addition));
                 }
             }
             else
@@ -241,14 +241,14 @@ public class UI_StoneTabletTooltip : UI_BaseTooltip, IUIPlayerSettable
                     gw = avatar.Inventory.Width;
                     gh = avatar.Inventory.Height;
                 }
-                foreach (var addition in StoneTablet.ParseQuery(stonetablet.query, gw, gh, gw * gh, center, rot, out readableCriteria))
-                {
-                    effects.Add(addition.position, new StoneTablet.AdditionEffectData(addition));
-                }
                 foreach (var addition in StoneTablet.ParseQuery(stonetablet.conditionQuery, gw, gh, gw * gh, center, rot, out readableCriteria))
                 {
                     criteria.Add(addition.position, new StoneTablet.AdditionCriteriaData(addition));
                     if (addition.value == "PLACED") center = addition.position;
+                }
+                foreach (var addition in StoneTablet.ParseQuery(stonetablet.query, gw, gh, gw * gh, center, rot, out _))
+                {
+                    effects.Add(addition.position, new StoneTablet.AdditionEffectData(addition));
                 }
             }
 
