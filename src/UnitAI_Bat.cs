@@ -67,7 +67,7 @@ public class UnitAI_Bat : UnitAI_NewBasic
             return;
         }
 
-        if(!randomPatrol && randomPatrolStartTimer.Update(Time.deltaTime))
+        if(!randomPatrol && randomPatrolStartTimer.Update(Time.deltaTime * (tryAttackTimer.Check() ? 1 : 4)))
         {
             if (Avatar.NetworkLeader)
             {
@@ -166,7 +166,7 @@ public class UnitAI_Bat : UnitAI_NewBasic
             {
                 // While the attack is charging, idle drift restarts four times faster than in
                 // peaceful state.
-                if (randomPatrolStartTimer.Update(Time.deltaTime * 4))
+                if (randomPatrolStartTimer.Update(0))
                 {
                     Avatar.Move(Random.insideUnitCircle);
                     randomPatrol = true;
