@@ -118,6 +118,7 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
         {
             StopCoroutine(attackCoroutine);
             attackCoroutine = null;
+            Avatar.steeringSpeed = 1;
         }
     }
 
@@ -282,9 +283,8 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
                 }
 
                 // The fan is searched toward the target only if no free dash direction was found
-                // away from it; after a successful dash the loop goes on, and the list has been
-                // emptied by then.
-                if (!hasPath) break;
+                // away from it; the search ends after a successful dash.
+                if (hasPath) break;
             }
         }
     }
