@@ -1148,9 +1148,8 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
                 initList.Add(new ItemMetadata(ItemDatabase.GenerateInstanceID(seed), metadata.entityID, metadata.quantity));
             }
 
-            // startingItems are added as passed. initList, with freshly generated instance IDs, is
-            // built and not used.
-            Avatar.Inventory.AddItems(startingItems);
+            // initList carries the starting items with freshly generated instance IDs.
+            Avatar.Inventory.AddItems(initList.ToArray());
         }
     }
 
@@ -1275,8 +1274,8 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
                 }
                         
                 if (!resource.isWeaponRelatedCharm ||
-                    (resource.relatedWeapon == weaponController.currentWeapon.weaponType &&
-                     weaponController.currentWeapon))
+                    (weaponController.currentWeapon &&
+                     resource.relatedWeapon == weaponController.currentWeapon.weaponType))
                 {
                     // 상점에 이미 판매중인 부적은 거름
                     if (!CurrentSelling || 
@@ -1382,6 +1381,7 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
                     int maxTry = 10000;
                     // Random probes for a tablet of the rolled rarity, up to 10000 times. If none
                     // is found, the slot stays empty and len does not advance.
+                    if (validList.Count == 0) break;
                     do
                     {
                         int allocateSlot = validList.GetElementAt(seed.Next(0, validList.Count));
@@ -1487,6 +1487,7 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
                 int maxTry = 10000;
                 // Random probing with a cap, as in the client reroll. A miss after 10000 probes
                 // leaves that slot out of the list.
+                if (validList.Count == 0) break;
                 do
                 {
                     int allocateSlot = validList.GetElementAt(itemSeed.Next(0, validList.Count));
@@ -1541,6 +1542,7 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
 
                     ItemEntity foundItem = null;
                     int maxTry = 10000;
+                    if (validList.Count == 0) break;
                     do
                     {
                         int allocateSlot = validList.GetElementAt(itemSeed.Next(0, validList.Count));
