@@ -84,7 +84,7 @@ public class UnitAI_OinkShaman : UnitAI_NewBasic
         {
             currentMovementType = EApproachMovementType.Closer;
         }
-        else
+        else if (currentMovementType != EApproachMovementType.Closer)
         {
             currentMovementType = EApproachMovementType.None;
         }
