@@ -569,10 +569,19 @@ public class UnitAI_PantherRogueKing : UnitAI_BossBasic
         pattern = null;
     }
     /// <summary>
-    /// Relies on pantherEnvironment being set; only reached in hard mode.
+    /// Without pantherEnvironment only the king's own spread is thrown; only reached in hard mode.
     /// </summary>
     private IEnumerator CloneDaggerSpreadPatternCoroutine()
     {
+        if (!pantherEnvironment)
+        {
+            king.DaggerSpread();
+            yield return null;
+            state = State.None;
+            pattern = null;
+            yield break;
+        }
+
         Vector2 cloneAreaPos = (Vector2)pantherEnvironment.transform.position + pantherEnvironment.cloneShurikenCloneAreaOffset + UnityEngine.Random.insideUnitCircle.normalized * pantherEnvironment.cloneShurikenCloneAreaRadius;
         PantherRogueKingShadow shadow1 = king.CreateShadow(cloneAreaPos);
 
