@@ -462,7 +462,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
                 {
                     // This runs only when a critical chance exists. For a hit with no attacker,
                     // the chance stays at damage.criticalChancePercent.
-                    var isExecutionAttack = attacker.GetCustomStat(ECustomStat.EXECUTION) > 0;
+                    var isExecutionAttack = attacker && attacker.GetCustomStat(ECustomStat.EXECUTION) > 0;
 
                     //리더가 크리티컬 스탯을 갖고 있을시 리더 스탯 적용
                     if(followerCritical > 0) {
