@@ -637,7 +637,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
 
         Networkhp = hp + healAmount;
 
-        if (hp > MaxHp)
+        if (!allowOverHeal && hp > MaxHp)
         {
             Networkhp = MaxHp;
         }
