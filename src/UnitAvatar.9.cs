@@ -32,11 +32,17 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
             return;
         }
 
+        bool potionStorageCheck = false;
+
         //물약 창고 체크
         if (!result.error && newItemOwnInstance.Entity.type == EItemType.Potion && Inventory.numberOfPotionStorage > 0)
         {
             ItemAdditionCheckResult potionStorageCheckResult = Inventory.CanAddPotionStorage(entity, 1);
-            if (potionStorageCheckResult == ItemAdditionCheckResult.LimitQuantity)
+            if (potionStorageCheckResult == ItemAdditionCheckResult.Success || potionStorageCheckResult == ItemAdditionCheckResult.Success_Stack)
+            {
+                potionStorageCheck = true;
+            }
+            else if (potionStorageCheckResult == ItemAdditionCheckResult.LimitQuantity)
             {
                 RestoreFailedItem(newItemOwnInstance.Entity, potionStorageCheckResult, ref result);
             }
@@ -96,7 +102,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
             }
         }
 
-        if (!result.error && !defaultAdditionCheck)
+        if (!result.error && !defaultAdditionCheck && !potionStorageCheck)
         {
             //풀, 1스택 체크
             if (defaultAdditionCheckResult == ItemAdditionCheckResult.Full)
