@@ -195,8 +195,8 @@ public class Unit_BabaMerchant : UnitAvatar
 
                 ret.Add(new FSMTransitionMetadata("WINDMILL_FIRE_LOOP", "WINDMILL_FIRE_END", new FSMTransitionCriteria(() => {
                     // The loop ends only once Update on the server has found every windmill bullet
-                    // dead and cleared the list.
-                    return windmillBulletList.Count == 0;
+                    // dead and cleared the list. Clients end it when RpcEndWindmill clears the flag.
+                    return isServer ? windmillBulletList.Count == 0 : !windmillAcivate;
                 }), false));
 
                 ret.Add(new FSMTransitionMetadata("WINDMILL_FIRE_END", "IDLE", new FSMTransitionCriteria(() => {
