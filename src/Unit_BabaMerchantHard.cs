@@ -360,6 +360,7 @@ public class Unit_BabaMerchantHard : UnitAvatar
 		Networkstate = EState.Idle;
 		rotateLaserTimer.SetTimer(0);
 		NetworklaserAngle = 0;
+		NetworklaserPhase = 0;
 	}
 	
 	protected override void OnRpcCancelCurrentAction()
