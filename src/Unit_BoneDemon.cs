@@ -234,6 +234,8 @@ public class Unit_BoneDemon : UnitAvatar
 		// vertical axis.
 		float randomAngle = Random.Range(45f, 135f) * Mathf.Sign(Random.Range(-1f, 1f));
 
+		RpcCreateRemoteFireWarning(targetPosition, randomAngle);
+
 		yield return new WaitForSeconds(0.2f);
 
 		// The strike starts 20 units out along that angle and travels to targetPosition.
