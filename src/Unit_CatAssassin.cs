@@ -265,9 +265,9 @@ public class Unit_CatAssassin : UnitAvatar
 
 	public void BeginFireAnimation()
 	{
-		// Fires only when the phase is None; a phase of Ready, Fire or EndOfAttack skips the
+		// Fires only when the phase is None or Ready; a phase of Fire or EndOfAttack skips the
 		// throw. EndFireAnimation moves Fire to EndOfAttack.
-		if (attackPhase == EMonsterAttackPhase.None)
+		if (attackPhase == EMonsterAttackPhase.None || attackPhase == EMonsterAttackPhase.Ready)
 		{
 			attackPhase = EMonsterAttackPhase.Fire;
 			if (isServer)
