@@ -163,10 +163,14 @@ public class Unit_Doctor : UnitAvatar
                     continue;}
                 Hitbox hitbox = cachedHits[i].transform.GetComponent<Hitbox>();
                 CombatBehaviour behaviour = hitbox != null ? hitbox.GetCombatBehaviour(0) : null;
-                // The doctor never heals itself; other doctors are healed here regardless of
-                // isIgnoreOtherDoctor.
+                // The doctor never heals itself; other doctors are skipped when
+                // isIgnoreOtherDoctor is set.
                 if (behaviour && behaviour != this) {
                     if (behaviour is UnitAvatar unit) {
+                        if (isIgnoreOtherDoctor && unit is Unit_Doctor) {
+                            continue;
+                        }
+
                         if (isIgnoreLeader && NetworkLeader
                             && unit == NetworkLeader) {
                             continue;
