@@ -238,7 +238,7 @@ public class Unit_DuckSmith : UnitAvatar
             return;
         }
         // Fires only once per attack, from the Ready phase set by StartAttack.
-        if (attackPhase == EMonsterAttackPhase.None) {
+        if (attackPhase == EMonsterAttackPhase.Ready) {
             attackPhase = EMonsterAttackPhase.Fire;
             switch (curAttackIndex) {
                 case 0:
