@@ -275,6 +275,7 @@ public class Unit_FanaticBuffer : UnitAvatar
 		RpcEndBuff();
 		// Resetting the delay ratio makes the next cycle wait the full charge time again.
 		buffDelayTimer.Ratio = 0f;
+		buffActiveTimer.Ratio = 0f;
 	}
 
 	private void BuffTarget_OnDie(DamageInstance obj)
