@@ -193,12 +193,12 @@ public class Unit_FanaticDemonBoomerang : UnitAvatar
 	{
 		// Movement is applied only while airborne; on the ground the boss keeps the incoming
 		// velocity unchanged.
-		Vector3 b = new Vector3(0f, 0f);
+		Vector3 b = currentVelocity;
 		if (isJumpUp)
 		{
 			b = base.MoveUpdate(currentVelocity);
 		}
-		return currentVelocity + b;
+		return b;
 	}
 
 	public void StartAttack()
