@@ -128,6 +128,7 @@ public class Unit_FanaticDemonSamurai : UnitAvatar
 	{
 		base.OnRpcCancelCurrentAction();
 		steeringSpeed = 1f;
+		TopdownActor.bodyRenderer.enabled = true;
 		if ((bool)attackWarningObject)
 		{
 			attackWarningObject.Despawn();
