@@ -517,8 +517,8 @@ public class Unit_GargoyleSoldier : UnitAvatar
     public void BeginFireAnimation()
     {
         // The attack fires only once per attack. A repeated animation event finds the phase is no
-        // longer None and does nothing.
-        if (attackPhase == EMonsterAttackPhase.None)
+        // longer None or Ready and does nothing.
+        if (attackPhase == EMonsterAttackPhase.None || attackPhase == EMonsterAttackPhase.Ready)
         {
             attackPhase = EMonsterAttackPhase.Fire;
 
@@ -541,7 +541,7 @@ public class Unit_GargoyleSoldier : UnitAvatar
 
     public void FireShockwaveAnimation()
     {
-        if (attackPhase == EMonsterAttackPhase.None)
+        if (attackPhase == EMonsterAttackPhase.None || attackPhase == EMonsterAttackPhase.Ready)
         {
             attackPhase = EMonsterAttackPhase.Fire;
 
