@@ -177,7 +177,7 @@ public class Unit_GolemBall : UnitAvatar
                         currentChargedAttack = null;
                     }
                 }
-                else
+                else if (moved.magnitude >= 1f)
                     stopCheckTimer.SetTimer(0);
             }
             else
