@@ -20,32 +20,13 @@ public class Unit_LibraryDrone : UnitAvatar
     
     private Trigger hitFeedbackAttackFxAnimationTrigger = new Trigger();
     public Animator2D_Basic attackFxAnimator;
+    private bool attackFxTransitionSet;
     protected override void OnDrawGizmos()
     {
         base.OnDrawGizmos();
         
         if(fireData && attackPoint)
             fireData.DrawGizmos(attackPoint.position);
-        
-        // The effect animator follows the actor's animator. It enters ATTACK when the actor does,
-        // leaves it unconditionally, and is reset to IDLE by hit feedback.
-        attackFxAnimator.SetTransition(new List<FSMTransitionMetadata>
-        {
-            new("IDLE", "ATTACK", new FSMTransitionCriteria(() =>
-            {
-                return TopdownActor.animator.CurrentStateName == "ATTACK";
-            })),
-
-            new("ATTACK", "IDLE", new FSMTransitionCriteria(() =>
-            {
-                return true;
-            }), true),
-
-            new("ANY", "IDLE", new FSMTransitionCriteria(() =>
-            {
-                return hitFeedbackAttackFxAnimationTrigger.IsTriggered();
-            }))
-        });
     }
     public override void OnStartServer()
     {
@@ -74,6 +55,30 @@ public class Unit_LibraryDrone : UnitAvatar
     protected override void Update()
     {
         base.Update();
+
+        if (!attackFxTransitionSet)
+        {
+            attackFxTransitionSet = true;
+            // The effect animator follows the actor's animator. It enters ATTACK when the actor does,
+            // leaves it unconditionally, and is reset to IDLE by hit feedback.
+            attackFxAnimator.SetTransition(new List<FSMTransitionMetadata>
+            {
+                new("IDLE", "ATTACK", new FSMTransitionCriteria(() =>
+                {
+                    return TopdownActor.animator.CurrentStateName == "ATTACK";
+                })),
+
+                new("ATTACK", "IDLE", new FSMTransitionCriteria(() =>
+                {
+                    return true;
+                }), true),
+
+                new("ANY", "IDLE", new FSMTransitionCriteria(() =>
+                {
+                    return hitFeedbackAttackFxAnimationTrigger.IsTriggered();
+                }))
+            });
+        }
 
         // The warning line follows the current aim each frame at a fixed length of 4 units. Aiming
         // at (10,0) from (2,0) draws from (2,0) to (6,0).
