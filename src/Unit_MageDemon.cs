@@ -66,6 +66,8 @@ public class Unit_MageDemon : UnitAvatar
     [ClientRpc]
     public void RpcCreateFxAndSound(Vector3 prevPos)
     {
+        TopdownActor.bodyRenderer.enabled = true;
+        TopdownActor.Shadow.SpriteRenderer.enabled = true;
         // 2. Fx
         if(blinkEndSoundEvent)
             blinkEndSoundEvent.Play();
@@ -169,7 +171,7 @@ public class Unit_MageDemon : UnitAvatar
         blinkTargetPosition = position;
 
         StartInvulnerable();
-        // The body is hidden on the server here. Clients run their own visibility.
+        // The body is hidden on the server here. Clients hide it in the blink begin Rpc.
         TopdownActor.bodyRenderer.enabled  = false;
         TopdownActor.Shadow.SpriteRenderer.enabled = false;
 
@@ -178,6 +180,8 @@ public class Unit_MageDemon : UnitAvatar
     [ClientRpc]
     public void RpcCreateBlinkBeginFxAndSound()
     {
+        TopdownActor.bodyRenderer.enabled  = false;
+        TopdownActor.Shadow.SpriteRenderer.enabled = false;
         SpriteFx.Pool.Spawn(blinkFxPrefab, transform.position).SetBodyYPos(TopdownActor.CenterYPos);
 
         if(blinkBeginSoundEvent)
