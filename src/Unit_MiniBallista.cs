@@ -111,6 +111,7 @@ public class Unit_MiniBallista : UnitAvatar
 
     public void Attack()
     {
+        IsAttackingServerside   = true;
         RpcAttack();
 
         var spawnYPos   = new Vector3(0f, TopdownActor.YPos);
