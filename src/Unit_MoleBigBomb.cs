@@ -459,6 +459,7 @@ public class Unit_MoleBigBomb : UnitAvatar, IHardPatternUnit
         // still active, so it is harmless to call them here for a pattern that is not running.
         BombPunchEndAnimation();
         TackleEndAnimation();
+        NetworkisTackleRunning = false;
         patternState = EPatternState.Idle;
         // This undoes the targetability drop from the missile climb. Without it the unit would
         // stay untargetable after a cancel during flight.
