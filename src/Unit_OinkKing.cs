@@ -127,8 +127,8 @@ public class Unit_OinkKing : UnitAvatar, IHardPatternUnit
                     {
                         backgroundGravityExplosion = false;
                         if (gravityBallExplosionWarning) gravityBallExplosionWarning = null;
+                        backgroundGravityExplosionTarget = null;
                     }
-                    backgroundGravityExplosionTarget = null;
                 }
             }
         }
@@ -279,6 +279,7 @@ public class Unit_OinkKing : UnitAvatar, IHardPatternUnit
         }
         CurrentAction = EAnimation.None;
         ClearGravityBall();
+        gravityBallGunIdx = -1;
     }
 
     protected override void OnRpcCancelCurrentAction()
