@@ -42,7 +42,7 @@ public class Unit_OinkWarrior : UnitAvatar
 
                 // Re-aims every frame at the current look position, so the telegraph follows the
                 // target until the swing.
-                attackDir = (((Vector3)CurrentLookingPosition) - transform.position).normalized;
+                attackDir = (((Vector3)CurrentLookingPosition) - transform.position).normalized * 3f;
 
                 float angle = BratavexUtility.GetAngleFromVector(attackDir);
 
