@@ -307,9 +307,9 @@ public class Unit_RootDemon : UnitAvatar, IHardPatternUnit
             {
                 if (roots[i].IsEyeOpened)
                 {
-                    // Open eyes are taken off the pending close list, so they stay open while the
-                    // random root also opens.
-                    prepareToEyeClosingRootList.Remove(i);
+                    // Open eyes are queued on the pending close list, so they close after the
+                    // delay while the random root opens.
+                    prepareToEyeClosingRootList.Add(i);
                 }
             }
 
