@@ -83,11 +83,11 @@ public class Unit_Striker : UnitAvatar
 	}
 
 	/// <summary>
-	/// Guarded on None so a repeated animation event spawns only one hit.
+	/// Guarded on Ready so a repeated animation event spawns only one hit.
 	/// </summary>
 	public void BeginRunAnimation()
 	{
-		if (base.attackPhase != EMonsterAttackPhase.None)
+		if (base.attackPhase != EMonsterAttackPhase.Ready)
 		{
 			return;
 		}
