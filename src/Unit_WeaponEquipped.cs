@@ -604,6 +604,7 @@ public class Unit_WeaponEquipped : UnitAvatar
                             meleeWarningTime,
                             0.5f,
                             AOEWarningFactory.HostileWarningColor);
+                        warningInstance = meleeWarning.GetComponent<UI_ObjectPoolable>();
                         break;
                     case AttackType.Range:
                         rangeWarning = AOEWarningFactory.CreateAoe_RangeAttackLine(
@@ -611,6 +612,7 @@ public class Unit_WeaponEquipped : UnitAvatar
                             transform.position + dir.normalized * rangeWarningDistance,
                             AOEWarningFactory.HostileWarningColor,
                             expectedReleaseTriggerTime);
+                        warningInstance = rangeWarning.GetComponent<UI_ObjectPoolable>();
                         break;
                 }
             }
