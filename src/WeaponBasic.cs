@@ -157,7 +157,7 @@ public class WeaponBasic : MonoBehaviour, IWeapon, ITooltip, IAimable
 	{
 		get
 		{
-			float baseValue = Mathf.Lerp(CalculatedMinimumDamage, CalculatedMaximumDamage, 0.5f);
+			float baseValue = Mathf.Lerp(MinimumDamage, MaximumDamage, 0.5f);
 			float bonus = baseValue * Avatar.GetCustomStat(ECustomStat.FinalWeaponDamage) / 100f;
 			return baseValue + bonus;
 		}
