@@ -127,6 +127,7 @@ public static class WeaponDatabase
         var enhancedIds = new HashSet<int>();
         foreach (var w in weaponDictionary.Values)
         {
+            if (w.enhanceFromId != -1) enhancedIds.Add(w.id);
             if (w.standardEnhancements == null) continue;
             foreach (var e in w.standardEnhancements)
             {
@@ -140,7 +141,7 @@ public static class WeaponDatabase
         {
             bool notAnyonesEnhancement = !enhancedIds.Contains(w.id);
             bool enabled = w.enabled;
-            bool hasEnhancementOption = false;
+            bool hasEnhancementOption = weaponEnhancementDictionary.ContainsKey(w.id);
             if (w.standardEnhancements != null && w.standardEnhancements.Count > 0)
             {
                 foreach (var e in w.standardEnhancements)
