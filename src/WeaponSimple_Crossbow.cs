@@ -608,7 +608,7 @@ public class WeaponSimple_Crossbow : WeaponSimple
 					addAmmoWhenCritiaclTimer = 0.2f;
 				}
 			}
-			if (electricDebuffPrefab != null && projectile.swingId == "ELECTRICARROW")
+			if (electricDebuffPrefab != null && (bool)projectile && projectile.swingId == "ELECTRICARROW")
 			{
 				UnitAvatar unitAvatar2 = victim as UnitAvatar;
 				if (unitAvatar2 != null)
