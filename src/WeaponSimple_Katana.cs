@@ -527,7 +527,7 @@ public class WeaponSimple_Katana : WeaponSimple
                             {
                                 // Returning here also skips the per-frame resets at the end of
                                 // LateUpdate for this frame.
-                                if (!CheckSpecialAttackAvailable(SpecialAttackCost, out _))
+                                if (!CheckSpecialAttackAvailable(isElectricChargeIssenAttack ? 0 : SpecialAttackCost, out _))
                                     return;
 
                                 float cooltime = sheathAttackTime;
