@@ -111,6 +111,7 @@ public class WeaponSimple_SwordAndShield : WeaponSimple
         }
         set
         {
+            _guardSweepEnabled = value;
             if (value)
             {
                 Networkowner.unitAvatar.SetEffectHUDFlash(GetWeaponHUDID());
@@ -183,12 +184,12 @@ public class WeaponSimple_SwordAndShield : WeaponSimple
         // Re-asserts the guard flag each frame while the guard button is held, so guard resumes
         // once the current swing ends (currentWeaponSwing == -1) rather than staying off after an
         // attack cleared it.
-        if (isGuardButtonDown && Networkowner.currentWeaponSwing == -1 && !Networkowner.animator.GetBool(AnimHashContainer.Instance.GuardHash))
+        if (isGuardAvailable && isGuardButtonDown && Networkowner.currentWeaponSwing == -1 && !Networkowner.animator.GetBool(AnimHashContainer.Instance.GuardHash))
         {
             Networkowner.SetAnimationBool(AnimHashContainer.Instance.GuardHash, value: true);
         }
-        // The getter reads _guardSweepEnabled, which is written only in RpcSetGuardSweep, so this
-        // reflects the value after that RPC has run on this instance.
+        // The getter reads _guardSweepEnabled, which the setter writes on the server and
+        // RpcSetGuardSweep writes on clients.
         if (GuardSweepEnabled)
         {
             // The guard sweep window lasts the 5 seconds set on guardSweepTimer; when it runs out
