@@ -115,8 +115,8 @@ public class WeaponSkill : MonoBehaviour
 	/// </summary>
 	public void Stuck()
 	{
-		EndWeaponSkillFireAnimation();
-		EndWeaponSkillAnimation();
+		DoEndWeaponSkillFireAnimation();
+		DoEndWeaponSkillAnimation();
 		StopAttack();
 		
 		OnStuck();
