@@ -136,8 +136,12 @@ public class WeaponSkillController : MonoBehaviour
     /// </summary>
     public void UnequipSkill(EquippedWeaponSkillInstance instance)
     {
-        // Removing a slot shifts later indices and does not reset CurrentSkillSlotIdx.
+        // Removing a slot shifts later indices; a selection past the end is cleared.
         skillSlot.Remove(instance);
+        if (CurrentSkillSlotIdx >= skillSlot.Count)
+        {
+            CurrentSkillSlotIdx = -1;
+        }
 
         OnRemovedSkill?.Invoke(instance);
 
