@@ -91,7 +91,6 @@ public class WeaponSkillSubAction_Block : WeaponSkillSubAction_MultipleAttack
 
     public override void StopSubActionInput()
     {
-        Weapon.Owner.animator.SetBool(AnimHashContainer.Instance.IsBlockingHash, false);
         if (Weapon.Avatar.isGuardEnabled)
         {
             // Ends the block at once when the minimum time has passed, otherwise buffers the stop.
@@ -103,6 +102,10 @@ public class WeaponSkillSubAction_Block : WeaponSkillSubAction_MultipleAttack
             {
                 stopBlockingBuffer = true;
             }
+        }
+        else
+        {
+            Weapon.Owner.animator.SetBool(AnimHashContainer.Instance.IsBlockingHash, false);
         }
     }
 
