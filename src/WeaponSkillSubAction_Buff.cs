@@ -121,6 +121,7 @@ public class WeaponSkillSubAction_Buff : WeaponSkillSubAction
 
         chargingTimer.Ratio = 0f;
         isCharging = true;
+        isChargingEnd = false;
         Weapon.Owner.animator.SetBool(ChargingAnimationHash, true);
 
         if (startChargeSoundEvent)
@@ -135,8 +136,7 @@ public class WeaponSkillSubAction_Buff : WeaponSkillSubAction
         
         if (isCharging)
         {
-            // isChargingEnd is never cleared again, so after the first release later charges skip
-            // the fill step and end on the stop timer.
+            // isChargingEnd is cleared again when the next charge starts.
             isChargingEnd = true;
         }
     }
@@ -206,8 +206,9 @@ public class WeaponSkillSubAction_Buff : WeaponSkillSubAction
             buffGetSoundEvent.Play();
         }
         
-        // Throws when the weapon is not a great sword, since greatSword is then null.
-        greatSword.UseRageValue();
+        // greatSword is null when the weapon is not a great sword, so no rage is used then.
+        if (greatSword)
+            greatSword.UseRageValue();
         
         Weapon.Avatar.ApplyBuff<CharacterBuff>(buffPrefab, 1f, null, true);
     }
