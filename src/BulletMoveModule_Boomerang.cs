@@ -184,8 +184,8 @@ public class BulletMoveModule_Boomerang : BulletMoveModule
         {
             return;
         }
-        moveAngle = BratavexUtility.GetAngleFromVector(hit.normal);
         moveVelocity = (dir - 2f * Vector2.Dot(dir, hit.normal) * hit.normal) * speed;
+        moveAngle = BratavexUtility.GetAngleFromVector(moveVelocity);
         if(lookAtDirection)
         {
             var rotAngle = BratavexUtility.GetAngleFromVector(moveVelocity);
