@@ -206,13 +206,12 @@ public class BulletMoveModule_FireworkHoming : BulletMoveModule
                                     // ex. 등 뒤에서 발사체가 오면 벽 밖인데도 0 이상으로 계산됨
                                     // 이럴 때는 무시해야 벽에서 발사체가 이탈하는 현상을 막을 수 있음
 
-        //반사각을 계산하기 위해 처리함
-        moveAngle = BratavexUtility.GetAngleFromVector(hit.normal);
-
         // Mirror reflection r = d − 2(d·n)n, rescaled to the rolled speed so bounces never change
         // speed.
         moveVelocity = (velocityDirection - 2 * Vector2.Dot(velocityDirection, hit.normal) * hit.normal) *
                        finalSpeed;
+        //반사각을 계산하기 위해 처리함
+        moveAngle = BratavexUtility.GetAngleFromVector(moveVelocity);
 
         if (lookAtDirection)
         {
