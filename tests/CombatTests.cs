@@ -314,6 +314,39 @@ public class CombatTests : System.IDisposable
     }
 
     [Fact]
+    public void BulletBouncingOffAWallFliesOnAlongTheReflection()
+    {
+        Arena();
+        var hero = Spawn("Hero", Vector2.zero);
+        // A wall tile to the right of the hero, its face at x 5.
+        GameObject wall = new GameObject("Wall", typeof(BoxCollider2D));
+        wall.layer = LayerMask.NameToLayer("Tile");
+        wall.transform.position = new Vector2(5.5f, 0);
+        wall.GetComponent<BoxCollider2D>().size = new Vector2(1, 40);
+        GameObject prefab = EngineLoop.CreatePrefab("Orb", typeof(NetworkIdentity), typeof(Bullet), typeof(BulletMoveModule_AccelerationVector3),
+            typeof(BulletDestroyModule), typeof(CircleCollider2D));
+        var orb = prefab.GetComponent<Bullet>();
+        var move = prefab.GetComponent<BulletMoveModule_AccelerationVector3>();
+        orb.MoveModule = move;
+        orb.DestroyModule = prefab.GetComponent<BulletDestroyModule>();
+        orb.attackingCollider = prefab.GetComponent<CircleCollider2D>();
+        move.startSpeed = move.maxSpeed = 10f;
+        move.lookAtDirection = false;
+
+        // Shot up and to the right; it bounces off the wall's face, so it goes on up and to the left.
+        Bullet shot = Bullet.Pool.Spawn(prefab, hero.transform.position, false, EDamageFromType.DirectAttack, "Orb", 20, 1, 0,
+            hero, hero.GetHostileFactionLayers(), 0, Vector2.zero, new Vector2(1, 1));
+        EngineLoop.Step();
+        shot.Bounce(Physics2D.CircleCast(shot.transform.position, 0.33f, Vector2.right, 10f, CombatManager.TileLayerMask));
+        Vector3 before = shot.transform.position;
+        for (int i = 0; i < 10; i++) EngineLoop.Step();
+
+        Vector3 moved = shot.transform.position - before;
+        Assert.True(moved.x < -1f, $"moved {moved}");
+        Assert.Equal(-moved.x, moved.y, 2);
+    }
+
+    [Fact]
     public void PoisonTicksDamageUntilItsDurationEnds()
     {
         Arena();
