@@ -14,7 +14,8 @@ public class CutSceneActorStandUpNode : CutSceneNode {
     #region Main
     public override IEnumerator DoMicroEvent() {
         var target = GetInputValue<TopdownActorRenderingMetadata>("cutSceneActor");
-        // Throws when the actor input is null, since TryGetComponent is called on it directly.
+        // An unconnected actor input gives null here, and the step is skipped.
+        if(target == null) yield break;
         if(target.TryGetComponent<UnitAvatar>(out var avatar)) {
             avatar.StopHitFeedback();
         } else {
