@@ -13,6 +13,7 @@ public class CutSceneActorStop : CutSceneNode {
     #region Main
     public override IEnumerator DoMicroEvent() {
         var target = GetInputValue<TopdownActorRenderingMetadata>("cutSceneActor");
+        if(target == null) yield break;
         if(target.TryGetComponent<UnitAvatar>(out var avatar)) {
             // Check if it is a player first to ensure player steering context is turned off
             var player = avatar.GetComponent<PlayerLocalDataStorage>();
@@ -25,8 +26,7 @@ public class CutSceneActorStop : CutSceneNode {
                 avatar.Stop();
             }
         } else {
-            // An actor without a UnitAvatar waits one frame and does nothing else; a null actor
-            // throws on the call above.
+            // An actor without a UnitAvatar waits one frame and does nothing else.
             yield return null;
         }
     }
