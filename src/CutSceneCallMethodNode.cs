@@ -20,8 +20,7 @@ public class CutSceneCallMethodNode : CutSceneNode {
     #region Main
     public override IEnumerator DoMicroEvent() {
         var target = GetInputValue<TopdownActorRenderingMetadata>("cutSceneActor");
-        // A null actor input throws here.
-        target.SendMessage(methodName);
+        if(target) target.SendMessage(methodName);
         yield return null;
     }
     #endregion;
