@@ -18,8 +18,8 @@ public class CutSceneStopSnareNode : CutSceneNode
     {
         TopdownActorRenderingMetadata actor = GetInputValue<TopdownActorRenderingMetadata>("cutSceneActor");
 
-        // A cutscene actor must be connected, because TryGetComponent is called on it directly.
-        if (actor.TryGetComponent<UnitAvatar>(out var unit))
+        // Without a connected actor nothing is released; the pause below still runs.
+        if (actor && actor.TryGetComponent<UnitAvatar>(out var unit))
         {
             // Releasing is server only. On a client it logs an error and the chain goes on.
             if (NetworkServer.active)
