@@ -66,6 +66,20 @@ public class FloorGeneratorTests : System.IDisposable
         Assert.NotEqual(layout, Tiles(Generate(prefab, 6, new Vector3(1000f, 0f, 0f))));
     }
 
+    // With the default passage length (4, too short for a random shortening) each room hangs a passage's length off its
+    // parent, so no two rooms of the floor overlap.
+    [Fact]
+    public void LibraryFloorPlacesItsRoomsAPassageApartWithoutOverlap()
+    {
+        StartHost();
+        var prefab = LibraryFloorPrefab("FloorTestsApart/", new[] { "CombatA", "CombatB", "CombatC" });
+        var rooms = Generate(prefab, 5, Vector3.zero).CreateHUDMapUI().ToList();
+        Assert.Equal(5, rooms.Count);
+        foreach (var a in rooms)
+            foreach (var b in rooms.Where(r => r != a))
+                Assert.False(a.bottomLeft.x < b.topRight.x && b.bottomLeft.x < a.topRight.x && a.bottomLeft.y < b.topRight.y && b.bottomLeft.y < a.topRight.y, $"{a.name} overlaps {b.name}");
+    }
+
     [Fact]
     public void DesignedFloorWiresItsPlacedPropsFromTheSeed()
     {
