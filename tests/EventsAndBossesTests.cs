@@ -138,6 +138,27 @@ public class EventsAndBossesTests : FirstSceneTest
         Assert.False(SwitchManager.GetSwitch("T11_NetworkPlayed"));
     }
 
+    // A floor's network cut scene whose graph is not found ends at once: the player walking into its area gets its
+    // input back and the letterbox closes.
+    [Fact]
+    public void NetworkCutSceneWithoutItsGraphGivesControlBack()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        GameObject prefab = EngineLoop.CreatePrefab("NetworkCutScene", typeof(NetworkIdentity), typeof(NetworkCutScenePlayer));
+        var cutScene = prefab.GetComponent<NetworkCutScenePlayer>();
+        cutScene.graphName = "T11_NoGraph";
+        cutScene.playSwitchName = "T11_NoGraphCutScene";
+        GameObject go = Object.Instantiate(prefab, player.transform.position + new Vector3(0f, 5f, 0f), Quaternion.identity);
+        NetworkServer.Spawn(go);
+        cutScene = go.GetComponent<NetworkCutScenePlayer>();
+        player.transform.position += new Vector3(0f, 4f, 0f);
+        Steps(10);
+        Assert.True(SwitchManager.GetSwitch("T11_NoGraphCutScene"));
+        Assert.False(cutScene.isPlaying);
+        Assert.False(PlayerInputController.Instance.BlockAvatarInput);
+        Assert.False(Element<UI_EventLetterBox>().IsOpened);
+    }
+
     // A floor's switch-bound prop (the host-only one too) hides its stair and shows its wall while the switch is off,
     // and opens the stair, removing the wall, once an event sets the switch.
     [Theory]
