@@ -289,7 +289,7 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
             foreach (var con in NetworkServer.connections)
             {
                 GameObject playerGameObject = null;
-                if (con.Value != null)
+                if (con.Value != null && con.Value.identity != null)
                 {
                     playerGameObject = con.Value.identity.gameObject;
                 }
@@ -348,7 +348,7 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
             foreach (var con in NetworkServer.connections)
             {
                 GameObject playerGameObject = null;
-                if (con.Value != null)
+                if (con.Value != null && con.Value.identity != null)
                 {
                     playerGameObject = con.Value.identity.gameObject;
                 }
@@ -387,7 +387,7 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
             foreach (var item in NetworkServer.connections)
             {
                 GameObject playerGameObject = null;
-                if (item.Value != null)
+                if (item.Value != null && item.Value.identity != null)
                 {
                     playerGameObject = item.Value.identity.gameObject;
                 }
