@@ -183,6 +183,44 @@ public class ConversationAndQuestTests
         Assert.Empty(controller.GetComponentsInChildren<QuestCheckMethod>());
     }
 
+    // An objective and a fail criterion met on the same frame: the quest is cleared first, and its
+    // queued failure then finds it gone and is dropped quietly, on this frame and the next.
+    [Fact]
+    public void QuestClearedAndFailedOnOneFrameStaysClearedWithoutErrors()
+    {
+        EngineLoop.Reset();
+        NewSave();
+        var goal = Objective<QuestCheckMethod_Switch>();
+        goal.targetSwitch = "T5_Both";
+        var trap = Objective<QuestCheckMethod_Switch>();
+        trap.targetSwitch = "T5_Both";
+        QuestEntity entity = Quest("Q1", goal);
+        entity.failCriterias = new QuestCheckMethod[] { trap };
+        var controller = Object.Instantiate(EngineLoop.CreatePrefab("Player", typeof(QuestController))).GetComponent<QuestController>();
+        IQuest failed = null, cleared = null;
+        controller.OnQuestFailed += q => failed = q;
+        controller.OnQuestCleared += q => cleared = q;
+        IQuest quest = QuestDatabase.GenerateQuestInstance(entity, null);
+        controller.AcceptQuest(quest);
+        Steps(2);
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback onLog = (condition, stack, type) => { if (type == LogType.Exception) exceptions.Add(condition); };
+        Application.logMessageReceived += onLog;
+        try
+        {
+            SwitchManager.SetSwitch("T5_Both", true);
+            Steps(4);
+        }
+        finally
+        {
+            Application.logMessageReceived -= onLog;
+        }
+        Assert.Same(quest, cleared);
+        Assert.Null(failed);
+        Assert.False(controller.IsDoingQuest("Q1"));
+        Assert.Empty(exceptions);
+    }
+
     private static void BuildWorld(out UI_ConversationPanel panel, out UnitAI_NewBasic npc, out UnitAvatar player)
     {
         var faction = ScriptableObject.CreateInstance<Faction>();
