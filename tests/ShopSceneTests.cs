@@ -346,6 +346,29 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
+    // The saved skewer goes back on as the stand opens; a saved fruit of a category that none of the unlocked charms
+    // has (so no fruit icon) is left off, and the rest of the skewer still goes back on.
+    [Fact]
+    public void AFruitSkewerLeavesOffASavedFruitWithoutItsIcon()
+    {
+        FruitCategory("FRUIT", 421);
+        FruitCategory("NUT", 422);
+        ItemDatabase.FindItemById(422).activeType = EItemActiveType.Hidden;
+        PlayerAvatar player = StartOnFirstFloor();
+        SaveManager.Current.SetInt("FruitSkewer_FruitCount", 2);
+        (string category, int value)[] saved = { ("NUT", 1), ("FRUIT", 1) };
+        for (int i = 0; i < saved.Length; i++)
+        {
+            SaveManager.Current.SetString($"FruitSkewer_Fruit{i}_Category", saved[i].category);
+            SaveManager.Current.SetInt($"FruitSkewer_Fruit{i}_Value", saved[i].value);
+        }
+
+        UI_FruitSkewerPanel panel = FruitSkewer(player);
+        Assert.True(panel.IsOpened);
+        Assert.Single(panel.selectedFruitContainer_Plus.GetComponentsInChildren<UI_FruitSkewerSelectedIcon>());
+        Assert.Empty(Exceptions);
+    }
+
     /// <summary>A farm ability of the game's data (Resources "FarmAbility").</summary>
     static void FarmAbility(string name, int id, FarmAbility.Type type)
     {
