@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -52,6 +53,27 @@ public class ConversationAndQuestTests
         Assert.Equal(accepted, player.GetComponent<QuestController>().IsDoingQuest("Q1"));
         Assert.Null(copied.CurrentTalkingPanel);
         Assert.False(panel.IsOpened);
+    }
+
+    // A choice switched off is listed hidden; the controller's first selection is the first
+    // choice shown, not the hidden one above it.
+    [Fact]
+    public void ChoicesSelectTheFirstShownChoiceForTheController()
+    {
+        EngineLoop.Reset();
+        BuildWorld(out UI_ConversationPanel panel, out UnitAI_NewBasic npc, out UnitAvatar player);
+        var choices = panel.conversationChoicePanel;
+
+        choices.SetChoices(new List<ConversationChoice>
+        {
+            new ConversationChoice(new LocalizedString(""), false, null),
+            new ConversationChoice(new LocalizedString(""), true, null),
+        }, idx => { });
+        choices.Open();
+        Steps(1);
+        var icons = choices.contentsZone.GetComponentsInChildren<UI_ConversationChoiceIcon>(true);
+        Assert.Equal(new[] { false, true }, icons.Select(i => i.gameObject.activeSelf));
+        Assert.Same(icons[1].gameObject, choices.defaultSelectable);
     }
 
     // A cut scene clip runs its graph from the entry on the engine's clock: a node's wait holds
