@@ -148,7 +148,7 @@ public class Unit_LibraryLivingStatue : UnitAvatar
         // statue moves only while hopping and drops straight down.
         if (TopdownRigidbody.IsGrounded == false && attackState != 2)
         {
-            addVelocity = base.MoveUpdate(currentVelocity);
+            addVelocity = base.MoveUpdate(currentVelocity) - currentVelocity;
         }
         return currentVelocity + addVelocity;
     }
