@@ -26,7 +26,10 @@ public class ShopSceneTests : FirstSceneTest
     /// A merchant as a social ID places it next to the player (a SocialAvatarSpawer the server spawns): its unit (made as
     /// the tests' monsters) with a grid inventory holding the items, in the player's faction, whose role graph's conversation calls "OpenShop".
     /// </summary>
-    static UnitAI_NewBasic Merchant(PlayerAvatar player, params ItemMetadata[] stock)
+    static UnitAI_NewBasic Merchant(PlayerAvatar player, params ItemMetadata[] stock) => Merchant(player, EProceduralMerchantType.None, stock);
+
+    /// <summary>The same merchant with the stock its procedural merchant type lays out.</summary>
+    static UnitAI_NewBasic Merchant(PlayerAvatar player, EProceduralMerchantType type, params ItemMetadata[] stock)
     {
         var graph = ScriptableObject.CreateInstance<RoleGraph>();
         graph.name = "Merchant";
@@ -46,6 +49,7 @@ public class ShopSceneTests : FirstSceneTest
         var social = ScriptableObject.CreateInstance<SocialIDEntity>();
         social.name = "Merchant";
         (social.avatarPrefab, social.npcRole, social.startingMoney, social.startingItems) = (prefab, graph, 100, stock);
+        social.proceduralMerchantType = type;
         GameObject spawner = Object.Instantiate(EngineLoop.CreatePrefab("MerchantSpawner", typeof(NetworkIdentity), typeof(SocialAvatarSpawer)),
             player.transform.position + Vector3.right, Quaternion.identity);
         spawner.GetComponent<SocialAvatarSpawer>().socialID = social;
@@ -138,6 +142,23 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Equal(1, storage.GetSapphire());
         Assert.Equal(1, merchant.replenishmentTryCount);
         Assert.Equal("1", shop.sapphireText.text);
+        Assert.Empty(Exceptions);
+    }
+
+    // A vendor met by a player who has unlocked no charms yet still sets up: it takes the safe it stands at for its
+    // stock and gets its starting money.
+    [Fact]
+    public void AVendorSetsUpWithoutCharmsToSell()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        player.GetComponent<PlayerSpawner>().unlockedCharms.Clear();
+        GameObject safe = Object.Instantiate(EngineLoop.CreatePrefab("Stall", typeof(NetworkIdentity), typeof(GridInventory), typeof(Safe)),
+            player.transform.position + Vector3.right, Quaternion.identity);
+        NetworkServer.Spawn(safe);
+
+        UnitAI_NewBasic merchant = Merchant(player, EProceduralMerchantType.Vendor);
+        Assert.Same(safe.GetComponent<Safe>(), merchant.MySafe);
+        Assert.Equal(100, merchant.Avatar.Money);
         Assert.Empty(Exceptions);
     }
 
