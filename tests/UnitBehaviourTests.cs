@@ -296,6 +296,40 @@ public class UnitBehaviourTests : System.IDisposable
         Assert.True(Vector2.Distance(go.transform.position, player.transform.position) < 1.5f);
     }
 
+    // A duck smith's hammer swing, played by its attack animation, hits the player it aims at.
+    [Fact]
+    public void DuckSmithsSwingHitsItsTarget()
+    {
+        PlayerAvatar player = Arena();
+        GameObject go = Unit<Unit_DuckSmith, UnitAI_NewBasic>(new Vector2(1.5f, 0), p =>
+        {
+            p.GetComponent<UnitAI_NewBasic>().enabled = false; // the attack is started here
+            var prefabDuck = p.GetComponent<Unit_DuckSmith>();
+            prefabDuck.attack = 10;
+            prefabDuck.hammerFxAnimator = Child(p, "HammerFx", typeof(SpriteRenderer), typeof(Animator2D_SpriteRenderer)).GetComponent<Animator2D_SpriteRenderer>();
+            var swing = ScriptableObject.CreateInstance<NewWeaponFireData_MeleeAttack>();
+            swing.projectilePrefab = EngineLoop.CreatePrefab("Swing", typeof(NetworkIdentity), typeof(MeleeCollision_Circle));
+            prefabDuck.attackFireData = swing;
+            var set = ScriptableObject.CreateInstance<AnimationSet>();
+            set.sprites.Add(new AnimationSet.StateInfo { state = "IDLE" });
+            var attack = new AnimationSet.StateInfo { state = "ATTACK", repeat = false, timeline = { new AnimationSet.StateInfo.SpriteKeyFrame { frameIdx = 2 } } };
+            string[] events = { nameof(Unit_DuckSmith.BeginFireAnimation), nameof(Unit_DuckSmith.EndFireAnimation), nameof(Unit_DuckSmith.EndAttackAnimation) };
+            for (int i = 0; i < 3; i++)
+                attack.frameEvents.Add(new AnimationSet.StateInfo.FrameEvent { frame = i, events = { new AnimationSet.StateInfo.Event { componentName = nameof(Unit_DuckSmith), methodName = events[i] } } });
+            set.sprites.Add(attack);
+            p.GetComponent<TopdownActorRenderingMetadata>().animator.animationSet = set;
+        });
+        var duck = go.GetComponent<Unit_DuckSmith>();
+        EngineLoop.Step();
+
+        duck.ForceAimToPosition(player.transform.position);
+        duck.StartAttack(0);
+        for (int i = 0; i < 20 && duck.IsAttacking; i++) EngineLoop.Step(0.05f);
+
+        Assert.False(duck.IsAttacking);
+        Assert.Equal(player.maxHp - 10, player.hp);
+    }
+
     // The lizard demon's attacking dash cuts each body it runs through once, however many frames it overlaps it;
     // the next dash cuts again.
     [Fact]
