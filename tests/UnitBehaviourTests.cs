@@ -354,4 +354,47 @@ public class UnitBehaviourTests : System.IDisposable
         for (int i = 0; i < 40 && lizard.currentAction != Unit_LizardDemon.EAction.None; i++) EngineLoop.Step(0.02f);
         Assert.Equal(player.maxHp - 20, player.hp);
     }
+
+    // The Oink King's gravity ball gun, cancelled while it fires, stops: its balls are gone and it throws nothing
+    // on the ticks that follow.
+    [Fact]
+    public void OinkKingsCancelledGravityBallGunStopsQuietly()
+    {
+        PlayerAvatar player = Arena();
+        GameObject go = Unit<Unit_OinkKing, UnitAI_OinkKing>(new Vector2(4, 0), p =>
+        {
+            p.GetComponent<UnitAI_OinkKing>().enabled = false; // its patterns need the boss arena; the gun is driven here
+            GameObject ball = EngineLoop.CreatePrefab("GravityBall", typeof(NetworkIdentity), typeof(Bullet), typeof(BulletMoveModule_UniformVector2), typeof(BulletDestroyModule), typeof(CircleCollider2D));
+            var bullet = ball.GetComponent<Bullet>();
+            (bullet.MoveModule, bullet.DestroyModule, bullet.attackingCollider) = (ball.GetComponent<BulletMoveModule_UniformVector2>(), ball.GetComponent<BulletDestroyModule>(), ball.GetComponent<CircleCollider2D>());
+            p.GetComponent<Unit_OinkKing>().gravityBallPrefab = ball;
+        });
+        var king = go.GetComponent<Unit_OinkKing>();
+        // A ball's removal is broadcast through the dungeon.
+        NetworkServer.Spawn(Object.Instantiate(EngineLoop.CreatePrefab("DungeonManager", typeof(NetworkIdentity), typeof(DungeonManager), typeof(HardModeManager))));
+        var thrown = new List<string>();
+        Application.LogCallback onLog = (condition, stack, type) => { if (type == LogType.Exception) thrown.Add(condition); };
+        Application.logMessageReceived += onLog;
+        try
+        {
+            EngineLoop.Step();
+            // CreateGravityBall's windmill warning needs UI the arena lacks: its count is set as it sets it.
+            typeof(Unit_OinkKing).GetField("gravityBallCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(king, 3);
+            king.CreateGravityBallAnimation();
+            Assert.Equal(3, king.summonedGravityBalls.Count);
+            king.EndGravityBallAnimation();
+            king.GravityBallGun(player.transform);
+            king.GravityBallGunAnimation();
+            Assert.True(king.GravityBallGunActivated);
+
+            king.CancelCurrentAction();
+            for (int i = 0; i < 60; i++) EngineLoop.Step(0.05f);
+        }
+        finally { Application.logMessageReceived -= onLog; }
+
+        Assert.Empty(thrown);
+        Assert.False(king.GravityBallGunActivated);
+        Assert.Equal(0, king.summonedGravityBalls.Count);
+    }
+
 }
