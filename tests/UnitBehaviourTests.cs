@@ -397,4 +397,34 @@ public class UnitBehaviourTests : System.IDisposable
         Assert.Equal(0, king.summonedGravityBalls.Count);
     }
 
+    // The Oink King's gravity explosion asked for three blasts on its target sets off three, one every 1.5 s.
+    [Fact]
+    public void OinkKingsGravityExplosionBlastsAsOftenAsAsked()
+    {
+        PlayerAvatar player = Arena();
+        var pooling = (List<UI_ObjectPoolable>)typeof(UIManager).GetField("poolingPrefabs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(UIManager.Instance);
+        var ellipse = EngineLoop.CreatePrefab("Ellipse", typeof(RectTransform), typeof(CanvasGroup), typeof(Image), typeof(Animator2D_UI), typeof(UI_AOEWarning_Ellipse)).GetComponent<UI_AOEWarning_Ellipse>();
+        (ellipse.animator, ellipse.areaImage) = (ellipse.GetComponent<Animator2D_UI>(), ellipse.GetComponent<Image>());
+        pooling.Add(ellipse);
+        GameObject go = Unit<Unit_OinkKing, UnitAI_OinkKing>(new Vector2(4, 0), p =>
+        {
+            p.GetComponent<UnitAI_OinkKing>().enabled = false; // its patterns need the boss arena; the explosion is driven here
+            GameObject blast = EngineLoop.CreatePrefab("GravityBlast", typeof(NetworkIdentity), typeof(Bullet), typeof(BulletMoveModule_UniformVector2), typeof(BulletDestroyModule), typeof(CircleCollider2D));
+            var bullet = blast.GetComponent<Bullet>();
+            (bullet.MoveModule, bullet.DestroyModule, bullet.attackingCollider) = (blast.GetComponent<BulletMoveModule_UniformVector2>(), blast.GetComponent<BulletDestroyModule>(), blast.GetComponent<CircleCollider2D>());
+            p.GetComponent<Unit_OinkKing>().gravityBallExplosionPrefab = blast;
+        });
+        var king = go.GetComponent<Unit_OinkKing>();
+        EngineLoop.Step();
+
+        var blasts = new HashSet<Bullet>();
+        king.GravityBallExplosion(3, player);
+        for (int i = 0; i < 100; i++)
+        {
+            EngineLoop.Step(0.05f);
+            foreach (Bullet b in Object.FindObjectsOfType<Bullet>()) blasts.Add(b);
+        }
+        Assert.Equal(3, blasts.Count);
+    }
 }
