@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -52,6 +53,27 @@ public class ConversationAndQuestTests
         Assert.Equal(accepted, player.GetComponent<QuestController>().IsDoingQuest("Q1"));
         Assert.Null(copied.CurrentTalkingPanel);
         Assert.False(panel.IsOpened);
+    }
+
+    // A choice switched off is listed hidden; the controller's first selection is the first
+    // choice shown, not the hidden one above it.
+    [Fact]
+    public void ChoicesSelectTheFirstShownChoiceForTheController()
+    {
+        EngineLoop.Reset();
+        BuildWorld(out UI_ConversationPanel panel, out UnitAI_NewBasic npc, out UnitAvatar player);
+        var choices = panel.conversationChoicePanel;
+
+        choices.SetChoices(new List<ConversationChoice>
+        {
+            new ConversationChoice(new LocalizedString(""), false, null),
+            new ConversationChoice(new LocalizedString(""), true, null),
+        }, idx => { });
+        choices.Open();
+        Steps(1);
+        var icons = choices.contentsZone.GetComponentsInChildren<UI_ConversationChoiceIcon>(true);
+        Assert.Equal(new[] { false, true }, icons.Select(i => i.gameObject.activeSelf));
+        Assert.Same(icons[1].gameObject, choices.defaultSelectable);
     }
 
     // A cut scene clip runs its graph from the entry on the engine's clock: a node's wait holds
@@ -181,6 +203,44 @@ public class ConversationAndQuestTests
         Assert.False(controller.IsDoingQuest("Q1"));
         Assert.False(controller.IsDoingQuest("Q2"));
         Assert.Empty(controller.GetComponentsInChildren<QuestCheckMethod>());
+    }
+
+    // An objective and a fail criterion met on the same frame: the quest is cleared first, and its
+    // queued failure then finds it gone and is dropped quietly, on this frame and the next.
+    [Fact]
+    public void QuestClearedAndFailedOnOneFrameStaysClearedWithoutErrors()
+    {
+        EngineLoop.Reset();
+        NewSave();
+        var goal = Objective<QuestCheckMethod_Switch>();
+        goal.targetSwitch = "T5_Both";
+        var trap = Objective<QuestCheckMethod_Switch>();
+        trap.targetSwitch = "T5_Both";
+        QuestEntity entity = Quest("Q1", goal);
+        entity.failCriterias = new QuestCheckMethod[] { trap };
+        var controller = Object.Instantiate(EngineLoop.CreatePrefab("Player", typeof(QuestController))).GetComponent<QuestController>();
+        IQuest failed = null, cleared = null;
+        controller.OnQuestFailed += q => failed = q;
+        controller.OnQuestCleared += q => cleared = q;
+        IQuest quest = QuestDatabase.GenerateQuestInstance(entity, null);
+        controller.AcceptQuest(quest);
+        Steps(2);
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback onLog = (condition, stack, type) => { if (type == LogType.Exception) exceptions.Add(condition); };
+        Application.logMessageReceived += onLog;
+        try
+        {
+            SwitchManager.SetSwitch("T5_Both", true);
+            Steps(4);
+        }
+        finally
+        {
+            Application.logMessageReceived -= onLog;
+        }
+        Assert.Same(quest, cleared);
+        Assert.Null(failed);
+        Assert.False(controller.IsDoingQuest("Q1"));
+        Assert.Empty(exceptions);
     }
 
     private static void BuildWorld(out UI_ConversationPanel panel, out UnitAI_NewBasic npc, out UnitAvatar player)

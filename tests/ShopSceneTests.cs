@@ -26,7 +26,10 @@ public class ShopSceneTests : FirstSceneTest
     /// A merchant as a social ID places it next to the player (a SocialAvatarSpawer the server spawns): its unit (made as
     /// the tests' monsters) with a grid inventory holding the items, in the player's faction, whose role graph's conversation calls "OpenShop".
     /// </summary>
-    static UnitAI_NewBasic Merchant(PlayerAvatar player, params ItemMetadata[] stock)
+    static UnitAI_NewBasic Merchant(PlayerAvatar player, params ItemMetadata[] stock) => Merchant(player, EProceduralMerchantType.None, stock);
+
+    /// <summary>The same merchant with the stock its procedural merchant type lays out.</summary>
+    static UnitAI_NewBasic Merchant(PlayerAvatar player, EProceduralMerchantType type, params ItemMetadata[] stock)
     {
         var graph = ScriptableObject.CreateInstance<RoleGraph>();
         graph.name = "Merchant";
@@ -46,6 +49,7 @@ public class ShopSceneTests : FirstSceneTest
         var social = ScriptableObject.CreateInstance<SocialIDEntity>();
         social.name = "Merchant";
         (social.avatarPrefab, social.npcRole, social.startingMoney, social.startingItems) = (prefab, graph, 100, stock);
+        social.proceduralMerchantType = type;
         GameObject spawner = Object.Instantiate(EngineLoop.CreatePrefab("MerchantSpawner", typeof(NetworkIdentity), typeof(SocialAvatarSpawer)),
             player.transform.position + Vector3.right, Quaternion.identity);
         spawner.GetComponent<SocialAvatarSpawer>().socialID = social;
@@ -138,6 +142,23 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Equal(1, storage.GetSapphire());
         Assert.Equal(1, merchant.replenishmentTryCount);
         Assert.Equal("1", shop.sapphireText.text);
+        Assert.Empty(Exceptions);
+    }
+
+    // A vendor met by a player who has unlocked no charms yet still sets up: it takes the safe it stands at for its
+    // stock and gets its starting money.
+    [Fact]
+    public void AVendorSetsUpWithoutCharmsToSell()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        player.GetComponent<PlayerSpawner>().unlockedCharms.Clear();
+        GameObject safe = Object.Instantiate(EngineLoop.CreatePrefab("Stall", typeof(NetworkIdentity), typeof(GridInventory), typeof(Safe)),
+            player.transform.position + Vector3.right, Quaternion.identity);
+        NetworkServer.Spawn(safe);
+
+        UnitAI_NewBasic merchant = Merchant(player, EProceduralMerchantType.Vendor);
+        Assert.Same(safe.GetComponent<Safe>(), merchant.MySafe);
+        Assert.Equal(100, merchant.Avatar.Money);
         Assert.Empty(Exceptions);
     }
 
@@ -343,6 +364,29 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Equal("5 / 5", panel.fruitCountText.text);
         Assert.False(Fruits(panel, "BERRY").plusButton.interactable);
         Assert.True(Fruits(panel, "NUT").minusButton.interactable);
+        Assert.Empty(Exceptions);
+    }
+
+    // The saved skewer goes back on as the stand opens; a saved fruit of a category that none of the unlocked charms
+    // has (so no fruit icon) is left off, and the rest of the skewer still goes back on.
+    [Fact]
+    public void AFruitSkewerLeavesOffASavedFruitWithoutItsIcon()
+    {
+        FruitCategory("FRUIT", 421);
+        FruitCategory("NUT", 422);
+        ItemDatabase.FindItemById(422).activeType = EItemActiveType.Hidden;
+        PlayerAvatar player = StartOnFirstFloor();
+        SaveManager.Current.SetInt("FruitSkewer_FruitCount", 2);
+        (string category, int value)[] saved = { ("NUT", 1), ("FRUIT", 1) };
+        for (int i = 0; i < saved.Length; i++)
+        {
+            SaveManager.Current.SetString($"FruitSkewer_Fruit{i}_Category", saved[i].category);
+            SaveManager.Current.SetInt($"FruitSkewer_Fruit{i}_Value", saved[i].value);
+        }
+
+        UI_FruitSkewerPanel panel = FruitSkewer(player);
+        Assert.True(panel.IsOpened);
+        Assert.Single(panel.selectedFruitContainer_Plus.GetComponentsInChildren<UI_FruitSkewerSelectedIcon>());
         Assert.Empty(Exceptions);
     }
 

@@ -296,6 +296,40 @@ public class UnitBehaviourTests : System.IDisposable
         Assert.True(Vector2.Distance(go.transform.position, player.transform.position) < 1.5f);
     }
 
+    // A duck smith's hammer swing, played by its attack animation, hits the player it aims at.
+    [Fact]
+    public void DuckSmithsSwingHitsItsTarget()
+    {
+        PlayerAvatar player = Arena();
+        GameObject go = Unit<Unit_DuckSmith, UnitAI_NewBasic>(new Vector2(1.5f, 0), p =>
+        {
+            p.GetComponent<UnitAI_NewBasic>().enabled = false; // the attack is started here
+            var prefabDuck = p.GetComponent<Unit_DuckSmith>();
+            prefabDuck.attack = 10;
+            prefabDuck.hammerFxAnimator = Child(p, "HammerFx", typeof(SpriteRenderer), typeof(Animator2D_SpriteRenderer)).GetComponent<Animator2D_SpriteRenderer>();
+            var swing = ScriptableObject.CreateInstance<NewWeaponFireData_MeleeAttack>();
+            swing.projectilePrefab = EngineLoop.CreatePrefab("Swing", typeof(NetworkIdentity), typeof(MeleeCollision_Circle));
+            prefabDuck.attackFireData = swing;
+            var set = ScriptableObject.CreateInstance<AnimationSet>();
+            set.sprites.Add(new AnimationSet.StateInfo { state = "IDLE" });
+            var attack = new AnimationSet.StateInfo { state = "ATTACK", repeat = false, timeline = { new AnimationSet.StateInfo.SpriteKeyFrame { frameIdx = 2 } } };
+            string[] events = { nameof(Unit_DuckSmith.BeginFireAnimation), nameof(Unit_DuckSmith.EndFireAnimation), nameof(Unit_DuckSmith.EndAttackAnimation) };
+            for (int i = 0; i < 3; i++)
+                attack.frameEvents.Add(new AnimationSet.StateInfo.FrameEvent { frame = i, events = { new AnimationSet.StateInfo.Event { componentName = nameof(Unit_DuckSmith), methodName = events[i] } } });
+            set.sprites.Add(attack);
+            p.GetComponent<TopdownActorRenderingMetadata>().animator.animationSet = set;
+        });
+        var duck = go.GetComponent<Unit_DuckSmith>();
+        EngineLoop.Step();
+
+        duck.ForceAimToPosition(player.transform.position);
+        duck.StartAttack(0);
+        for (int i = 0; i < 20 && duck.IsAttacking; i++) EngineLoop.Step(0.05f);
+
+        Assert.False(duck.IsAttacking);
+        Assert.Equal(player.maxHp - 10, player.hp);
+    }
+
     // The lizard demon's attacking dash cuts each body it runs through once, however many frames it overlaps it;
     // the next dash cuts again.
     [Fact]
@@ -319,5 +353,78 @@ public class UnitBehaviourTests : System.IDisposable
         lizard.Dash(new Vector3(-4, 0), false, true);
         for (int i = 0; i < 40 && lizard.currentAction != Unit_LizardDemon.EAction.None; i++) EngineLoop.Step(0.02f);
         Assert.Equal(player.maxHp - 20, player.hp);
+    }
+
+    // The Oink King's gravity ball gun, cancelled while it fires, stops: its balls are gone and it throws nothing
+    // on the ticks that follow.
+    [Fact]
+    public void OinkKingsCancelledGravityBallGunStopsQuietly()
+    {
+        PlayerAvatar player = Arena();
+        GameObject go = Unit<Unit_OinkKing, UnitAI_OinkKing>(new Vector2(4, 0), p =>
+        {
+            p.GetComponent<UnitAI_OinkKing>().enabled = false; // its patterns need the boss arena; the gun is driven here
+            GameObject ball = EngineLoop.CreatePrefab("GravityBall", typeof(NetworkIdentity), typeof(Bullet), typeof(BulletMoveModule_UniformVector2), typeof(BulletDestroyModule), typeof(CircleCollider2D));
+            var bullet = ball.GetComponent<Bullet>();
+            (bullet.MoveModule, bullet.DestroyModule, bullet.attackingCollider) = (ball.GetComponent<BulletMoveModule_UniformVector2>(), ball.GetComponent<BulletDestroyModule>(), ball.GetComponent<CircleCollider2D>());
+            p.GetComponent<Unit_OinkKing>().gravityBallPrefab = ball;
+        });
+        var king = go.GetComponent<Unit_OinkKing>();
+        // A ball's removal is broadcast through the dungeon.
+        NetworkServer.Spawn(Object.Instantiate(EngineLoop.CreatePrefab("DungeonManager", typeof(NetworkIdentity), typeof(DungeonManager), typeof(HardModeManager))));
+        var thrown = new List<string>();
+        Application.LogCallback onLog = (condition, stack, type) => { if (type == LogType.Exception) thrown.Add(condition); };
+        Application.logMessageReceived += onLog;
+        try
+        {
+            EngineLoop.Step();
+            // CreateGravityBall's windmill warning needs UI the arena lacks: its count is set as it sets it.
+            typeof(Unit_OinkKing).GetField("gravityBallCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(king, 3);
+            king.CreateGravityBallAnimation();
+            Assert.Equal(3, king.summonedGravityBalls.Count);
+            king.EndGravityBallAnimation();
+            king.GravityBallGun(player.transform);
+            king.GravityBallGunAnimation();
+            Assert.True(king.GravityBallGunActivated);
+
+            king.CancelCurrentAction();
+            for (int i = 0; i < 60; i++) EngineLoop.Step(0.05f);
+        }
+        finally { Application.logMessageReceived -= onLog; }
+
+        Assert.Empty(thrown);
+        Assert.False(king.GravityBallGunActivated);
+        Assert.Equal(0, king.summonedGravityBalls.Count);
+    }
+
+    // The Oink King's gravity explosion asked for three blasts on its target sets off three, one every 1.5 s.
+    [Fact]
+    public void OinkKingsGravityExplosionBlastsAsOftenAsAsked()
+    {
+        PlayerAvatar player = Arena();
+        var pooling = (List<UI_ObjectPoolable>)typeof(UIManager).GetField("poolingPrefabs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(UIManager.Instance);
+        var ellipse = EngineLoop.CreatePrefab("Ellipse", typeof(RectTransform), typeof(CanvasGroup), typeof(Image), typeof(Animator2D_UI), typeof(UI_AOEWarning_Ellipse)).GetComponent<UI_AOEWarning_Ellipse>();
+        (ellipse.animator, ellipse.areaImage) = (ellipse.GetComponent<Animator2D_UI>(), ellipse.GetComponent<Image>());
+        pooling.Add(ellipse);
+        GameObject go = Unit<Unit_OinkKing, UnitAI_OinkKing>(new Vector2(4, 0), p =>
+        {
+            p.GetComponent<UnitAI_OinkKing>().enabled = false; // its patterns need the boss arena; the explosion is driven here
+            GameObject blast = EngineLoop.CreatePrefab("GravityBlast", typeof(NetworkIdentity), typeof(Bullet), typeof(BulletMoveModule_UniformVector2), typeof(BulletDestroyModule), typeof(CircleCollider2D));
+            var bullet = blast.GetComponent<Bullet>();
+            (bullet.MoveModule, bullet.DestroyModule, bullet.attackingCollider) = (blast.GetComponent<BulletMoveModule_UniformVector2>(), blast.GetComponent<BulletDestroyModule>(), blast.GetComponent<CircleCollider2D>());
+            p.GetComponent<Unit_OinkKing>().gravityBallExplosionPrefab = blast;
+        });
+        var king = go.GetComponent<Unit_OinkKing>();
+        EngineLoop.Step();
+
+        var blasts = new HashSet<Bullet>();
+        king.GravityBallExplosion(3, player);
+        for (int i = 0; i < 100; i++)
+        {
+            EngineLoop.Step(0.05f);
+            foreach (Bullet b in Object.FindObjectsOfType<Bullet>()) blasts.Add(b);
+        }
+        Assert.Equal(3, blasts.Count);
     }
 }
