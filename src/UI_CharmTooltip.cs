@@ -237,8 +237,6 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         flag = UIInputModule.current.prevTabUIAction.action.WasPressedThisFrame();
         flag2 = UIInputModule.current.nextTabUIAction.action.WasPressedThisFrame();
       }
-      int num = 0;
-      int num2 = 0;
       if (flag) {
         int num3 = 0;
         int num4 = 0;
@@ -876,17 +874,14 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
             ((Component)magicZone).gameObject.SetActive(true);
             ActiveSkill component3 = magicCharm2.ContainedMagic.magicPrefab.GetComponent<ActiveSkill>();
             magicIconImage.sprite = magicCharm2.ContainedMagic.icon;
-            // From here on num is reused as the preview level, so the enchant value is no longer
-            // in it.
-            num = virtualLevelOffset;
             ((TMP_Text)magicCooldownValueText).text = magicCharm2.ContainedMagic.cooldownTime.ToString();
             ((TMP_Text)magicNameText).text = magicCharm2.ContainedMagic.Name;
             ((TMP_Text)magicMpCostText).text = magicCharm2.GetCost(player, virtualLevelOffset, ignoreAvatarStatus)
                     .ToString()
                 + " MP";
             ((TMP_Text)magicDescriptionText).text = component3.GetEffectString(false, 0f);
-            ((TMP_Text)magicParamHeaderText).text = component3.GetSpecsHeader(num);
-            ((TMP_Text)magicParamValueText).text = component3.GetSpecsValue(num);
+            ((TMP_Text)magicParamHeaderText).text = component3.GetSpecsHeader(virtualLevelOffset);
+            ((TMP_Text)magicParamValueText).text = component3.GetSpecsValue(virtualLevelOffset);
           }
           else {
             ((Component)magicZone).gameObject.SetActive(false);
@@ -894,16 +889,15 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
 
           ICompanionCharm companionCharm2 = charm_Basic as ICompanionCharm;
           if (companionCharm2 != null) {
-            num = virtualLevelOffset;
             ((Component)companionZone).gameObject.SetActive(true);
-            companionIconImage.sprite = companionCharm2.GetCompanionIcon(num);
+            companionIconImage.sprite = companionCharm2.GetCompanionIcon(virtualLevelOffset);
             ((Graphic)companionIconImage).rectTransform.sizeDelta = (((Object)companionIconImage.sprite != (Object)null)
                 ? new Vector2(companionIconImage.preferredWidth, companionIconImage.preferredHeight)
                 : Vector2.zero);
-            ((TMP_Text)companionNameText).text = companionCharm2.GetCompanionName(num);
-            ((TMP_Text)companionDescriptionText).text = companionCharm2.GetCompanionDescription(num);
-            ((TMP_Text)companionParamHeaderText).text = companionCharm2.GetCompanionParamHeader(num);
-            ((TMP_Text)companionParamValueText).text = companionCharm2.GetCompanionParamValue(num);
+            ((TMP_Text)companionNameText).text = companionCharm2.GetCompanionName(virtualLevelOffset);
+            ((TMP_Text)companionDescriptionText).text = companionCharm2.GetCompanionDescription(virtualLevelOffset);
+            ((TMP_Text)companionParamHeaderText).text = companionCharm2.GetCompanionParamHeader(virtualLevelOffset);
+            ((TMP_Text)companionParamValueText).text = companionCharm2.GetCompanionParamValue(virtualLevelOffset);
           }
           else {
             ((Component)companionZone).gameObject.SetActive(false);
@@ -1138,15 +1132,14 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
           ((Component)magicZone).gameObject.SetActive(true);
           ActiveSkill component4 = magicCharm3.ContainedMagic.magicPrefab.GetComponent<ActiveSkill>();
           magicIconImage.sprite = magicCharm3.ContainedMagic.icon;
-          int num14 = virtualLevelOffset;
           ((TMP_Text)magicCooldownValueText).text = magicCharm3.ContainedMagic.cooldownTime.ToString();
           ((TMP_Text)magicNameText).text = magicCharm3.ContainedMagic.Name;
           ((TMP_Text)magicMpCostText).text = magicCharm3.GetCost(player, virtualLevelOffset, ignoreAvatarStatus)
                   .ToString()
               + " MP";
           ((TMP_Text)magicDescriptionText).text = component4.GetEffectString(false, 0f);
-          ((TMP_Text)magicParamHeaderText).text = component4.GetSpecsHeader(num14);
-          ((TMP_Text)magicParamValueText).text = component4.GetSpecsValue(num14);
+          ((TMP_Text)magicParamHeaderText).text = component4.GetSpecsHeader(virtualLevelOffset);
+          ((TMP_Text)magicParamValueText).text = component4.GetSpecsValue(virtualLevelOffset);
         }
         else {
           ((Component)magicZone).gameObject.SetActive(false);
@@ -1154,16 +1147,15 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
 
         ICompanionCharm companionCharm3 = charm_Basic3 as ICompanionCharm;
         if (companionCharm3 != null) {
-          int num15 = virtualLevelOffset;
           ((Component)companionZone).gameObject.SetActive(true);
-          companionIconImage.sprite = companionCharm3.GetCompanionIcon(num15);
+          companionIconImage.sprite = companionCharm3.GetCompanionIcon(virtualLevelOffset);
           ((Graphic)companionIconImage).rectTransform.sizeDelta = (((Object)companionIconImage.sprite != (Object)null)
               ? new Vector2(companionIconImage.preferredWidth, companionIconImage.preferredHeight)
               : Vector2.zero);
-          ((TMP_Text)companionNameText).text = companionCharm3.GetCompanionName(num15);
-          ((TMP_Text)companionDescriptionText).text = companionCharm3.GetCompanionDescription(num15);
-          ((TMP_Text)companionParamHeaderText).text = companionCharm3.GetCompanionParamHeader(num15);
-          ((TMP_Text)companionParamValueText).text = companionCharm3.GetCompanionParamValue(num15);
+          ((TMP_Text)companionNameText).text = companionCharm3.GetCompanionName(virtualLevelOffset);
+          ((TMP_Text)companionDescriptionText).text = companionCharm3.GetCompanionDescription(virtualLevelOffset);
+          ((TMP_Text)companionParamHeaderText).text = companionCharm3.GetCompanionParamHeader(virtualLevelOffset);
+          ((TMP_Text)companionParamValueText).text = companionCharm3.GetCompanionParamValue(virtualLevelOffset);
         }
         else {
           ((Component)companionZone).gameObject.SetActive(false);
