@@ -227,77 +227,77 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
   /// </summary>
   private void Update() {
     if ((bool)(Object)UIInputModule.current) {
-      bool flag = false;
-      bool flag2 = false;
+      bool prevTabPressed = false;
+      bool nextTabPressed = false;
       if (ControlsChangeHandler.Current.IsUsingKeyboardAndMouse) {
-        flag = UIInputModule.current.prevTabAction.action.WasPressedThisFrame();
-        flag2 = UIInputModule.current.nextTabAction.action.WasPressedThisFrame();
+        prevTabPressed = UIInputModule.current.prevTabAction.action.WasPressedThisFrame();
+        nextTabPressed = UIInputModule.current.nextTabAction.action.WasPressedThisFrame();
       }
       else {
-        flag = UIInputModule.current.prevTabUIAction.action.WasPressedThisFrame();
-        flag2 = UIInputModule.current.nextTabUIAction.action.WasPressedThisFrame();
+        prevTabPressed = UIInputModule.current.prevTabUIAction.action.WasPressedThisFrame();
+        nextTabPressed = UIInputModule.current.nextTabUIAction.action.WasPressedThisFrame();
       }
-      if (flag) {
-        int num3 = 0;
-        int num4 = 0;
+      if (prevTabPressed) {
+        int maxLevelOffset = 0;
+        int baseLevel = 0;
         NewItemOwnInstance newItemOwnInstance = TooltipObject as NewItemOwnInstance;
         if (newItemOwnInstance != null && (bool)(Object)newItemOwnInstance.Charm) {
           // For an owned charm the upward wrap target is the distance from the displayed level to
           // maxLevel, so the preview can land exactly on the top level.
-          num3 = newItemOwnInstance.Charm.maxLevel - newItemOwnInstance.Charm.DisplayedLevel;
-          num4 = newItemOwnInstance.Charm.DisplayedLevel;
+          maxLevelOffset = newItemOwnInstance.Charm.maxLevel - newItemOwnInstance.Charm.DisplayedLevel;
+          baseLevel = newItemOwnInstance.Charm.DisplayedLevel;
         }
         else {
           ITooltip tooltip = TooltipObject;
           if (tooltip is ItemMetadata) {
             ItemMetadata itemMetadata = (ItemMetadata)tooltip;
-            int num5;
+            int enchant;
             // Metadata items carry their enchant level as a global stat string; a missing or
             // non-numeric value, or one of 0 or less, leaves the base at 0.
-            if (int.TryParse(DungeonManager.Instance.GetGlobalItemStatValue(itemMetadata.instanceID, "Enchant"), out num5) && num5 > 0) {
-              num4 = num5;
+            if (int.TryParse(DungeonManager.Instance.GetGlobalItemStatValue(itemMetadata.instanceID, "Enchant"), out enchant) && enchant > 0) {
+              baseLevel = enchant;
             }
 
             ItemEntity itemEntity = ItemDatabase.FindItemById(itemMetadata.entityID);
             if ((bool)(Object)itemEntity) {
               // The wrap target is maxLevel minus the enchant level, so base plus offset still
               // tops out at maxLevel.
-              num3 = itemEntity.resourcePrefab.GetComponent<Charm_Basic>().maxLevel - num4;
+              maxLevelOffset = itemEntity.resourcePrefab.GetComponent<Charm_Basic>().maxLevel - baseLevel;
             }
           }
         }
 
-        // Prev-tab steps the preview offset down until the shown level (num4 + level) reaches 0,
-        // then wraps to num3, the offset that shows maxLevel. Example: displayed 2, max 5, level 0
-        // gives offset -1, then -2 (level 0), then wraps to +3 (level 5).
-        if (num4 + level > 0) {
+        // Prev-tab steps the preview offset down until the shown level (baseLevel + level) reaches
+        // 0, then wraps to maxLevelOffset, the offset that shows maxLevel. Example: displayed 2,
+        // max 5, level 0 gives offset -1, then -2 (level 0), then wraps to +3 (level 5).
+        if (baseLevel + level > 0) {
           level--;
         }
         else {
-          level = num3;
+          level = maxLevelOffset;
         }
 
         UpdateData(TooltipObject, level);
       }
 
-      if (flag2) {
-        int num6 = 0;
-        int num7 = 0;
+      if (nextTabPressed) {
+        int baseLevel = 0;
+        int maxLevel = 0;
         NewItemOwnInstance newItemOwnInstance2 = TooltipObject as NewItemOwnInstance;
         if (newItemOwnInstance2 != null && (bool)(Object)newItemOwnInstance2.Charm) {
           // This check repeats the one just above, so the else branch below never runs here.
           if ((bool)(Object)newItemOwnInstance2.Charm) {
-            num6 = newItemOwnInstance2.Charm.DisplayedLevel;
-            num7 = newItemOwnInstance2.Charm.maxLevel;
+            baseLevel = newItemOwnInstance2.Charm.DisplayedLevel;
+            maxLevel = newItemOwnInstance2.Charm.maxLevel;
           }
           else {
-            num7 = newItemOwnInstance2.Entity.resourcePrefab.GetComponent<Charm_Basic>().maxLevel;
+            maxLevel = newItemOwnInstance2.Entity.resourcePrefab.GetComponent<Charm_Basic>().maxLevel;
           }
         }
         else {
           ItemEntity itemEntity2 = TooltipObject as ItemEntity;
           if (itemEntity2 != null) {
-            num7 = itemEntity2.resourcePrefab.GetComponent<Charm_Basic>().maxLevel;
+            maxLevel = itemEntity2.resourcePrefab.GetComponent<Charm_Basic>().maxLevel;
           }
           else {
             ITooltip tooltip2 = TooltipObject;
@@ -305,25 +305,25 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
               ItemMetadata itemMetadata2 = (ItemMetadata)tooltip2;
               ItemEntity itemEntity3 = ItemDatabase.FindItemById(itemMetadata2.entityID);
               if ((bool)(Object)itemEntity3) {
-                num7 = itemEntity3.resourcePrefab.GetComponent<Charm_Basic>().maxLevel;
+                maxLevel = itemEntity3.resourcePrefab.GetComponent<Charm_Basic>().maxLevel;
               }
 
-              int num8;
-              if (int.TryParse(DungeonManager.Instance.GetGlobalItemStatValue(itemMetadata2.instanceID, "Enchant"), out num8) && num8 > 0) {
-                num6 = num8;
+              int enchant;
+              if (int.TryParse(DungeonManager.Instance.GetGlobalItemStatValue(itemMetadata2.instanceID, "Enchant"), out enchant) && enchant > 0) {
+                baseLevel = enchant;
               }
             }
           }
         }
 
-        // Next-tab steps the offset up until num6 + level reaches num7 (maxLevel), then wraps to
-        // -num6 so the shown level becomes 0. Example: displayed 2, max 5: offsets 1, 2, 3, then
-        // -2.
-        if (num6 + level < num7) {
+        // Next-tab steps the offset up until baseLevel + level reaches maxLevel, then wraps to
+        // -baseLevel so the shown level becomes 0. Example: displayed 2, max 5: offsets 1, 2, 3,
+        // then -2.
+        if (baseLevel + level < maxLevel) {
           level++;
         }
         else {
-          level = -num6;
+          level = -baseLevel;
         }
 
         UpdateData(TooltipObject, level);
@@ -341,12 +341,12 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
   /// </summary>
   protected override void SetPositionToTarget() {
     base.SetPositionToTarget();
-    float num = 0f;
-    // num2 is the distance from the tooltip's anchored position to the top edge of the root; a
-    // UI-attached tooltip is centred, so half its height is subtracted.
-    float num2 = tooltipRoot.sizeDelta.y - rectTransform.anchoredPosition.y;//anchoredPosition：相对于锚点的位置。
+    float viewerShiftY = 0f;
+    // gapToTop is the distance from the tooltip's anchored position to the top edge of the root;
+    // a UI-attached tooltip is centred, so half its height is subtracted.
+    float gapToTop = tooltipRoot.sizeDelta.y - rectTransform.anchoredPosition.y;//anchoredPosition：相对于锚点的位置。
     if ((bool)(Object)attachedUITarget) {
-      num2 -= rectTransform.sizeDelta.y * 0.5f;
+      gapToTop -= rectTransform.sizeDelta.y * 0.5f;
     }
 
     float preferredHeight = ((LayoutGroup)categoryViewer.verticalLayoutGroup).preferredHeight;
@@ -354,43 +354,43 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
     // shifted only by the part that overflows. Example: root 1000, gap 300, viewer 800 gives a
     // shift of 100.
     if (preferredHeight >= tooltipRoot.sizeDelta.y) {
-      num = num2;
+      viewerShiftY = gapToTop;
     }
-    else if (num2 + preferredHeight >= tooltipRoot.sizeDelta.y) {
-      num = num2 + preferredHeight - tooltipRoot.sizeDelta.y;
+    else if (gapToTop + preferredHeight >= tooltipRoot.sizeDelta.y) {
+      viewerShiftY = gapToTop + preferredHeight - tooltipRoot.sizeDelta.y;
     }
 
     // World-attached tooltips keep the viewer aligned with their top edge.
     if ((bool)(Object)attachedWorldTarget) {
-      num = 0f;
+      viewerShiftY = 0f;
     }
 
-    // flag tests for 120 units of room to the right, flag2 for room to the left; the side that is
-    // checked follows flipX.
-    bool flag = rectTransform.anchoredPosition.x + rectTransform.sizeDelta.x + 120f <= tooltipRoot.sizeDelta.x;
-    bool flag2 = rectTransform.anchoredPosition.x - 120f >= 0f;
-    bool flag3;
+    // fitsRight tests for 120 units of room to the right, fitsLeft for room to the left; the side
+    // that is checked follows flipX.
+    bool fitsRight = rectTransform.anchoredPosition.x + rectTransform.sizeDelta.x + 120f <= tooltipRoot.sizeDelta.x;
+    bool fitsLeft = rectTransform.anchoredPosition.x - 120f >= 0f;
+    bool fitsOnCheckedSide;
     if (!flipX) {
-      flag3 = flag;
+      fitsOnCheckedSide = fitsRight;
     }
     else {
-      flag3 = flag2;
+      fitsOnCheckedSide = fitsLeft;
     }
 
     RectTransform viewerTransform = categoryViewer.rectTransform;
     // XOR puts the viewer on the right when not flipped and the right side fits, or when flipped
     // and the left side does not fit; otherwise it goes on the left.
-    if (flipX ^ flag3) {
+    if (flipX ^ fitsOnCheckedSide) {
       viewerTransform.anchorMin = new Vector2(1f, 1f);
       viewerTransform.anchorMax = new Vector2(1f, 1f);
       viewerTransform.pivot = new Vector2(0f, 1f);
-      viewerTransform.anchoredPosition = new Vector2(2f, num);
+      viewerTransform.anchoredPosition = new Vector2(2f, viewerShiftY);
     }
     else {
       viewerTransform.anchorMin = new Vector2(0f, 1f);
       viewerTransform.anchorMax = new Vector2(0f, 1f);
       viewerTransform.pivot = new Vector2(1f, 1f);
-      viewerTransform.anchoredPosition = new Vector2(-2f, num);
+      viewerTransform.anchoredPosition = new Vector2(-2f, viewerShiftY);
     }
   }
 
@@ -414,23 +414,23 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
   /// </summary>
   private void UpdateData(ITooltip data, int virtualLevelOffset) {
     PlayerAvatar player = playerAvatar;
-    // flag is true when the inventory has unique pairs; each effect text then gets the
-    // forced-unique header even if the charm is not unique itself.
-    bool flag = player != null && player.Inventory.uniquePairCount > 0;
+    // When the inventory has unique pairs, each effect text gets the forced-unique header even if
+    // the charm is not unique itself.
+    bool hasUniquePairs = player != null && player.Inventory.uniquePairCount > 0;
     // Sub-icons are cleared first because each branch fills only as many slots as the charm
     // reports.
     foreach (Image image in subIconImages) {
       image.sprite = null;
     }
 
-    int num = 0;
+    int enchantLevel = 0;
     IItemInstance itemInstance = data as IItemInstance;
     if (itemInstance != null) {
-      int num2;
-      // num is the enchant level read from the global stat; it also decides whether the star is
-      // appended to the name.
-      if (int.TryParse(DungeonManager.Instance.GetGlobalItemStatValue(itemInstance.IUID, "Enchant"), out num2) && num2 > 0) {
-        num = num2;
+      int enchant;
+      // enchantLevel is read from the global stat; it also decides whether the star is appended to
+      // the name.
+      if (int.TryParse(DungeonManager.Instance.GetGlobalItemStatValue(itemInstance.IUID, "Enchant"), out enchant) && enchant > 0) {
+        enchantLevel = enchant;
       }
     }
 
@@ -446,64 +446,64 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
       }
     }
 
-    string text = "";
-    if (num > 0) {
-      text = " ★";
+    string enchantStar = "";
+    if (enchantLevel > 0) {
+      enchantStar = " ★";
     }
 
     NewItemOwnInstance newItemOwnInstance = data as NewItemOwnInstance;
     if (newItemOwnInstance != null) {
       ItemEntity entity = newItemOwnInstance.Entity;
       currentEntity = entity;
-      string text2 = "";
+      string typeSuffix = "";
       // The live charm component's type is checked first; the prefab is the fallback when no
       // instance charm exists or it gives no label.
       if ((bool)(Object)newItemOwnInstance.Charm) {
         if (newItemOwnInstance.Charm is Charm_Magic) {
-          text2 = "(" + Loc._("ItemType_Charm_Magic") + ")";
+          typeSuffix = "(" + Loc._("ItemType_Charm_Magic") + ")";
         }
         else if (newItemOwnInstance.Charm is Charm_WeaponSkill) {
-          text2 = "(" + Loc._("ItemType_Charm_WeaponSkill") + ")";
+          typeSuffix = "(" + Loc._("ItemType_Charm_WeaponSkill") + ")";
         }
       }
 
-      if (string.IsNullOrEmpty(text2) && (bool)(Object)entity.resourcePrefab) {
+      if (string.IsNullOrEmpty(typeSuffix) && (bool)(Object)entity.resourcePrefab) {
         if (entity.resourcePrefab.TryGetComponent<Charm_Magic>(out Charm_Magic charm_Magic)) {
-          text2 = "(" + Loc._("ItemType_Charm_Magic") + ")";
+          typeSuffix = "(" + Loc._("ItemType_Charm_Magic") + ")";
         }
         else if (entity.resourcePrefab.TryGetComponent<Charm_WeaponSkill>(out Charm_WeaponSkill charm_WeaponSkill)) {
-          text2 = "(" + Loc._("ItemType_Charm_WeaponSkill") + ")";
+          typeSuffix = "(" + Loc._("ItemType_Charm_WeaponSkill") + ")";
         }
       }
 
       // World-attached tooltips hide the type line. In pt-BR the item type comes before the
       // rarity; the dual keyword, when the item is dual, always sits in the middle.
       if (!(bool)(Object)attachedWorldTarget) {
-        string text3 = Loc._("#SeparatorSpace");
+        string separator = Loc._("#SeparatorSpace");
         // "BOND" is shown only when the dual keyword entity cannot be found.
-        string text4 = "BOND";
+        string dualName = "BOND";
         ((Component)typeText).gameObject.SetActive(true);
-        string text5 = ItemDatabase.GetItemRarityName(entity.rarity).ToString();
-        string text6 = ItemDatabase.GetItemTypeName(entity.type).ToString();
-        bool flag2 = LocalizationManager.Instance.CurrentLanguage == "pt-BR";
+        string rarityName = ItemDatabase.GetItemRarityName(entity.rarity).ToString();
+        string typeName = ItemDatabase.GetItemTypeName(entity.type).ToString();
+        bool isPtBr = LocalizationManager.Instance.CurrentLanguage == "pt-BR";
         if (entity.isDual) {
-          KeywordEntity entity2 = KeywordDatabase.GetEntity("ItemRarity_Dual");
-          if ((Object)entity2 != (Object)null) {
-            text4 = entity2.Convert(true, false);
+          KeywordEntity dualKeyword = KeywordDatabase.GetEntity("ItemRarity_Dual");
+          if ((Object)dualKeyword != (Object)null) {
+            dualName = dualKeyword.Convert(true, false);
           }
 
-          if (flag2) {
-            ((TMP_Text)typeText).text = text6 + text3 + text4 + text3 + text5 + text2;
+          if (isPtBr) {
+            ((TMP_Text)typeText).text = typeName + separator + dualName + separator + rarityName + typeSuffix;
           }
           else {
-            ((TMP_Text)typeText).text = text5 + text3 + text4 + text3 + text6 + text2;
+            ((TMP_Text)typeText).text = rarityName + separator + dualName + separator + typeName + typeSuffix;
           }
         }
-        else if (flag2) {
-          ((TMP_Text)typeText).text = text6 + text3 + text5 + text2;
+        else if (isPtBr) {
+          ((TMP_Text)typeText).text = typeName + separator + rarityName + typeSuffix;
         }
         else {
-          ((TMP_Text)typeText).text = text5 + text3 + text6 + text2;
+          ((TMP_Text)typeText).text = rarityName + separator + typeName + typeSuffix;
         }
       }
       else {
@@ -518,10 +518,10 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
 
       categoryElements.Clear();
       if ((Object)newItemOwnInstance.Charm != (Object)null) {
-        foreach (string text7 in newItemOwnInstance.Charm.GetItemCategory()) {
+        foreach (string category in newItemOwnInstance.Charm.GetItemCategory()) {
           UI_CharmTooltipCategoryElement charmTooltipCategoryElement = Object.Instantiate(categoryElementOrigin, (Transform)categoryContainer);
           ((Component)charmTooltipCategoryElement).gameObject.SetActive(true);
-          charmTooltipCategoryElement.SetCategory(text7);
+          charmTooltipCategoryElement.SetCategory(category);
           categoryElements.Add(charmTooltipCategoryElement);
         }
       }
@@ -529,10 +529,10 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
       // Dual items get a vertical gradient from the rarity colour on top to the dual keyword
       // colour below. The base colour is white so the gradient is not tinted.
       if (entity.isDual) {
-        KeywordEntity entity3 = KeywordDatabase.GetEntity("ItemRarity_Dual");
-        if ((Object)entity3 != (Object)null) {
+        KeywordEntity dualKeyword = KeywordDatabase.GetEntity("ItemRarity_Dual");
+        if ((Object)dualKeyword != (Object)null) {
           Color colorViaItemRarity = ItemDatabase.GetColorViaItemRarity(entity.rarity);
-          VertexGradient colorGradient = new VertexGradient(colorViaItemRarity, colorViaItemRarity, entity3.textColor, entity3.textColor);
+          VertexGradient colorGradient = new VertexGradient(colorViaItemRarity, colorViaItemRarity, dualKeyword.textColor, dualKeyword.textColor);
           ((Graphic)nameText).color = Color.white;
           ((TMP_Text)nameText).colorGradient = colorGradient;
           ((TMP_Text)nameText).enableVertexGradient = true;
@@ -547,8 +547,8 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         ((TMP_Text)nameText).enableVertexGradient = false;
       }
 
-      string text8 = entity.Name + text;
-      ((TMP_Text)nameText).text = text8;
+      string displayName = entity.Name + enchantStar;
+      ((TMP_Text)nameText).text = displayName;
       iconImage.sprite = entity.Icon;
       ((Graphic)iconImage).rectTransform.sizeDelta = new Vector2(iconImage.preferredWidth
           , iconImage.preferredHeight);
@@ -573,119 +573,119 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         }
       }
 
-      StringBuilder stringBuilder = new StringBuilder();
+      StringBuilder flavorBuilder = new StringBuilder();
       // The weapon-related line is white when the current weapon type matches the charm's related
       // weapon, and red otherwise, including when there is no player or weapon.
       if ((bool)(Object)newItemOwnInstance.Charm && newItemOwnInstance.Charm.isWeaponRelatedCharm) {
-        bool flag3 = false;
+        bool weaponMatches = false;
         WeaponControllerSimple weaponControllerSimple = (bool)(Object)player
             ? ((Component)player).GetComponent<WeaponControllerSimple>()
             : null;
         if ((bool)(Object)weaponControllerSimple && (bool)(Object)weaponControllerSimple.currentWeapon
             && weaponControllerSimple.currentWeapon.weaponType == newItemOwnInstance.Charm.relatedWeapon) {
-          flag3 = true;
+          weaponMatches = true;
         }
 
         EWeaponType relatedWeapon = newItemOwnInstance.Charm.relatedWeapon;
-        string text9;
-        if (flag3) {
-          text9 = "<color=white>" + Loc.Convert(weaponRelatedEffectString.ToString(), "WEAPON"
+        string weaponRelatedLine;
+        if (weaponMatches) {
+          weaponRelatedLine = "<color=white>" + Loc.Convert(weaponRelatedEffectString.ToString(), "WEAPON"
               , WeaponDatabase.GetWeaponTypeName(relatedWeapon), true) + "</color>\n";
         }
         else {
-          text9 = "<color=red>" + Loc.Convert(weaponRelatedEffectString.ToString(), "WEAPON"
+          weaponRelatedLine = "<color=red>" + Loc.Convert(weaponRelatedEffectString.ToString(), "WEAPON"
               , WeaponDatabase.GetWeaponTypeName(relatedWeapon), true) + "</color>\n";
         }
 
-        stringBuilder.AppendLine(text9);
+        flavorBuilder.AppendLine(weaponRelatedLine);
       }
 
       if (!(bool)(Object)attachedWorldTarget) {
         // Entity 5000's flavor text takes the player's name in place of {NAME}; "..." is used when
         // there is no player.
         if (entity.id == 5000) {
-          string text10 = ((bool)(Object)player ? player.Name : "...");
-          stringBuilder.AppendLine(entity.aFlavorText.ToString()
-              .Replace("{NAME}", "<color=red>" + text10 + "</color>"));
+          string playerName = ((bool)(Object)player ? player.Name : "...");
+          flavorBuilder.AppendLine(entity.aFlavorText.ToString()
+              .Replace("{NAME}", "<color=red>" + playerName + "</color>"));
         }
         else if ((bool)(Object)newItemOwnInstance.Charm) {
-          string text11;
+          string flavorLine;
           if (newItemOwnInstance.Charm is Charm_Magic charm_Magic2 && (bool)(Object)charm_Magic2.ContainedMagic) {
-            text11 = Loc.Convert(entity.aFlavorText.ToString(), "MAGIC_NAME", charm_Magic2.ContainedMagic.aName.ToString()
+            flavorLine = Loc.Convert(entity.aFlavorText.ToString(), "MAGIC_NAME", charm_Magic2.ContainedMagic.aName.ToString()
                     , true);
           }
           else {
-            text11 = entity.aFlavorText.ToString();
+            flavorLine = entity.aFlavorText.ToString();
           }
 
-          stringBuilder.AppendLine(text11);
+          flavorBuilder.AppendLine(flavorLine);
         }
 
         // Test mode appends internal names and IDs for debugging.
         if ((bool)(Object)ScreenFader.Instance && ScreenFader.Instance.IsTestMode) {
-          stringBuilder.AppendLine("EntityName:" + ((Object)entity).name + "\nInstanceID:" + newItemOwnInstance.InstanceID.ToString());
+          flavorBuilder.AppendLine("EntityName:" + ((Object)entity).name + "\nInstanceID:" + newItemOwnInstance.InstanceID.ToString());
         }
       }
 
       // Trim drops the trailing newlines added by AppendLine; an empty builder hides the flavor
       // box.
-      if (stringBuilder.Length > 0) {
+      if (flavorBuilder.Length > 0) {
         ((Component)flavorText).gameObject.SetActive(true);
-        ((TMP_Text)flavorText).text = ((object)stringBuilder).ToString().Trim();
+        ((TMP_Text)flavorText).text = ((object)flavorBuilder).ToString().Trim();
       }
       else {
         ((Component)flavorText).gameObject.SetActive(false);
       }
 
       if ((Object)newItemOwnInstance.Charm != (Object)null) {
-        string text12 = "";
-        int num3 = 0;
-        StringBuilder stringBuilder2 = new StringBuilder();
+        string currentColor = "";
+        int entryCount = 0;
+        StringBuilder levelListBuilder = new StringBuilder();
         // The highlighted level is clamped to maxLevel, so an over-levelled charm highlights the
         // top entry.
-        int num4 = Mathf.Min(newItemOwnInstance.Charm.DisplayedLevel, newItemOwnInstance.Charm.maxLevel);
+        int highlightedLevel = Mathf.Min(newItemOwnInstance.Charm.DisplayedLevel, newItemOwnInstance.Charm.maxLevel);
         // Builds a list such as "0 / 1 / 2" from 0 through maxLevel. Only the current level is
         // yellow; every other entry stays inside one grey colour tag.
-        for (int num5 = 0; num5 <= newItemOwnInstance.Charm.maxLevel; num5++) {
-          if (num3++ > 0) {
-            stringBuilder2.Append(" / ");
+        for (int entryLevel = 0; entryLevel <= newItemOwnInstance.Charm.maxLevel; entryLevel++) {
+          if (entryCount++ > 0) {
+            levelListBuilder.Append(" / ");
           }
 
-          string text13 = ((num5 == num4) ? "yellow" : "#707070");
-          if (text13 != text12) {
-            if (text12 != "") {
-              stringBuilder2.Append("</color>");
+          string entryColor = ((entryLevel == highlightedLevel) ? "yellow" : "#707070");
+          if (entryColor != currentColor) {
+            if (currentColor != "") {
+              levelListBuilder.Append("</color>");
             }
 
-            stringBuilder2.Append("<color=" + text13 + ">");
-            text12 = text13;
+            levelListBuilder.Append("<color=" + entryColor + ">");
+            currentColor = entryColor;
           }
 
-          stringBuilder2.Append(num5);
+          levelListBuilder.Append(entryLevel);
           // After the yellow entry the tag is closed and grey is reopened at once, so the next
           // entry does not open a tag of its own.
-          if (text12 != "#707070") {
-            stringBuilder2.Append("</color><color=#707070>");
-            text12 = "#707070";
+          if (currentColor != "#707070") {
+            levelListBuilder.Append("</color><color=#707070>");
+            currentColor = "#707070";
           }
         }
 
-        stringBuilder2.Append("</color>");
-        string text14 = "";
-        int num6 = 0;
+        levelListBuilder.Append("</color>");
+        string overLevelWarning = "";
+        int overLevel = 0;
         // When the displayed level is over maxLevel, a warning shows the excess, e.g. displayed 7
-        // with max 5 gives "+2". num6 carries that excess into BuildEffectString.
+        // with max 5 gives "+2". overLevel carries that excess into BuildEffectString.
         if (newItemOwnInstance.Charm.DisplayedLevel > newItemOwnInstance.Charm.maxLevel) {
-          int num7 = newItemOwnInstance.Charm.DisplayedLevel - newItemOwnInstance.Charm.maxLevel;
-          text14 = " <sprite=\"Keyword\" name=\"Warning\"> "
-              + Loc.Convert(overLevelString.ToString(), "OVERFLOW", num7.ToString("+0;-#"), true);
-          num6 = newItemOwnInstance.Charm.DisplayedLevel - newItemOwnInstance.Charm.maxLevel;
+          int excess = newItemOwnInstance.Charm.DisplayedLevel - newItemOwnInstance.Charm.maxLevel;
+          overLevelWarning = " <sprite=\"Keyword\" name=\"Warning\"> "
+              + Loc.Convert(overLevelString.ToString(), "OVERFLOW", excess.ToString("+0;-#"), true);
+          overLevel = newItemOwnInstance.Charm.DisplayedLevel - newItemOwnInstance.Charm.maxLevel;
         }
 
         tierDisplay.SetTier(newItemOwnInstance.Charm.maxLevel, newItemOwnInstance.Charm.DisplayedLevel
-            , virtualLevelOffset, num);
-        ((TMP_Text)levelText).text = Loc.Convert(maxLevelString.ToString(), "LEVEL", ((object)stringBuilder2).ToString()
-                , true) + text14;
+            , virtualLevelOffset, enchantLevel);
+        ((TMP_Text)levelText).text = Loc.Convert(maxLevelString.ToString(), "LEVEL", ((object)levelListBuilder).ToString()
+                , true) + overLevelWarning;
         // Disabled effects are greyed. overrideColorTags makes the inactive colour win over any
         // colour tags in the text.
         if (newItemOwnInstance.Charm.IsEffectEnabled) {
@@ -697,28 +697,28 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
           ((Graphic)effectText).color = inactiveColor;
         }
 
-        string text15;
+        string effectString;
         if (newItemOwnInstance.Charm.isUniqueEffect) {
           // The level passed is the displayed level plus the preview offset; the offset argument
-          // also includes the overflow num6.
-          text15 = "<color=#ffb86dff>[" + uniqudEffectString.ToString() + "]</color>\n"
+          // also includes the overflow, overLevel.
+          effectString = "<color=#ffb86dff>[" + uniqudEffectString.ToString() + "]</color>\n"
               + newItemOwnInstance.Charm.BuildEffectString(player, "- <indent=6.6666>", "</indent>"
-              , newItemOwnInstance.Charm.DisplayedLevel + virtualLevelOffset, virtualLevelOffset + num6
+              , newItemOwnInstance.Charm.DisplayedLevel + virtualLevelOffset, virtualLevelOffset + overLevel
               , false, ignoreAvatarStatus);
         }
-        else if (flag) {
-          text15 = "<color=#ffb86dff>[" + uniqudEffectStringWithForce.ToString() + "]</color>\n"
+        else if (hasUniquePairs) {
+          effectString = "<color=#ffb86dff>[" + uniqudEffectStringWithForce.ToString() + "]</color>\n"
               + newItemOwnInstance.Charm.BuildEffectString(player, "- <indent=6.6666>", "</indent>"
-              , newItemOwnInstance.Charm.DisplayedLevel + virtualLevelOffset, virtualLevelOffset + num6
+              , newItemOwnInstance.Charm.DisplayedLevel + virtualLevelOffset, virtualLevelOffset + overLevel
               , false, ignoreAvatarStatus);
         }
         else {
-          text15 = newItemOwnInstance.Charm.BuildEffectString(player, "- <indent=6.6666>", "</indent>"
-              , newItemOwnInstance.Charm.DisplayedLevel + virtualLevelOffset, virtualLevelOffset + num6
+          effectString = newItemOwnInstance.Charm.BuildEffectString(player, "- <indent=6.6666>", "</indent>"
+              , newItemOwnInstance.Charm.DisplayedLevel + virtualLevelOffset, virtualLevelOffset + overLevel
               , false, ignoreAvatarStatus);
         }
 
-        ((TMP_Text)effectText).text = text15;
+        ((TMP_Text)effectText).text = effectString;
         IMagicCharm magicCharm = newItemOwnInstance.Charm as IMagicCharm;
         if (magicCharm != null) {
           // The quick-slot hint shows only for an active magic charm while the shop is closed.
@@ -733,19 +733,19 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
           }
 
           ((Component)magicZone).gameObject.SetActive(true);
-          ActiveSkill component2 = magicCharm.ContainedMagic.magicPrefab.GetComponent<ActiveSkill>();
+          ActiveSkill activeSkill = magicCharm.ContainedMagic.magicPrefab.GetComponent<ActiveSkill>();
           magicIconImage.sprite = magicCharm.ContainedMagic.icon;
           // The magic cost goes through LevelToIdx, while the spec header and value take the raw
           // previewed level.
-          int num8 = newItemOwnInstance.Charm.DisplayedLevel + virtualLevelOffset;
+          int previewLevel = newItemOwnInstance.Charm.DisplayedLevel + virtualLevelOffset;
           ((TMP_Text)magicCooldownValueText).text = magicCharm.ContainedMagic.cooldownTime.ToString();
           ((TMP_Text)magicNameText).text = magicCharm.ContainedMagic.Name;
-          ((TMP_Text)magicMpCostText).text = magicCharm.GetCost(player, newItemOwnInstance.Charm.LevelToIdx(num8)
+          ((TMP_Text)magicMpCostText).text = magicCharm.GetCost(player, newItemOwnInstance.Charm.LevelToIdx(previewLevel)
                   , ignoreAvatarStatus).ToString()
               + " MP";
-          ((TMP_Text)magicDescriptionText).text = component2.GetEffectString(false, 0f);
-          ((TMP_Text)magicParamHeaderText).text = component2.GetSpecsHeader(num8);
-          ((TMP_Text)magicParamValueText).text = component2.GetSpecsValue(num8);
+          ((TMP_Text)magicDescriptionText).text = activeSkill.GetEffectString(false, 0f);
+          ((TMP_Text)magicParamHeaderText).text = activeSkill.GetSpecsHeader(previewLevel);
+          ((TMP_Text)magicParamValueText).text = activeSkill.GetSpecsValue(previewLevel);
         }
         else {
           ((Component)magicZone).gameObject.SetActive(false);
@@ -754,17 +754,17 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         ICompanionCharm companionCharm = newItemOwnInstance.Charm as ICompanionCharm;
         if (companionCharm != null) {
           // Companion data is indexed by LevelToIdx of the previewed level.
-          int num9 = newItemOwnInstance.Charm.LevelToIdx(newItemOwnInstance.Charm.DisplayedLevel + virtualLevelOffset
+          int companionIdx = newItemOwnInstance.Charm.LevelToIdx(newItemOwnInstance.Charm.DisplayedLevel + virtualLevelOffset
               );
           ((Component)companionZone).gameObject.SetActive(true);
-          companionIconImage.sprite = companionCharm.GetCompanionIcon(num9);
+          companionIconImage.sprite = companionCharm.GetCompanionIcon(companionIdx);
           ((Graphic)companionIconImage).rectTransform.sizeDelta = (((Object)companionIconImage.sprite != (Object)null)
               ? new Vector2(companionIconImage.preferredWidth, companionIconImage.preferredHeight)
               : Vector2.zero);
-          ((TMP_Text)companionNameText).text = companionCharm.GetCompanionName(num9);
-          ((TMP_Text)companionDescriptionText).text = companionCharm.GetCompanionDescription(num9);
-          ((TMP_Text)companionParamHeaderText).text = companionCharm.GetCompanionParamHeader(num9);
-          ((TMP_Text)companionParamValueText).text = companionCharm.GetCompanionParamValue(num9);
+          ((TMP_Text)companionNameText).text = companionCharm.GetCompanionName(companionIdx);
+          ((TMP_Text)companionDescriptionText).text = companionCharm.GetCompanionDescription(companionIdx);
+          ((TMP_Text)companionParamHeaderText).text = companionCharm.GetCompanionParamHeader(companionIdx);
+          ((TMP_Text)companionParamValueText).text = companionCharm.GetCompanionParamValue(companionIdx);
         }
         else {
           ((Component)companionZone).gameObject.SetActive(false);
@@ -776,26 +776,26 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
           ((Component)sephiriteDisableScreen).gameObject.SetActive(false);
         }
         else {
-          StringBuilder stringBuilder3 = new StringBuilder();
+          StringBuilder criteriaBuilder = new StringBuilder();
           if ((Object)newItemOwnInstance.Charm.criteria != (Object)null && !newItemOwnInstance.Charm.criteria.IsActivePosition(newItemOwnInstance
               , newItemOwnInstance.Charm.Inventory, new ItemPosition(newItemOwnInstance.XIdx, newItemOwnInstance
               .YIdx))) {
-            stringBuilder3.AppendLine(((object)newItemOwnInstance.Charm.criteria).ToString());
+            criteriaBuilder.AppendLine(((object)newItemOwnInstance.Charm.criteria).ToString());
           }
 
           if (newItemOwnInstance.Charm.DisplayedLevel < 0) {
-            stringBuilder3.AppendLine(minusLevelCriteriaString.ToString());
+            criteriaBuilder.AppendLine(minusLevelCriteriaString.ToString());
           }
 
-          if (stringBuilder3.Length > 0) {
+          if (criteriaBuilder.Length > 0) {
             ((TMP_Text)sephiriteCriteriaText).text = string.Format("<color=red><{0}></color>\n"
-                    , (object)criteriaString) + ((object)stringBuilder3).ToString().Trim();
+                    , (object)criteriaString) + ((object)criteriaBuilder).ToString().Trim();
           }
           else {
             ((TMP_Text)sephiriteCriteriaText).text = "";
           }
 
-          ((Component)sephiriteDisableScreen).gameObject.SetActive(stringBuilder3.Length > 0);
+          ((Component)sephiriteDisableScreen).gameObject.SetActive(criteriaBuilder.Length > 0);
         }
 
         string penaltyString = newItemOwnInstance.Charm.GetPenaltyString();
@@ -820,68 +820,68 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         // alone, since the preview offset is the level in that case.
         Charm_Basic charm_Basic = entity.resourcePrefab.GetComponent<Charm_Basic>();
         if ((bool)(Object)charm_Basic) {
-          string text16 = "";
-          int num10 = 0;
-          StringBuilder stringBuilder4 = new StringBuilder();
-          int num11 = Mathf.Min(virtualLevelOffset, charm_Basic.maxLevel);
-          for (int l = 0; l <= charm_Basic.maxLevel; l++) {
-            if (num10++ > 0) {
-              stringBuilder4.Append(" / ");
+          string currentColor = "";
+          int entryCount = 0;
+          StringBuilder levelListBuilder = new StringBuilder();
+          int highlightedLevel = Mathf.Min(virtualLevelOffset, charm_Basic.maxLevel);
+          for (int entryLevel = 0; entryLevel <= charm_Basic.maxLevel; entryLevel++) {
+            if (entryCount++ > 0) {
+              levelListBuilder.Append(" / ");
             }
 
-            string text17 = ((l == num11) ? "yellow" : "#707070");
-            if (text17 != text16) {
-              if (text16 != "") {
-                stringBuilder4.Append("</color>");
+            string entryColor = ((entryLevel == highlightedLevel) ? "yellow" : "#707070");
+            if (entryColor != currentColor) {
+              if (currentColor != "") {
+                levelListBuilder.Append("</color>");
               }
 
-              stringBuilder4.Append("<color=" + text17 + ">");
-              text16 = text17;
+              levelListBuilder.Append("<color=" + entryColor + ">");
+              currentColor = entryColor;
             }
 
-            stringBuilder4.Append(l);
-            if (text16 != "#707070") {
-              stringBuilder4.Append("</color><color=#707070>");
-              text16 = "#707070";
+            levelListBuilder.Append(entryLevel);
+            if (currentColor != "#707070") {
+              levelListBuilder.Append("</color><color=#707070>");
+              currentColor = "#707070";
             }
           }
 
-          stringBuilder4.Append("</color>");
-          tierDisplay.SetTier(charm_Basic.maxLevel, num, virtualLevelOffset, num);
-          ((TMP_Text)levelText).text = Loc.Convert(maxLevelString.ToString(), "LEVEL", ((object)stringBuilder4).ToString()
+          levelListBuilder.Append("</color>");
+          tierDisplay.SetTier(charm_Basic.maxLevel, enchantLevel, virtualLevelOffset, enchantLevel);
+          ((TMP_Text)levelText).text = Loc.Convert(maxLevelString.ToString(), "LEVEL", ((object)levelListBuilder).ToString()
                   , true);
-          string text18;
+          string effectString;
           if (charm_Basic.isUniqueEffect) {
-            text18 = "<color=#ffb86dff>[" + uniqudEffectString.ToString() + "]</color>\n"
-                + charm_Basic.BuildEffectString(player, "- <indent=6.6666>", "</indent>", num + virtualLevelOffset
+            effectString = "<color=#ffb86dff>[" + uniqudEffectString.ToString() + "]</color>\n"
+                + charm_Basic.BuildEffectString(player, "- <indent=6.6666>", "</indent>", enchantLevel + virtualLevelOffset
                 , virtualLevelOffset, false, ignoreAvatarStatus);
           }
-          else if (flag) {
-            text18 = "<color=#ffb86dff>[" + uniqudEffectStringWithForce.ToString() + "]</color>\n"
-                + charm_Basic.BuildEffectString(player, "- <indent=6.6666>", "</indent>", num + virtualLevelOffset
+          else if (hasUniquePairs) {
+            effectString = "<color=#ffb86dff>[" + uniqudEffectStringWithForce.ToString() + "]</color>\n"
+                + charm_Basic.BuildEffectString(player, "- <indent=6.6666>", "</indent>", enchantLevel + virtualLevelOffset
                 , virtualLevelOffset, false, ignoreAvatarStatus);
           }
           else {
-            text18 = charm_Basic.BuildEffectString(player, "- <indent=6.6666>", "</indent>", num + virtualLevelOffset
+            effectString = charm_Basic.BuildEffectString(player, "- <indent=6.6666>", "</indent>", enchantLevel + virtualLevelOffset
                 , virtualLevelOffset, false, ignoreAvatarStatus);
           }
 
-          ((TMP_Text)effectText).text = text18;
+          ((TMP_Text)effectText).text = effectString;
           ((Graphic)effectText).color = Color.white;
           ((TMP_Text)effectText).overrideColorTags = false;
           IMagicCharm magicCharm2 = charm_Basic as IMagicCharm;
           if (magicCharm2 != null) {
             ((Component)magicZone).gameObject.SetActive(true);
-            ActiveSkill component3 = magicCharm2.ContainedMagic.magicPrefab.GetComponent<ActiveSkill>();
+            ActiveSkill activeSkill = magicCharm2.ContainedMagic.magicPrefab.GetComponent<ActiveSkill>();
             magicIconImage.sprite = magicCharm2.ContainedMagic.icon;
             ((TMP_Text)magicCooldownValueText).text = magicCharm2.ContainedMagic.cooldownTime.ToString();
             ((TMP_Text)magicNameText).text = magicCharm2.ContainedMagic.Name;
             ((TMP_Text)magicMpCostText).text = magicCharm2.GetCost(player, virtualLevelOffset, ignoreAvatarStatus)
                     .ToString()
                 + " MP";
-            ((TMP_Text)magicDescriptionText).text = component3.GetEffectString(false, 0f);
-            ((TMP_Text)magicParamHeaderText).text = component3.GetSpecsHeader(virtualLevelOffset);
-            ((TMP_Text)magicParamValueText).text = component3.GetSpecsValue(virtualLevelOffset);
+            ((TMP_Text)magicDescriptionText).text = activeSkill.GetEffectString(false, 0f);
+            ((TMP_Text)magicParamHeaderText).text = activeSkill.GetSpecsHeader(virtualLevelOffset);
+            ((TMP_Text)magicParamValueText).text = activeSkill.GetSpecsValue(virtualLevelOffset);
           }
           else {
             ((Component)magicZone).gameObject.SetActive(false);
@@ -930,44 +930,44 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
     else if ((bool)(Object)itemEntity) {
       // Entity path: all data comes from the prefab's Charm_Basic, and categories come from the
       // entity list instead of the charm.
-      ItemEntity entity4 = itemEntity;
-      currentEntity = entity4;
-      string text19 = "";
-      Charm_Basic charm_Basic2 = entity4.resourcePrefab.GetComponent<Charm_Basic>();
+      ItemEntity entity = itemEntity;
+      currentEntity = entity;
+      string typeSuffix = "";
+      Charm_Basic charm_Basic2 = entity.resourcePrefab.GetComponent<Charm_Basic>();
       if ((bool)(Object)charm_Basic2) {
         if (charm_Basic2 is Charm_Magic) {
-          text19 = "(" + Loc._("ItemType_Charm_Magic") + ")";
+          typeSuffix = "(" + Loc._("ItemType_Charm_Magic") + ")";
         }
         else if (charm_Basic2 is Charm_WeaponSkill) {
-          text19 = "(" + Loc._("ItemType_Charm_WeaponSkill") + ")";
+          typeSuffix = "(" + Loc._("ItemType_Charm_WeaponSkill") + ")";
         }
       }
 
       if (!(bool)(Object)attachedWorldTarget) {
-        string text20 = Loc._("#SeparatorSpace");
-        string text21 = "BOND";
+        string separator = Loc._("#SeparatorSpace");
+        string dualName = "BOND";
         ((Component)typeText).gameObject.SetActive(true);
-        string text22 = ItemDatabase.GetItemRarityName(entity4.rarity).ToString();
-        string text23 = ItemDatabase.GetItemTypeName(entity4.type).ToString();
-        bool flag4 = LocalizationManager.Instance.CurrentLanguage == "pt-BR";
-        if (entity4.isDual) {
-          KeywordEntity entity5 = KeywordDatabase.GetEntity("ItemRarity_Dual");
-          if ((Object)entity5 != (Object)null) {
-            text21 = entity5.Convert(true, false);
+        string rarityName = ItemDatabase.GetItemRarityName(entity.rarity).ToString();
+        string typeName = ItemDatabase.GetItemTypeName(entity.type).ToString();
+        bool isPtBr = LocalizationManager.Instance.CurrentLanguage == "pt-BR";
+        if (entity.isDual) {
+          KeywordEntity dualKeyword = KeywordDatabase.GetEntity("ItemRarity_Dual");
+          if ((Object)dualKeyword != (Object)null) {
+            dualName = dualKeyword.Convert(true, false);
           }
 
-          if (flag4) {
-            ((TMP_Text)typeText).text = text23 + text20 + text21 + text20 + text22 + text19;
+          if (isPtBr) {
+            ((TMP_Text)typeText).text = typeName + separator + dualName + separator + rarityName + typeSuffix;
           }
           else {
-            ((TMP_Text)typeText).text = text22 + text20 + text21 + text20 + text23 + text19;
+            ((TMP_Text)typeText).text = rarityName + separator + dualName + separator + typeName + typeSuffix;
           }
         }
-        else if (flag4) {
-          ((TMP_Text)typeText).text = text23 + text20 + text22 + text19;
+        else if (isPtBr) {
+          ((TMP_Text)typeText).text = typeName + separator + rarityName + typeSuffix;
         }
         else {
-          ((TMP_Text)typeText).text = text22 + text20 + text23 + text19;
+          ((TMP_Text)typeText).text = rarityName + separator + typeName + typeSuffix;
         }
       }
       else {
@@ -979,38 +979,38 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
       }
 
       categoryElements.Clear();
-      foreach (string text24 in entity4.categories) {
+      foreach (string category in entity.categories) {
         UI_CharmTooltipCategoryElement charmTooltipCategoryElement2 = Object.Instantiate(categoryElementOrigin, (Transform)categoryContainer);
         ((Component)charmTooltipCategoryElement2).gameObject.SetActive(true);
-        charmTooltipCategoryElement2.SetCategory(text24);
+        charmTooltipCategoryElement2.SetCategory(category);
         categoryElements.Add(charmTooltipCategoryElement2);
       }
 
       // charm_Basic3 is used below without a null check, so prefabs reaching this path are
       // expected to carry Charm_Basic.
-      Charm_Basic charm_Basic3 = entity4.resourcePrefab.GetComponent<Charm_Basic>();
-      if (entity4.isDual) {
-        KeywordEntity entity6 = KeywordDatabase.GetEntity("ItemRarity_Dual");
-        if ((Object)entity6 != (Object)null) {
-          Color colorViaItemRarity2 = ItemDatabase.GetColorViaItemRarity(entity4.rarity);
-          VertexGradient colorGradient2 = new VertexGradient(colorViaItemRarity2, colorViaItemRarity2, entity6.textColor, entity6.textColor);
+      Charm_Basic charm_Basic3 = entity.resourcePrefab.GetComponent<Charm_Basic>();
+      if (entity.isDual) {
+        KeywordEntity dualKeyword = KeywordDatabase.GetEntity("ItemRarity_Dual");
+        if ((Object)dualKeyword != (Object)null) {
+          Color colorViaItemRarity2 = ItemDatabase.GetColorViaItemRarity(entity.rarity);
+          VertexGradient colorGradient2 = new VertexGradient(colorViaItemRarity2, colorViaItemRarity2, dualKeyword.textColor, dualKeyword.textColor);
           ((Graphic)nameText).color = Color.white;
           ((TMP_Text)nameText).colorGradient = colorGradient2;
           ((TMP_Text)nameText).enableVertexGradient = true;
         }
         else {
-          ((Graphic)nameText).color = ItemDatabase.GetColorViaItemRarity(entity4.rarity);
+          ((Graphic)nameText).color = ItemDatabase.GetColorViaItemRarity(entity.rarity);
           ((TMP_Text)nameText).enableVertexGradient = false;
         }
       }
       else {
-        ((Graphic)nameText).color = ItemDatabase.GetColorViaItemRarity(entity4.rarity);
+        ((Graphic)nameText).color = ItemDatabase.GetColorViaItemRarity(entity.rarity);
         ((TMP_Text)nameText).enableVertexGradient = false;
       }
 
-      string text25 = entity4.Name + text;
-      ((TMP_Text)nameText).text = text25;
-      iconImage.sprite = entity4.Icon;
+      string displayName = entity.Name + enchantStar;
+      ((TMP_Text)nameText).text = displayName;
+      iconImage.sprite = entity.Icon;
       ((Graphic)iconImage).rectTransform.sizeDelta = new Vector2(iconImage.preferredWidth
           , iconImage.preferredHeight);
       for (int m = 0; m < charm_Basic3.GetSubIconCount(); m++) {
@@ -1018,128 +1018,128 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         ((Graphic)subIconImages[m]).rectTransform.anchoredPosition = charm_Basic3.GetSubIconImageOffset(m);
       }
 
-      StringBuilder stringBuilder5 = new StringBuilder();
+      StringBuilder flavorBuilder = new StringBuilder();
       if ((bool)(Object)charm_Basic3 && charm_Basic3.isWeaponRelatedCharm) {
-        bool flag5 = false;
+        bool weaponMatches = false;
         WeaponControllerSimple weaponControllerSimple2 = (bool)(Object)player
             ? ((Component)player).GetComponent<WeaponControllerSimple>()
             : null;
         if ((bool)(Object)weaponControllerSimple2 && (bool)(Object)weaponControllerSimple2.currentWeapon
             && weaponControllerSimple2.currentWeapon.weaponType == charm_Basic3.relatedWeapon) {
-          flag5 = true;
+          weaponMatches = true;
         }
 
         EWeaponType relatedWeapon2 = charm_Basic3.relatedWeapon;
-        string text26;
-        if (flag5) {
-          text26 = "<color=white>" + Loc.Convert(weaponRelatedEffectString.ToString(), "WEAPON"
+        string weaponRelatedLine;
+        if (weaponMatches) {
+          weaponRelatedLine = "<color=white>" + Loc.Convert(weaponRelatedEffectString.ToString(), "WEAPON"
               , WeaponDatabase.GetWeaponTypeName(relatedWeapon2), true) + "</color>\n";
         }
         else {
-          text26 = "<color=red>" + Loc.Convert(weaponRelatedEffectString.ToString(), "WEAPON"
+          weaponRelatedLine = "<color=red>" + Loc.Convert(weaponRelatedEffectString.ToString(), "WEAPON"
               , WeaponDatabase.GetWeaponTypeName(relatedWeapon2), true) + "</color>\n";
         }
 
-        stringBuilder5.AppendLine(text26);
+        flavorBuilder.AppendLine(weaponRelatedLine);
       }
 
       if (!(bool)(Object)attachedWorldTarget) {
-        if (entity4.id == 5000) {
-          string text27 = ((bool)(Object)player ? player.Name : "...");
-          stringBuilder5.AppendLine(entity4.aFlavorText.ToString()
-              .Replace("{NAME}", "<color=red>" + text27 + "</color>"));
+        if (entity.id == 5000) {
+          string playerName = ((bool)(Object)player ? player.Name : "...");
+          flavorBuilder.AppendLine(entity.aFlavorText.ToString()
+              .Replace("{NAME}", "<color=red>" + playerName + "</color>"));
         }
         else if ((bool)(Object)charm_Basic3) {
-          string text28;
+          string flavorLine;
           if (charm_Basic3 is Charm_Magic charm_Magic3 && (bool)(Object)charm_Magic3.ContainedMagic) {
-            text28 = Loc.Convert(entity4.aFlavorText.ToString(), "MAGIC_NAME", charm_Magic3.ContainedMagic.aName.ToString()
+            flavorLine = Loc.Convert(entity.aFlavorText.ToString(), "MAGIC_NAME", charm_Magic3.ContainedMagic.aName.ToString()
                     , true);
           }
           else {
-            text28 = entity4.aFlavorText.ToString();
+            flavorLine = entity.aFlavorText.ToString();
           }
 
-          stringBuilder5.AppendLine(text28);
+          flavorBuilder.AppendLine(flavorLine);
         }
 
         if ((bool)(Object)ScreenFader.Instance && ScreenFader.Instance.IsTestMode) {
-          stringBuilder5.AppendLine("EntityName:" + ((Object)entity4).name);
+          flavorBuilder.AppendLine("EntityName:" + ((Object)entity).name);
         }
       }
 
-      if (stringBuilder5.Length > 0) {
+      if (flavorBuilder.Length > 0) {
         ((Component)flavorText).gameObject.SetActive(true);
-        ((TMP_Text)flavorText).text = ((object)stringBuilder5).ToString().Trim();
+        ((TMP_Text)flavorText).text = ((object)flavorBuilder).ToString().Trim();
       }
       else {
         ((Component)flavorText).gameObject.SetActive(false);
       }
 
       if ((bool)(Object)charm_Basic3) {
-        string text29 = "";
-        int num12 = 0;
-        StringBuilder stringBuilder6 = new StringBuilder();
-        // The highlight and the effect level use the enchant base num plus the preview offset;
-        // showAllLevel is honored only in this path.
-        int num13 = Mathf.Min(virtualLevelOffset, charm_Basic3.maxLevel);
-        for (int n = 0; n <= charm_Basic3.maxLevel; n++) {
-          if (num12++ > 0) {
-            stringBuilder6.Append(" / ");
+        string currentColor = "";
+        int entryCount = 0;
+        StringBuilder levelListBuilder = new StringBuilder();
+        // The highlight and the effect level use enchantLevel plus the preview offset; showAllLevel
+        // is honored only in this path.
+        int highlightedLevel = Mathf.Min(virtualLevelOffset, charm_Basic3.maxLevel);
+        for (int entryLevel = 0; entryLevel <= charm_Basic3.maxLevel; entryLevel++) {
+          if (entryCount++ > 0) {
+            levelListBuilder.Append(" / ");
           }
 
-          string text30 = ((n == num13) ? "yellow" : "#707070");
-          if (text30 != text29) {
-            if (text29 != "") {
-              stringBuilder6.Append("</color>");
+          string entryColor = ((entryLevel == highlightedLevel) ? "yellow" : "#707070");
+          if (entryColor != currentColor) {
+            if (currentColor != "") {
+              levelListBuilder.Append("</color>");
             }
 
-            stringBuilder6.Append("<color=" + text30 + ">");
-            text29 = text30;
+            levelListBuilder.Append("<color=" + entryColor + ">");
+            currentColor = entryColor;
           }
 
-          stringBuilder6.Append(n);
-          if (text29 != "#707070") {
-            stringBuilder6.Append("</color><color=#707070>");
-            text29 = "#707070";
+          levelListBuilder.Append(entryLevel);
+          if (currentColor != "#707070") {
+            levelListBuilder.Append("</color><color=#707070>");
+            currentColor = "#707070";
           }
         }
 
-        stringBuilder6.Append("</color>");
-        tierDisplay.SetTier(charm_Basic3.maxLevel, num, virtualLevelOffset, num);
-        ((TMP_Text)levelText).text = Loc.Convert(maxLevelString.ToString(), "LEVEL", ((object)stringBuilder6).ToString()
+        levelListBuilder.Append("</color>");
+        tierDisplay.SetTier(charm_Basic3.maxLevel, enchantLevel, virtualLevelOffset, enchantLevel);
+        ((TMP_Text)levelText).text = Loc.Convert(maxLevelString.ToString(), "LEVEL", ((object)levelListBuilder).ToString()
                 , true);
-        string text31;
+        string effectString;
         if (charm_Basic3.isUniqueEffect) {
-          text31 = "<color=#ffb86dff>[" + uniqudEffectString.ToString() + "]</color>\n" + charm_Basic3.BuildEffectString(player
-                  , "- <indent=6.6666>", "</indent>", num + virtualLevelOffset, virtualLevelOffset, showAllLevel
+          effectString = "<color=#ffb86dff>[" + uniqudEffectString.ToString() + "]</color>\n" + charm_Basic3.BuildEffectString(player
+                  , "- <indent=6.6666>", "</indent>", enchantLevel + virtualLevelOffset, virtualLevelOffset, showAllLevel
                   , ignoreAvatarStatus);
         }
-        else if (flag) {
-          text31 = "<color=#ffb86dff>[" + uniqudEffectStringWithForce.ToString() + "]</color>\n" + charm_Basic3.BuildEffectString(player
-                  , "- <indent=6.6666>", "</indent>", num + virtualLevelOffset, virtualLevelOffset, showAllLevel
+        else if (hasUniquePairs) {
+          effectString = "<color=#ffb86dff>[" + uniqudEffectStringWithForce.ToString() + "]</color>\n" + charm_Basic3.BuildEffectString(player
+                  , "- <indent=6.6666>", "</indent>", enchantLevel + virtualLevelOffset, virtualLevelOffset, showAllLevel
                   , ignoreAvatarStatus);
         }
         else {
-          text31 = charm_Basic3.BuildEffectString(player, "- <indent=6.6666>", "</indent>", num + virtualLevelOffset
+          effectString = charm_Basic3.BuildEffectString(player, "- <indent=6.6666>", "</indent>", enchantLevel + virtualLevelOffset
               , virtualLevelOffset, showAllLevel, ignoreAvatarStatus);
         }
 
-        ((TMP_Text)effectText).text = text31;
+        ((TMP_Text)effectText).text = effectString;
         ((Graphic)effectText).color = Color.white;
         ((TMP_Text)effectText).overrideColorTags = false;
         IMagicCharm magicCharm3 = charm_Basic3 as IMagicCharm;
         if (magicCharm3 != null) {
           ((Component)magicZone).gameObject.SetActive(true);
-          ActiveSkill component4 = magicCharm3.ContainedMagic.magicPrefab.GetComponent<ActiveSkill>();
+          ActiveSkill activeSkill = magicCharm3.ContainedMagic.magicPrefab.GetComponent<ActiveSkill>();
           magicIconImage.sprite = magicCharm3.ContainedMagic.icon;
           ((TMP_Text)magicCooldownValueText).text = magicCharm3.ContainedMagic.cooldownTime.ToString();
           ((TMP_Text)magicNameText).text = magicCharm3.ContainedMagic.Name;
           ((TMP_Text)magicMpCostText).text = magicCharm3.GetCost(player, virtualLevelOffset, ignoreAvatarStatus)
                   .ToString()
               + " MP";
-          ((TMP_Text)magicDescriptionText).text = component4.GetEffectString(false, 0f);
-          ((TMP_Text)magicParamHeaderText).text = component4.GetSpecsHeader(virtualLevelOffset);
-          ((TMP_Text)magicParamValueText).text = component4.GetSpecsValue(virtualLevelOffset);
+          ((TMP_Text)magicDescriptionText).text = activeSkill.GetEffectString(false, 0f);
+          ((TMP_Text)magicParamHeaderText).text = activeSkill.GetSpecsHeader(virtualLevelOffset);
+          ((TMP_Text)magicParamValueText).text = activeSkill.GetSpecsValue(virtualLevelOffset);
         }
         else {
           ((Component)magicZone).gameObject.SetActive(false);
@@ -1243,27 +1243,27 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
           ())) {
         MatchCollection matchCollection = Regex.Matches(keywordEntity.description.ToString()
             , "<tag=(.*?)>");
-        List<string> list = new List<string>();
+        List<string> tagIds = new List<string>();
         foreach (object obj in matchCollection) {
           Match match = (Match)obj;
           if (match.Groups.Count > 1) {
-            list.Add(((Capture)match.Groups[1]).Value);
+            tagIds.Add(((Capture)match.Groups[1]).Value);
           }
         }
 
-        foreach (string text in list) {
-          KeywordEntity entity = KeywordDatabase.GetEntity(text);
-          if ((Object)entity != (Object)null && entity.displayDetails) {
-            openingKeywords.Add(entity.keyword);
+        foreach (string tagId in tagIds) {
+          KeywordEntity tagKeyword = KeywordDatabase.GetEntity(tagId);
+          if ((Object)tagKeyword != (Object)null && tagKeyword.displayDetails) {
+            openingKeywords.Add(tagKeyword.keyword);
           }
         }
       }
     }
 
-    foreach (string text2 in openingKeywords) {
-      KeywordEntity entity2 = KeywordDatabase.GetEntity(text2);
-      if ((Object)entity2 != (Object)null) {
-        keywordViewer.AddKeyword(entity2.Convert(false, false), KeywordDatabase.Convert(entity2
+    foreach (string keywordId in openingKeywords) {
+      KeywordEntity keyword = KeywordDatabase.GetEntity(keywordId);
+      if ((Object)keyword != (Object)null) {
+        keywordViewer.AddKeyword(keyword.Convert(false, false), KeywordDatabase.Convert(keyword
             .Context, false, false));
       }
     }
