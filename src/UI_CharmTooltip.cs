@@ -226,7 +226,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
   /// its own tab actions.
   /// </summary>
   private void Update() {
-    if ((bool)(Object)UIInputModule.current) {
+    if (UIInputModule.current) {
       bool prevTabPressed = false;
       bool nextTabPressed = false;
       if (ControlsChangeHandler.Current.IsUsingKeyboardAndMouse) {
@@ -241,7 +241,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         int maxLevelOffset = 0;
         int baseLevel = 0;
         NewItemOwnInstance newItemOwnInstance = TooltipObject as NewItemOwnInstance;
-        if (newItemOwnInstance != null && (bool)(Object)newItemOwnInstance.Charm) {
+        if (newItemOwnInstance != null && newItemOwnInstance.Charm) {
           // For an owned charm the upward wrap target is the distance from the displayed level to
           // maxLevel, so the preview can land exactly on the top level.
           maxLevelOffset = newItemOwnInstance.Charm.maxLevel - newItemOwnInstance.Charm.DisplayedLevel;
@@ -259,7 +259,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
             }
 
             ItemEntity itemEntity = ItemDatabase.FindItemById(itemMetadata.entityID);
-            if ((bool)(Object)itemEntity) {
+            if (itemEntity) {
               // The wrap target is maxLevel minus the enchant level, so base plus offset still
               // tops out at maxLevel.
               maxLevelOffset = itemEntity.resourcePrefab.GetComponent<Charm_Basic>().maxLevel - baseLevel;
@@ -284,9 +284,9 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         int baseLevel = 0;
         int maxLevel = 0;
         NewItemOwnInstance newItemOwnInstance2 = TooltipObject as NewItemOwnInstance;
-        if (newItemOwnInstance2 != null && (bool)(Object)newItemOwnInstance2.Charm) {
+        if (newItemOwnInstance2 != null && newItemOwnInstance2.Charm) {
           // This check repeats the one just above, so the else branch below never runs here.
-          if ((bool)(Object)newItemOwnInstance2.Charm) {
+          if (newItemOwnInstance2.Charm) {
             baseLevel = newItemOwnInstance2.Charm.DisplayedLevel;
             maxLevel = newItemOwnInstance2.Charm.maxLevel;
           }
@@ -304,7 +304,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
             if (tooltip2 is ItemMetadata) {
               ItemMetadata itemMetadata2 = (ItemMetadata)tooltip2;
               ItemEntity itemEntity3 = ItemDatabase.FindItemById(itemMetadata2.entityID);
-              if ((bool)(Object)itemEntity3) {
+              if (itemEntity3) {
                 maxLevel = itemEntity3.resourcePrefab.GetComponent<Charm_Basic>().maxLevel;
               }
 
@@ -345,7 +345,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
     // gapToTop is the distance from the tooltip's anchored position to the top edge of the root;
     // a UI-attached tooltip is centred, so half its height is subtracted.
     float gapToTop = tooltipRoot.sizeDelta.y - rectTransform.anchoredPosition.y;//anchoredPosition：相对于锚点的位置。
-    if ((bool)(Object)attachedUITarget) {
+    if (attachedUITarget) {
       gapToTop -= rectTransform.sizeDelta.y * 0.5f;
     }
 
@@ -361,7 +361,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
     }
 
     // World-attached tooltips keep the viewer aligned with their top edge.
-    if ((bool)(Object)attachedWorldTarget) {
+    if (attachedWorldTarget) {
       viewerShiftY = 0f;
     }
 
@@ -458,7 +458,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
       string typeSuffix = "";
       // The live charm component's type is checked first; the prefab is the fallback when no
       // instance charm exists or it gives no label.
-      if ((bool)(Object)newItemOwnInstance.Charm) {
+      if (newItemOwnInstance.Charm) {
         if (newItemOwnInstance.Charm is Charm_Magic) {
           typeSuffix = "(" + Loc._("ItemType_Charm_Magic") + ")";
         }
@@ -467,7 +467,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         }
       }
 
-      if (string.IsNullOrEmpty(typeSuffix) && (bool)(Object)entity.resourcePrefab) {
+      if (string.IsNullOrEmpty(typeSuffix) && entity.resourcePrefab) {
         if (entity.resourcePrefab.TryGetComponent<Charm_Magic>(out Charm_Magic charm_Magic)) {
           typeSuffix = "(" + Loc._("ItemType_Charm_Magic") + ")";
         }
@@ -478,7 +478,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
 
       // World-attached tooltips hide the type line. In pt-BR the item type comes before the
       // rarity; the dual keyword, when the item is dual, always sits in the middle.
-      if (!(bool)(Object)attachedWorldTarget) {
+      if (!attachedWorldTarget) {
         string separator = Loc._("#SeparatorSpace");
         // "BOND" is shown only when the dual keyword entity cannot be found.
         string dualName = "BOND";
@@ -552,19 +552,19 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
       iconImage.sprite = entity.Icon;
       ((Graphic)iconImage).rectTransform.sizeDelta = new Vector2(iconImage.preferredWidth
           , iconImage.preferredHeight);
-      if ((bool)(Object)newItemOwnInstance.Charm) {
+      if (newItemOwnInstance.Charm) {
         // Assumes subIconImages has at least GetSubIconCount() entries; a shorter array throws
         // here.
         for (int j = 0; j < newItemOwnInstance.Charm.GetSubIconCount(); j++) {
           subIconImages[j].sprite = newItemOwnInstance.Charm.GetSubIconImage(newItemOwnInstance.Position
-              , (bool)(Object)newItemOwnInstance.Charm, j);
+              , (bool)newItemOwnInstance.Charm, j);
           ((Graphic)subIconImages[j]).rectTransform.anchoredPosition = newItemOwnInstance.Charm
               .GetSubIconImageOffset(j);
         }
       }
-      else if ((bool)(Object)entity.resourcePrefab) {
+      else if (entity.resourcePrefab) {
         Charm_Basic component = entity.resourcePrefab.GetComponent<Charm_Basic>();
-        if ((bool)(Object)component) {
+        if (component) {
           for (int k = 0; k < component.GetSubIconCount(); k++) {
             subIconImages[k].sprite = component.GetSubIconImage(default(ItemPosition), false, k);
             ((Graphic)subIconImages[k]).rectTransform.anchoredPosition = component
@@ -576,12 +576,12 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
       StringBuilder flavorBuilder = new StringBuilder();
       // The weapon-related line is white when the current weapon type matches the charm's related
       // weapon, and red otherwise, including when there is no player or weapon.
-      if ((bool)(Object)newItemOwnInstance.Charm && newItemOwnInstance.Charm.isWeaponRelatedCharm) {
+      if (newItemOwnInstance.Charm && newItemOwnInstance.Charm.isWeaponRelatedCharm) {
         bool weaponMatches = false;
-        WeaponControllerSimple weaponControllerSimple = (bool)(Object)player
+        WeaponControllerSimple weaponControllerSimple = player
             ? ((Component)player).GetComponent<WeaponControllerSimple>()
             : null;
-        if ((bool)(Object)weaponControllerSimple && (bool)(Object)weaponControllerSimple.currentWeapon
+        if (weaponControllerSimple && weaponControllerSimple.currentWeapon
             && weaponControllerSimple.currentWeapon.weaponType == newItemOwnInstance.Charm.relatedWeapon) {
           weaponMatches = true;
         }
@@ -600,17 +600,17 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         flavorBuilder.AppendLine(weaponRelatedLine);
       }
 
-      if (!(bool)(Object)attachedWorldTarget) {
+      if (!attachedWorldTarget) {
         // Entity 5000's flavor text takes the player's name in place of {NAME}; "..." is used when
         // there is no player.
         if (entity.id == 5000) {
-          string playerName = ((bool)(Object)player ? player.Name : "...");
+          string playerName = (player ? player.Name : "...");
           flavorBuilder.AppendLine(entity.aFlavorText.ToString()
               .Replace("{NAME}", "<color=red>" + playerName + "</color>"));
         }
-        else if ((bool)(Object)newItemOwnInstance.Charm) {
+        else if (newItemOwnInstance.Charm) {
           string flavorLine;
-          if (newItemOwnInstance.Charm is Charm_Magic charm_Magic2 && (bool)(Object)charm_Magic2.ContainedMagic) {
+          if (newItemOwnInstance.Charm is Charm_Magic charm_Magic2 && charm_Magic2.ContainedMagic) {
             flavorLine = Loc.Convert(entity.aFlavorText.ToString(), "MAGIC_NAME", charm_Magic2.ContainedMagic.aName.ToString()
                     , true);
           }
@@ -622,7 +622,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         }
 
         // Test mode appends internal names and IDs for debugging.
-        if ((bool)(Object)ScreenFader.Instance && ScreenFader.Instance.IsTestMode) {
+        if (ScreenFader.Instance && ScreenFader.Instance.IsTestMode) {
           flavorBuilder.AppendLine("EntityName:" + ((Object)entity).name + "\nInstanceID:" + newItemOwnInstance.InstanceID.ToString());
         }
       }
@@ -819,7 +819,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         // With no charm instance the prefab is used, and the highlight follows virtualLevelOffset
         // alone, since the preview offset is the level in that case.
         Charm_Basic charm_Basic = entity.resourcePrefab.GetComponent<Charm_Basic>();
-        if ((bool)(Object)charm_Basic) {
+        if (charm_Basic) {
           string currentColor = "";
           int entryCount = 0;
           StringBuilder levelListBuilder = new StringBuilder();
@@ -927,14 +927,14 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         }
       }
     }
-    else if ((bool)(Object)itemEntity) {
+    else if (itemEntity) {
       // Entity path: all data comes from the prefab's Charm_Basic, and categories come from the
       // entity list instead of the charm.
       ItemEntity entity = itemEntity;
       currentEntity = entity;
       string typeSuffix = "";
       Charm_Basic charm_Basic2 = entity.resourcePrefab.GetComponent<Charm_Basic>();
-      if ((bool)(Object)charm_Basic2) {
+      if (charm_Basic2) {
         if (charm_Basic2 is Charm_Magic) {
           typeSuffix = "(" + Loc._("ItemType_Charm_Magic") + ")";
         }
@@ -943,7 +943,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         }
       }
 
-      if (!(bool)(Object)attachedWorldTarget) {
+      if (!attachedWorldTarget) {
         string separator = Loc._("#SeparatorSpace");
         string dualName = "BOND";
         ((Component)typeText).gameObject.SetActive(true);
@@ -1019,12 +1019,12 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
       }
 
       StringBuilder flavorBuilder = new StringBuilder();
-      if ((bool)(Object)charm_Basic3 && charm_Basic3.isWeaponRelatedCharm) {
+      if (charm_Basic3 && charm_Basic3.isWeaponRelatedCharm) {
         bool weaponMatches = false;
-        WeaponControllerSimple weaponControllerSimple2 = (bool)(Object)player
+        WeaponControllerSimple weaponControllerSimple2 = player
             ? ((Component)player).GetComponent<WeaponControllerSimple>()
             : null;
-        if ((bool)(Object)weaponControllerSimple2 && (bool)(Object)weaponControllerSimple2.currentWeapon
+        if (weaponControllerSimple2 && weaponControllerSimple2.currentWeapon
             && weaponControllerSimple2.currentWeapon.weaponType == charm_Basic3.relatedWeapon) {
           weaponMatches = true;
         }
@@ -1043,15 +1043,15 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         flavorBuilder.AppendLine(weaponRelatedLine);
       }
 
-      if (!(bool)(Object)attachedWorldTarget) {
+      if (!attachedWorldTarget) {
         if (entity.id == 5000) {
-          string playerName = ((bool)(Object)player ? player.Name : "...");
+          string playerName = (player ? player.Name : "...");
           flavorBuilder.AppendLine(entity.aFlavorText.ToString()
               .Replace("{NAME}", "<color=red>" + playerName + "</color>"));
         }
-        else if ((bool)(Object)charm_Basic3) {
+        else if (charm_Basic3) {
           string flavorLine;
-          if (charm_Basic3 is Charm_Magic charm_Magic3 && (bool)(Object)charm_Magic3.ContainedMagic) {
+          if (charm_Basic3 is Charm_Magic charm_Magic3 && charm_Magic3.ContainedMagic) {
             flavorLine = Loc.Convert(entity.aFlavorText.ToString(), "MAGIC_NAME", charm_Magic3.ContainedMagic.aName.ToString()
                     , true);
           }
@@ -1062,7 +1062,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
           flavorBuilder.AppendLine(flavorLine);
         }
 
-        if ((bool)(Object)ScreenFader.Instance && ScreenFader.Instance.IsTestMode) {
+        if (ScreenFader.Instance && ScreenFader.Instance.IsTestMode) {
           flavorBuilder.AppendLine("EntityName:" + ((Object)entity).name);
         }
       }
@@ -1075,7 +1075,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
         ((Component)flavorText).gameObject.SetActive(false);
       }
 
-      if ((bool)(Object)charm_Basic3) {
+      if (charm_Basic3) {
         string currentColor = "";
         int entryCount = 0;
         StringBuilder levelListBuilder = new StringBuilder();
@@ -1205,11 +1205,11 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
       openKeywordsCoroutine = null;
     }
 
-    if (!(bool)(Object)attachedWorldTarget) {
+    if (!attachedWorldTarget) {
       openKeywordsCoroutine = StartCoroutine(OpenKeywordsCoroutine(player));
     }
 
-    ((Component)emptySpaceTransform).gameObject.SetActive(!(bool)(Object)attachedWorldTarget);
+    ((Component)emptySpaceTransform).gameObject.SetActive(!attachedWorldTarget);
   }
 
   /// <summary>
@@ -1219,7 +1219,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
   private IEnumerator OpenKeywordsCoroutine(PlayerAvatar currentPlayerAvatar) {
     yield return wff;
     yield return wfs;
-    if ((bool)(Object)attachedWorldTarget) {
+    if (attachedWorldTarget) {
       openKeywordsCoroutine = null;
       yield break;
     }
@@ -1309,7 +1309,7 @@ public class UI_CharmTooltip : UI_BaseTooltip, IUIPlayerSettable {
     showCategoryWithExpectAddition = false;
     level = 0;
     NewItemOwnInstance newItemOwnInstance = TooltipObject as NewItemOwnInstance;
-    if (newItemOwnInstance != null && (bool)(Object)newItemOwnInstance.Charm) {
+    if (newItemOwnInstance != null && newItemOwnInstance.Charm) {
       // The starting offset brings an out-of-range level into view: over max starts at max (offset
       // negative), and below 0 starts at 0.
       if (newItemOwnInstance.Charm.DisplayedLevel > newItemOwnInstance.Charm.maxLevel) {
