@@ -52,7 +52,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         }
     }
 
-    // Invoke RpcParry 
+    // Invoke RpcCreateParryFx
 
     [ClientRpc]
     protected virtual void RpcCreateParryFx(Vector3 pos, float angle)
@@ -71,7 +71,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         particle.SetDamage("PARRY!", new Color(0, 1, 1, 1));
     }
 
-    // Invoke RpcPerfectGuard
+    // Invoke RpcPerfectGuardFx
 
     [ClientRpc]
     protected void RpcPerfectGuardFx(Vector3 pos, float angle)
@@ -464,7 +464,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         }
     }
 
-    // Invoke RpcCancelCurrentAction
+    // Invoke RpcStartSnare
 
     [ClientRpc]
     protected void RpcStartSnare()
@@ -478,7 +478,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         StartHitFeedback(hitLevel, staggeringScale, 999);
     }
 
-    // Invoke RpcAttackDash
+    // Invoke RpcSetAttackDash, RpcResetAttackDash
 
     [ClientRpc(channel = Channels.Unreliable)]
     private void RpcSetAttackDash(Vector3 velocity, EAttackDashCurveType curve, float time)
