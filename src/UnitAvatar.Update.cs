@@ -86,10 +86,10 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 				}
 			}
 			if (hp < MaxHp) {
-				float num = GetCustomStatUnsafe("HPREGEN");
+				float hpRegen = GetCustomStatUnsafe("HPREGEN");
 				// The counter collects fractional regen, and each frame can heal at most one
 				// point. For example, an HPREGEN of 20 gives about 2 HP per second.
-				hpRegenCounter += num * 0.1f * Time.deltaTime;
+				hpRegenCounter += hpRegen * 0.1f * Time.deltaTime;
 				if (hpRegenCounter > 1f) {
 					hpRegenCounter -= 1f;
 					Heal(1f, false);
@@ -97,23 +97,23 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 			}
 			if (mp < MaxMp - reservedMp) {
 				if (!mpJustUsed) {
-					float num2 = GetCustomStatUnsafe("MPREGEN");
+					float mpRegen = GetCustomStatUnsafe("MPREGEN");
 					if (!IsInBattle) {
 						// Outside battle, a flat bonus is added that is larger when mana is lower.
 						// For example, with MPREGEN 10 at a mana ratio of 0.2, (10+240)*0.1 gives
 						// 25 mana per second.
-						float num3 = (float)mp / (float)maxMp;
-						if (num3 < 0.33333f) {
-							num2 += 240;
+						float mpRatio = (float)mp / (float)maxMp;
+						if (mpRatio < 0.33333f) {
+							mpRegen += 240;
 						}
-						else if (num3 < 0.75f) {
-							num2 += 190;
+						else if (mpRatio < 0.75f) {
+							mpRegen += 190;
 						}
 						else {
-							num2 += 140;
+							mpRegen += 140;
 						}
 					}
-					mpRegenCounter += num2 * 0.1f * Time.deltaTime;
+					mpRegenCounter += mpRegen * 0.1f * Time.deltaTime;
 					if (mpRegenCounter > 1f) {
 						mpRegenCounter -= 1f;
 						HealMp(1);
@@ -131,11 +131,11 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 			else if (mp > MaxMp - reservedMp) {
 				// Mana above the unreserved cap is cut down to that cap, but never below zero,
 				// since reservedMp can exceed MaxMp.
-				int num4 = MaxMp - this.reservedMp;
-				if (num4 < 0) {
-					num4 = 0;
+				int unreservedMaxMp = MaxMp - this.reservedMp;
+				if (unreservedMaxMp < 0) {
+					unreservedMaxMp = 0;
 				}
-				Networkmp = num4;
+				Networkmp = unreservedMaxMp;
 			}
 			if (isHitInvincibleEnabled) {
 				invincibleTimer += Time.deltaTime;
