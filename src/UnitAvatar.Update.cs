@@ -102,7 +102,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 						// Outside battle, a flat bonus is added that is larger when mana is lower.
 						// For example, with MPREGEN 10 at a mana ratio of 0.2, (10+240)*0.1 gives
 						// 25 mana per second.
-						float mpRatio = (float)mp / (float)maxMp;
+						float mpRatio = (float)mp / maxMp;
 						if (mpRatio < 0.33333f) {
 							mpRegen += 240;
 						}
