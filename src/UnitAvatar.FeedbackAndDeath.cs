@@ -504,7 +504,6 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
         List<ItemMetadata> metadatas = Inventory.temporaryInventory;
         for (int i = 0; i < metadatas.Count; i++)
         {
-            int id = metadatas[i].instanceID;
             if (metadatas[i].instanceID == instanceId)
             {
                 ItemMetadata metadata = metadatas[i];
@@ -519,7 +518,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
                 Inventory.temporaryInventory.RemoveAt(i);
                 if (DungeonManager.Instance)
                 {
-                    DungeonManager.Instance.UnboundOnServer(id);
+                    DungeonManager.Instance.UnboundOnServer(metadata.instanceID);
                 }
                 break;
             }
