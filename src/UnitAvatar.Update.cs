@@ -139,13 +139,13 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 			}
 			if (isHitInvincibleEnabled) {
 				invincibleTimer += Time.deltaTime;
-				float num5 = invincibleTime;
+				float invincibleDuration = invincibleTime;
 				if (invincibleType == EInvincibleType.Fall) {
 					// Fall invincibility also covers the time spent falling before the unit is
 					// restored.
-					num5 += restoreFallingTimer.time;
+					invincibleDuration += restoreFallingTimer.time;
 				}
-				if (invincibleTimer >= num5) {
+				if (invincibleTimer >= invincibleDuration) {
 					invincibleTimer = 0f;
 					isHitInvincibleEnabled = false;
 				}
@@ -165,18 +165,18 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 			if (!hitStuck) {
 				if (useSteeringAim && steeringSpeed >= 0.05f) {
 					float angle = BratavexUtility.GetAngle(this.AimedPosition, (Vector2)transform.position);
-					Vector2 vector = this.AimedPosition - (Vector2)transform.position;
+					Vector2 aimOffset = this.AimedPosition - (Vector2)transform.position;
 					this.aimedAngle = Mathf.MoveTowardsAngle(this.aimedAngle, angle,
 						360f * this.steeringSpeed * Time.deltaTime);
 					this.currentLookingLocalPosition_Server =
-						(Vector2)(BratavexUtility.GetVector3FromAngle(this.aimedAngle) * vector.magnitude);
+						(Vector2)(BratavexUtility.GetVector3FromAngle(this.aimedAngle) * aimOffset.magnitude);
 					this.lookingPositionSyncTimer += Time.deltaTime;
 					// Aim is synced at most every 0.08 s, and only when it has moved more than
 					// 0.01, to limit network traffic.
 					if (this.lookingPositionSyncTimer >= 0.08f) {
 						this.lookingPositionSyncTimer = 0f;
-						Vector2 vector2 = this.currentLookingLocalPosition_Server - this.currentLookingLocalPosition;
-						if (vector2.magnitude > 0.01f) {
+						Vector2 lookingChange = this.currentLookingLocalPosition_Server - this.currentLookingLocalPosition;
+						if (lookingChange.magnitude > 0.01f) {
 							NetworkcurrentLookingLocalPosition = currentLookingLocalPosition_Server;
 						}
 					}
@@ -216,7 +216,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 			}
 			if (buffStackUIParentInstance) buffStackUIParentInstance.transform.position = transform.position;
 		}
-		Vector3 vector3 = Vector2.zero;
+		Vector3 velocity = Vector2.zero;
 		if (this.isAttackDashEnabled) {
 			if (this.attackDashCurveType == EAttackDashCurveType.Deceleration) {
 				this.attackDash = Vector3.Lerp(this.defaultAttackDash, Vector3.zero, attackDashTimer.Ratio);
@@ -226,16 +226,16 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 				this.attackDash = Vector3.zero;
 			}
 			// A negative speed multiplier stops the dash instead of reversing it.
-			float num6 = ((this.moveSpeedMultiplier >= 0f) ? this.moveSpeedMultiplier : 0f);
-			vector3 += this.attackDash * num6 * Time.deltaTime;
+			float dashSpeedMultiplier = ((this.moveSpeedMultiplier >= 0f) ? this.moveSpeedMultiplier : 0f);
+			velocity += this.attackDash * dashSpeedMultiplier * Time.deltaTime;
 		}
 		if (this.isAttackMoveEnabled) {
-			vector3 += this.attackMoveVelocity * Time.deltaTime;
+			velocity += this.attackMoveVelocity * Time.deltaTime;
 		}
 		if (this.forceMoveByInput.IsTrue() || this.CanMove) {
 			if (this.blockMoveByInput <= 0) {
-				vector3 = this.RunUpdate(vector3);
-				vector3 = this.MoveUpdate(vector3);
+				velocity = this.RunUpdate(velocity);
+				velocity = this.MoveUpdate(velocity);
 				// OnMove fires only for input stronger than half strength.
 				if (Input.magnitude > 0.5f) {
 					OnMove?.Invoke(Input);
@@ -250,28 +250,28 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 		if (IsRunning && IsAvailableMoveByInput && this.runningFxTimer.Update(Time.deltaTime)) {
 			GameObject[] runningFxPrefab = this.GetRunningFxPrefab();
 			if (runningFxPrefab!=null && runningFxPrefab.Length !=0) {
-				float num8 = 360f / (float)runningFxPrefab.Length;
-				float num9 = BratavexUtility.GetAngleFromVector(Input) + num8 * 0.5f;
-				if (num9 < 0f) {
-					num9 += 360f;
+				float sectorAngle = 360f / (float)runningFxPrefab.Length;
+				float inputAngle = BratavexUtility.GetAngleFromVector(Input) + sectorAngle * 0.5f;
+				if (inputAngle < 0f) {
+					inputAngle += 360f;
 				}
 				// Pick a prefab by direction sector. With 8 prefabs each sector spans 45 degrees,
 				// and the half-sector offset centres sector 0 on angle 0. For example, an angle of
 				// 350 becomes 372.5, which gives index 8, and that wraps back to 0.
-				int num10 = Mathf.FloorToInt(num9 / num8);
-				if (num10 >= runningFxPrefab.Length) {
-					num10 = 0;
+				int sectorIndex = Mathf.FloorToInt(inputAngle / sectorAngle);
+				if (sectorIndex >= runningFxPrefab.Length) {
+					sectorIndex = 0;
 				}
-				SpriteFx.Pool.Spawn(runningFxPrefab[num10], base.transform.position);
+				SpriteFx.Pool.Spawn(runningFxPrefab[sectorIndex], base.transform.position);
 			}
 		}
 		if (this.CurrentDashModule != null && this.CurrentDashModule.IsDashing) {
-			this.CurrentDashModule.DashMoveUpdate(ref vector3);
+			this.CurrentDashModule.DashMoveUpdate(ref velocity);
 		}
 		if (transformAuthority && this.TopdownRigidbody != null) {
-			this.TopdownRigidbody.RequestMove(vector3);
+			this.TopdownRigidbody.RequestMove(velocity);
 		}
-		this.PrevVelocity = vector3;
+		this.PrevVelocity = velocity;
 		if (lookAtAimedDir && this.TopdownRigidbody != null) {
 			this.TopdownRigidbody.Direction = this.CurrentLookingPosition.x - base.transform.position.x;
 		}
@@ -360,10 +360,10 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
 		if (float.IsNaN(fallingDamage) || float.IsInfinity(fallingDamage)) {
 			return;
 		}
-		int num = Mathf.Clamp(this.GetCustomStat(ECustomStat.FallingDamageReduction), 0, 100);
+		int reductionPercent = Mathf.Clamp(this.GetCustomStat(ECustomStat.FallingDamageReduction), 0, 100);
 		// The reduction is a percentage clamped to 0..100. For example, 30 reduces 6 damage to
 		// 4.2, and 100 removes it entirely.
-		fallingDamage -= fallingDamage * num / 100f;
+		fallingDamage -= fallingDamage * reductionPercent / 100f;
 		if (fallingDamage > 0f) {
 			DamageInstance damage = DamageInstance.GetDamage(null, null, base.transform.position, 4294967295L, fallingDamage,
 				EDamageType.Fall,
