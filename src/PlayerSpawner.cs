@@ -887,10 +887,10 @@ public class PlayerSpawner : NetworkBehaviour
         FloorData destinationFloor = null;  //새 층
         var useRespawnPos = false;          //리스폰 위치는 끄고
         string destinationRouteID = "FLOORSTARTING";    //시작 장소
-        int @int = DungeonManager.Instance.dungeonEnvironment.GetValueOrDefault("IsInDungeon", 0); //게임내 Integer값 "IsInDungeon"을 찾아서 int로 저장 (못찾을시 기본값		0)
-        PlayerAvatar.NetworkisInDungeon = @int;
+        int isInDungeon = DungeonManager.Instance.dungeonEnvironment.GetValueOrDefault("IsInDungeon", 0); //게임내 Integer값 "IsInDungeon"을 찾아서 int로 저장 (못찾을시 기본값		0)
+        PlayerAvatar.NetworkisInDungeon = isInDungeon;
         
-        if (@int != 0)
+        if (isInDungeon != 0)
         {
             string lastFinalGuid = SaveManager.CurrentRun.GetString("LastFloorGuid", "");
 
@@ -979,9 +979,9 @@ public class PlayerSpawner : NetworkBehaviour
         string playerLevel = currentSaveVersion == 0? "PlayerLevel" : $"Player{currentPlayerIdxForSave}Level";
         string playerExp = currentSaveVersion == 0? "PlayerEXP" : $"Player{currentPlayerIdxForSave}EXP";
 
-        int num4 = SaveManager.CurrentRun.GetInt(playerLevel, 1);
-        int num5 = SaveManager.CurrentRun.GetInt(playerExp, 0);
-        levelController.Initialize(num4, num5);
+        int level = SaveManager.CurrentRun.GetInt(playerLevel, 1);
+        int exp = SaveManager.CurrentRun.GetInt(playerExp, 0);
+        levelController.Initialize(level, exp);
         
         //레벨 체크
         string remainingLevelUpRewardCountString = currentSaveVersion == 0? "RemainingLevelUpRewardCount" : $"Player{currentPlayerIdxForSave}RemainingLevelUpRewardCount";
@@ -1059,27 +1059,27 @@ public class PlayerSpawner : NetworkBehaviour
         }
 
         //무기 결정
-        int num12;
-        if (@int != 0)
+        int currentWeaponId;
+        if (isInDungeon != 0)
         {
             var currentWeaponString = currentSaveVersion == 0? "PlayerWeapon" : $"Player{currentPlayerIdxForSave}Weapon";
-            num12 = SaveManager.CurrentRun.GetInt(currentWeaponString, entityId);   //저장된 무기 정보가 없으면 기본 무기 ID
+            currentWeaponId = SaveManager.CurrentRun.GetInt(currentWeaponString, entityId);   //저장된 무기 정보가 없으면 기본 무기 ID
         }
         else
         {
-            num12 = entityId;
+            currentWeaponId = entityId;
         }
         
         if (raceId == 0)
         {
-            num12 = -1;
+            currentWeaponId = -1;
         }
         
         //총무기(현재 무기) 정보가 있으면
-        if(WeaponDatabase.FindWeaponById(num12)) 
+        if(WeaponDatabase.FindWeaponById(currentWeaponId)) 
         {
             //무기 장착
-            weaponController.EquipWeapon(false, num12);
+            weaponController.EquipWeapon(false, currentWeaponId);
         }
         
         // AddedStatsInSessionCount : 세션에 추가된 스탯
@@ -2116,10 +2116,10 @@ public class PlayerSpawner : NetworkBehaviour
             }
         }
         
-        int @int = DungeonManager.Instance.dungeonEnvironment.GetValueOrDefault("IsInDungeon", 0);
+        int isInDungeon = DungeonManager.Instance.dungeonEnvironment.GetValueOrDefault("IsInDungeon", 0);
         
         //시작 포션 구비
-        if (lv1Potion > 0 && @int == 0)
+        if (lv1Potion > 0 && isInDungeon == 0)
         {
             ItemMetadata item = new ItemMetadata(ItemDatabase.GenerateInstanceID(new System.Random()), 0);
             PlayerAvatar.Inventory.AddItem(item);
