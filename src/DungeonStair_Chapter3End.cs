@@ -137,8 +137,8 @@ public class DungeonStair_Chapter3End : NetworkBehaviour, IXml
 				{
 					// Increments the saved clear counter. A missing key starts from 0, so the
 					// first clear stores 1.
-					int @int = SaveManager.Current.GetInt(this.clearCountBoolKey, 0);
-					SaveManager.Current.SetInt(this.clearCountBoolKey, @int + 1);
+					int clearCount = SaveManager.Current.GetInt(this.clearCountBoolKey, 0);
+					SaveManager.Current.SetInt(this.clearCountBoolKey, clearCount + 1);
 				}
 				if (!string.IsNullOrEmpty(this.destinySwitchKey))
 				{
