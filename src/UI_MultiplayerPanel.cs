@@ -152,8 +152,8 @@ public class UI_MultiplayerPanel : UIBase, IUIPlayerSettable
 				else
 				{
 					// 플레이어 수가 1 이하인 경우 (아직 설립 전)
-					int @int = OptionsBinding.Instance.Options.GetInt("MultiplayerLobbySearchFilter", 1);
-					networkLobby.searchArguments.distance = (ELobbyDistanceFilter)@int;
+					int searchFilter = OptionsBinding.Instance.Options.GetInt("MultiplayerLobbySearchFilter", 1);
+					networkLobby.searchArguments.distance = (ELobbyDistanceFilter)searchFilter;
 					networkLobby.Search(20);
 					return;
 				}
