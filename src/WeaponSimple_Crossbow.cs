@@ -178,12 +178,12 @@ public class WeaponSimple_Crossbow : WeaponSimple
 			}
 			// The stat is a percentage cut: cost 10 with a stat of 30 gives 10 - 3 = 7. The result
 			// is clamped at 0 and truncated, so 7.9 becomes 7.
-			float num2 = num - (float)num * (owner.unitAvatar.GetCustomStatUnsafe("SPECIALATTACKCOSTREDUCTION") / 100f);
-			if (num2 < 0f)
+			float cost = num - (float)num * (owner.unitAvatar.GetCustomStatUnsafe("SPECIALATTACKCOSTREDUCTION") / 100f);
+			if (cost < 0f)
 			{
-				num2 = 0f;
+				cost = 0f;
 			}
-			return (int)num2;
+			return (int)cost;
 		}
 	}
 
@@ -300,25 +300,25 @@ public class WeaponSimple_Crossbow : WeaponSimple
 			{
 				NetworkremainingMagazineCount = num;
 			}
-			int num2 = defaultMagazineCapacity + owner.unitAvatar.GetCustomStatUnsafe("CROSSBOWAMMO");
-			if (num2 != currentMagazineCapacity)
+			int magazineCapacity = defaultMagazineCapacity + owner.unitAvatar.GetCustomStatUnsafe("CROSSBOWAMMO");
+			if (magazineCapacity != currentMagazineCapacity)
 			{
-				NetworkcurrentMagazineCapacity = num2;
+				NetworkcurrentMagazineCapacity = magazineCapacity;
 				if (ammoInCurrentMagazine > currentMagazineCapacity)
 				{
 					NetworkammoInCurrentMagazine = currentMagazineCapacity;
 				}
 			}
-			// num3 is the speed of the fire-interval timer. It is 0 while the owner cannot move or
+			// intervalSpeed is the speed of the fire-interval timer. It is 0 while the owner cannot move or
 			// is dead, so the interval stops rather than charging in the background.
-			float num3;
+			float intervalSpeed;
 			if (owner.unitAvatar.CanMove && !owner.unitAvatar.IsDead)
 			{
-				num3 = 1f;
+				intervalSpeed = 1f;
 			}
 			else
 			{
-				num3 = 0f;
+				intervalSpeed = 0f;
 			}
 			if ((bool)owner)
 			{
@@ -356,7 +356,7 @@ public class WeaponSimple_Crossbow : WeaponSimple
 				}
 				// Each point of ATTACKSPEED adds 1%. For example, 20 points plus the full MG bonus
 				// give 1 + 0.2 + 0.6 = 1.8 times fire speed.
-				num3 += owner.unitAvatar.GetCustomStatUnsafe("ATTACKSPEED") / 100f + crossbowMGBonus;
+				intervalSpeed += owner.unitAvatar.GetCustomStatUnsafe("ATTACKSPEED") / 100f + crossbowMGBonus;
 				if (owner.unitAvatar.GetCustomStatUnsafe("MOVESPEEDTOATTACKSPEED") > 0)
 				{
 					// Only movement speed above the base multiplier of 1 converts into attack
@@ -364,16 +364,16 @@ public class WeaponSimple_Crossbow : WeaponSimple
 					float num4 = owner.unitAvatar.moveSpeedMultiplier - 1f;
 					if (num4 > 0f)
 					{
-						num3 += num4;
+						intervalSpeed += num4;
 					}
 				}
 				int customStatUnsafe2 = owner.unitAvatar.GetCustomStatUnsafe("ICEBUFF_DECREASEATTACKSPEED");
 				if (customStatUnsafe2 > 0)
 				{
-					num3 -= (float)customStatUnsafe2 / 100f;
+					intervalSpeed -= (float)customStatUnsafe2 / 100f;
 				}
 			}
-			fireIntervalTimer.AddTimer(Time.deltaTime * num3);
+			fireIntervalTimer.AddTimer(Time.deltaTime * intervalSpeed);
 			if (isReloading)
 			{
 				float num5;
@@ -861,12 +861,12 @@ public class WeaponSimple_Crossbow : WeaponSimple
 		{
 			return;
 		}
-		int num = 50;
+		int baseMp = 50;
 		int maxMp = owner.unitAvatar.MaxMp;
 		// Each MP above 50 adds miniDroneAddDamagePercentPerMP percent. For example, max MP 120
 		// gives 70 × 2 = 140% extra damage.
-		float num2 = Mathf.Max(0, maxMp - num) * miniDroneAddDamagePercentPerMP;
-		projectile.additionalDamagePercent += num2;
+		float bonusDamagePercent = Mathf.Max(0, maxMp - baseMp) * miniDroneAddDamagePercentPerMP;
+		projectile.additionalDamagePercent += bonusDamagePercent;
 	}
 
 	[ClientRpc]
