@@ -156,10 +156,10 @@ public class NetworkCutScenePlayer : NetworkBehaviour, IXml
 				// The camera observer's position is used when the start comes from the switch
 				// alone.
 				Vector3 firstPosition = GameCamera.Instance.Observer.transform.position;
-				bool flag2 = false;
+				bool startTriggered = false;
 				if (switchToPlay && !string.IsNullOrWhiteSpace(switchToPlayName) && SwitchManager.GetSwitch(switchToPlayName))
 				{
-					flag2 = true;
+					startTriggered = true;
 				}
 				if (collideToPlay)
 				{
@@ -169,12 +169,12 @@ public class NetworkCutScenePlayer : NetworkBehaviour, IXml
 						if (IsPlayerInCutSceneArea(spawner.transform.position))
 						{
 							firstPosition = spawner.transform.position;
-							flag2 = true;
+							startTriggered = true;
 							break;
 						}
 					}
 				}
-				if (flag2)
+				if (startTriggered)
 				{
 					PlayCutScene(firstPosition);
 				}
@@ -379,28 +379,28 @@ public class NetworkCutScenePlayer : NetworkBehaviour, IXml
 	public XElement Export()
 	{
 		XElement val = new XElement("networkCutScenePlayer");
-		XElement val3 = new XElement("cutSceneArea_lb", BratavexUtility.Vector2ToString(cutSceneAreaLB));
-		val.Add(val3);
-		XElement val4 = new XElement("cutSceneArea_rt", BratavexUtility.Vector2ToString(cutSceneAreaRT));
-		val.Add(val4);
-		XElement val5 = new XElement("collideToPlay", collideToPlay.ToString());
-		val.Add(val5);
+		XElement cutSceneAreaLbElement = new XElement("cutSceneArea_lb", BratavexUtility.Vector2ToString(cutSceneAreaLB));
+		val.Add(cutSceneAreaLbElement);
+		XElement cutSceneAreaRtElement = new XElement("cutSceneArea_rt", BratavexUtility.Vector2ToString(cutSceneAreaRT));
+		val.Add(cutSceneAreaRtElement);
+		XElement collideToPlayElement = new XElement("collideToPlay", collideToPlay.ToString());
+		val.Add(collideToPlayElement);
 		if (!string.IsNullOrWhiteSpace(graphName))
 		{
-			XElement val6 = new XElement("graphName", graphName);
-			val.Add(val6);
+			XElement graphNameElement = new XElement("graphName", graphName);
+			val.Add(graphNameElement);
 		}
 		if (!string.IsNullOrWhiteSpace(playSwitchName))
 		{
-			XElement val7 = new XElement("playSwitchName", playSwitchName);
-			val.Add(val7);
+			XElement playSwitchNameElement = new XElement("playSwitchName", playSwitchName);
+			val.Add(playSwitchNameElement);
 		}
-		XElement val8 = new XElement("switchToPlay", switchToPlay.ToString());
-		val.Add(val8);
+		XElement switchToPlayElement = new XElement("switchToPlay", switchToPlay.ToString());
+		val.Add(switchToPlayElement);
 		if (!string.IsNullOrWhiteSpace(switchToPlayName))
 		{
-			XElement val9 = new XElement("switchToPlayName", switchToPlayName);
-			val.Add(val9);
+			XElement switchToPlayNameElement = new XElement("switchToPlayName", switchToPlayName);
+			val.Add(switchToPlayNameElement);
 		}
 		return val;
 	}
@@ -413,40 +413,40 @@ public class NetworkCutScenePlayer : NetworkBehaviour, IXml
 		}
 		// Assumes the child element exists; bool.Parse throws on text other than true or false.
 		XElement val = element.Element("networkCutScenePlayer");
-		XElement val2 = val.Element("cutSceneArea_lb");
-		if (val2 != null)
+		XElement cutSceneAreaLbElement = val.Element("cutSceneArea_lb");
+		if (cutSceneAreaLbElement != null)
 		{
-			cutSceneAreaLB = BratavexUtility.ParseToVector2(val2.Value);
+			cutSceneAreaLB = BratavexUtility.ParseToVector2(cutSceneAreaLbElement.Value);
 		}
-		XElement val3 = val.Element("cutSceneArea_rt");
-		if (val3 != null)
+		XElement cutSceneAreaRtElement = val.Element("cutSceneArea_rt");
+		if (cutSceneAreaRtElement != null)
 		{
-			cutSceneAreaRT = BratavexUtility.ParseToVector2(val3.Value);
+			cutSceneAreaRT = BratavexUtility.ParseToVector2(cutSceneAreaRtElement.Value);
 		}
-		XElement val4 = val.Element("collideToPlay");
-		if (val4 != null)
+		XElement collideToPlayElement = val.Element("collideToPlay");
+		if (collideToPlayElement != null)
 		{
-			collideToPlay = bool.Parse(val4.Value);
+			collideToPlay = bool.Parse(collideToPlayElement.Value);
 		}
-		XElement val5 = val.Element("graphName");
-		if (val5 != null)
+		XElement graphNameElement = val.Element("graphName");
+		if (graphNameElement != null)
 		{
-			graphName = val5.Value;
+			graphName = graphNameElement.Value;
 		}
-		XElement val6 = val.Element("playSwitchName");
-		if (val6 != null)
+		XElement playSwitchNameElement = val.Element("playSwitchName");
+		if (playSwitchNameElement != null)
 		{
-			playSwitchName = val6.Value;
+			playSwitchName = playSwitchNameElement.Value;
 		}
-		XElement val7 = val.Element("switchToPlay");
-		if (val7 != null)
+		XElement switchToPlayElement = val.Element("switchToPlay");
+		if (switchToPlayElement != null)
 		{
-			switchToPlay = bool.Parse(val7.Value);
+			switchToPlay = bool.Parse(switchToPlayElement.Value);
 		}
-		XElement val8 = val.Element("switchToPlayName");
-		if (val8 != null)
+		XElement switchToPlayNameElement = val.Element("switchToPlayName");
+		if (switchToPlayNameElement != null)
 		{
-			switchToPlayName = val8.Value;
+			switchToPlayName = switchToPlayNameElement.Value;
 		}
 	}
 }
