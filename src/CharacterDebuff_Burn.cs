@@ -25,11 +25,11 @@ public class CharacterDebuff_Burn : CharacterDebuff
 	protected override void OnUpdate_Server()
 	{
 		base.OnUpdate_Server();
-		if (burnTickTimer.Update(Time.deltaTime) && (bool)NetworkTarget && !NetworkTarget.IsDead)
+		if (burnTickTimer.Update(Time.deltaTime) && NetworkTarget && !NetworkTarget.IsDead)
 		{
 			// Without an attacker each stack burns for 1.
 			float num = 1f;
-			if ((bool)NetworkAttacker)
+			if (NetworkAttacker)
 			{
 				num = Mathf.Max(1f, NetworkAttacker.GetCustomStat(ECustomStat.FireDamage) * statDamagePercent * 0.01f);
 			}
