@@ -28,12 +28,12 @@ public class CharacterDebuff_Burn : CharacterDebuff
 		if (burnTickTimer.Update(Time.deltaTime) && NetworkTarget && !NetworkTarget.IsDead)
 		{
 			// Without an attacker each stack burns for 1.
-			float num = 1f;
+			float damagePerStack = 1f;
 			if (NetworkAttacker)
 			{
-				num = Mathf.Max(1f, NetworkAttacker.GetCustomStat(ECustomStat.FireDamage) * statDamagePercent * 0.01f);
+				damagePerStack = Mathf.Max(1f, NetworkAttacker.GetCustomStat(ECustomStat.FireDamage) * statDamagePercent * 0.01f);
 			}
-			DamageInstance damageInstance = DamageInstance.GetDamage(NetworkAttacker, damageId, NetworkTarget.transform.position, uint.MaxValue, base.Amplified * num * CurrentStack, EDamageType.ElementalEffectDamage, EDamageFromType.None, Vector2.zero, 0, 0f);
+			DamageInstance damageInstance = DamageInstance.GetDamage(NetworkAttacker, damageId, NetworkTarget.transform.position, uint.MaxValue, base.Amplified * damagePerStack * CurrentStack, EDamageType.ElementalEffectDamage, EDamageFromType.None, Vector2.zero, 0, 0f);
 			damageInstance.elementalType = EDamageElementalType.Fire;
 			NetworkTarget.ApplyDamage(damageInstance);
 		}
