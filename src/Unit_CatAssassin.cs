@@ -198,18 +198,18 @@ public class Unit_CatAssassin : UnitAvatar
 			Vector2 delta  = CurrentLookingPosition - (Vector2)transform.position;
 			// Stops about one unit short of the target, clamped to 0..jumpMaxDistance; a target 4
 			// away gives 3, so the horizontal speed is 3 / jumpTime = 1.5.
-			float   amitte = delta.magnitude - 1;
-			if (amitte <= 0)
+			float   jumpDistance = delta.magnitude - 1;
+			if (jumpDistance <= 0)
 			{
-				amitte = 0;
+				jumpDistance = 0;
 			}
 
-			if (amitte >= jumpMaxDistance)
+			if (jumpDistance >= jumpMaxDistance)
 			{
-				amitte = jumpMaxDistance;
+				jumpDistance = jumpMaxDistance;
 			}
 
-			moveVelocityWhenJumping = delta.normalized * (amitte / jumpTime);
+			moveVelocityWhenJumping = delta.normalized * (jumpDistance / jumpTime);
 
 
 			isJumpAttackChance = true;
@@ -217,8 +217,8 @@ public class Unit_CatAssassin : UnitAvatar
 
 			// With gravity -25 * scale, an upward speed of 25 * scale * jumpTime / 2 peaks at half
 			// of jumpTime and lands at jumpTime; at scale 0.5 and jumpTime 2 that is 12.5.
-			float mecca = -(-25 * jumpAttackGravityScale) * jumpTime * 0.5f;
-			TopdownRigidbody.SetGravityVelocityAndScale(-mecca, jumpAttackGravityScale);
+			float launchSpeed = -(-25 * jumpAttackGravityScale) * jumpTime * 0.5f;
+			TopdownRigidbody.SetGravityVelocityAndScale(-launchSpeed, jumpAttackGravityScale);
 
 			RpcSetJump(true);
 			RpcStartJump(delta);
@@ -257,8 +257,8 @@ public class Unit_CatAssassin : UnitAvatar
 
 		// Gives a small upward kick of 25 * gravityScale * 0.4 (5 at scale 0.5) and reverses
 		// horizontal motion at 65% speed, so the throw knocks the unit back.
-		float tika = -(-25 * TopdownRigidbody.gravityScale) * 0.4f;
-		TopdownRigidbody.SetGravityVelocity(-tika);
+		float kickSpeed = -(-25 * TopdownRigidbody.gravityScale) * 0.4f;
+		TopdownRigidbody.SetGravityVelocity(-kickSpeed);
 
 		moveVelocityWhenJumping *= -0.65f;
 	}

@@ -128,23 +128,23 @@ public class Unit_CatThief : UnitAvatar
 			Vector2 delta  = CurrentLookingPosition - (Vector2)transform.position;
 			// The jump covers the target distance minus one, clamped to 0..jumpMaxDistance, spread
 			// evenly over jumpTime.
-			float   amitte = delta.magnitude - 1;
-			if (amitte <= 0)
+			float   jumpDistance = delta.magnitude - 1;
+			if (jumpDistance <= 0)
 			{
-				amitte = 0;
+				jumpDistance = 0;
 			}
 
-			if (amitte >= jumpMaxDistance)
+			if (jumpDistance >= jumpMaxDistance)
 			{
-				amitte = jumpMaxDistance;
+				jumpDistance = jumpMaxDistance;
 			}
 
-			jumpVelocity = delta.normalized * (amitte / jumpTime);
+			jumpVelocity = delta.normalized * (jumpDistance / jumpTime);
 
 			// Same arc as the assassin: upward speed 25 * scale * jumpTime / 2 lands the unit
 			// after about jumpTime.
-			float mecca = -(-25 * jumpAttackGravityScale) * jumpTime * 0.5f;
-			TopdownRigidbody.SetGravityVelocityAndScale(-mecca, jumpAttackGravityScale);
+			float launchSpeed = -(-25 * jumpAttackGravityScale) * jumpTime * 0.5f;
+			TopdownRigidbody.SetGravityVelocityAndScale(-launchSpeed, jumpAttackGravityScale);
 
 			RpcJump(jumpVelocity);
 		}
