@@ -217,7 +217,7 @@ public class Unit_CatAssassin : UnitAvatar
 
 			// With gravity -25 * scale, an upward speed of 25 * scale * jumpTime / 2 peaks at half
 			// of jumpTime and lands at jumpTime; at scale 0.5 and jumpTime 2 that is 12.5.
-			float launchSpeed = -(-25 * jumpAttackGravityScale) * jumpTime * 0.5f;
+			float launchSpeed = -(TopdownRigidbody.Gravity * jumpAttackGravityScale) * jumpTime * 0.5f;
 			TopdownRigidbody.SetGravityVelocityAndScale(-launchSpeed, jumpAttackGravityScale);
 
 			RpcSetJump(true);
@@ -257,7 +257,7 @@ public class Unit_CatAssassin : UnitAvatar
 
 		// Gives a small upward kick of 25 * gravityScale * 0.4 (5 at scale 0.5) and reverses
 		// horizontal motion at 65% speed, so the throw knocks the unit back.
-		float kickSpeed = -(-25 * TopdownRigidbody.gravityScale) * 0.4f;
+		float kickSpeed = -(TopdownRigidbody.Gravity * TopdownRigidbody.gravityScale) * 0.4f;
 		TopdownRigidbody.SetGravityVelocity(-kickSpeed);
 
 		moveVelocityWhenJumping *= -0.65f;

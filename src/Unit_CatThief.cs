@@ -143,7 +143,7 @@ public class Unit_CatThief : UnitAvatar
 
 			// Same arc as the assassin: upward speed 25 * scale * jumpTime / 2 lands the unit
 			// after about jumpTime.
-			float launchSpeed = -(-25 * jumpAttackGravityScale) * jumpTime * 0.5f;
+			float launchSpeed = -(TopdownRigidbody.Gravity * jumpAttackGravityScale) * jumpTime * 0.5f;
 			TopdownRigidbody.SetGravityVelocityAndScale(-launchSpeed, jumpAttackGravityScale);
 
 			RpcJump(jumpVelocity);

@@ -945,7 +945,7 @@ public class Unit_DemonBook : UnitAvatar
         // Flight time of a vertical launch under gravity -25 scaled by gravityScale is 2v/g. For
         // force 8 at scale 1 that is 16/25 = 0.64 s. Horizontal speed is set so the jump reaches
         // targetPos in that time.
-        jumpTime = Mathf.Abs(force * 2f / (-25f * TopdownRigidbody.gravityScale));
+        jumpTime = Mathf.Abs(force * 2f / (TopdownRigidbody.Gravity * TopdownRigidbody.gravityScale));
         Vector3 targetDir = targetPos - transform.position;
         jumpMoveSpeed = targetDir.magnitude / jumpTime;
         jumpDir = targetDir.normalized;
