@@ -101,12 +101,12 @@ public class BigRoomPresetEditor : MonoBehaviour
         // Sizes are half-extents in tiles, so the full box is twice the size; 20 by 15 draws a 40
         // by 30 cube.
         Vector2 cur = new Vector2(bigRoomSizeX * 2, bigRoomSizeY * 2);
-        Vector2 frev = new Vector2(bigRoomSizeX_Cur * 2, bigRoomSizeY_Cur * 2);
+        Vector2 appliedSize = new Vector2(bigRoomSizeX_Cur * 2, bigRoomSizeY_Cur * 2);
         Gizmos.color = Color.green;
         // Shrinking the cube slightly keeps its edges from sitting exactly on tile grid lines.
-        Gizmos.DrawWireCube(transform.position, frev * 0.99999f);
+        Gizmos.DrawWireCube(transform.position, appliedSize * 0.99999f);
         // The magenta pending box appears only while the edited size differs from the applied one.
-        if ((frev - cur).magnitude >= Mathf.Epsilon)
+        if ((appliedSize - cur).magnitude >= Mathf.Epsilon)
         {
             Gizmos.color = Color.magenta;
             Gizmos.DrawWireCube(transform.position, cur * 0.99999f);
@@ -429,14 +429,14 @@ public class BigRoomPresetEditor : MonoBehaviour
 
                     if (obj != null)
                     {
-                        IXml binter = obj.GetComponent<IXml>();
-                        if (binter != null)
+                        IXml xmlComponent = obj.GetComponent<IXml>();
+                        if (xmlComponent != null)
                         {
                             // Per-prop settings are passed on only when the prefab has an IXml
                             // component and the entry has an options element.
                             var ele = data.Element("options");
                             if (ele != null)
-                                binter.Import(ele);
+                                xmlComponent.Import(ele);
                         }
                     }
                 }
