@@ -113,10 +113,10 @@ public class FlameSwordPickLocal : MonoBehaviour
         {
             if (comboEffect && comboEffect.Networkavatar)
             {
-                Vector3 curep = comboEffect.Networkavatar.transform.position;
-                Vector3 curep2 = transform.position;
+                Vector3 avatarPos = comboEffect.Networkavatar.transform.position;
+                Vector3 pickPos = transform.position;
 
-                var sqrPos = (curep - curep2).sqrMagnitude;
+                var sqrPos = (avatarPos - pickPos).sqrMagnitude;
 
                 // 0.75 * 0.75 * 4 = 2.25, which is a 1.5 unit radius compared squared.
                 if (sqrPos < 0.75f * 0.75f * 4f)
