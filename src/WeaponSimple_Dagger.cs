@@ -597,10 +597,10 @@ public class WeaponSimple_Dagger : WeaponSimple
                 {
                     if (fis.isEnabled)
                     {
-                        var dafis = fis as ComboEffect_DarkCloud;
-                        if (dafis != null)
+                        var darkCloud = fis as ComboEffect_DarkCloud;
+                        if (darkCloud != null)
                         {
-                            dafis.AddCloud(darkCloudLevel);
+                            darkCloud.AddCloud(darkCloudLevel);
                         }
                     }
                 }
@@ -806,10 +806,10 @@ public class WeaponSimple_Dagger : WeaponSimple
                     {
                         if (fis.isEnabled)
                         {
-                            var dafis = fis as ComboEffect_DarkCloud;
-                            if (dafis != null)
+                            var darkCloud = fis as ComboEffect_DarkCloud;
+                            if (darkCloud != null)
                             {
-                                var effectBonus = dafis.darkCloud * 2;
+                                var effectBonus = darkCloud.darkCloud * 2;
                                 if (effectBonus > 70)
                                 {
                                     effectBonus = 70;
