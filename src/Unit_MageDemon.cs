@@ -211,10 +211,10 @@ public class Unit_MageDemon : UnitAvatar
             return;
         if(IsAttacking)
         {
-            List<CombatBehaviour> nouse = new List<CombatBehaviour>();
+            List<CombatBehaviour> sharedTarget = new List<CombatBehaviour>();
             // The list only fills the parameter slot. Its contents are never read here.
             fireData.CreateAttack(EDamageFromType.DirectAttack, RequestStandardDamage(), "BasicAttack", false, this, transform.position, CurrentLookingPosition,
-                0.25f, null, nouse, 1f, null, false, 0f, 1f, 0);
+                0.25f, null, sharedTarget, 1f, null, false, 0f, 1f, 0);
             attackPhase = EMonsterAttackPhase.EndOfAttack;
         }
     }
