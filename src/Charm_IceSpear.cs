@@ -127,8 +127,8 @@ public class Charm_IceSpear : Charm_Basic
     }
     private UnitAvatar SearchTarget()
     {
-        var searchThrshold = 18f;
-        Vector2 boxSize = new Vector2(searchThrshold, searchThrshold);
+        var searchThreshold = 18f;
+        Vector2 boxSize = new Vector2(searchThreshold, searchThreshold);
         var count = Physics2D.BoxCastNonAlloc(NetworkAvatar.transform.position, boxSize, 0f, Vector2.zero, cachedSearchHits, 0f, CombatManager.Topdown1FLayerMask);
 
         UnitAvatar closestTarget = null;
@@ -185,11 +185,11 @@ public class Charm_IceSpear : Charm_Basic
                 damage = damage + damage * (NetworkAvatar.GetCustomStatUnsafe("FROSTRELICDAMAGE")) / 100f;    //狮王阿尼克遗物
                 damage += mpDamage_MaxMP;
 
-                var negat = NetworkAvatar.GetCustomStatUnsafe("VOLUSPAUPGRADE");
-                if(negat > 0)
+                var voluspaUpgrade = NetworkAvatar.GetCustomStatUnsafe("VOLUSPAUPGRADE");
+                if(voluspaUpgrade > 0)
                 {
                     // VOLUSPAUPGRADE adds a percent: 40 gives damage * 1.4.
-                    damage = damage  * ((100+negat) / 100f);
+                    damage = damage  * ((100+voluspaUpgrade) / 100f);
                 }
                 damage *= damageMultiplier;
                 damage *= mpBonus;
