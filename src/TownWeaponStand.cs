@@ -31,8 +31,8 @@ public class TownWeaponStand : Interactable
         }
         // The default weapon is stored for any actor that has local storage, not only the local
         // player.
-        if (actor.TryGetComponent<PlayerLocalDataStorage>(out var pstg))
-            pstg.defaultWeapon = weapon.id;
+        if (actor.TryGetComponent<PlayerLocalDataStorage>(out var localData))
+            localData.defaultWeapon = weapon.id;
 
         //如果是玩家自己的话，则保存数据用于开局武器
         if(actor.gameObject == GameCamera.Instance.Observer.gameObject)
