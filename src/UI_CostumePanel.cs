@@ -622,10 +622,10 @@ public class UI_CostumePanel : UIBase, IUIPlayerSettable
         {
             foreach (UI_CostumeListElement element in costumeListElements)
             {
-                bool iseq = element.Costume.id == costumeName;
-                element.SetEquipCursor(iseq);
+                bool isEquipped = element.Costume.id == costumeName;
+                element.SetEquipCursor(isEquipped);
 
-                if(iseq)
+                if(isEquipped)
                 {
                     UpdateData(element.Costume);
                 }
