@@ -490,7 +490,7 @@ public class PlayerLocalDataStorage : NetworkBehaviour
             }
         }
 
-        var innsciptionPurchases = new List<DestinyInscriptionPurchaseData>();
+        var inscriptionPurchases = new List<DestinyInscriptionPurchaseData>();
         foreach (var shopItem in TreeShopItemDatabase.GetAll())
         {
             // Auto items count as bought once, either when they name no switch or when that switch
@@ -500,7 +500,7 @@ public class PlayerLocalDataStorage : NetworkBehaviour
                 if (string.IsNullOrWhiteSpace(shopItem.autoSwitchName)
                     || SwitchManager.GetDestinySwitch(shopItem.autoSwitchName))
                 {
-                    innsciptionPurchases.Add(new DestinyInscriptionPurchaseData() { id = shopItem.id, purchasedCount = 1 });
+                    inscriptionPurchases.Add(new DestinyInscriptionPurchaseData() { id = shopItem.id, purchasedCount = 1 });
                 }
             }
             else
@@ -510,7 +510,7 @@ public class PlayerLocalDataStorage : NetworkBehaviour
 
                 if (purchasedCount > 0)
                 {
-                    innsciptionPurchases.Add(new DestinyInscriptionPurchaseData() { id = shopItem.id, purchasedCount = purchasedCount });
+                    inscriptionPurchases.Add(new DestinyInscriptionPurchaseData() { id = shopItem.id, purchasedCount = purchasedCount });
                 }
             }
         }
@@ -607,7 +607,7 @@ public class PlayerLocalDataStorage : NetworkBehaviour
 
         var savedHardModeRewardString = SaveManager.Current.GetString("HardModeReceivedReward", "");
         // 최종 출력물 Load 완료. 서버한테 넘김
-        spawner.CmdSetDefaultPlayerData(steamID, playerName, defaultWeapon, defaultCostume, defaultCostumeSkin, expSaveDatas.ToArray(), innsciptionPurchases.ToArray(), equippedFarmAbilities, potionStorageCount,
+        spawner.CmdSetDefaultPlayerData(steamID, playerName, defaultWeapon, defaultCostume, defaultCostumeSkin, expSaveDatas.ToArray(), inscriptionPurchases.ToArray(), equippedFarmAbilities, potionStorageCount,
             convertSephiriteToDice, purchasedPocketDimensionItemList.ToArray(), passiveSaveDatas.ToArray(), startingPotionLV1Count, clearedCostumeID.ToArray(), savedHardModeRewardString, fruitSkewerBonus.ToArray(), adaptiveItemDropBonus);
     }
 
