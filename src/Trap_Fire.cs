@@ -85,24 +85,24 @@ public class Trap_Fire : NetworkBehaviour, ITrap
 
     void Start()
     {
-        var trasitions = new List<FSMTransitionMetadata>();
-        trasitions.Add(new FSMTransitionMetadata("IDLE", "ACTIVE", new FSMTransitionCriteria(() =>
+        var transitions = new List<FSMTransitionMetadata>();
+        transitions.Add(new FSMTransitionMetadata("IDLE", "ACTIVE", new FSMTransitionCriteria(() =>
             {
                 return isActive;
             })));
-        trasitions.Add(new FSMTransitionMetadata("ACTIVE", "IDLE", new FSMTransitionCriteria(() =>
+        transitions.Add(new FSMTransitionMetadata("ACTIVE", "IDLE", new FSMTransitionCriteria(() =>
             {
                 return !isActive;
             }), true));
-        trasitions.Add(new FSMTransitionMetadata("IDLE", "DISABLE", new FSMTransitionCriteria(() =>
+        transitions.Add(new FSMTransitionMetadata("IDLE", "DISABLE", new FSMTransitionCriteria(() =>
             {
                 return !isAvailable;
             })));
-        trasitions.Add(new FSMTransitionMetadata("DISABLE", "IDLE", new FSMTransitionCriteria(() =>
+        transitions.Add(new FSMTransitionMetadata("DISABLE", "IDLE", new FSMTransitionCriteria(() =>
             {
                 return isAvailable;
             })));
-        animator.SetTransition(trasitions);
+        animator.SetTransition(transitions);
 
         var belayX = burnSize.x / burnFxCount.x;
         var belayY = burnSize.y / burnFxCount.y;

@@ -26,14 +26,14 @@ public class Unit_LibraryMissileGolem : UnitAvatar
 
     public override List<FSMTransitionMetadata> SetAnimationTransition()
     {
-        var traitsion = base.SetAnimationTransition();
-        traitsion.Add(new FSMTransitionMetadata("IDLE", "ATTACK", new FSMTransitionCriteria(() => { return attackTrigger.IsTriggered(); }), false));
-        traitsion.Add(new FSMTransitionMetadata("MOVE", "ATTACK", new FSMTransitionCriteria(() => { return attackTrigger.IsTriggered(); }), false));
+        var transitions = base.SetAnimationTransition();
+        transitions.Add(new FSMTransitionMetadata("IDLE", "ATTACK", new FSMTransitionCriteria(() => { return attackTrigger.IsTriggered(); }), false));
+        transitions.Add(new FSMTransitionMetadata("MOVE", "ATTACK", new FSMTransitionCriteria(() => { return attackTrigger.IsTriggered(); }), false));
         // Exit transition waits for the animation to end, since the criterion is always true.
-        traitsion.Add(new FSMTransitionMetadata("ATTACK", "IDLE", new FSMTransitionCriteria(() => { return true; }), true));
-        traitsion.Add(new FSMTransitionMetadata("IDLE", "MOVE", new FSMTransitionCriteria(() => { return IsAvailableMoveByInput; }), false));
-        traitsion.Add(new FSMTransitionMetadata("MOVE", "IDLE", new FSMTransitionCriteria(() => { return IsAvailableMoveByInput == false; }), false));
-        return traitsion;
+        transitions.Add(new FSMTransitionMetadata("ATTACK", "IDLE", new FSMTransitionCriteria(() => { return true; }), true));
+        transitions.Add(new FSMTransitionMetadata("IDLE", "MOVE", new FSMTransitionCriteria(() => { return IsAvailableMoveByInput; }), false));
+        transitions.Add(new FSMTransitionMetadata("MOVE", "IDLE", new FSMTransitionCriteria(() => { return IsAvailableMoveByInput == false; }), false));
+        return transitions;
     }
 
     protected override void Start()
