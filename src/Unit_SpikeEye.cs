@@ -120,7 +120,7 @@ public class Unit_SpikeEye : UnitAvatar
 							this.isMeleeAttackMoving = true;
 							// The swing projectile is kept so it can be despawned when the dash
 							// ends or is cancelled.
-							this.meleeFireData.CreateAttack(EDamageFromType.DirectAttack, (float)this.RequestStandardDamage(), "BasicAttack", false, this, base.transform.position, this.CurrentLookingPosition, 0.3f, delegate(int idx, ProjectileBase obj)
+							this.meleeFireData.CreateAttack(EDamageFromType.DirectAttack, this.RequestStandardDamage(), "BasicAttack", false, this, base.transform.position, this.CurrentLookingPosition, 0.3f, delegate(int idx, ProjectileBase obj)
 							{
 								this.swing = obj;
 							}, null, 1f, null, false, 0f, 1f, 0);
@@ -146,7 +146,7 @@ public class Unit_SpikeEye : UnitAvatar
 				this.RpcCreateAttackFx(normalized);
 				// The spawn point is 0.5 ahead and the height is hover height plus 0.4375,
 				// matching the fx in RpcCreateAttackFx.
-				this.fireData.CreateAttack(EDamageFromType.DirectAttack, (float)this.RequestStandardDamage(), "BasicAttack", false, this, base.transform.position + normalized * 0.5f, this.CurrentLookingPosition, this.targetHeight + 0.4375f, null, null, 1f, null, false, 0f, 1f, 0);
+				this.fireData.CreateAttack(EDamageFromType.DirectAttack, this.RequestStandardDamage(), "BasicAttack", false, this, base.transform.position + normalized * 0.5f, this.CurrentLookingPosition, this.targetHeight + 0.4375f, null, null, 1f, null, false, 0f, 1f, 0);
 			}
 		}
 	}

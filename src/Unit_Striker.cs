@@ -100,7 +100,7 @@ public class Unit_Striker : UnitAvatar
 		}
 		// The hit is aimed along the input, or the locked direction, and spawned at half body
 		// height.
-		this.fireData.CreateAttack(EDamageFromType.DirectAttack, (float)this.RequestStandardDamage(), "BasicAttack", false, this, base.transform.position, base.transform.position + (Vector3)vector, base.TopdownActor.size.y * 0.5f, null, null, 1f, null, false, 0f, 1f, 0);
+		this.fireData.CreateAttack(EDamageFromType.DirectAttack, this.RequestStandardDamage(), "BasicAttack", false, this, base.transform.position, base.transform.position + (Vector3)vector, base.TopdownActor.size.y * 0.5f, null, null, 1f, null, false, 0f, 1f, 0);
 	}
 
 	public void EndRunAnimation()
