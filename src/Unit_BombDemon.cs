@@ -44,7 +44,7 @@ public class Unit_BombDemon : UnitAvatar
     protected override void OnDestroy()
     {
         base.OnDestroy();
-        if (!(bool)(Object)warningInstance)
+        if (!warningInstance)
             return;
         if (warningInstance.IsSpawned)
             warningInstance.Despawn();
@@ -54,7 +54,7 @@ public class Unit_BombDemon : UnitAvatar
     protected override void Update()
     {
         base.Update();
-        if (!(bool) (Object) warningInstance)
+        if (!warningInstance)
             return;
         // The warning may despawn by itself after explosionWarningTime, so the reference is
         // dropped rather than kept stale.
@@ -105,7 +105,7 @@ public class Unit_BombDemon : UnitAvatar
     {
         // With no CombatManager the warning is always shown; otherwise only when the manager
         // allows it for this unit.
-        if (!(bool)(Object)CombatManager.Instance || CombatManager.Instance.CheckAttackWarningVisible(this))
+        if (!CombatManager.Instance || CombatManager.Instance.CheckAttackWarningVisible(this))
         {
             warningInstance = AOEWarningFactory.CreateAoe_Circle(((Component) this).transform.position + (Vector3) explosionOffset, ((Component) this).transform.position + (Vector3) explosionOffset, (Color) AOEWarningFactory.HostileWarningColor, explosionRadius, explosionWarningTime);
             UI_AOEWarning_Circle component;
@@ -119,7 +119,7 @@ public class Unit_BombDemon : UnitAvatar
     /// </summary>
     public void Explode()
     {
-        if ((bool) (Object) explosionFxPrefab)
+        if (explosionFxPrefab)
             SpriteFx.Pool.Spawn(explosionFxPrefab, ((Component) this).transform.position, (GameObject) null);
         GameCamera.Instance.targetTracker.CreateCameraShaking(((Component) this).transform.position, EShakeCameraType.Impact, cameraShaking, cameraShakingTime, 1f);
         if (!isServer)
@@ -134,7 +134,7 @@ public class Unit_BombDemon : UnitAvatar
             if (colliders[index].TryGetComponent(out Hitbox hitbox))
             {
                 CombatBehaviour combatBehaviour = hitbox.GetCombatBehaviour(0);
-                if ((bool) (Object) combatBehaviour)
+                if (combatBehaviour)
                 {
                     // Knockback points from the bomb to each target, with a value of 25.
                     DamageInstance damage = DamageInstance.GetDamage(this, "BasicAttack", ((Component) combatBehaviour).transform.position, GetHostileFactionLayers(EDamageFromType.DirectAttack), RequestStandardDamage(), EDamageType.Slice, EDamageFromType.DirectAttack, (Vector2) (((Component) combatBehaviour).transform.position - ((Component) this).transform.position).normalized, 25, 1f);
