@@ -40,7 +40,7 @@ public class CharacterDash : NetworkBehaviour
     /// <summary>
     /// Base charges plus the unit's DASHCOUNT stat.
     /// </summary>
-    public int MaxDashCount => defaultDashCount + (avatar ? avatar.GetCustomStatUnsafe("DASHCOUNT") : 0);
+    public int MaxDashCount => defaultDashCount + (avatar ? avatar.GetCustomStatUnsafe(CustomStat.DASHCOUNT) : 0);
 
     public bool CanDash => !IsDashing && currentDashCount < MaxDashCount;
 

@@ -899,7 +899,7 @@ public class WeaponSimple_Katana : WeaponSimple
 
                 // The KATANAGHOSTCOUNTER stat extends the invincibility from 0.125 to 0.1875
                 // seconds.
-                if (Networkowner.unitAvatar.GetCustomStatUnsafe("KATANAGHOSTCOUNTER") > 0)
+                if (Networkowner.unitAvatar.GetCustomStatUnsafe(CustomStat.KATANAGHOSTCOUNTER) > 0)
                     Networkowner.StartFuryInvincible(0.125f * 1.5f);
                 else Networkowner.StartFuryInvincible(0.125f * 1f);
             }
@@ -915,7 +915,7 @@ public class WeaponSimple_Katana : WeaponSimple
                 // The quick-draw variant ends the stance without invincibility or the end sound.
                 if (message.Equals("StopSheath"))
                 {
-                    if (Networkowner.unitAvatar.GetCustomStatUnsafe("KATANAGHOSTCOUNTER") > 0)
+                    if (Networkowner.unitAvatar.GetCustomStatUnsafe(CustomStat.KATANAGHOSTCOUNTER) > 0)
                         Networkowner.StartFuryInvincible(0.125f * 1.5f);
                     else Networkowner.StartFuryInvincible(0.125f * 1f); 
                 }
