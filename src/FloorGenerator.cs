@@ -340,7 +340,7 @@ public abstract class FloorGenerator : NetworkBehaviour
                 }
                 
                 // NoneGroup 으로 지정된경우 셔플하지 않음.
-                if (dialogGroup.Key != "NoneGroup")
+                if (dialogGroup.Key != DialogProp.NoneGroup)
                 {
                     availableProps.Shuffle(random);
                     // Keeps only the first prop after the shuffle; with one or zero viewable props
