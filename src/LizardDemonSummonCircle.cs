@@ -14,7 +14,7 @@ public class LizardDemonSummonCircle : MonoBehaviour
     {
         animator.SetTransition(new List<FSMTransitionMetadata>(){
             new FSMTransitionMetadata("IDLE", "SUMMON", new FSMTransitionCriteria(summonTrigger.IsTriggered), false),
-            new FSMTransitionMetadata("SUMMON", "EXIT", new FSMTransitionCriteria(()=>
+            new FSMTransitionMetadata("SUMMON", FSMTransitionMetadata.ExitState, new FSMTransitionCriteria(()=>
             {
                 return true;
             }), true),

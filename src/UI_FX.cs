@@ -41,7 +41,7 @@ public class UI_FX : ObjectPoolable
     {
         List<FSMTransitionMetadata> transition = new List<FSMTransitionMetadata>();
 
-        transition.Add(new FSMTransitionMetadata("IDLE", "EXIT", new FSMTransitionCriteria(() =>
+        transition.Add(new FSMTransitionMetadata("IDLE", FSMTransitionMetadata.ExitState, new FSMTransitionCriteria(() =>
         {
             return true;
         }), true));

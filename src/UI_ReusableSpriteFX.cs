@@ -31,7 +31,7 @@ public class UI_ReusableSpriteFX : MonoBehaviour
     {
         animator.SetTransition(new List<FSMTransitionMetadata>
         {
-            new FSMTransitionMetadata("IDLE", "EXIT", new FSMTransitionCriteria(() => {return true;}), true)
+            new FSMTransitionMetadata("IDLE", FSMTransitionMetadata.ExitState, new FSMTransitionCriteria(() => {return true;}), true)
         });
     }
 
