@@ -32,7 +32,7 @@ public static class Loc
         }
 
         // 한글일 경우 조사 처리
-        if (LocalizationManager.Instance.CurrentLanguage == "ko-KR")
+        if (LocalizationManager.Instance.CurrentLanguage == LocalizationManager.Korean)
         {
             if (str.Contains("("))
             {
@@ -56,7 +56,7 @@ public static class Loc
         }
 
         // 한글일 경우 조사 처리
-        if (LocalizationManager.Instance.CurrentLanguage == "ko-KR" && josa)
+        if (LocalizationManager.Instance.CurrentLanguage == LocalizationManager.Korean && josa)
         {
             if (str.Contains("("))
             {
@@ -90,7 +90,7 @@ public static class Loc
         }
 
         // 한글일 경우 조사 처리
-        if (LocalizationManager.Instance.CurrentLanguage == "ko-KR" && josa)
+        if (LocalizationManager.Instance.CurrentLanguage == LocalizationManager.Korean && josa)
         {
             if (str.Contains("("))
             {
@@ -131,7 +131,7 @@ public static class Loc
         }
 
         // 한글일 경우 조사 처리
-        if (LocalizationManager.Instance.CurrentLanguage == "ko-KR")
+        if (LocalizationManager.Instance.CurrentLanguage == LocalizationManager.Korean)
         {
             if (str.Contains("("))
             {

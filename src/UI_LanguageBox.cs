@@ -9,12 +9,12 @@ public class UI_LanguageBox : MonoBehaviour
 		box.OnValueChanged += HandleValueChanged;
 		// Falls back to "en-US" when no options exist or the saved code is not among the loaded
 		// languages.
-		string language = "en-US";
+		string language = LocalizationManager.English;
 
 		if (OptionsBinding.Instance)
 		{
-			language = OptionsBinding.Instance.Options.GetString("GamePlayLanguage", "en-US");
-			if (!LocalizationManager.Instance.Languages.Contains(language)) language = "en-US";
+			language = OptionsBinding.Instance.Options.GetString("GamePlayLanguage", LocalizationManager.English);
+			if (!LocalizationManager.Instance.Languages.Contains(language)) language = LocalizationManager.English;
 		}
 		
 		box.numberOfElements = LocalizationManager.Instance.Languages.Count;

@@ -155,7 +155,7 @@ public class UI_SpeechBubble : UI_ObjectPoolable
     {
         point.gameObject.SetActive(value: true);
         // English text types three times faster than other languages.
-        if (LocalizationManager.Instance.CurrentLanguage == "en-US")
+        if (LocalizationManager.Instance.CurrentLanguage == LocalizationManager.English)
         {
             typewriter.SetTypewriterSpeed(3f);
         }

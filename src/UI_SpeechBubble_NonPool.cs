@@ -106,7 +106,7 @@ public class UI_SpeechBubble_NonPool : MonoBehaviour
     private void Start()
     {
         point.gameObject.SetActive(originalHasPoint);
-        if (LocalizationManager.Instance.CurrentLanguage == "en-US")
+        if (LocalizationManager.Instance.CurrentLanguage == LocalizationManager.English)
         {
             typewriter.SetTypewriterSpeed(3f);
         }
