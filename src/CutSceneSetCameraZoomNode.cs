@@ -21,7 +21,7 @@ public class CutSceneSetCameraZoomNode : CutSceneNode
         Debug.Log("Cut Scene : Shake Camera");
         // 5.625 is the default zoom. Setting that value resets the zoom instead of fixing it, so a
         // later zoom change is released.
-        if(Mathf.Abs(5.625f - zoom) < Mathf.Epsilon)
+        if(Mathf.Abs(TargetTracker.DefaultZoom - zoom) < Mathf.Epsilon)
         {
             GameCamera.Instance.targetTracker.ResetZoom(time);
         }
