@@ -133,7 +133,7 @@ public class TitleSceneUIControlnitializer : MonoBehaviour
                 if (file.name == "DEMODAY.sav")
                     continue;
                 // Options.xml is the only file loaded with false as the first argument.
-                SaveData cloudSaveData = new SaveData(file.name != "Options.xml", ".sav", 20);
+                SaveData cloudSaveData = new SaveData(file.name != "Options.xml", SaveData.Extension, 20);
                 byte[] fileData = file.Data;
                 string fileDataString = Encoding.UTF8.GetString(fileData);
                 cloudSaveData.LoadFromString(fileDataString);
@@ -177,7 +177,7 @@ public class TitleSceneUIControlnitializer : MonoBehaviour
                     {
                         //파일 불러옴
                         string localSaveDataString = File.ReadAllText(filePath, Encoding.UTF8);
-                        SaveData localSaveData = new SaveData(file.name != "Options.xml", ".sav", 20);
+                        SaveData localSaveData = new SaveData(file.name != "Options.xml", SaveData.Extension, 20);
                         localSaveData.LoadFromString(localSaveDataString);
                         Debug.Log($"[클라우드 동기화] 로컬에서 세이브 읽어옴 : {file.name}, {localSaveData.GetString("SaveDate", "")}");
                         
