@@ -496,6 +496,11 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
 
     [Command]
     private void CmdSetMoney(int m){
+        if (m < 0 || m > currentMoney)
+        {
+            Debug.LogError($"SetMoney Is Out Of Range {m}");
+            return;
+        }
         this.NetworkcurrentMoney = m;
     }
 

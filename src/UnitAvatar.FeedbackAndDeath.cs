@@ -145,7 +145,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
     {
         foreach (DamageFeedback feedback in damageFeedbacks)
         {
-            if (feedback == null || feedback.isPrivate == false || !feedback.self)
+            if (feedback == null || (feedback.isPrivate && !feedback.self))
             {
                 continue;
             }
@@ -189,7 +189,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
 
                     if (showMyDamageTrackerOnly == false)
                     {
-                        return;
+                        continue;
                     }
                 }
             }

@@ -480,6 +480,21 @@ public class CombatTests : System.IDisposable
         Assert.Equal(50f + attackerChange, hero.hp, 1);
     }
 
+    // A hit that breaks a monster's super armor shows the public "GUARD BREAK" to every player, while the damage
+    // number of a fight between two others stays hidden.
+    [Fact]
+    public void BrokenSuperArmorShowsItsPublicNumber()
+    {
+        Arena();
+        var hero = Spawn("Hero", Vector2.zero);
+        var beast = Spawn("Beast", new Vector2(1, 0), maxHp: 1000);
+        beast.TurnOnSuperArmor(50);
+
+        beast.ApplyDamage(Hit(hero, beast, 100));
+        var shown = Object.FindObjectsOfType<UI_DamageParticle>().Where(p => p.isActiveAndEnabled).ToArray();
+        Assert.Equal("GUARD BREAK", Assert.Single(shown).GetComponent<TMPro.TextMeshProUGUI>().text);
+    }
+
     // A direct hit of an attacker with DIRECTATTACKBURN sets the combat manager's burn on the victim; the same
     // attacker's next hit adds a stack to it, each stack burns for the attacker's fire damage share, and the burn
     // ends with its target's death.
