@@ -362,28 +362,23 @@ public class Unit_DemonBook : UnitAvatar
             }
         }
 
-        // Everything below changes synced or authoritative state and runs only on the server. The
-        // warning tracking above runs on every client.
-        if (!isServer)
-        {
-            return;
-        }
-        
+        // Groggy, move and jump below change synced or authoritative state and run only on the
+        // server. The warning tracking above and the circle push run on every client.
         // 기절 카운트 관리
-        if (isGroggy && groggyTimer.Update(Time.deltaTime))
+        if (isServer && isGroggy && groggyTimer.Update(Time.deltaTime))
         {
             groggyStackCounter = 0;
             isGroggy = false;
         }
 
         // 기절 게이지 감소
-        if (groggyStackCounter > 0 && groggyDecreaseTimer.Update(Time.deltaTime))
+        if (isServer && groggyStackCounter > 0 && groggyDecreaseTimer.Update(Time.deltaTime))
         {
             groggyStackCounter -= 1;
         }
 
         #region Move
-        if (isMoving)
+        if (isServer && isMoving)
         {
             var movingDir = targetMovePoint - transform.position;
             if (movingDir.magnitude > 0.5f && movingFxTimer.Update(Time.deltaTime))
@@ -411,7 +406,7 @@ public class Unit_DemonBook : UnitAvatar
         #endregion
         
         #region Jump
-        if (isJump)
+        if (isServer && isJump)
         {
             // The external force is cleared every frame during a jump so knockback cannot bend the
             // jump path toward the target.
@@ -423,8 +418,8 @@ public class Unit_DemonBook : UnitAvatar
         #region Circle Push
         if (isCirclePushStart)
         {
-            // This check is redundant inside the server-only section but harmless. The fx block
-            // below checks isClient so a host also shows effects.
+            // Only the server spawns the bullets. The fx block below checks isClient so a host
+            // also shows effects.
             if (isServer)
             {
                 if (isCirclePushBullet)
@@ -515,6 +510,12 @@ public class Unit_DemonBook : UnitAvatar
             }
         }
         #endregion
+        
+        // Everything below changes synced or authoritative state and runs only on the server.
+        if (!isServer)
+        {
+            return;
+        }
         
         #region Dash
         if (isDashReady)

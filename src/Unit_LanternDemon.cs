@@ -88,9 +88,9 @@ public class Unit_LanternDemon : UnitAvatar
 
                     // Only the server applies healing, but clients still run the loop so they
                     // spawn heal effects on units in range.
+                    heal = true;
                     if (isServer)
                     {
-                        heal = true;
                         unit.HealPercent(healPercent, true);
                     }
                     
@@ -103,8 +103,8 @@ public class Unit_LanternDemon : UnitAvatar
 
                 if (heal)
                 {
-                    // After a server heal, the effect timer is restarted so the next heal effect
-                    // waits a full interval.
+                    // After a unit in range is healed (on a client, shown healed), the effect timer
+                    // is restarted so the next heal effect waits a full interval.
                     if (healFxTimer.Check())
                     {
                         healFxTimer.Ratio = 0f;
