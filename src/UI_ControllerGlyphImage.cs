@@ -22,16 +22,16 @@ public class UI_ControllerGlyphImage : MonoBehaviour
 	
 	private void Awake()
 	{
-		// Subscribes before the null check, so Current must already exist when Awake runs.
-		ControlsChangeHandler.Current.OnControlsChanged += HandleChangedControl;
 		if (ControlsChangeHandler.Current)
 		{
+			ControlsChangeHandler.Current.OnControlsChanged += HandleChangedControl;
 			UpdateGlyph(ControlsChangeHandler.Current.PlayerInput);
 		}
 	}
 	private void OnDestroy()
 	{
-		ControlsChangeHandler.Current.OnControlsChanged -= HandleChangedControl;
+		if (ControlsChangeHandler.Current)
+			ControlsChangeHandler.Current.OnControlsChanged -= HandleChangedControl;
 	}
 
 	private void HandleChangedControl(PlayerInput playerInput)

@@ -59,6 +59,26 @@ public class ExtrasSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
+    // Without the controls change handler (the PlayerInput's object gone), a skill's mouse glyph still wakes with the
+    // weapon tooltip and goes with it.
+    [Fact]
+    public void ASkillsGlyphWakesAndGoesWithoutTheControlsChangeHandler()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        Equip(player, typeof(WeaponSimple_SwordAndShield), EWeaponType.SwordAndShield, prefab =>
+            prefab.GetComponent<WeaponSimple>().actions = new[] { new MicroActionInformation(new LocalizedString("Skill_Bash"), new LocalizedString("Skill_Bash_Desc"), null, new LocalizedString("L")) });
+        Object.Destroy(ControlsChangeHandler.Current);
+        Step(2);
+
+        Tap("OpenStatsPanel");
+        Select(Element<UI_StatsPanel>().weaponIcon);
+        var tooltip = Element<UI_WeaponTooltip>();
+        Assert.True(tooltip.actionElements[0].commandGlyphs[0].gameObject.activeSelf);
+        Object.Destroy(tooltip.actionElements[0].gameObject);
+        Step(2);
+        Assert.Empty(Exceptions);
+    }
+
     // Two charms of a combo's category: Tab's character panel shows the set effect, whose selection shows the synergy
     // tooltip with the category and its tiers.
     [Fact]
