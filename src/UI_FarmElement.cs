@@ -42,8 +42,13 @@ public class UI_FarmElement : MonoBehaviour, ISelectHandler, IDeselectHandler, I
 
     public void OnSelect(BaseEventData eventData)
     {
-        // The FarmAbility is passed as the tooltip data with a zero offset.
-        UIManager.Instance.GetElement<UI_FarmAbilityTooltip>().Open(this, rectTransform, default, prefab);
+        // The tooltip data is the ability's saved exp, the tier it reached and the next tier's exp (the last
+        // one once every tier is reached), with a zero offset.
+        int exp = SaveManager.Current.GetInt($"FarmAbility{prefab.id}Exp", 0);
+        int tier = prefab.GetTier(exp);
+        int maxExp = prefab.expByTier.Length == 0 ? 0 : prefab.expByTier[Mathf.Clamp(tier, 0, prefab.expByTier.Length - 1)];
+        AbilityTooltip data = new AbilityTooltip { id = prefab.id, tier = tier, currentExp = Mathf.Min(exp, maxExp), maxExp = maxExp };
+        UIManager.Instance.GetElement<UI_FarmAbilityTooltip>().Open(this, rectTransform, default, data);
     }
 
     public void OnDeselect(BaseEventData eventData)

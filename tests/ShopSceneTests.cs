@@ -391,11 +391,12 @@ public class ShopSceneTests : FirstSceneTest
     }
 
     /// <summary>A farm ability of the game's data (Resources "FarmAbility").</summary>
-    static void FarmAbility(string name, int id, FarmAbility.Type type)
+    static FarmAbility FarmAbility(string name, int id, FarmAbility.Type type)
     {
         GameObject prefab = EngineLoop.CreatePrefab(name, typeof(NetworkIdentity), typeof(FarmAbility));
         (prefab.GetComponent<FarmAbility>().id, prefab.GetComponent<FarmAbility>().type) = (id, type);
         Resources.Register("FarmAbility/" + name, prefab);
+        return prefab.GetComponent<FarmAbility>();
     }
 
     // E at the farm opens its panel: the big abilities in the main zone and the small ones in the sub zone, the saved
@@ -419,6 +420,26 @@ public class ShopSceneTests : FirstSceneTest
         Assert.False(sub.selectedCursor.gameObject.activeSelf);
         main.OnSelect(new BaseEventData(EventSystem.current));
         Assert.True(Element<UI_FarmAbilityTooltip>().IsOpened);
+        Assert.Empty(Exceptions);
+    }
+
+    // A farm ability selected in the farm panel shows its saved exp in the tooltip: the tier it reached (a star a tier)
+    // and the exp towards the next tier.
+    [Fact]
+    public void AFarmAbilitysTooltipShowsItsSavedExp()
+    {
+        FarmAbility("Sprout", 1, global::FarmAbility.Type.Big).expByTier = new[] { 10, 30 };
+        FarmAbilityDatabase.Initialize();
+        PlayerAvatar player = StartOnFirstFloor();
+        SaveManager.Current.SetInt("FarmAbility1Exp", 12);
+        Prop<FarmAbilityChange>(player);
+
+        Interact();
+        var element = Assert.Single(Element<UI_FarmPanel>().mainContentsZone.GetComponentsInChildren<UI_FarmElement>());
+        element.OnSelect(new BaseEventData(EventSystem.current));
+        var tooltip = Element<UI_FarmAbilityTooltip>();
+        Assert.Equal("(12 / 30)", tooltip.expTargetText.text);
+        Assert.Equal(2, tooltip.tiers.Count(t => t.gameObject.activeSelf));
         Assert.Empty(Exceptions);
     }
 
