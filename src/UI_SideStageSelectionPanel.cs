@@ -27,7 +27,8 @@ public class UI_SideStageSelectionPanel : UIBase
             foreach (var stageName in questClearData.quest.relatedSideStoryStages)
             {
                 var element = Instantiate(prefab, contentsZone);
-                element.Initialize(playerAvatar, questClearData.quest, stageName, requestPosition, questClearData.clearedUserCount);
+                // The clears still required: the party's players who have not cleared the quest.
+                element.Initialize(playerAvatar, questClearData.quest, stageName, requestPosition, PlayerSpawner.MultiplayerList.Count - questClearData.clearedUserCount);
                 sideStageSelectionElements.Add(element);
             }
         }

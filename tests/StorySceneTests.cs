@@ -177,6 +177,31 @@ public class StorySceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
+    // The quest board greys out the side stage of a main quest the player has cleared and keeps the others' open.
+    [Fact]
+    public void TheQuestBoardMarksOnlyAClearedQuestsSideStageComplete()
+    {
+        foreach (string id in new[] { "Main_Well", "Main_Mill" })
+        {
+            var quest = ScriptableObject.CreateInstance<MainQuestNodeEntity>();
+            (quest.id, quest.clearDestinySwitch, quest.relatedSideStoryStages) = (id, id + "_Clear", new[] { id + "_Side" });
+            Resources.Register("MainQuest/" + id, quest);
+        }
+        Reload(typeof(QuestDatabase), "mainQuestNodes");
+        PlayerAvatar player = StartOnFirstFloor();
+        SaveManager.Current.SetBool("DestinySwitch_Main_Well_Clear", true);
+        var board = new GameObject("QuestBoard", typeof(BoxCollider2D), typeof(Interactable), typeof(QuestSelectionBoard));
+        board.transform.position = player.transform.position + Vector3.right;
+        board.GetComponent<Interactable>().DoInteraction.AddListener(board.GetComponent<QuestSelectionBoard>().OpenQuestSelectionBoard);
+        Step(2);
+
+        Interact();
+        var stages = Element<UI_SideStageSelectionPanel>().contentsZone.GetComponentsInChildren<UI_SideStageSelectionElement>();
+        Assert.False(stages.Single(s => s.stageName == "Main_Well_Side").button.interactable);
+        Assert.True(stages.Single(s => s.stageName == "Main_Mill_Side").button.interactable);
+        Assert.Empty(Exceptions);
+    }
+
     // Two quests offered on the quest choice panel: the second's details open the accept panel with its name, whose
     // accept button gives the player that quest and not the other.
     [Fact]
