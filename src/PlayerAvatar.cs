@@ -19,7 +19,7 @@ public class PlayerAvatar : UnitAvatar
     }
 
     /// <summary>
-    /// A main quest with side stages, and how many players of the party have cleared it.
+    /// A main quest with side stages, and whether the opening player has cleared it (1) or not (0).
     /// </summary>
     public class QuestClearData
     {

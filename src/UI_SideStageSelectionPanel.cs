@@ -27,8 +27,8 @@ public class UI_SideStageSelectionPanel : UIBase
             foreach (var stageName in questClearData.quest.relatedSideStoryStages)
             {
                 var element = Instantiate(prefab, contentsZone);
-                // The clears still required: the party's players who have not cleared the quest.
-                element.Initialize(playerAvatar, questClearData.quest, stageName, requestPosition, PlayerSpawner.MultiplayerList.Count - questClearData.clearedUserCount);
+                // The clears still required: the opening player's own, unless made.
+                element.Initialize(playerAvatar, questClearData.quest, stageName, requestPosition, 1 - questClearData.clearedUserCount);
                 sideStageSelectionElements.Add(element);
             }
         }
