@@ -180,8 +180,8 @@ public class ComboEffectBase : NetworkBehaviour
         }
 
         var newEffectCount = 0;
-        this.comboCount = comboCount;
         var oldComboCount = this.comboCount;
+        this.comboCount = comboCount;
         appliedComboEffectCount = OnEnableEffect(comboCount, oldComboCount);
         if (appliedComboEffectCount > lastAppliedComboEffectCount)
         {

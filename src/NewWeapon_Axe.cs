@@ -267,6 +267,7 @@ public class NewWeapon_Axe : NewWeapon
         if (rageFx != null)
         {
             rageFx.Despawn();
+            rageFx = null;
         }
         base.Owner.animator.SetBool(AnimHashContainer.Instance.Weapon_Axe_RageMode, value: false);
     }

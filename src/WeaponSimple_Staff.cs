@@ -71,8 +71,11 @@ public class WeaponSimple_Staff : WeaponSimple
     public override void AttackButtonDown(int dashAttack)
     {
         base.AttackButtonDown(dashAttack);
-        isFiring = true;
-        Networkowner.unitAvatar.NetworkmoveSpeedMultiplier -= 0.4f;
+        if (!isFiring)
+        {
+            isFiring = true;
+            Networkowner.unitAvatar.NetworkmoveSpeedMultiplier -= 0.4f;
+        }
     }
 
     public override void AttackButtonUp()

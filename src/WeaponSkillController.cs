@@ -248,6 +248,7 @@ public class WeaponSkillController : MonoBehaviour
         WeaponSkillSubAction action = this.skillSlot[this.CurrentSkillSlotIdx].SkillCharm.GetSkillSubActionObject();
 
         this.skillSlot[CurrentSkillSlotIdx].Use(this.weaponController, action);
+        IsInGlobalCooldown = true;
 
         OnUsedSkill?.Invoke(ECanUseSkillResult.Succeeded);
 

@@ -115,6 +115,36 @@ public class CombatJoinTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
+    /// <summary>A combo effect that keeps the previous count its Enable was given.</summary>
+    public class OldCountCombo : ComboEffectBase
+    {
+        public int lastOldCount = -1;
+        protected override int OnEnableEffect(int comboCount, int oldComboCount)
+        {
+            lastOldCount = oldComboCount;
+            return base.OnEnableEffect(comboCount, oldComboCount);
+        }
+    }
+
+    // A third charm of a combo's category enables it again at 3, told that its count was 2.
+    [Fact]
+    public void AComboEnabledAgainIsToldItsOldCount()
+    {
+        PlayerAvatar player = StartFighting();
+        ComboCharm<OldCountCombo>(323, "OLDCOUNT");
+        player.Inventory.AddItemAtPosition(new ItemMetadata(1, 323), new ItemPosition(0, 0));
+        player.Inventory.AddItemAtPosition(new ItemMetadata(2, 323), new ItemPosition(1, 0));
+        Step(5);
+        var combo = Object.FindObjectOfType<OldCountCombo>();
+        Assert.Equal(2, combo.comboCount);
+
+        player.Inventory.AddItemAtPosition(new ItemMetadata(3, 323), new ItemPosition(2, 0));
+        Step(5);
+        Assert.Equal(3, combo.comboCount);
+        Assert.Equal(2, combo.lastOldCount);
+        Assert.Empty(Exceptions);
+    }
+
     // The run registers a faction of its own (the tests' monsters); the players' faction the game ships stays.
     [Fact]
     public void RegisteringAFactionKeepsTheShippedOnes()

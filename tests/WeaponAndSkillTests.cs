@@ -383,6 +383,46 @@ public class WeaponAndSkillTests : IDisposable
         Assert.Equal(80, player.MP);
     }
 
+    // The axe's hits fill its rage; once a rage ended, its effect gone back to the pool and taken by another, the next
+    // rage leaves that other effect to its owner.
+    [Fact]
+    public void AxeRageLeavesAnEndedRagesEffectAlone()
+    {
+        PlayerAvatar player = StartWithPlayer();
+        var simple = player.GetComponent<WeaponControllerSimple>();
+        var owner = player.gameObject.AddComponent<NewWeaponController>();
+        (owner.animator, owner.shoulder, owner.subShoulder) = (simple.animator, simple.shoulder, simple.subShoulder);
+        GameObject melee = EngineLoop.CreatePrefab("Swing", typeof(NetworkIdentity), typeof(MeleeCollision_Circle));
+        melee.GetComponent<MeleeCollision_Circle>().radius = 1f;
+        var swing = ScriptableObject.CreateInstance<NewWeaponFireData_MeleeAttack>();
+        swing.projectilePrefab = melee;
+        GameObject rageFx = EngineLoop.CreatePrefab("RageFx", typeof(SpriteFx));
+        var axe = new GameObject("Axe").AddComponent<NewWeapon_Axe>();
+        (axe.minimumDamage, axe.maximumDamage, axe.fireDatas) = (1f, 1f, new NewWeaponFireData[] { swing });
+        typeof(NewWeapon_Axe).GetField("rageFxPrefab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(axe, rageFx);
+        axe.Equip(owner);
+        axe.Activate();
+        UnitAvatar enemy = SpawnEnemy(new Vector3(1f, 0.5f));
+        axe.Aim(enemy.transform.position);
+        void Rage()
+        {
+            for (int hit = 0; hit < 6; hit++)
+            {
+                axe.Fire(0, player.transform.position, Vector3.zero);
+                StepFor(0.1f);
+            }
+        }
+
+        Rage();
+        Assert.Equal(1f, axe.RageValue);
+        axe.UseRageValue(1f);
+        var otherOwner = new GameObject("OtherAxe");
+        SpriteFx other = SpriteFx.Pool.Spawn(rageFx, Vector3.zero, otherOwner);
+        Rage();
+        Assert.Equal(1f, axe.RageValue);
+        Assert.Same(otherOwner, other.Owner);
+    }
+
     // Cooldown recovery speed shortens (or lengthens) each recharge cycle: base 2 s at +100 % takes 1 s, at -50 % 4 s.
     [Theory]
     [InlineData(0, 2f)]

@@ -303,6 +303,47 @@ public class WeaponSkillTests : IDisposable
 
     // ---------- rules ----------
 
+    // A used weapon skill starts the global cooldown: a second skill ready again within its second is refused, and
+    // goes once the second is over.
+    [Fact]
+    public void WeaponSkillStartsTheGlobalCooldown()
+    {
+        PlayerAvatar player = StartWithPlayer();
+        player.NetworkmaxMp = 100;
+        player.Networkmp = 100;
+        var (skills, weapons) = EquipFurySkill(player, cost: 30, cooldown: 0.1f);
+        skills.SelectSkillSlot(0);
+        StepFor(0.2f);
+
+        Assert.True(skills.OnWeaponSkillButtonDown());
+        Assert.True(skills.IsInGlobalCooldown);
+        weapons.CancelAction();
+        StepFor(0.2f);
+        Assert.True(skills.GetEquippedSkill(0).IsReady);
+        int mp = player.MP;
+        Assert.False(skills.OnWeaponSkillButtonDown());
+        Assert.Equal(mp, player.MP);
+        StepFor(1f);
+        Assert.True(skills.OnWeaponSkillButtonDown());
+    }
+
+    // A staff's fire pressed again before its release slows the wielder once; the release gives the speed back.
+    [Fact]
+    public void StaffPressedTwiceSlowsOnce()
+    {
+        PlayerAvatar player = StartWithPlayer();
+        var controller = player.GetComponent<WeaponControllerSimple>();
+        Equip<WeaponSimple_Staff>(controller, EWeaponType.Staff);
+        EngineLoop.Step();
+        float speed = player.moveSpeedMultiplier;
+
+        controller.AttackButtonDown(Vector2.right);
+        controller.AttackButtonDown(Vector2.right);
+        Assert.Equal(speed - 0.4f, player.moveSpeedMultiplier, 3);
+        controller.AttackButtonUp();
+        Assert.Equal(speed, player.moveSpeedMultiplier, 3);
+    }
+
     // A weapon skill that fails its checks spends nothing, starts nothing and stays ready: casting blocked and no MP
     // are reported, a weapon of another type in hand refuses silently.
     [Theory]
