@@ -15,7 +15,7 @@ public class Identificable_CharmGroup : IdentifiableItem
         List<ItemEntity> charmItems = new List<ItemEntity>();
         foreach(var itemEntity in allItem)
         {
-            if(itemEntity.resourcePrefab && itemEntity.resourcePrefab.GetComponent<Charm_Basic>()) 
+            if(itemEntity.resourcePrefab && itemEntity.resourcePrefab.GetComponent<Charm_Basic>() && itemEntity.categories.Contains(targetCharmGroup)) 
             {
                 charmItems.Add(itemEntity);
             }

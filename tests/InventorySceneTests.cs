@@ -119,7 +119,7 @@ public class InventorySceneTests : FirstSceneTest
     public void IdentifyBoxIsIdentifiedWithEnoughMoneyAndRefusedWithout()
     {
         PlayerAvatar player = StartOnFirstFloor();
-        DataItem(910, EItemType.Charm, typeof(Charm_Basic));
+        DataItem(910, EItemType.Charm, typeof(Charm_Basic)).categories.Add("BOLTMAGIC");
         ItemEntity box = DataItem(920, EItemType.Identifiable, typeof(Identificable_CharmGroup));
         box.identifyCost = 15;
         player.Inventory.AddItem(new ItemMetadata(11, 920));
@@ -131,6 +131,22 @@ public class InventorySceneTests : FirstSceneTest
         player.AddMoney(5);
         RightClick(Slot(0, 0));
         Assert.Equal((910, 0), (player.Inventory.FindItem(0, 0).EntityID, player.Money));
+        Assert.Empty(Exceptions);
+    }
+
+    // An identify box of a charm group (its default, BOLTMAGIC) gives the one charm of that group, none of the others.
+    [Fact]
+    public void IdentifyBoxGivesACharmOfItsGroup()
+    {
+        PlayerAvatar player = StartOnFirstFloor();
+        for (int id = 911; id < 919; id++) DataItem(id, EItemType.Charm, typeof(Charm_Basic)).categories.Add("PLANET");
+        DataItem(910, EItemType.Charm, typeof(Charm_Basic)).categories.Add("BOLTMAGIC");
+        DataItem(920, EItemType.Identifiable, typeof(Identificable_CharmGroup)).identifyCost = 0;
+        player.Inventory.AddItem(new ItemMetadata(11, 920));
+        Tap("OpenCharacterStatusPanel");
+
+        RightClick(Slot(0, 0));
+        Assert.Equal(910, player.Inventory.FindItem(0, 0).EntityID);
         Assert.Empty(Exceptions);
     }
 
