@@ -33,10 +33,13 @@ public class QuestCheckMethod_SellItem : QuestCheckMethod
 	public override void Connect(QuestController controller, IQuest quest)
     {
 		base.Connect(controller, quest);
+
+		Controller.Avatar.OnSellItemServerside += CheckItem;
     }
 
 	public override void Disconnect()
     {
+		Controller.Avatar.OnSellItemServerside -= CheckItem;
 		base.Disconnect();
 	}
 

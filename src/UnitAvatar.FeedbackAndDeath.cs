@@ -514,6 +514,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
                 shop.SubMoney(cost * metadata.quantity);
                 AddMoney(cost * metadata.quantity);
                 safe.AddItem(new ItemMetadata(metadata.instanceID, metadata.entityID, metadata.quantity), 0, true);
+                OnSellItemServerside?.Invoke(item, metadata.quantity);
 
                 Inventory.temporaryInventory.RemoveAt(i);
                 if (DungeonManager.Instance)

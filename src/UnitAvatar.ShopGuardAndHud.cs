@@ -33,6 +33,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID
             Inventory.DecreaseItemQuantity(x, y, 1);
             
             safe.AddItem(new ItemMetadata(instanceID, entity.id, 1));
+            OnSellItemServerside?.Invoke(entity, 1);
             
             if (DungeonManager.Instance)
             {

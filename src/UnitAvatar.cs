@@ -723,6 +723,7 @@ public partial class UnitAvatar : CombatBehaviour, IRandomID {
     public event Action<string, Color> OnWriteLog;
     public event Action<string, float, bool> OnWriteSystemMessage;
     public event Action<PotionEffect> OnDrinkPotion;
+    public event Action<ItemEntity, int> OnSellItemServerside;
 
     #endregion
 

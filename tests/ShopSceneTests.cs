@@ -98,6 +98,34 @@ public class ShopSceneTests : FirstSceneTest
         Assert.Empty(Exceptions);
     }
 
+    // A quest to sell an item: the player sells it to a merchant (a right click on it in the inventory beside the shop,
+    // and a yes); once Esc has closed the panels, the quest's objective is done.
+    [Fact]
+    public void SellingTheQuestsItemToAMerchantDoesTheSellQuest()
+    {
+        ItemEntity item = DataItem(401, EItemType.Misc);
+        PlayerAvatar player = StartOnFirstFloor();
+        var objective = EngineLoop.CreatePrefab("SellObjective", typeof(QuestCheckMethod_SellItem)).GetComponent<QuestCheckMethod_SellItem>();
+        objective.targetItem = item;
+        var quest = ScriptableObject.CreateInstance<QuestEntity>();
+        (quest.id, quest.objectives) = ("T_Sell", new QuestCheckMethod[] { objective });
+        IQuest instance = QuestDatabase.GenerateQuestInstance(quest, null);
+        var controller = player.GetComponent<QuestController>();
+        controller.AcceptQuest(instance);
+        QuestCheckMethod doing = Assert.Single(controller.GetObjectiveInstances(instance));
+        player.Inventory.AddItem(new ItemMetadata(11, 401));
+        Merchant(player);
+        Interact();
+
+        RightClick(Element<UI_CharacterStatusPanel>().GetItemIcon(new ItemPosition(0, 0)));
+        Yes();
+        Assert.Null(player.Inventory.FindItem(0, 0));
+        TapUI("Cancel", 0);
+        TapUI("Cancel", 0);
+        Assert.True(doing.IsArchived);
+        Assert.Empty(Exceptions);
+    }
+
     /// <summary>
     /// The first floor's player with the restock ability, the sapphires and money given and charms 411 and 412 unlocked,
     /// at a merchant's open shop; the restock button is pressed once.
