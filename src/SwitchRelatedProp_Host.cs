@@ -38,7 +38,7 @@ public class SwitchRelatedProp_Host : NetworkBehaviour
     }
 
     /// <summary>
-    /// 服务器启动时检查是否存在有host，如果没有，则所有的目标物体始终为关闭状态
+    /// 服务器启动时检查是否存在有host，如果没有，则所有的目标物体保持关闭状态，直到host的本地客户端启动（OnStartClient）
     /// 如果一个host都没有，物体状态始终为关闭
     /// </summary>
     public override void OnStartServer()
@@ -78,6 +78,18 @@ public class SwitchRelatedProp_Host : NetworkBehaviour
         // Setting the SyncVar on the server runs the hook there as well, so the host's own objects
         // update through OnSwitchValueChanged.
         NetworkcurrentValue = switchValue;
+    }
+
+    /// <summary>
+    /// 客户端启动时按当前同步值设置物体状态（值为默认值时不会触发hook）。
+    /// 在服务器上启动客户端的就是host：host玩家在 OnStartServer 时可能还未生成。
+    /// </summary>
+    public override void OnStartClient()
+    {
+        if (isServer)
+            isHost = true;
+
+        SetActive(currentValue);
     }
 
     /// <summary>

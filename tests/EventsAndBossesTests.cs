@@ -187,6 +187,46 @@ public class EventsAndBossesTests : FirstSceneTest
         Assert.False(wall.activeSelf);
     }
 
+    // A host-only switch prop whose stair stands open in its prefab closes it, and shows its wall, while its switch is off.
+    [Fact]
+    public void HostSwitchPropClosesItsOpenStairWhileTheSwitchIsOff()
+    {
+        StartOnFirstFloor();
+        GameObject prefab = EngineLoop.CreatePrefab("SwitchProp", typeof(NetworkIdentity), typeof(SwitchRelatedProp_Host));
+        var prop = prefab.GetComponent<SwitchRelatedProp_Host>();
+        (prop.relatedSwitch, prop.isDestinySwitch, prop.targetObject) = ("T11_StairOpen", false, Child(prefab, "Stair"));
+        prop.oppositeObject = Child(prefab, "Wall");
+        prop.oppositeObject.SetActive(false);
+        GameObject go = Object.Instantiate(prefab);
+        NetworkServer.Spawn(go);
+        Steps(15);
+        Assert.False(go.transform.Find("Stair").gameObject.activeSelf);
+        Assert.True(go.transform.Find("Wall").gameObject.activeSelf);
+    }
+
+    // A host-only switch prop standing in the scene starts with the host's server, before the host's player is in; it
+    // still follows its switch, opening its stair once an event sets it.
+    [Fact]
+    public void HostSwitchPropInTheSceneOpensItsStairWhenTheSwitchIsSet()
+    {
+        SwitchRelatedProp_Host prop = null;
+        System.Action<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> addProp = null;
+        addProp = (scene, mode) =>
+        {
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded -= addProp;
+            prop = new GameObject("SwitchProp", typeof(NetworkIdentity), typeof(SwitchRelatedProp_Host)).GetComponent<SwitchRelatedProp_Host>();
+            (prop.relatedSwitch, prop.isDestinySwitch, prop.targetObject) = ("T11_StairOpen", false, Child(prop.gameObject, "Stair"));
+        };
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += addProp;
+        StartOnFirstFloor();
+        Steps(15);
+        Assert.False(prop.targetObject.activeSelf);
+
+        SwitchManager.SetSwitch("T11_StairOpen", true);
+        Steps(15);
+        Assert.True(prop.targetObject.activeSelf);
+    }
+
     // A custom stair takes the player who uses it to its floor's spawn point; one with no spawn point can't be used,
     // and one to a floor the dungeon doesn't have leaves the player where it stands.
     [Fact]
