@@ -27,7 +27,7 @@ public class UI_SideStageSelectionPanel : UIBase
             foreach (var stageName in questClearData.quest.relatedSideStoryStages)
             {
                 var element = Instantiate(prefab, contentsZone);
-                // The clears still required: the opening player's own, unless made.
+                // The clears still required: the opening player's own, or none once it is made.
                 element.Initialize(playerAvatar, questClearData.quest, stageName, requestPosition, 1 - questClearData.clearedUserCount);
                 sideStageSelectionElements.Add(element);
             }
